@@ -175,7 +175,7 @@ namespace MantisLib
 			if (_strCustomLabel2 != null && _strCustomLabel2.Length>0)
 			{
 				builder.AppendFormat(" with a {0} value of <b>{1}</b> ", !string.IsNullOrEmpty(strCustomTitle2) ? strCustomTitle2 : "Custom2", HttpUtility.HtmlEncode(_strCustomLabel2));
-				_itemForAdd.Custom1 = CustomLabel2;
+				_itemForAdd.Custom2 = CustomLabel2;
 				nWords++;
 			}
 
@@ -607,7 +607,7 @@ namespace MantisLib
 				builder.AppendFormat(" containing keyword(s) <b>{0}</b> in the {1} ", HttpUtility.HtmlEncode(Keywords), areas);
 				// The caption carries the searched areas, so it changes with KeywordAreas. The
 				// keyword value is added unencoded.
-				q.Add( new QueryUpItem(RepeaterType.Keywords,QueryUpDisplayType.text, string.Format("with keyword(s) in the {0}: ", areas), "Keywords", new ArrayList( new string[]{Keywords} ) ));
+				q.Add( new QueryUpItem(RepeaterType.Keyword,QueryUpDisplayType.text, string.Format("with keyword(s) in the {0}: ", areas), "Keywords", new ArrayList( new string[]{Keywords} ) ));
 				nWords ++;
 			}
 
@@ -731,18 +731,18 @@ namespace MantisLib
 				builder.AppendFormat(" {0} <b>between {1} and {2}</b> ", s, _dtFrom.ToShortDateString(), _dtTo.ToShortDateString());
 				// In the "between" case the To part is added before the From part. "dd-MMM-yyyy"
 				// uses the current culture's month abbreviations.
-				q.Add( new QueryUpItem(RepeaterType.To, QueryUpDisplayType.date_time, " and ", "to", new ArrayList( new string[]{_dtTo.ToString("dd-MMM-yyyy")} ) ));
-				q.Add( new QueryUpItem(RepeaterType.From, QueryUpDisplayType.date_time, s + " between ", "from", new ArrayList( new string[]{_dtFrom.ToString("dd-MMM-yyyy")} ) ));
+				q.Add( new QueryUpItem(RepeaterType.DateTo, QueryUpDisplayType.date, " and ", "to", new ArrayList( new string[]{_dtTo.ToString("dd-MMM-yyyy")} ) ));
+				q.Add( new QueryUpItem(RepeaterType.DateFrom, QueryUpDisplayType.date, s + " between ", "from", new ArrayList( new string[]{_dtFrom.ToString("dd-MMM-yyyy")} ) ));
 			}
 			else if (!MantisDate.IsEmptyDate(_dtFrom) && MantisDate.IsEmptyDate(_dtTo))
 			{
 				builder.AppendFormat(" {0} <b>after {1}</b> ", s, _dtFrom);
-				q.Add( new QueryUpItem(RepeaterType.From, QueryUpDisplayType.date_time, s + " after ", "after", new ArrayList( new string[]{_dtFrom.ToString("dd-MMM-yyyy")} ) ));
+				q.Add( new QueryUpItem(RepeaterType.DateFrom, QueryUpDisplayType.date, s + " after ", "after", new ArrayList( new string[]{_dtFrom.ToString("dd-MMM-yyyy")} ) ));
 			}
 			else if (MantisDate.IsEmptyDate(_dtFrom) && !MantisDate.IsEmptyDate(_dtTo))
 			{
 				builder.AppendFormat(" {0} <b>before {1}</b> ", s, _dtTo);
-				q.Add( new QueryUpItem(RepeaterType.To, QueryUpDisplayType.date_time, s + " before ", "before", new ArrayList( new string[]{_dtTo.ToString("dd-MMM-yyyy")} ) ));
+				q.Add( new QueryUpItem(RepeaterType.DateTo, QueryUpDisplayType.date, s + " before ", "before", new ArrayList( new string[]{_dtTo.ToString("dd-MMM-yyyy")} ) ));
 			}
 			return builder.ToString().Replace("  "," ");
 		}
