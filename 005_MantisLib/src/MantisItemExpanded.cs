@@ -28,30 +28,54 @@ namespace MantisLib
 			get { return _strType; }
 			set { _strType = value; }
 		}
+		public string TypeHtml
+		{
+			get { return HttpUtility.HtmlEncode(_strType); }
+		}
 		public string Status
 		{
 			get { return _strStatus; }
 			set { _strStatus = value; }
+		}
+		public string StatusHtml
+		{
+			get { return HttpUtility.HtmlEncode(_strStatus); }
 		}
 		public string Priority
 		{
 			get { return _strPriority; }
 			set { _strPriority = value; }
 		}
+		public string PriorityHtml
+		{
+			get { return HttpUtility.HtmlEncode(_strPriority); }
+		}
 		public string Platform
 		{
 			get { return _strPlatform; }
 			set { _strPlatform = value; }
+		}
+		public string PlatformHtml
+		{
+			get { return HttpUtility.HtmlEncode(_strPlatform); }
 		}
 		public string Project
 		{
 			get { return _strProject; }
 			set { _strProject = value; }
 		}
+		public string ProjectHtml
+		{
+			get { return HttpUtility.HtmlEncode(_strProject); }
+		}
 		public string Category
 		{
 			get { return _strCategory; }
 			set { _strCategory = value; }
+		}
+		public string CategoryHtml
+		{
+			get { return HttpUtility.HtmlEncode(_strCategory); }
 		}
 		public string Milestone
 		{
@@ -71,6 +95,10 @@ namespace MantisLib
 		{
 			get { return _strAssignee; }
 			set { _strAssignee = value; }
+		}
+		public string AssigneeHtml
+		{
+			get { return HttpUtility.HtmlEncode(_strAssignee); }
 		}
 		public string Resolver
 		{
