@@ -20,7 +20,7 @@ namespace VaultService
 {
     [WebService(Namespace = "http://www.dorlaren.com/schemas/vault")]
     [WebServiceBinding(ConformsTo = WsiProfiles.BasicProfile1_1)]
-    public class VaultService : System.Web.Services.WebService
+    public partial class VaultService : System.Web.Services.WebService
     {
         // This declaration is required for the use of the soap header's methods and properties.
         public VaultAuth _authHdr;

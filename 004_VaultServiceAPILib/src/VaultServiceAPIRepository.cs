@@ -1,0 +1,223 @@
+using System;
+using System.Collections.Generic;
+using VaultLib;
+using VaultServiceBase;
+using VaultServiceSQL;
+
+namespace VaultServiceAPILib
+{
+	/// <summary>
+	/// The server's version, its users and repositories, and reading a repository's tree.
+	/// </summary>
+	public partial class VaultServiceAPI
+	{
+		/// <summary>
+		/// The protocol versions this server speaks.
+		/// </summary>
+		private static readonly int[] ServiceVersions = { 1 };
+
+		/// <summary>
+		/// The versions among the client's that this server speaks too.
+		/// </summary>
+		public static int[] ValidateServiceVersions(int[] clientSupportedVersions)
+		{
+			List<int> common = new List<int>();
+			if (clientSupportedVersions != null)
+			{
+				foreach (int v in clientSupportedVersions)
+				{
+					if (Array.IndexOf(ServiceVersions, v) >= 0 && !common.Contains(v))
+						common.Add(v);
+				}
+			}
+			return common.ToArray();
+		}
+
+		public static void GetVersionInfo(int nUserID, VaultServiceVersionBase vsv)
+		{
+			if (vsv == null)
+				return;
+			Version v = typeof(VaultServiceAPI).Assembly.GetName().Version;
+			vsv.Major = v.Major;
+			vsv.Minor = v.Minor;
+			vsv.Build = v.Build;
+			vsv.Revision = v.Revision;
+		}
+
+		/// <summary>
+		/// Runs f on an open connection to the source control database; a database failure
+		/// gives its status code.
+		/// </summary>
+		private static int WithSqlConn(Func<VaultSqlConn, int> f)
+		{
+			VaultSqlConn conn;
+			int nStatus = VaultServiceAPISystem.GetOpenSqlConn(out conn);
+			if (nStatus != VaultClientException.Success)
+				return nStatus;
+			using (conn)
+				return f(conn);
+		}
+
+		public static int GetRepositories(int nUserID, ref VaultRepositoryInfoColl reps)
+		{
+			VaultRepositoryInfoColl coll = new VaultRepositoryInfoColl();
+			int nStatus = WithSqlConn(conn => { coll.AddRange(VaultSqlSCC.GetRepositories(conn)); return VaultClientException.Success; });
+			reps = coll;
+			return nStatus;
+		}
+
+		public static int GetRepositoryInfo(int nUserID, int nRepID, out VaultRepositoryInfo rep)
+		{
+			VaultRepositoryInfo ri = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				ri = VaultSqlSCC.GetRepository(conn, nRepID);
+				return ri == null ? VaultClientException.InvalidRepository : VaultClientException.Success;
+			});
+			rep = ri;
+			return nStatus;
+		}
+
+		public static int GetUserList(ref VaultUserColl users)
+		{
+			VaultSqlConn conn;
+			int nStatus = VaultServiceAPISystem.GetOpenMasterSqlConn(out conn);
+			if (nStatus == VaultClientException.Success)
+			{
+				using (conn)
+					users.AddRange(VaultSqlMaster.GetUsers(conn));
+			}
+			return nStatus;
+		}
+
+		/// <summary>
+		/// The versions of an object from nStartVersion on.
+		/// </summary>
+		public static int GetObjectVersionList(int nUserID, long nObjID, long nStartVersion, bool bGetExtendedProps, uint nFlags, ref VaultObjectVersionInfoColl versions)
+		{
+			VaultObjectVersionInfoColl coll = new VaultObjectVersionInfoColl();
+			int nStatus = WithSqlConn(conn =>
+			{
+				if (VaultSqlSCC.GetObjectRepository(conn, nObjID) == 0)
+					return VaultClientException.ObjectNotFound;
+				coll.AddRange(VaultSqlSCC.GetObjectVersions(conn, nObjID, nStartVersion));
+				return VaultClientException.Success;
+			});
+			versions = coll;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// The branch points of a repository; for the admin only.
+		/// </summary>
+		public static int ListAllBranchPoints(int nUserID, int nRepID, ref VaultBranchPointInfoColl points)
+		{
+			if (!VaultServiceAPISystem.IsAdmin(nUserID))
+				return VaultClientException.NoPermissionForOperation;
+			VaultBranchPointInfoColl coll = new VaultBranchPointInfoColl();
+			int nStatus = WithSqlConn(conn =>
+			{
+				if (VaultSqlSCC.GetRepository(conn, nRepID) == null)
+					return VaultClientException.InvalidRepository;
+				coll.AddRange(VaultSqlSCC.GetBranchPoints(conn, nRepID));
+				return VaultClientException.Success;
+			});
+			points = coll;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// What changed in a repository's tree from nBaseRevision (0: nothing) to
+		/// nTargetRevision (0 or less, or past the latest: the latest, which nTargetRevision is
+		/// then set to).
+		/// </summary>
+		public static int GetRepositoryTreeDelta(VaultTreeManager treeManager, bool bAdmin, int nUserID, int nRepID, long nBaseRevision,
+			VaultDateTime dtLastClientSecurityCheck, bool bUseDBDeltaOnCacheMiss, bool bCompress,
+			ref VaultDateTime dtLatestServerSecurityCheck, ref long nTargetRevision, out VaultRepositoryDelta rd, out VaultIntDnld dnld)
+		{
+			VaultRepositoryDelta delta = null;
+			long nTarget = nTargetRevision;
+			dnld = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				VaultRepository target = treeManager.GetRepository(conn, nRepID, nTarget);
+				if (target == null)
+					return VaultClientException.InvalidRepository;
+				VaultRepository baseTree = (nBaseRevision > 0 && nBaseRevision < target.RevID) ? treeManager.GetRepository(conn, nRepID, nBaseRevision) : null;
+				delta = new VaultRepositoryDelta();
+				delta.RepID = nRepID;
+				delta.BaseRevision = nBaseRevision > target.RevID ? target.RevID : Math.Max(nBaseRevision, 0);
+				delta.TargetRevision = target.RevID;
+				if (delta.BaseRevision < target.RevID)
+					delta.Root = FolderDelta(target.Root, baseTree);
+				nTarget = target.RevID;
+				return VaultClientException.Success;
+			});
+			rd = delta;
+			nTargetRevision = nTarget;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// The delta of a folder of the target tree against the base tree (null: the empty
+		/// tree), or null when nothing in it changed.
+		/// </summary>
+		private static VaultFolderDelta FolderDelta(VaultFSObject folder, VaultRepository baseTree)
+		{
+			VaultFSObject before = baseTree == null ? null : baseTree.FindByID(folder.ID);
+			bool bChanged = before == null || before.ObjVerID != folder.ObjVerID || before.FullPath != folder.FullPath;
+			List<VaultFolderDelta> folders = new List<VaultFolderDelta>();
+			List<VaultFileDelta> files = new List<VaultFileDelta>();
+			List<long> removed = new List<long>();
+			foreach (VaultFSObject child in folder.Children)
+			{
+				if (child.IsFolder)
+				{
+					VaultFolderDelta fd = FolderDelta(child, baseTree);
+					if (fd != null)
+						folders.Add(fd);
+				}
+				else
+				{
+					VaultFSObject old = baseTree == null ? null : baseTree.FindByID(child.ID);
+					if (old == null || old.ObjVerID != child.ObjVerID || old.Parent == null || old.Parent.ID != folder.ID)
+						files.Add(FileDelta(child));
+				}
+			}
+			if (before != null)
+			{
+				foreach (VaultFSObject oldChild in before.Children)
+				{
+					if (!folder.Children.Exists(c => c.ID == oldChild.ID))
+						removed.Add(oldChild.ID);
+				}
+			}
+			if (!bChanged && folders.Count == 0 && files.Count == 0 && removed.Count == 0)
+				return null;
+
+			VaultFolderDelta d = new VaultFolderDelta();
+			d.ObjID = folder.ID;
+			d.ObjVerID = folder.ObjVerID;
+			d.Version = folder.Version;
+			d.Name = folder.Name;
+			d.FullPath = folder.FullPath;
+			d.Folders = folders.ToArray();
+			d.Files = files.ToArray();
+			d.RemovedObjIDs = removed.ToArray();
+			return d;
+		}
+
+		private static VaultFileDelta FileDelta(VaultFSObject file)
+		{
+			VaultFileDelta d = new VaultFileDelta();
+			d.ObjID = file.ID;
+			d.ObjVerID = file.ObjVerID;
+			d.Version = file.Version;
+			d.Name = file.Name;
+			d.FileLength = file.FileLength;
+			d.MD5 = file.MD5;
+			d.ModDate = new VaultDateTime(file.ModDate, VaultDateTime.LocalKind);
+			return d;
+		}
+	}
+}

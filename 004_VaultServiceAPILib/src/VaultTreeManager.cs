@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using VaultLib;
+using VaultServiceBase;
+using VaultServiceSQL;
+
+namespace VaultServiceAPILib
+{
+	/// <summary>
+	/// Keeps the latest tree of each repository, so that it is read from the database only when
+	/// the repository has moved on; trees of older revisions are read each time.
+	/// </summary>
+	public class VaultTreeManager
+	{
+		private readonly Dictionary<int, VaultRepository> _latest = new Dictionary<int, VaultRepository>();
+
+		/// <summary>
+		/// The tree of a repository at a revision (0 or less, or past the latest: the latest),
+		/// or null when there is no such repository.
+		/// </summary>
+		public VaultRepository GetRepository(VaultSqlConn conn, int nRepID, long nRevision)
+		{
+			VaultRepositoryInfo ri = VaultSqlSCC.GetRepository(conn, nRepID);
+			if (ri == null)
+				return null;
+			if (nRevision <= 0 || nRevision >= ri.RevID)
+			{
+				lock (_latest)
+				{
+					VaultRepository cached;
+					if (_latest.TryGetValue(nRepID, out cached) && cached.RevID == ri.RevID)
+						return cached;
+				}
+				VaultRepository latest = new VaultRepository(nRepID, ri.RevID, ri.SecurityEnabled, VaultSqlSCC.GetTreeObjects(conn, nRepID, ri.RevID));
+				lock (_latest)
+					_latest[nRepID] = latest;
+				return latest;
+			}
+			return new VaultRepository(nRepID, nRevision, ri.SecurityEnabled, VaultSqlSCC.GetTreeObjects(conn, nRepID, nRevision));
+		}
+	}
+}

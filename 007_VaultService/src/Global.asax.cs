@@ -1,0 +1,21 @@
+using System;
+using System.Web;
+using VaultServiceAPILib;
+using VaultServiceBase;
+using VaultServiceSQL;
+
+namespace VaultService
+{
+	/// <summary>
+	/// Starts the server: the tree manager all sessions share, and the log of the data layer.
+	/// </summary>
+	public class Global : HttpApplication
+	{
+		protected void Application_Start(object sender, EventArgs e)
+		{
+			ApplicationState.Instance["TreeManager"] = new VaultTreeManager();
+			VaultSqlConn.Logger = VaultServiceAPISystem.LogMessage;
+			VaultServiceAPISystem.LogMessage(VaultLogEntryType.Information, "Server started.");
+		}
+	}
+}

@@ -1,0 +1,81 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web.Services.Protocols;
+
+namespace VaultLib
+{
+	/// <summary>
+	/// The SOAP header that carries the token a login returned.
+	/// </summary>
+	[System.Xml.Serialization.XmlType(Namespace = "http://www.dorlaren.com/schemas/vault")]
+	[System.Xml.Serialization.XmlRoot(Namespace = "http://www.dorlaren.com/schemas/vault", IsNullable = false)]
+	public class VaultAuth : SoapHeader
+	{
+		public string Token;
+
+		public VaultAuth() {}
+
+		public VaultAuth(string strToken)
+		{
+			Token = strToken;
+		}
+	}
+
+	/// <summary>
+	/// MD5, as the tokens are signed with it.
+	/// </summary>
+	public class VaultMD5CryptoServiceProvider
+	{
+		public byte[] ComputeHash(byte[] data)
+		{
+			using (MD5 md5 = MD5.Create())
+			{
+				return md5.ComputeHash(data);
+			}
+		}
+	}
+
+	/// <summary>
+	/// Session tokens: a GUID followed by the base64 MD5 of the GUID's text.
+	/// </summary>
+	public sealed class VaultToken
+	{
+		private const int GuidLength = 36;
+
+		private VaultToken() {}
+
+		public static string Create(Guid guid)
+		{
+			string strGuid = guid.ToString();
+			return strGuid + Convert.ToBase64String(new VaultMD5CryptoServiceProvider().ComputeHash(Encoding.Unicode.GetBytes(strGuid)));
+		}
+
+		/// <summary>
+		/// The GUID of a well formed token, or Guid.Empty.
+		/// </summary>
+		public static Guid GetGuid(string strToken)
+		{
+			Guid guid;
+			if (strToken == null || strToken.Length <= GuidLength || !Guid.TryParse(strToken.Substring(0, GuidLength), out guid) || Create(guid) != strToken)
+				return Guid.Empty;
+			return guid;
+		}
+	}
+
+	/// <summary>
+	/// How a user's password is kept: base64 of the SHA-256 of its UTF-16 text.
+	/// </summary>
+	public sealed class VaultPasswordHash
+	{
+		private VaultPasswordHash() {}
+
+		public static string Compute(string strPassword)
+		{
+			using (SHA256 sha = SHA256.Create())
+			{
+				return Convert.ToBase64String(sha.ComputeHash(Encoding.Unicode.GetBytes(strPassword ?? string.Empty)));
+			}
+		}
+	}
+}

@@ -1,0 +1,68 @@
+using System;
+
+namespace VaultLib
+{
+	/// <summary>
+	/// The status codes the server returns, and an exception carrying one.
+	/// </summary>
+	public class VaultClientException : Exception
+	{
+		public const int Success = 0;
+		public const int InvalidLogin = 1001;
+		public const int NotLoggedIn = 1002;
+		public const int InactiveUser = 1003;
+		public const int Fail = 1005;
+		public const int TreeError = 1008;
+		public const int SessionLost = 1011;
+		public const int NoPermissionForOperation = 1012;
+		public const int ObjectNotFound = 1013;
+		public const int InvalidRepository = 1014;
+		public const int DuplicateName = 1015;
+		public const int DatabaseError = 1100;
+		public const int ServerError = 1108;
+		public const int RepositoryLockFailed = 1202;
+		public const int TransactionInProgress = 1300;
+		public const int TransactionOpenFailed = 1302;
+
+		private int _nStatusCode;
+
+		public VaultClientException(int nStatusCode) : base(nStatusCode.ToString())
+		{
+			_nStatusCode = nStatusCode;
+		}
+
+		public VaultClientException(int nStatusCode, string strMessage) : base(strMessage)
+		{
+			_nStatusCode = nStatusCode;
+		}
+
+		public int StatusCode
+		{
+			get { return _nStatusCode; }
+		}
+	}
+
+	/// <summary>
+	/// The caller is not logged in, or may not do what it asked.
+	/// </summary>
+	public class VaultAuthException : VaultClientException
+	{
+		public VaultAuthException(int nStatusCode) : base(nStatusCode) {}
+	}
+
+	/// <summary>
+	/// A database call failed.
+	/// </summary>
+	public class VaultDbException : VaultClientException
+	{
+		public VaultDbException(int nStatusCode, string strMessage) : base(nStatusCode, strMessage) {}
+	}
+
+	/// <summary>
+	/// The user's rights do not allow the operation.
+	/// </summary>
+	public class VaultSecurityException : VaultClientException
+	{
+		public VaultSecurityException(int nStatusCode) : base(nStatusCode) {}
+	}
+}

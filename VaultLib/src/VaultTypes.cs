@@ -1,0 +1,87 @@
+using System;
+using System.Collections;
+
+namespace VaultLib
+{
+	/// <summary>
+	/// A user of the server.
+	/// </summary>
+	[Serializable]
+	public class VaultUser
+	{
+		public int UserID;
+		public string Login;
+		public string Name;
+		public string Email;
+		/// <summary>
+		/// Only set when a user is added or the password changed; never sent back.
+		/// </summary>
+		public string Password;
+		public bool isActive = true;
+	}
+
+	[Serializable]
+	public class VaultUserColl : ArrayList {}
+
+	/// <summary>
+	/// A repository: its ID, name, whether folder security is on, and its current revision.
+	/// </summary>
+	[Serializable]
+	public class VaultRepositoryInfo
+	{
+		public int RepID;
+		public string RepName;
+		public bool SecurityEnabled;
+		public long RevID;
+	}
+
+	[Serializable]
+	public class VaultRepositoryInfoColl : ArrayList {}
+
+	/// <summary>
+	/// One version of a file or folder: its name then, and the transaction that made it.
+	/// </summary>
+	[Serializable]
+	public class VaultObjectVersionInfo
+	{
+		public long ObjID;
+		public long ObjVerID;
+		public long Version;
+		public string Name;
+		public long TxID;
+		public VaultDateTime TxDate;
+		public string UserLogin;
+		public string Comment;
+	}
+
+	[Serializable]
+	public class VaultObjectVersionInfoColl : ArrayList {}
+
+	/// <summary>
+	/// Where an object was branched from: the object and version it was copied from, and the
+	/// transaction that branched it.
+	/// </summary>
+	[Serializable]
+	public class VaultBranchPointInfo
+	{
+		public long ObjID;
+		public long FromObjID;
+		public long FromObjVersion;
+		public long TxID;
+	}
+
+	[Serializable]
+	public class VaultBranchPointInfoColl : ArrayList {}
+
+	/// <summary>
+	/// The version of the server.
+	/// </summary>
+	[Serializable]
+	public class VaultServiceVersionBase
+	{
+		public int Major;
+		public int Minor;
+		public int Build;
+		public int Revision;
+	}
+}

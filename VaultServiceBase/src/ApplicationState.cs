@@ -1,0 +1,49 @@
+using System;
+using System.Collections;
+
+namespace VaultServiceBase
+{
+	/// <summary>
+	/// What the server keeps for all sessions while it runs (the tree manager, ...), by name.
+	/// </summary>
+	public sealed class ApplicationState
+	{
+		private static readonly ApplicationState _instance = new ApplicationState();
+		private readonly Hashtable _values = Hashtable.Synchronized(new Hashtable());
+
+		private ApplicationState() {}
+
+		public static ApplicationState Instance
+		{
+			get { return _instance; }
+		}
+
+		public object this[string strName]
+		{
+			get { return _values[strName]; }
+			set { _values[strName] = value; }
+		}
+	}
+
+	/// <summary>
+	/// The kinds of log entry. Several names stand for one level: the lower the value, the more
+	/// important the entry; a log keeps the entries at or below its level.
+	/// </summary>
+	public enum VaultLogEntryType
+	{
+		Critical = 0,
+		Error = 1, ERROR = Error, error = Error, ErrorMessage = Error,
+		Warning = 2,
+		Information = 3, Info = Information, Message = Information, MESSAGE = Information, EVENT = Information, Attempt = Information,
+		Verbose = 4,
+		Debug = 5
+	}
+
+	/// <summary>
+	/// The server's status codes of its own layers.
+	/// </summary>
+	public enum VaultError
+	{
+		E_SUCCESS = 0
+	}
+}

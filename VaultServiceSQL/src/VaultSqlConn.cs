@@ -1,0 +1,107 @@
+using System;
+using System.Data.Common;
+using Npgsql;
+using VaultLib;
+using VaultServiceBase;
+
+namespace VaultServiceSQL
+{
+	/// <summary>
+	/// An open connection to one of the server's databases, with at most one transaction on it.
+	/// Commands take their values as parameters @p0, @p1, ... in the order given.
+	/// </summary>
+	public class VaultSqlConn : IDisposable
+	{
+		/// <summary>
+		/// Where LogMessage writes; set by the server when it starts.
+		/// </summary>
+		public static Action<VaultLogEntryType, string> Logger;
+
+		private NpgsqlConnection _conn;
+		private NpgsqlTransaction _tx;
+
+		public VaultSqlConn(string strConnectionString)
+		{
+			try
+			{
+				_conn = new NpgsqlConnection(strConnectionString);
+				_conn.Open();
+			}
+			catch (Exception e)
+			{
+				throw new VaultDbException(VaultClientException.DatabaseError, e.Message);
+			}
+		}
+
+		public bool BeginTransaction()
+		{
+			_tx = _conn.BeginTransaction();
+			return true;
+		}
+
+		public void Commit()
+		{
+			_tx.Commit();
+			_tx = null;
+		}
+
+		public void Rollback()
+		{
+			if (_tx != null)
+			{
+				_tx.Rollback();
+				_tx = null;
+			}
+		}
+
+		public void LogMessage(VaultLogEntryType type, string strMessage)
+		{
+			if (Logger != null)
+				Logger(type, strMessage);
+		}
+
+		private NpgsqlCommand Command(string strSql, object[] values)
+		{
+			NpgsqlCommand cmd = new NpgsqlCommand(strSql, _conn, _tx);
+			for (int i = 0; i < values.Length; i++)
+				cmd.Parameters.AddWithValue("p" + i, values[i] ?? DBNull.Value);
+			return cmd;
+		}
+
+		/// <summary>
+		/// Runs a command, turning a database failure into a VaultDbException.
+		/// </summary>
+		private T Execute<T>(string strSql, object[] values, Func<NpgsqlCommand, T> run)
+		{
+			try
+			{
+				return run(Command(strSql, values));
+			}
+			catch (NpgsqlException e)
+			{
+				throw new VaultDbException(VaultClientException.DatabaseError, e.Message);
+			}
+		}
+
+		public DbDataReader ExecuteReader(string strSql, params object[] values)
+		{
+			return Execute(strSql, values, cmd => (DbDataReader)cmd.ExecuteReader());
+		}
+
+		public object ExecuteScalar(string strSql, params object[] values)
+		{
+			return Execute(strSql, values, cmd => cmd.ExecuteScalar());
+		}
+
+		public int ExecuteNonQuery(string strSql, params object[] values)
+		{
+			return Execute(strSql, values, cmd => cmd.ExecuteNonQuery());
+		}
+
+		public void Dispose()
+		{
+			Rollback();
+			_conn.Dispose();
+		}
+	}
+}

@@ -1,0 +1,84 @@
+#!/bin/bash
+# Builds, starts PostgreSQL, creates the databases from db/ when missing, sets the admin
+# password, and starts the sites (fastcgi-mono-server4 behind nginx). Settings: settings.env.
+set -e
+ROOT="$(cd "$(dirname "$0")/.." && pwd)"
+. "$ROOT/scripts/settings.env"
+RUN="$ROOT/run"
+mkdir -p "$RUN"
+export MONO_IOMAP=all
+
+[ "$1" = "--no-build" ] || dotnet build "$ROOT/VaultSuite.slnx" -v q -nologo
+
+# PostgreSQL
+PGVER=$(ls /etc/postgresql | sort -n | tail -1)
+pg_ctlcluster "$PGVER" main start 2>/dev/null || true
+until runuser -u postgres -- psql -qAt -c "SELECT 1" >/dev/null 2>&1; do sleep 1; done
+asadmin() { runuser -u postgres -- psql -qAt -v ON_ERROR_STOP=1 "$@"; }
+if [ -z "$(asadmin -c "SELECT 1 FROM pg_roles WHERE rolname = '$VAULT_DB_USER'")" ]; then
+	echo "CREATE ROLE :\"user\" LOGIN PASSWORD :'pw'" | asadmin -v user="$VAULT_DB_USER" -v pw="$VAULT_DB_PASSWORD"
+fi
+export PGPASSWORD="$VAULT_DB_PASSWORD"
+asuser() { psql -qAt -v ON_ERROR_STOP=1 -h "$VAULT_DB_HOST" -p "$VAULT_DB_PORT" -U "$VAULT_DB_USER" "$@"; }
+for db in master:sgmaster vault:sgvault; do
+	name=${db#*:}
+	if [ -z "$(asadmin -c "SELECT 1 FROM pg_database WHERE datname = '$name'")" ]; then
+		echo "CREATE DATABASE :\"db\" OWNER :\"user\"" | asadmin -v db="$name" -v user="$VAULT_DB_USER"
+		asuser -d "$name" -f "$ROOT/db/${db%%:*}_ddl.sql" >/dev/null
+	fi
+done
+HASH=$(VAULT_ADMIN_PASSWORD="$VAULT_ADMIN_PASSWORD" python3 -c 'import os,hashlib,base64;print(base64.b64encode(hashlib.sha256(os.environ["VAULT_ADMIN_PASSWORD"].encode("utf-16-le")).digest()).decode())')
+echo "UPDATE users SET password = :'hash' WHERE userid = 1" | asuser -d sgmaster -v hash="$HASH"
+
+# The sites' settings
+SITE="$ROOT/007_VaultService/src"
+CONN="Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD"
+cat > "$SITE/connections.config" <<XML
+<connectionStrings>
+  <add name="sgmaster" connectionString="$CONN;Database=sgmaster" />
+  <add name="sgvault" connectionString="$CONN;Database=sgvault" />
+</connectionStrings>
+XML
+cat > "$SITE/log.config" <<XML
+<appSettings>
+  <add key="LogFile" value="$RUN/sgvault.log" />
+</appSettings>
+XML
+
+# fastcgi-mono-server4 and nginx
+"$ROOT/scripts/stop.sh" >/dev/null 2>&1 || true
+nohup fastcgi-mono-server4 /applications=/VaultService:"$SITE" /socket=tcp:127.0.0.1:$VAULT_FCGI_PORT \
+	> "$RUN/fastcgi.log" 2>&1 &
+echo $! > "$RUN/fastcgi.pid"
+cat > "$RUN/nginx.conf" <<CONF
+pid $RUN/nginx.pid;
+error_log $RUN/nginx-error.log;
+events {}
+http {
+	access_log $RUN/nginx-access.log;
+	client_body_temp_path $RUN;
+	server {
+		listen 127.0.0.1:$VAULT_HTTP_PORT;
+		root $RUN/www;
+		location /VaultService/ {
+			include /etc/nginx/fastcgi_params;
+			fastcgi_param PATH_INFO "";
+			fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+			fastcgi_pass 127.0.0.1:$VAULT_FCGI_PORT;
+		}
+	}
+}
+CONF
+mkdir -p "$RUN/www" && ln -sfn "$SITE" "$RUN/www/VaultService"
+nginx -c "$RUN/nginx.conf"
+
+# Wait for the service to answer (its first request compiles the site).
+for i in $(seq 1 120); do
+	if curl -sf "http://127.0.0.1:$VAULT_HTTP_PORT/VaultService/VaultService.asmx" >/dev/null; then
+		echo "Started: http://127.0.0.1:$VAULT_HTTP_PORT/VaultService/VaultService.asmx"
+		exit 0
+	fi
+	sleep 1
+done
+echo "The service did not answer; see $RUN" >&2
+exit 1

@@ -1,0 +1,6 @@
+#!/bin/bash
+# Stops the sites that start.sh started (PostgreSQL keeps running).
+RUN="$(cd "$(dirname "$0")/.." && pwd)/run"
+[ -f "$RUN/nginx.pid" ] && nginx -c "$RUN/nginx.conf" -s stop
+[ -f "$RUN/fastcgi.pid" ] && kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null
+rm -f "$RUN/fastcgi.pid" "$RUN/nginx.pid"

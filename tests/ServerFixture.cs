@@ -1,0 +1,75 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using VaultServiceSQL;
+using Xunit;
+
+/// <summary>
+/// Starts the servers once for the tests that use them, with the README's start script, and
+/// reads the settings they were started with.
+/// </summary>
+public class ServerFixture
+{
+	public static readonly string Root = FindRoot();
+	public readonly string BaseUrl;
+	public readonly string AdminPassword;
+	private readonly string _strDbConn;
+
+	public ServerFixture()
+	{
+		Run("scripts/start.sh --no-build");
+		string[] s = Run(". scripts/settings.env; echo $VAULT_HTTP_PORT; echo $VAULT_ADMIN_PASSWORD; " +
+			"echo \"Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD\"").Split('\n');
+		BaseUrl = "http://127.0.0.1:" + s[0] + "/VaultService/";
+		AdminPassword = s[1];
+		_strDbConn = s[2];
+	}
+
+	/// <summary>
+	/// A client of VaultService.asmx, logged in as the admin.
+	/// </summary>
+	public VaultServiceClient AdminClient()
+	{
+		VaultServiceClient c = new VaultServiceClient(BaseUrl + "VaultService.asmx");
+		string strToken = null;
+		c.Login("testhost", false, "admin", AdminPassword, null, ref strToken);
+		c.VaultAuthValue.Token = strToken;
+		return c;
+	}
+
+	/// <summary>
+	/// Creates a repository of a new name through the server's data layer.
+	/// </summary>
+	public int AddRepository(string strPrefix)
+	{
+		using (VaultSqlConn conn = new VaultSqlConn(_strDbConn + ";Database=sgvault"))
+			return VaultSqlSCC.AddRepository(conn, strPrefix + Guid.NewGuid().ToString("N"), false, 1, "admin");
+	}
+
+	private static string Run(string strCommand)
+	{
+		ProcessStartInfo psi = new ProcessStartInfo("bash", "-c \"" + strCommand.Replace("\"", "\\\"").Replace("$", "\\$") + "\"");
+		psi.WorkingDirectory = Root;
+		psi.UseShellExecute = false;
+		psi.RedirectStandardOutput = true;
+		using (Process p = Process.Start(psi))
+		{
+			string strOut = p.StandardOutput.ReadToEnd();
+			p.WaitForExit();
+			if (p.ExitCode != 0)
+				throw new Exception(strCommand + " failed: " + strOut);
+			return strOut.Trim();
+		}
+	}
+
+	private static string FindRoot()
+	{
+		string d = AppDomain.CurrentDomain.BaseDirectory;
+		while (!File.Exists(Path.Combine(d, "VaultSuite.slnx")))
+			d = Path.GetDirectoryName(d);
+		return d;
+	}
+}
+
+[CollectionDefinition("server")]
+public class ServerCollection : ICollectionFixture<ServerFixture> {}
