@@ -34,7 +34,6 @@ namespace VaultServiceAPILib
 			{ VaultClientException.NoPermissionForOperation, "No permission for this operation" },
 			{ VaultClientException.ObjectNotFound, "No such object" },
 			{ VaultClientException.InvalidRepository, "No such repository" },
-			{ VaultClientException.DuplicateName, "The name is already used" },
 			{ VaultClientException.DatabaseError, "Database error" },
 			{ VaultClientException.ServerError, "Server error" },
 			{ VaultClientException.RepositoryLockFailed, "The repository could not be locked" },

@@ -41,8 +41,6 @@ namespace VaultLib
 	/// </summary>
 	public sealed class VaultToken
 	{
-		private const int GuidLength = 36;
-
 		private VaultToken() {}
 
 		public static string Create(Guid guid)
@@ -51,16 +49,6 @@ namespace VaultLib
 			return strGuid + Convert.ToBase64String(new VaultMD5CryptoServiceProvider().ComputeHash(Encoding.Unicode.GetBytes(strGuid)));
 		}
 
-		/// <summary>
-		/// The GUID of a well formed token, or Guid.Empty.
-		/// </summary>
-		public static Guid GetGuid(string strToken)
-		{
-			Guid guid;
-			if (strToken == null || strToken.Length <= GuidLength || !Guid.TryParse(strToken.Substring(0, GuidLength), out guid) || Create(guid) != strToken)
-				return Guid.Empty;
-			return guid;
-		}
 	}
 
 	/// <summary>

@@ -7,7 +7,7 @@ namespace VaultLib
 	/// they are local or UTC time.
 	/// </summary>
 	[Serializable]
-	public class VaultDateTime : IComparable
+	public class VaultDateTime
 	{
 		public const int LocalKind = 1;
 		public const int UtcKind = 2;
@@ -31,11 +31,6 @@ namespace VaultLib
 		public DateTime ToDateTime()
 		{
 			return new DateTime(Ticks, Kind == UtcKind ? DateTimeKind.Utc : DateTimeKind.Local);
-		}
-
-		public int CompareTo(object o)
-		{
-			return ToDateTime().ToUniversalTime().CompareTo(((VaultDateTime)o).ToDateTime().ToUniversalTime());
 		}
 
 		public override string ToString()
