@@ -13,7 +13,7 @@ CREATE UNIQUE INDEX repositories_name ON repositories (lower(name)) WHERE NOT de
 -- is kept with the transaction.
 CREATE TABLE transactions (
 	txid bigserial PRIMARY KEY,
-	repid int NOT NULL REFERENCES repositories,
+	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
 	revision bigint NOT NULL,
 	userid int NOT NULL,
 	userlogin varchar(64) NOT NULL,
@@ -24,18 +24,18 @@ CREATE TABLE transactions (
 
 CREATE TABLE fsobjects (
 	objid bigserial PRIMARY KEY,
-	repid int NOT NULL REFERENCES repositories,
+	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
 	isfolder boolean NOT NULL
 );
 
 -- A version stands in the tree from fromrevision until torevision (NULL: still current).
 CREATE TABLE fsobjectversions (
 	objverid bigserial PRIMARY KEY,
-	objid bigint NOT NULL REFERENCES fsobjects,
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
 	version bigint NOT NULL,
-	parentobjid bigint NULL REFERENCES fsobjects,
+	parentobjid bigint NULL REFERENCES fsobjects ON DELETE CASCADE,
 	name varchar(256) NOT NULL,
-	txid bigint NOT NULL REFERENCES transactions,
+	txid bigint NOT NULL REFERENCES transactions ON DELETE CASCADE,
 	fromrevision bigint NOT NULL,
 	torevision bigint NULL,
 	filelength bigint NOT NULL DEFAULT 0,
@@ -47,8 +47,63 @@ CREATE INDEX fsobjectversions_parent ON fsobjectversions (parentobjid);
 
 -- Objects branched from another object's version.
 CREATE TABLE branchpoints (
-	objid bigint NOT NULL REFERENCES fsobjects,
-	fromobjid bigint NOT NULL REFERENCES fsobjects,
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	fromobjid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
 	fromobjversion bigint NOT NULL,
-	txid bigint NOT NULL REFERENCES transactions
+	txid bigint NOT NULL REFERENCES transactions ON DELETE CASCADE
+);
+
+-- Files checked out, by whom and on which host.
+CREATE TABLE checkouts (
+	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	userid int NOT NULL,
+	hostname varchar(256) NOT NULL DEFAULT '',
+	checkouttime timestamp NOT NULL DEFAULT now(),
+	PRIMARY KEY (objid, userid)
+);
+
+-- A label names a version of an object; its items are the versions of the objects under it
+-- that it holds, which a promotion moves to another version.
+CREATE TABLE labels (
+	labelid bigserial PRIMARY KEY,
+	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	objverid bigint NOT NULL REFERENCES fsobjectversions ON DELETE CASCADE,
+	name varchar(256) NOT NULL,
+	comment text NOT NULL DEFAULT '',
+	userid int NOT NULL,
+	userlogin varchar(64) NOT NULL,
+	labeldate timestamp NOT NULL DEFAULT now()
+);
+
+CREATE TABLE labelitems (
+	labelid bigint NOT NULL REFERENCES labels ON DELETE CASCADE,
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	objverid bigint NOT NULL REFERENCES fsobjectversions ON DELETE CASCADE,
+	PRIMARY KEY (labelid, objid)
+);
+
+CREATE TABLE labelpromotions (
+	labelid bigint NOT NULL REFERENCES labels ON DELETE CASCADE,
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	fromobjverid bigint NOT NULL,
+	toobjverid bigint NOT NULL,
+	userlogin varchar(64) NOT NULL,
+	promotiondate timestamp NOT NULL DEFAULT now()
+);
+
+-- Connections of a repository to other systems (typeid: the kind of system).
+CREATE TABLE integrations (
+	integrationid serial PRIMARY KEY,
+	typeid int NOT NULL,
+	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
+	connectstring text NOT NULL,
+	active boolean NOT NULL,
+	readonly boolean NOT NULL
+);
+
+CREATE TABLE externalsources (
+	sourceid serial PRIMARY KEY,
+	name varchar(256) NOT NULL
 );

@@ -42,6 +42,7 @@ XML
 cat > "$SITE/log.config" <<XML
 <appSettings>
   <add key="LogFile" value="$RUN/sgvault.log" />
+  <add key="BackupFolder" value="$RUN/backups" />
 </appSettings>
 XML
 

@@ -38,6 +38,27 @@ public class ServerFixture
 	}
 
 	/// <summary>
+	/// A client of VaultAdminService.asmx, logged in as the admin.
+	/// </summary>
+	public VaultAdminServiceClient AdminServiceClient()
+	{
+		VaultAdminServiceClient c = new VaultAdminServiceClient(BaseUrl + "VaultAdminService.asmx");
+		string strToken = null;
+		c.Login("testhost", false, "admin", AdminPassword, null, ref strToken);
+		c.VaultAuthValue.Token = strToken;
+		return c;
+	}
+
+	/// <summary>
+	/// Runs a query on a database (sgmaster, sgvault) and gives its first value.
+	/// </summary>
+	public object Sql(string strDb, string strSql, params object[] values)
+	{
+		using (VaultSqlConn conn = new VaultSqlConn(_strDbConn + ";Database=" + strDb))
+			return conn.ExecuteScalar(strSql, values);
+	}
+
+	/// <summary>
 	/// Creates a repository of a new name through the server's data layer.
 	/// </summary>
 	public int AddRepository(string strPrefix)

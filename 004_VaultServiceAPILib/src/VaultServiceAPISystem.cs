@@ -34,6 +34,8 @@ namespace VaultServiceAPILib
 			{ VaultClientException.NoPermissionForOperation, "No permission for this operation" },
 			{ VaultClientException.ObjectNotFound, "No such object" },
 			{ VaultClientException.InvalidRepository, "No such repository" },
+			{ VaultClientException.DuplicateName, "The name is already used" },
+			{ VaultClientException.InvalidSerialNumber, "The serial number is not valid" },
 			{ VaultClientException.DatabaseError, "Database error" },
 			{ VaultClientException.ServerError, "Server error" },
 			{ VaultClientException.RepositoryLockFailed, "The repository could not be locked" },
@@ -151,6 +153,16 @@ namespace VaultServiceAPILib
 			RSAParameters p = _rsa.ExportParameters(false);
 			publicKey = p.Modulus;
 			exponent = p.Exponent;
+			return VaultClientException.Success;
+		}
+
+		/// <summary>
+		/// A new RSA key pair, as XML, that the admin keeps and hands back to GetConnectString.
+		/// </summary>
+		public static int GetRSAKey(ref string strKey)
+		{
+			using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(1024))
+				strKey = rsa.ToXmlString(true);
 			return VaultClientException.Success;
 		}
 

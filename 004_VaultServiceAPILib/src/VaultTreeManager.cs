@@ -32,11 +32,32 @@ namespace VaultServiceAPILib
 						return cached;
 				}
 				VaultRepository latest = new VaultRepository(nRepID, ri.RevID, ri.SecurityEnabled, VaultSqlSCC.GetTreeObjects(conn, nRepID, ri.RevID));
+				latest.RepName = ri.RepName;
 				lock (_latest)
 					_latest[nRepID] = latest;
 				return latest;
 			}
-			return new VaultRepository(nRepID, nRevision, ri.SecurityEnabled, VaultSqlSCC.GetTreeObjects(conn, nRepID, nRevision));
+			VaultRepository old = new VaultRepository(nRepID, nRevision, ri.SecurityEnabled, VaultSqlSCC.GetTreeObjects(conn, nRepID, nRevision));
+			old.RepName = ri.RepName;
+			return old;
+		}
+
+		/// <summary>
+		/// The latest tree of a repository if it is kept, else null.
+		/// </summary>
+		public void GetCurrentTree(int nRepID, out VaultRepository rep)
+		{
+			lock (_latest)
+				_latest.TryGetValue(nRepID, out rep);
+		}
+
+		/// <summary>
+		/// Forgets the kept tree of a repository, so that the next one is read anew.
+		/// </summary>
+		public void FlushRepositoryFromCache(int nRepID)
+		{
+			lock (_latest)
+				_latest.Remove(nRepID);
 		}
 	}
 }

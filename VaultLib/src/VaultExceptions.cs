@@ -17,6 +17,8 @@ namespace VaultLib
 		public const int NoPermissionForOperation = 1012;
 		public const int ObjectNotFound = 1013;
 		public const int InvalidRepository = 1014;
+		public const int DuplicateName = 1015;
+		public const int InvalidSerialNumber = 1016;
 		public const int DatabaseError = 1100;
 		public const int ServerError = 1108;
 		public const int RepositoryLockFailed = 1202;

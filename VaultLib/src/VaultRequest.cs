@@ -65,6 +65,7 @@ namespace VaultLib
 	[XmlInclude(typeof(VaultRequestShare))]
 	[XmlInclude(typeof(VaultRequestCopyBranch))]
 	[XmlInclude(typeof(VaultRequestSnapshot))]
+	[XmlInclude(typeof(VaultRequestUndoCheckOut))]
 	public class VaultRequestItem
 	{
 		public int Type;
@@ -105,5 +106,15 @@ namespace VaultLib
 	{
 		public string SnapshotPath;
 		public VaultRequestSnapshot() { Type = VaultRequestType.Snapshot; }
+	}
+
+	/// <summary>
+	/// Ends the check-out of object ID by the user on Hostname.
+	/// </summary>
+	[Serializable]
+	public class VaultRequestUndoCheckOut : VaultRequestItem
+	{
+		public string Hostname;
+		public long ID;
 	}
 }

@@ -35,6 +35,7 @@ namespace VaultServiceBase
 	public class VaultRepository
 	{
 		public int RepID;
+		public string RepName;
 		public long RevID;
 		public bool SecurityEnabled;
 		public VaultFSObject Root;

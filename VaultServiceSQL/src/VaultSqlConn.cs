@@ -98,6 +98,31 @@ namespace VaultServiceSQL
 			return Execute(strSql, values, cmd => cmd.ExecuteNonQuery());
 		}
 
+		/// <summary>
+		/// Writes a table's rows in PostgreSQL's COPY text form, one line a row.
+		/// </summary>
+		public void CopyOut(string strTable, System.IO.TextWriter w)
+		{
+			using (System.IO.TextReader r = _conn.BeginTextExport("COPY " + strTable + " TO STDOUT"))
+			{
+				string line;
+				while ((line = r.ReadLine()) != null)
+					w.WriteLine(line);
+			}
+		}
+
+		/// <summary>
+		/// Adds rows given in PostgreSQL's COPY text form to a table.
+		/// </summary>
+		public void CopyIn(string strTable, System.Collections.Generic.IEnumerable<string> lines)
+		{
+			using (System.IO.TextWriter w = _conn.BeginTextImport("COPY " + strTable + " FROM STDIN"))
+			{
+				foreach (string line in lines)
+					w.Write(line + "\n");
+			}
+		}
+
 		public void Dispose()
 		{
 			Rollback();

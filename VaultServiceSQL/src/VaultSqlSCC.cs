@@ -11,7 +11,7 @@ namespace VaultServiceSQL
 	/// A repository's revision counts its transactions; an object version belongs to the tree
 	/// from the revision that made it until the revision that replaced or removed it.
 	/// </summary>
-	public sealed class VaultSqlSCC
+	public sealed partial class VaultSqlSCC
 	{
 		private VaultSqlSCC() {}
 
