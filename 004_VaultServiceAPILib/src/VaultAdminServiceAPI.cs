@@ -625,14 +625,10 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
-		/// The server's settings: the kept ones when bUseKept and there are some, else the database's.
+		/// The server's settings, read from the database and kept.
 		/// </summary>
 		public static int ListServerOptions(bool bUseKept, out VaultServerOptions vOptions)
 		{
-			System.Collections.Specialized.HybridDictionary settings = ApplicationState.Instance["AppServerSettings"] as System.Collections.Specialized.HybridDictionary;
-			vOptions = (bUseKept && settings != null) ? settings["ServerOptions"] as VaultServerOptions : null;
-			if (vOptions != null)
-				return VaultClientException.Success;
 			int nStatus = VaultAdminServiceAPI.GetOption("ServerOptions", out vOptions);
 			if (nStatus == VaultClientException.Success)
 				Keep(vOptions);

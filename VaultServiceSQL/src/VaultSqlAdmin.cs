@@ -46,28 +46,20 @@ namespace VaultServiceSQL
 		}
 
 		/// <summary>
-		/// The users who may reach any of the repositories, themselves or (bIncludeGroups) through
+		/// The users who may reach the repository, themselves or (bIncludeGroups) through
 		/// a group.
 		/// </summary>
 		public static List<VaultUser> GetRepositoryUsers(VaultSqlConn conn, int nRepID, bool bActiveOnly, bool bIncludeGroups)
 		{
 			List<VaultUser> users = new List<VaultUser>();
 			using (DbDataReader r = conn.ExecuteReader(
-				"SELECT userid, login, name, email, active FROM users WHERE (NOT @p1 OR active) AND userid IN (" +
+				"SELECT " + VaultSqlMaster.UserColumns + " FROM users WHERE (NOT @p1 OR active) AND userid IN (" +
 				"SELECT id FROM repositoryaccess WHERE repid = @p0 AND NOT isgroup AND accesslevel > 0 UNION " +
 				"SELECT m.userid FROM repositoryaccess a JOIN groupmembers m ON m.groupid = a.id WHERE @p2 AND a.repid = @p0 AND a.isgroup AND a.accesslevel > 0) ORDER BY login",
 				nRepID, bActiveOnly, bIncludeGroups))
 			{
 				while (r.Read())
-				{
-					VaultUser u = new VaultUser();
-					u.UserID = r.GetInt32(0);
-					u.Login = r.GetString(1);
-					u.Name = r.GetString(2);
-					u.Email = r.GetString(3);
-					u.isActive = r.GetBoolean(4);
-					users.Add(u);
-				}
+					users.Add(VaultSqlMaster.ReadUser(r));
 			}
 			return users;
 		}

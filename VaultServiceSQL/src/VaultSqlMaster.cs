@@ -12,9 +12,9 @@ namespace VaultServiceSQL
 	{
 		private VaultSqlMaster() {}
 
-		private const string UserColumns = "userid, login, name, email, active";
+		internal const string UserColumns = "userid, login, name, email, active";
 
-		private static VaultUser ReadUser(DbDataReader r)
+		internal static VaultUser ReadUser(DbDataReader r)
 		{
 			VaultUser u = new VaultUser();
 			u.UserID = r.GetInt32(0);
