@@ -5,12 +5,13 @@ CREATE TABLE repositories (
 	name varchar(256) NOT NULL,
 	securityenabled boolean NOT NULL DEFAULT false,
 	revision bigint NOT NULL DEFAULT 0,
+	checkoutrevision bigint NOT NULL DEFAULT 0,
 	deleted boolean NOT NULL DEFAULT false
 );
 CREATE UNIQUE INDEX repositories_name ON repositories (lower(name)) WHERE NOT deleted;
 
--- Transaction n of a repository makes its revision n. Users live in sgmaster, so the login
--- is kept with the transaction.
+-- A check-in transaction makes the revision of its own number (txid); a new repository starts
+-- at revision 1. Users live in sgmaster, so the login is kept with the transaction.
 CREATE TABLE transactions (
 	txid bigserial PRIMARY KEY,
 	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
@@ -53,14 +54,47 @@ CREATE TABLE branchpoints (
 	txid bigint NOT NULL REFERENCES transactions ON DELETE CASCADE
 );
 
--- Files checked out, by whom and on which host.
+-- The content of each file version.
+CREATE TABLE filecontents (
+	objverid bigint PRIMARY KEY REFERENCES fsobjectversions ON DELETE CASCADE,
+	content bytea NOT NULL
+);
+
+-- Objects that a transaction being committed moves, renames or deletes. They are written on
+-- a connection of their own while the transaction holds its repository's row locked, so they
+-- keep no key to it.
+CREATE TABLE pendingtxobjects (
+	repid int NOT NULL,
+	txid bigint NOT NULL,
+	objid bigint NOT NULL
+);
+
+-- Files checked out, by whom and on which host (locktype 1: shared, 2: exclusive). Each change
+-- of a repository's check-outs counts up its checkoutrevision, which the rows it wrote keep
+-- as listrevision; ended check-outs are kept as releases.
 CREATE TABLE checkouts (
 	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
 	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
 	userid int NOT NULL,
+	userlogin varchar(64) NOT NULL DEFAULT '',
 	hostname varchar(256) NOT NULL DEFAULT '',
+	reppath varchar(4096) NOT NULL DEFAULT '',
+	localpath varchar(4096) NOT NULL DEFAULT '',
+	folderid bigint NOT NULL DEFAULT 0,
+	locktype int NOT NULL DEFAULT 2,
+	comment text NOT NULL DEFAULT '',
+	miscinfo text NOT NULL DEFAULT '',
 	checkouttime timestamp NOT NULL DEFAULT now(),
+	listrevision bigint NOT NULL DEFAULT 0,
 	PRIMARY KEY (objid, userid)
+);
+
+CREATE TABLE checkoutreleases (
+	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	userlogin varchar(64) NOT NULL,
+	hostname varchar(256) NOT NULL,
+	listrevision bigint NOT NULL
 );
 
 -- A label names a version of an object; its items are the versions of the objects under it

@@ -103,4 +103,122 @@ public class VaultServiceClient : SoapHttpClientProtocol
 		points = (VaultBranchPointInfo[])r[1];
 		return (int)r[0];
 	}
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginTx", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginTx(int nRepID, string strComment, ref VaultRequestItem[] requests, out string strTxID)
+	{
+		object[] r = Invoke("BeginTx", new object[] { nRepID, strComment, requests });
+		requests = (VaultRequestItem[])r[1];
+		strTxID = (string)r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginTxImport", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginTxImport(int nRepID, VaultDateTime dtBeginTx, int nTxUserID, string strComment, ref VaultRequestItem[] requests, out string strTxID)
+	{
+		object[] r = Invoke("BeginTxImport", new object[] { nRepID, dtBeginTx, nTxUserID, strComment, requests });
+		requests = (VaultRequestItem[])r[1];
+		strTxID = (string)r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/EndTx", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int EndTx(string strTxID, int nTxAction, out VaultDateTime dtTxBegin, out long nNewRevision, out VaultResponseItem[] responses)
+	{
+		object[] r = Invoke("EndTx", new object[] { strTxID, nTxAction });
+		dtTxBegin = (VaultDateTime)r[1];
+		nNewRevision = (long)r[2];
+		responses = (VaultResponseItem[])r[3];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetFolderStructure", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetFolderStructure(int nRepID, string strItemPath, long nObjID, long nObjVersion, bool bWithCurrentName, ref VaultFolderDelta vfTreeBranchDelta)
+	{
+		object[] r = Invoke("GetFolderStructure", new object[] { nRepID, strItemPath, nObjID, nObjVersion, bWithCurrentName, vfTreeBranchDelta });
+		vfTreeBranchDelta = (VaultFolderDelta)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetCheckOutListChanges", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetCheckOutListChanges(int nRepID, ref long nCheckoutListRevision, ref VaultDateTime dtLastLockDate, out bool bRefreshList,
+		out VaultCheckOutItem[] coList, out VaultCheckOutRelease[] coRelList)
+	{
+		object[] r = Invoke("GetCheckOutListChanges", new object[] { nRepID, nCheckoutListRevision, dtLastLockDate });
+		nCheckoutListRevision = (long)r[1];
+		dtLastLockDate = (VaultDateTime)r[2];
+		bRefreshList = (bool)r[3];
+		coList = (VaultCheckOutItem[])r[4];
+		coRelList = (VaultCheckOutRelease[])r[5];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginDownloadFiles", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginDownloadFiles(int nRepID, ref VaultRequestGetFile[] requests, ref string strDownloadID)
+	{
+		object[] r = Invoke("BeginDownloadFiles", new object[] { nRepID, requests, strDownloadID });
+		requests = (VaultRequestGetFile[])r[1];
+		strDownloadID = (string)r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/AddLabelImport", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int AddLabelImport(int nRepID, ref VaultLabelItem vLabel, int nTxUserID)
+	{
+		object[] r = Invoke("AddLabelImport", new object[] { nRepID, vLabel, nTxUserID });
+		vLabel = (VaultLabelItem)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/UpdateLabelComment", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int UpdateLabelComment(int nRepID, long nLabelID, string newComment)
+	{
+		return (int)Invoke("UpdateLabelComment", new object[] { nRepID, nLabelID, newComment })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BlameRegion", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BlameRegion(int nRepID, string path, long version, int startLineNumber, int endLineNumber, ref VaultBlameRegionResponse response)
+	{
+		object[] r = Invoke("BlameRegion", new object[] { nRepID, path, version, startLineNumber, endLineNumber, response });
+		response = (VaultBlameRegionResponse)r[1];
+		return (int)r[0];
+	}
+
+	/// <summary>
+	/// Uploads the content of request nIndex of the open transaction, or downloads a prepared
+	/// download, through the site's VaultFileTransfer.aspx on this client's session.
+	/// </summary>
+	public byte[] Transfer(string strQuery, byte[] upload)
+	{
+		using (CookieWebClient wc = new CookieWebClient(CookieContainer))
+		{
+			string strUrl = Url.Replace("VaultService.asmx", "VaultFileTransfer.aspx?" + strQuery);
+			return upload == null ? wc.DownloadData(strUrl) : wc.UploadData(strUrl, upload);
+		}
+	}
+
+	private class CookieWebClient : WebClient
+	{
+		private readonly CookieContainer _cookies;
+
+		public CookieWebClient(CookieContainer cookies)
+		{
+			_cookies = cookies;
+		}
+
+		protected override WebRequest GetWebRequest(Uri address)
+		{
+			HttpWebRequest r = (HttpWebRequest)base.GetWebRequest(address);
+			r.CookieContainer = _cookies;
+			return r;
+		}
+	}
 }

@@ -123,7 +123,7 @@ namespace VaultServiceAPILib
 						return VaultClientException.ObjectNotFound;
 					}
 				}
-				conn.Commit();
+				conn.CommitTransaction();
 				return VaultClientException.Success;
 			});
 			nIdxFailed = nFailed;

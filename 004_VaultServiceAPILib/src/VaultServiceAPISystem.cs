@@ -2,12 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Resources;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web.SessionState;
 using VaultLib;
 using VaultServiceBase;
 using VaultServiceSQL;
+using VaultLib.WebProvider;
+using Vault;
 
 namespace VaultServiceAPILib
 {
@@ -41,7 +44,17 @@ namespace VaultServiceAPILib
 			{ VaultClientException.RepositoryLockFailed, "The repository could not be locked" },
 			{ VaultClientException.TransactionInProgress, "A transaction is already open on this session" },
 			{ VaultClientException.TransactionOpenFailed, "The transaction could not be opened" },
+			{ VaultClientException.InvalidRequest, "The request is not valid or not supported" },
+			{ VaultClientException.CheckedOutByAnotherUser, "Another user has the file checked out" },
+			{ VaultClientException.TransactionNotFound, "No such transaction on this session" },
+			{ VaultClientException.DownloadInProgress, "A download is already open on this session" },
+			{ VaultResponseCode.DBL_EXEC_TX_BEGIN_FAILED, "The database transaction could not begin" },
+			{ VaultResponseCode.DBL_EXEC_TX_COMMIT_FAILED, "The database transaction could not be committed" },
+			{ VaultResponseCode.DBL_REPOSITORY_ACCESS_ERROR, "The repository's check-outs could not be read" },
+			{ VaultResponseCode.DBL_REPOSITORY_XML_ERROR, "The check-outs could not be written" },
 		};
+		private static readonly ResourceManager _strings = new ResourceManager("VaultServiceAPILib.Strings", typeof(VaultServiceAPISystem).Assembly);
+		private static readonly VaultLogManager _logManager = new VaultLogManager();
 
 		private VaultServiceAPISystem()
 		{
@@ -75,6 +88,19 @@ namespace VaultServiceAPILib
 		{
 			LogMessage(VaultLogEntryType.Error, e.Message + Environment.NewLine + e.StackTrace);
 		}
+
+		public static VaultLogManager GetVaultLogManager()
+		{
+			return _logManager;
+		}
+
+		/// <summary>
+		/// Plug-ins are told of events through the log.
+		/// </summary>
+		public static void GenerateEventTriggerPlugins(VaultTriggerEvent e)
+		{
+			LogMessage(VaultLogEntryType.Information, "Event " + e);
+		}
 		#endregion
 
 		#region Texts
@@ -90,6 +116,35 @@ namespace VaultServiceAPILib
 		public static string GetLogEvent(string strEvent)
 		{
 			return strEvent + ": ";
+		}
+
+		/// <summary>
+		/// A text of the resource Strings.resx.
+		/// </summary>
+		public static string GetResourceString(string strName)
+		{
+			return _strings.GetString(strName);
+		}
+		#endregion
+
+		#region Settings
+		/// <summary>
+		/// Whether EndTx reads each new tree back to compare it (appSettings
+		/// "VerifyTreeIntegrity", default false).
+		/// </summary>
+		public static bool GetVerifyTreeIntegrity()
+		{
+			bool b;
+			return bool.TryParse(ConfigurationManager.AppSettings["VerifyTreeIntegrity"], out b) && b;
+		}
+
+		public static VaultServerOptions GetServerOptions()
+		{
+			VaultServerOptions options;
+			int nStatus = VaultAdminServiceSystem.ListServerOptions(true, out options);
+			if (nStatus != VaultClientException.Success)
+				throw new VaultDbException(nStatus);
+			return options;
 		}
 		#endregion
 
@@ -215,6 +270,7 @@ namespace VaultServiceAPILib
 				VaultSqlMaster.OpenSession(conn, sessionID, user.UserID, strHostname);
 				session[VaultLoginInfo.SessionKey] = new VaultLoginInfo(user, sessionID, strAuthToken, strHostname);
 				session["SessionAdmin"] = IsAdmin(user.UserID);
+				session["BeginDownload"] = new object();
 				LogMessage(VaultLogEntryType.Information, "Login of " + user.Login + " from " + strHostname);
 			}
 			return VaultClientException.Success;
@@ -246,6 +302,22 @@ namespace VaultServiceAPILib
 		public static int GetSessionUserID()
 		{
 			return VaultLoginInfo.Current.LoginVaultUser.UserID;
+		}
+
+		/// <summary>
+		/// The login of a user ("" when there is none).
+		/// </summary>
+		public static string GetUserLogin(int nUserID)
+		{
+			VaultSqlConn conn;
+			int nStatus = GetOpenMasterSqlConn(out conn);
+			if (nStatus != VaultClientException.Success)
+				throw new VaultDbException(nStatus);
+			using (conn)
+			{
+				VaultUser user = VaultSqlMaster.GetUsers(conn).Find(u => u.UserID == nUserID);
+				return user == null ? "" : user.Login;
+			}
 		}
 		#endregion
 	}

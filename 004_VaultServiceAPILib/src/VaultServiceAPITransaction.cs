@@ -1,7 +1,11 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using VaultLib;
 using VaultServiceBase;
 using VaultServiceSQL;
+using VaultLib.WebProvider;
+using Vault;
 
 namespace VaultServiceAPILib
 {
@@ -9,28 +13,53 @@ namespace VaultServiceAPILib
 	{
 		/// <summary>
 		/// Begins a transaction of requests on a repository's latest tree: each request gets a
-		/// response, whose status says whether its item is there (for an add: its folder). Only
+		/// response, whose status says whether its item is there (for an add: its folder), in
+		/// the tree or as an earlier request adds, renames or moves it. Only
 		/// when every request is accepted does the transaction begin: strTxID and vit are then
-		/// set, for EndTx to apply it.
+		/// set, for EndTx to apply it. A transaction with a begin date is imported as made by
+		/// nTxUserID. A user whose access to the repository is set below ReadWrite (himself or
+		/// through his groups) gets a VaultSecurityException; the admin may always.
 		/// </summary>
 		public static int BeginTx(int nTxUserID, int nRepID, VaultDateTime dtBeginTx, string strComment, ref VaultRequestItem[] requests,
 			out string strTxID, out VaultIntTx vit)
 		{
 			strTxID = "-";
 			vit = null;
+			int nLoginUserID = VaultServiceAPISystem.GetSessionUserID();
+			if (!VaultServiceAPISystem.IsAdmin(nLoginUserID))
+			{
+				VaultSqlConn master;
+				int nAccessStatus = VaultServiceAPISystem.GetOpenMasterSqlConn(out master);
+				if (nAccessStatus != VaultClientException.Success)
+					return nAccessStatus;
+				using (master)
+				{
+					int? level = VaultSqlAdmin.GetRepositoryAccessLevel(master, nRepID, nLoginUserID);
+					if (level.HasValue && level.Value < (int)VaultRepositoryAccess.ReadWrite)
+						throw new VaultSecurityException(VaultClientException.NoPermissionForOperation);
+				}
+			}
 			VaultRequestItem[] items = requests ?? new VaultRequestItem[0];
 			int nStatus = WithSqlConn(conn =>
 			{
 				VaultRepository rep = null;
 				VaultServiceAPISystem.GetCurrentTree(conn, nRepID, ref rep);
 				int nResult = VaultClientException.Success;
+				List<string> made = new List<string>();
 				foreach (VaultRequestItem item in items)
 				{
-					string strPath = item.ItemPath;
-					if ((item.Type == VaultRequestType.AddFile || item.Type == VaultRequestType.AddFolder) && strPath != null && strPath.LastIndexOf('/') > 0)
+					string strPath = item.ItemPath ?? "";
+					if ((item.Type == VaultRequestType.AddFile || item.Type == VaultRequestType.AddFolder) && strPath.LastIndexOf('/') > 0)
 						strPath = strPath.Substring(0, strPath.LastIndexOf('/'));
 					item.Response = new VaultResponseItem();
-					item.Response.Status = rep.Find(strPath) != null ? VaultClientException.Success : VaultClientException.ObjectNotFound;
+					item.Response.Status = (rep.Find(strPath) != null || made.Exists(m => string.Compare(strPath, m, true) == 0 || strPath.StartsWith(m + "/", StringComparison.OrdinalIgnoreCase)))
+						? VaultClientException.Success : VaultClientException.ObjectNotFound;
+					if (item is VaultRequestAddFolder || item is VaultRequestAddFile)
+						made.Add(item.ItemPath);
+					else if (item is VaultRequestRename)
+						made.Add(RepositoryPath.GetFolder(item.ItemPath) + "/" + ((VaultRequestRename)item).NewName);
+					else if (item is VaultRequestMove)
+						made.Add(((VaultRequestMove)item).DestFolderPath + "/" + RepositoryPath.GetLeafName(item.ItemPath));
 					if (item.Response.Status != VaultClientException.Success)
 						nResult = item.Response.Status;
 				}
@@ -39,16 +68,102 @@ namespace VaultServiceAPILib
 			if (nStatus == VaultClientException.Success)
 			{
 				vit = new VaultIntTx();
-				vit.TxID = Guid.NewGuid().ToString();
+				vit.TxSessionID = Guid.NewGuid().ToString();
 				vit.RepID = nRepID;
 				vit.UserID = nTxUserID;
 				vit.Comment = strComment;
 				vit.Items = items;
-				if (dtBeginTx != null)
+				if (!VaultDate.IsEmptyDate(dtBeginTx))
+				{
 					vit.ImportTxBegin = dtBeginTx;
-				strTxID = vit.TxID;
+					vit.ImportUserID = nTxUserID;
+				}
+				strTxID = vit.TxSessionID;
 			}
 			return nStatus;
+		}
+
+		/// <summary>
+		/// Ends check-outs (VaultRequestUndoCheckOut: the file ID and the host): with bOwnOnly
+		/// only those of nUserID, else those of any user. checkOutResultId gets the check-out
+		/// list's new revision, or -1 when none ended.
+		/// </summary>
+		private static int ReleaseLocks(VaultSqlConn conn, string strHostname, int nRepID, int nUserID, ArrayList requests, bool bRemoted, bool bOwnOnly,
+			out int checkOutResultId)
+		{
+			long nListRevision = -1;
+			foreach (VaultRequestUndoCheckOut req in requests)
+			{
+				nListRevision = Math.Max(nListRevision, VaultSqlSCC.ReleaseCheckOuts(conn, nRepID, req.ID, bOwnOnly ? nUserID : 0, req.Hostname ?? strHostname));
+				req.Response = new VaultResponseItem(VaultResponseCode.S_OK);
+			}
+			checkOutResultId = (int)nListRevision;
+			return VaultResponseCode.S_OK;
+		}
+
+		/// <summary>
+		/// Writes the changes of the new tree against the current one: a new version of each
+		/// object added, renamed, moved or given new content, from the new revision on, and the
+		/// end of each object's version that left the tree. The new tree's objects get the IDs and
+		/// numbers of their new versions.
+		/// </summary>
+		private static int SaveRepository(VaultTransactionContainer vtc, VaultRepository repCurrent, VaultRepository repNew)
+		{
+			foreach (VaultFSObject o in repNew.Objects)
+			{
+				if (repCurrent.FindByID(o.ID) == null)
+					VaultSqlSCC.AddObject(vtc.SQLConn, o.ID, repNew.RepID, o.IsFolder);
+			}
+			foreach (VaultFSObject o in repNew.Objects)
+			{
+				VaultFSObject old = repCurrent.FindByID(o.ID);
+				byte[] content;
+				bool bNewContent = vtc.Contents.TryGetValue(o.ID, out content);
+				if (old != null && !bNewContent && old.Name == o.Name && old.ParentID == o.ParentID)
+					continue;
+				if (old != null)
+					VaultSqlSCC.CloseObjectVersion(vtc.SQLConn, old.ObjVerID, repNew.RevID);
+				o.Version = old == null ? 1 : old.Version + 1;
+				o.ObjVerID = VaultSqlSCC.AddObjectVersion(vtc.SQLConn, o, vtc.TxID, repNew.RevID);
+				if (bNewContent)
+					VaultSqlSCC.SetContent(vtc.SQLConn, o.ObjVerID, content);
+				else if (!o.IsFolder)
+					VaultSqlSCC.CopyContent(vtc.SQLConn, old.ObjVerID, o.ObjVerID);
+			}
+			foreach (VaultFSObject old in repCurrent.Objects)
+			{
+				if (repNew.FindByID(old.ID) == null)
+					VaultSqlSCC.CloseObjectVersion(vtc.SQLConn, old.ObjVerID, repNew.RevID);
+			}
+			return VaultResponseCode.S_OK;
+		}
+
+		/// <summary>
+		/// Reads the new revision's tree back from the database and compares it with the tree
+		/// the transaction made.
+		/// </summary>
+		private static int VerifyTree(VaultIntTx vit, VaultSqlConn conn, VaultRepository repNew, long nNewRevision, VaultLogManager logMgr)
+		{
+			List<VaultFSObject> saved = VaultSqlSCC.GetTreeObjects(conn, vit.RepID, nNewRevision);
+			int nSame = 0;
+			foreach (VaultFSObject o in saved)
+			{
+				VaultFSObject n = repNew.FindByID(o.ID);
+				if (n != null && n.ObjVerID == o.ObjVerID && n.ParentID == o.ParentID)
+					nSame++;
+			}
+			if (nSame == saved.Count && nSame == new List<VaultFSObject>(repNew.Objects).Count)
+				return VaultResponseCode.S_OK;
+			logMgr.LogMessage(VaultLogEntryType.Error, "EndTx(): the saved tree of revision " + nNewRevision + " differs from the transaction's tree.");
+			return VaultResponseCode.DBL_TREE_MISSING;
+		}
+
+		/// <summary>
+		/// A session keeps nothing for a transaction outside its VaultIntTx, which the caller
+		/// disposes.
+		/// </summary>
+		private static void PostTransactionCleanup(Guid sessionID)
+		{
 		}
 	}
 }

@@ -13,6 +13,8 @@ namespace VaultServiceAPILib
 	public class VaultTreeManager
 	{
 		private readonly Dictionary<int, VaultRepository> _latest = new Dictionary<int, VaultRepository>();
+		private readonly Dictionary<int, long> _pendingTxIDs = new Dictionary<int, long>();
+		private int _nLastTransaction;
 
 		/// <summary>
 		/// The tree of a repository at a revision (0 or less, or past the latest: the latest),
@@ -58,6 +60,39 @@ namespace VaultServiceAPILib
 		{
 			lock (_latest)
 				_latest.Remove(nRepID);
+		}
+	
+		/// <summary>
+		/// Notes a transaction being committed on a repository; returns its index.
+		/// </summary>
+		public int StartingRepositoryTransaction(int nRepID)
+		{
+			lock (_pendingTxIDs)
+			{
+				_pendingTxIDs[++_nLastTransaction] = 0;
+				return _nLastTransaction;
+			}
+		}
+
+		public void SetPendingRepositoryTxID(int nRepID, int nIndex, long nTxID)
+		{
+			lock (_pendingTxIDs)
+				_pendingTxIDs[nIndex] = nTxID;
+		}
+
+		public void EndingRepositoryTransaction(int nIndex, int nRepID)
+		{
+			lock (_pendingTxIDs)
+				_pendingTxIDs.Remove(nIndex);
+		}
+
+		/// <summary>
+		/// Keeps a committed transaction's tree as the repository's latest.
+		/// </summary>
+		public void CacheNewCurrentTree(VaultRepository rep)
+		{
+			lock (_latest)
+				_latest[rep.RepID] = rep;
 		}
 	}
 }

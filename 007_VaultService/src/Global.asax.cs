@@ -7,7 +7,7 @@ using VaultServiceSQL;
 namespace VaultService
 {
 	/// <summary>
-	/// Starts the server: the tree manager all sessions share, and the log of the data layer.
+	/// Starts the server: the tree manager all sessions share, and the log and user logins of the data layer.
 	/// </summary>
 	public class Global : HttpApplication
 	{
@@ -15,6 +15,7 @@ namespace VaultService
 		{
 			ApplicationState.Instance["TreeManager"] = new VaultTreeManager();
 			VaultSqlConn.Logger = VaultServiceAPISystem.LogMessage;
+			VaultSqlSCC.UserLogin = VaultServiceAPISystem.GetUserLogin;
 			VaultServiceAPISystem.LogMessage(VaultLogEntryType.Information, "Server started.");
 		}
 	}

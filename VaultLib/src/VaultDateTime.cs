@@ -33,6 +33,16 @@ namespace VaultLib
 			return new DateTime(Ticks, Kind == UtcKind ? DateTimeKind.Utc : DateTimeKind.Local);
 		}
 
+		/// <summary>
+		/// The same moment in local time (the empty date stays empty).
+		/// </summary>
+		public VaultDateTime ToLocalTime()
+		{
+			if (Kind != UtcKind || VaultDate.IsEmptyDate(this))
+				return new VaultDateTime(ToDateTime(), LocalKind);
+			return new VaultDateTime(ToDateTime().ToLocalTime(), LocalKind);
+		}
+
 		public override string ToString()
 		{
 			return ToDateTime().ToString();

@@ -11,6 +11,7 @@ namespace VaultLib
 		public const int InvalidLogin = 1001;
 		public const int NotLoggedIn = 1002;
 		public const int InactiveUser = 1003;
+		public const int InvalidRequest = 1007;
 		public const int Fail = 1005;
 		public const int TreeError = 1008;
 		public const int SessionLost = 1011;
@@ -22,8 +23,11 @@ namespace VaultLib
 		public const int DatabaseError = 1100;
 		public const int ServerError = 1108;
 		public const int RepositoryLockFailed = 1202;
+		public const int CheckedOutByAnotherUser = 1203;
 		public const int TransactionInProgress = 1300;
+		public const int TransactionNotFound = 1301;
 		public const int TransactionOpenFailed = 1302;
+		public const int DownloadInProgress = 1305;
 
 		private int _nStatusCode;
 
@@ -56,6 +60,7 @@ namespace VaultLib
 	/// </summary>
 	public class VaultDbException : VaultClientException
 	{
+		public VaultDbException(int nStatusCode) : base(nStatusCode) {}
 		public VaultDbException(int nStatusCode, string strMessage) : base(nStatusCode, strMessage) {}
 	}
 

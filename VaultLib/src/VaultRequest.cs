@@ -51,9 +51,24 @@ namespace VaultLib
 	/// The server's answer to one request of a transaction.
 	/// </summary>
 	[Serializable]
+	[XmlInclude(typeof(VaultResponseAddFile))]
+	[XmlInclude(typeof(VaultResponseAddFolder))]
+	[XmlInclude(typeof(VaultResponseCheckIn))]
+	[XmlInclude(typeof(VaultResponseDelete))]
+	[XmlInclude(typeof(VaultResponseRollback))]
+	[XmlInclude(typeof(VaultResponseObliterate))]
+	[XmlInclude(typeof(VaultResponseChangeProperty))]
+	[XmlInclude(typeof(VaultResponseChangeExtProperty))]
 	public class VaultResponseItem
 	{
 		public int Status;
+
+		public VaultResponseItem() {}
+
+		public VaultResponseItem(int nStatus)
+		{
+			Status = nStatus;
+		}
 	}
 
 	/// <summary>
@@ -66,6 +81,19 @@ namespace VaultLib
 	[XmlInclude(typeof(VaultRequestCopyBranch))]
 	[XmlInclude(typeof(VaultRequestSnapshot))]
 	[XmlInclude(typeof(VaultRequestUndoCheckOut))]
+	[XmlInclude(typeof(VaultRequestAddFile))]
+	[XmlInclude(typeof(VaultRequestAddFolder))]
+	[XmlInclude(typeof(VaultRequestCheckIn))]
+	[XmlInclude(typeof(VaultRequestDelete))]
+	[XmlInclude(typeof(VaultRequestBranch))]
+	[XmlInclude(typeof(VaultRequestPin))]
+	[XmlInclude(typeof(VaultRequestUnpin))]
+	[XmlInclude(typeof(VaultRequestUndelete))]
+	[XmlInclude(typeof(VaultRequestRollback))]
+	[XmlInclude(typeof(VaultRequestObliterate))]
+	[XmlInclude(typeof(VaultRequestChangeProperty))]
+	[XmlInclude(typeof(VaultRequestChangeExtProperty))]
+	[XmlInclude(typeof(VaultRequestGetFile))]
 	public class VaultRequestItem
 	{
 		public int Type;
@@ -102,7 +130,7 @@ namespace VaultLib
 	}
 
 	[Serializable]
-	public class VaultRequestSnapshot : VaultRequestItem
+	public class VaultRequestSnapshot : VaultRequestBranch
 	{
 		public string SnapshotPath;
 		public VaultRequestSnapshot() { Type = VaultRequestType.Snapshot; }
@@ -116,5 +144,108 @@ namespace VaultLib
 	{
 		public string Hostname;
 		public long ID;
+	}
+	/// <summary>
+	/// Adds a file at ItemPath; its content is uploaded for the request's position in the
+	/// transaction (an upload of none: an empty file).
+	/// </summary>
+	[Serializable]
+	public class VaultRequestAddFile : VaultRequestItem
+	{
+		public VaultRequestAddFile() { Type = VaultRequestType.AddFile; }
+	}
+
+	[Serializable]
+	public class VaultRequestAddFolder : VaultRequestItem
+	{
+		public VaultRequestAddFolder() { Type = VaultRequestType.AddFolder; }
+	}
+
+	/// <summary>
+	/// Checks in a new version of the file at ItemPath, with the content uploaded for the request.
+	/// </summary>
+	[Serializable]
+	public class VaultRequestCheckIn : VaultRequestItem
+	{
+		public VaultRequestCheckIn() { Type = VaultRequestType.CheckIn; }
+	}
+
+	[Serializable]
+	public class VaultRequestDelete : VaultRequestItem
+	{
+		public VaultRequestDelete() { Type = VaultRequestType.Delete; }
+	}
+
+	[Serializable]
+	public class VaultRequestBranch : VaultRequestItem
+	{
+		public VaultRequestBranch() { Type = VaultRequestType.BranchFolder; }
+	}
+
+	[Serializable]
+	public class VaultRequestPin : VaultRequestItem
+	{
+		public VaultRequestPin() { Type = VaultRequestType.Pin; }
+	}
+
+	[Serializable]
+	public class VaultRequestUnpin : VaultRequestItem
+	{
+		public VaultRequestUnpin() { Type = VaultRequestType.Unpin; }
+	}
+
+	[Serializable]
+	public class VaultRequestUndelete : VaultRequestItem
+	{
+		public VaultRequestUndelete() { Type = VaultRequestType.Undelete; }
+	}
+
+	[Serializable]
+	public class VaultRequestRollback : VaultRequestItem
+	{
+		public VaultRequestRollback() { Type = VaultRequestType.Rollback; }
+	}
+
+	[Serializable]
+	public class VaultRequestObliterate : VaultRequestItem
+	{
+		public VaultRequestObliterate() { Type = VaultRequestType.Obliterate; }
+	}
+
+	[Serializable]
+	public class VaultRequestChangeProperty : VaultRequestItem
+	{
+		public VaultRequestChangeProperty() { Type = VaultRequestType.ChangeProperty; }
+	}
+
+	[Serializable]
+	public class VaultRequestChangeExtProperty : VaultRequestItem
+	{
+		public VaultRequestChangeExtProperty() { Type = VaultRequestType.ChangeExtProperty; }
+	}
+
+	/// <summary>
+	/// Asks for the file at ItemPath, or for all files under the folder there, as they stood in
+	/// the tree at Revision (0: the latest).
+	/// </summary>
+	[Serializable]
+	public class VaultRequestGetFile : VaultRequestItem
+	{
+		public long Revision;
+	}
+
+	[Serializable] public class VaultResponseAddFile : VaultResponseItem {}
+	[Serializable] public class VaultResponseAddFolder : VaultResponseItem {}
+	[Serializable] public class VaultResponseCheckIn : VaultResponseItem {}
+	[Serializable] public class VaultResponseDelete : VaultResponseItem {}
+	[Serializable] public class VaultResponseRollback : VaultResponseItem {}
+	[Serializable] public class VaultResponseChangeProperty : VaultResponseItem {}
+	[Serializable] public class VaultResponseChangeExtProperty : VaultResponseItem {}
+
+	[Serializable]
+	public class VaultResponseObliterate : VaultResponseItem
+	{
+		public string[] BranchedConflicts;
+		public string[] ObliteratedObjects;
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using VaultLib;
 
 namespace VaultServiceBase
 {
@@ -40,10 +41,30 @@ namespace VaultServiceBase
 	}
 
 	/// <summary>
-	/// The server's status codes of its own layers.
+	/// The server's status codes as its web methods name them, and the width log lines pad a
+	/// status to.
 	/// </summary>
-	public enum VaultError
+	public sealed class VaultError
 	{
-		E_SUCCESS = 0
+		public const int E_SUCCESS = VaultClientException.Success;
+		public const int Success = VaultClientException.Success;
+		public const int NoSession = VaultClientException.NotLoggedIn;
+		public const int FuncFail = VaultClientException.Fail;
+		public const int BadTree = VaultClientException.TreeError;
+		public const int CheckinClientPrivileges = VaultClientException.NoPermissionForOperation;
+		public const int CheckoutBegin = VaultClientException.DownloadInProgress;
+		public const int APIPadLeft = 12;
+
+		private VaultError() {}
+
+		public static bool Succeeded(int nStatus)
+		{
+			return nStatus == Success;
+		}
+
+		public static bool Failed(int nStatus)
+		{
+			return nStatus != Success;
+		}
 	}
 }

@@ -1,16 +1,18 @@
 using System;
+using System.Collections.Generic;
 using VaultLib;
 
 namespace VaultServiceBase
 {
 	/// <summary>
 	/// A transaction begun on a session and not yet ended: the repository, the user, the
-	/// comment and the requests, each with the server's response.
+	/// comment and the requests, each with the server's response, and the file contents
+	/// uploaded for the requests, by their position (0-based).
 	/// </summary>
 	[Serializable]
-	public class VaultIntTx
+	public class VaultIntTx : IDisposable
 	{
-		public string TxID;
+		public string TxSessionID;
 		public int RepID;
 		public int UserID;
 		public string Comment;
@@ -21,14 +23,25 @@ namespace VaultServiceBase
 		/// </summary>
 		public VaultDateTime ImportTxBegin = VaultDate.EmptyDate();
 		public int ImportUserID;
+		public readonly Dictionary<int, byte[]> Uploads = new Dictionary<int, byte[]>();
+
+		public void Dispose()
+		{
+			lock (Uploads)
+				Uploads.Clear();
+		}
 	}
 
 	/// <summary>
-	/// A download prepared on a session and fetched outside the SOAP call, by its ID.
+	/// A download prepared on a session and fetched outside the SOAP call, by its ID: the
+	/// versions of files it holds, by their repository path.
 	/// </summary>
 	[Serializable]
 	public class VaultIntDnld
 	{
-		public Guid DownloadID = Guid.NewGuid();
+		public string DownloadID = Guid.NewGuid().ToString();
+		public int RepID;
+		public long CurrRevID;
+		public readonly Dictionary<string, long> Files = new Dictionary<string, long>();
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using VaultLib;
 
 namespace VaultServiceBase
 {
@@ -18,7 +19,18 @@ namespace VaultServiceBase
 		public string MD5;
 		public DateTime ModDate;
 		public VaultFSObject Parent;
-		public readonly List<VaultFSObject> Children = new List<VaultFSObject>();
+		public List<VaultFSObject> Children = new List<VaultFSObject>();
+
+		/// <summary>
+		/// A copy of the object, outside any tree.
+		/// </summary>
+		internal VaultFSObject Copy()
+		{
+			VaultFSObject c = (VaultFSObject)MemberwiseClone();
+			c.Parent = null;
+			c.Children = new List<VaultFSObject>();
+			return c;
+		}
 
 		/// <summary>
 		/// The path from the root, as "$/folder/file".
@@ -27,6 +39,30 @@ namespace VaultServiceBase
 		{
 			get { return Parent == null ? Name : Parent.FullPath + "/" + Name; }
 		}
+	}
+
+	/// <summary>
+	/// A folder of a tree. Folders keep no share links here: there is no parent folder of a
+	/// share to close out.
+	/// </summary>
+	public class VaultFolder : VaultFSObject
+	{
+		public void CloseOutParentFolder(long nOldRevision, long nNewRevision, List<VaultFSObject> sharedItems)
+		{
+		}
+	}
+
+	/// <summary>
+	/// Objects of a tree, such as those along a path from the root.
+	/// </summary>
+	public class VaultFSObjects : List<VaultFSObject> {}
+
+	/// <summary>
+	/// An object found in a tree by its path.
+	/// </summary>
+	public class VaultFindFolderEntry
+	{
+		public VaultFSObject FSObject;
 	}
 
 	/// <summary>
@@ -40,6 +76,10 @@ namespace VaultServiceBase
 		public bool SecurityEnabled;
 		public VaultFSObject Root;
 		private readonly Dictionary<long, VaultFSObject> _byID = new Dictionary<long, VaultFSObject>();
+		/// <summary>
+		/// Of a copy: the paths its objects had in the tree it was copied from.
+		/// </summary>
+		private IDictionary<string, long> _formerPaths;
 
 		/// <summary>
 		/// Builds the tree from its objects in any order; the root is the one without a parent.
@@ -66,6 +106,100 @@ namespace VaultServiceBase
 			}
 			foreach (VaultFSObject o in _byID.Values)
 				o.Children.Sort((a, b) => string.Compare(a.Name, b.Name, StringComparison.OrdinalIgnoreCase));
+		}
+
+		/// <summary>
+		/// The items shared into more than one folder; trees here hold none.
+		/// </summary>
+		public readonly List<VaultFSObject> SharedItems = new List<VaultFSObject>();
+
+		public IEnumerable<VaultFSObject> Objects
+		{
+			get { return _byID.Values; }
+		}
+
+		/// <summary>
+		/// A copy of the tree, to be changed by a transaction, stamped with the revision that the
+		/// transaction makes. paths gets the ID of every object by its path as it stands now; the
+		/// copy keeps finding them by these paths (GetObjectsByPath).
+		/// </summary>
+		public VaultRepository ReferenceCopy(long nRevID, IDictionary<string, long> paths)
+		{
+			List<VaultFSObject> copies = new List<VaultFSObject>();
+			foreach (VaultFSObject o in _byID.Values)
+			{
+				paths[o.FullPath] = o.ID;
+				copies.Add(o.Copy());
+			}
+			VaultRepository copy = new VaultRepository(RepID, nRevID, SecurityEnabled, copies);
+			copy.RepName = RepName;
+			copy._formerPaths = paths;
+			return copy;
+		}
+
+		/// <summary>
+		/// Drops share folders that lie under their own share; trees here hold no shares.
+		/// </summary>
+		public void CleanShareFolderEntries()
+		{
+		}
+
+		public void Add(VaultFSObject o, VaultFSObject parent)
+		{
+			o.Parent = parent;
+			o.ParentID = parent.ID;
+			parent.Children.Add(o);
+			_byID[o.ID] = o;
+		}
+
+		/// <summary>
+		/// Takes an object and all under it out of the tree.
+		/// </summary>
+		public void Remove(VaultFSObject o)
+		{
+			o.Parent.Children.Remove(o);
+			Forget(o);
+		}
+
+		private void Forget(VaultFSObject o)
+		{
+			_byID.Remove(o.ID);
+			foreach (VaultFSObject c in o.Children)
+				Forget(c);
+		}
+
+		public void Move(VaultFSObject o, VaultFSObject newParent)
+		{
+			o.Parent.Children.Remove(o);
+			Add(o, newParent);
+		}
+
+		public VaultFindFolderEntry GetFFEObjectByPath(string strPath)
+		{
+			VaultFSObject o = Find(strPath);
+			return o == null ? null : new VaultFindFolderEntry { FSObject = o };
+		}
+
+		/// <summary>
+		/// The objects along a path, from the root to the object there (of a copy: also the
+		/// object that had the path before the copy was changed); fileOffset is the position of
+		/// the file among them (-1 when the path is a folder).
+		/// </summary>
+		public int GetObjectsByPath(string strPath, out VaultFSObjects objects, out int fileOffset)
+		{
+			objects = new VaultFSObjects();
+			fileOffset = -1;
+			long nFormerID;
+			VaultFSObject found = Find(strPath);
+			if (found == null && _formerPaths != null && _formerPaths.TryGetValue(strPath, out nFormerID))
+				found = FindByID(nFormerID);
+			for (VaultFSObject o = found; o != null; o = o.Parent)
+				objects.Insert(0, o);
+			if (objects.Count == 0)
+				return VaultClientException.ObjectNotFound;
+			if (!objects[objects.Count - 1].IsFolder)
+				fileOffset = objects.Count - 1;
+			return VaultClientException.Success;
 		}
 
 		public VaultFSObject FindByID(long nObjID)

@@ -73,6 +73,17 @@ namespace VaultServiceSQL
 				"SELECT a.repid FROM repositoryaccess a JOIN groupmembers m ON m.groupid = a.id WHERE a.isgroup AND m.userid = @p0 AND a.accesslevel > 0", nUserID);
 		}
 
+		/// <summary>
+		/// The highest access to a repository a user is given, himself or through a group; null
+		/// when none is set for him.
+		/// </summary>
+		public static int? GetRepositoryAccessLevel(VaultSqlConn conn, int nRepID, int nUserID)
+		{
+			object o = conn.ExecuteScalar("SELECT max(accesslevel) FROM (SELECT accesslevel FROM repositoryaccess WHERE repid = @p0 AND NOT isgroup AND id = @p1 UNION ALL " +
+				"SELECT a.accesslevel FROM repositoryaccess a JOIN groupmembers m ON m.groupid = a.id WHERE a.repid = @p0 AND a.isgroup AND m.userid = @p1) levels", nRepID, nUserID);
+			return o is int ? (int?)o : null;
+		}
+
 		private static List<int> ReadInts(VaultSqlConn conn, string strSql, params object[] values)
 		{
 			List<int> ids = new List<int>();
@@ -162,13 +173,13 @@ namespace VaultServiceSQL
 			conn.BeginTransaction();
 			if (Exists(conn, "SELECT groupid FROM groups WHERE lower(name) = lower(@p0)", strName))
 			{
-				conn.Rollback();
+				conn.RollbackTransaction();
 				return 0;
 			}
 			int nGroupID = Convert.ToInt32(conn.ExecuteScalar("INSERT INTO groups (name, description, ownertype, ownerid) VALUES (@p0, @p1, @p2, @p3) RETURNING groupid",
 				strName, strDescription ?? string.Empty, cOwnerType.ToString(), nOwnerID));
 			SetMembersAndShares(conn, nGroupID, members, shares);
-			conn.Commit();
+			conn.CommitTransaction();
 			return nGroupID;
 		}
 
@@ -183,7 +194,7 @@ namespace VaultServiceSQL
 			if (conn.ExecuteNonQuery("UPDATE groups SET name = @p1, description = @p2 WHERE groupid = @p0", g.GroupID, g.Name, g.Description ?? string.Empty) == 0)
 				return VaultClientException.ObjectNotFound;
 			SetMembersAndShares(conn, g.GroupID, g.GroupMembers, g.Shares);
-			conn.Commit();
+			conn.CommitTransaction();
 			return VaultClientException.Success;
 		}
 
@@ -289,7 +300,7 @@ namespace VaultServiceSQL
 			conn.ExecuteNonQuery("DELETE FROM folderrights WHERE NOT isgroup AND id = @p0", nToUserID);
 			conn.ExecuteNonQuery("INSERT INTO folderrights (repid, path, id, isgroup, rights) SELECT repid, path, @p1, false, rights FROM folderrights WHERE NOT isgroup AND id = @p0",
 				nFromUserID, nToUserID);
-			conn.Commit();
+			conn.CommitTransaction();
 		}
 		#endregion
 

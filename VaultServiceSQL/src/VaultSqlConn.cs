@@ -39,17 +39,39 @@ namespace VaultServiceSQL
 			return true;
 		}
 
-		public void Commit()
+		/// <summary>
+		/// Commits the open transaction; false when it fails (it is then gone).
+		/// </summary>
+		public bool CommitTransaction()
 		{
-			_tx.Commit();
-			_tx = null;
+			return EndTransaction(true);
 		}
 
-		public void Rollback()
+		/// <summary>
+		/// Rolls the open transaction back, if there is one; false when that fails.
+		/// </summary>
+		public bool RollbackTransaction()
 		{
-			if (_tx != null)
+			return _tx == null || EndTransaction(false);
+		}
+
+		private bool EndTransaction(bool bCommit)
+		{
+			try
 			{
-				_tx.Rollback();
+				if (bCommit)
+					_tx.Commit();
+				else
+					_tx.Rollback();
+				return true;
+			}
+			catch (Exception e)
+			{
+				LogException(e);
+				return false;
+			}
+			finally
+			{
 				_tx = null;
 			}
 		}
@@ -58,6 +80,11 @@ namespace VaultServiceSQL
 		{
 			if (Logger != null)
 				Logger(type, strMessage);
+		}
+
+		public void LogException(Exception e)
+		{
+			LogMessage(VaultLogEntryType.Error, e.Message + Environment.NewLine + e.StackTrace);
 		}
 
 		private NpgsqlCommand Command(string strSql, object[] values)
@@ -123,10 +150,15 @@ namespace VaultServiceSQL
 			}
 		}
 
+		public void CloseConn()
+		{
+			RollbackTransaction();
+			_conn.Dispose();
+		}
+
 		public void Dispose()
 		{
-			Rollback();
-			_conn.Dispose();
+			CloseConn();
 		}
 	}
 }

@@ -58,7 +58,7 @@ namespace VaultServiceSQL
 			conn.BeginTransaction();
 			if (conn.ExecuteScalar("SELECT repid FROM repositories WHERE NOT deleted AND lower(name) = lower(@p0)", strName) != null)
 			{
-				conn.Rollback();
+				conn.RollbackTransaction();
 				return 0;
 			}
 			int nRepID = Convert.ToInt32(conn.ExecuteScalar("INSERT INTO repositories (name, securityenabled, revision) VALUES (@p0, @p1, 1) RETURNING repid", strName, bSecurityEnabled));
@@ -66,7 +66,7 @@ namespace VaultServiceSQL
 				nRepID, nUserID, strUserLogin, "Created repository"));
 			long nRootID = Convert.ToInt64(conn.ExecuteScalar("INSERT INTO fsobjects (repid, isfolder) VALUES (@p0, true) RETURNING objid", nRepID));
 			conn.ExecuteNonQuery("INSERT INTO fsobjectversions (objid, version, parentobjid, name, txid, fromrevision) VALUES (@p0, 1, NULL, '$', @p1, 1)", nRootID, nTxID);
-			conn.Commit();
+			conn.CommitTransaction();
 			return nRepID;
 		}
 
@@ -83,7 +83,7 @@ namespace VaultServiceSQL
 			{
 				while (r.Read())
 				{
-					VaultFSObject o = new VaultFSObject();
+					VaultFSObject o = r.GetBoolean(5) ? new VaultFolder() : new VaultFSObject();
 					o.ID = r.GetInt64(0);
 					o.ObjVerID = r.GetInt64(1);
 					o.Version = r.GetInt64(2);

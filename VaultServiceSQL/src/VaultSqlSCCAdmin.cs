@@ -42,7 +42,7 @@ namespace VaultServiceSQL
 		/// </summary>
 		public static bool DeleteCheckOuts(VaultSqlConn conn, int nRepID, long nObjID)
 		{
-			return conn.ExecuteNonQuery("DELETE FROM checkouts WHERE repid = @p0 AND objid = @p1", nRepID, nObjID) > 0;
+			return ReleaseCheckOuts(conn, nRepID, nObjID, 0, null) != -1;
 		}
 		#endregion
 
@@ -312,7 +312,7 @@ namespace VaultServiceSQL
 			}
 			foreach (string[] s in serials)
 				conn.ExecuteScalar("SELECT setval(pg_get_serial_sequence(@p0, @p1), COALESCE((SELECT max(" + s[1] + ") FROM " + s[0] + "), 0) + 1, false)", s[0], s[1]);
-			conn.Commit();
+			conn.CommitTransaction();
 		}
 		#endregion
 	}

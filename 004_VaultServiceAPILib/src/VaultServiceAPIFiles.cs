@@ -1,0 +1,242 @@
+using System;
+using System.Collections.Generic;
+using System.Text;
+using VaultLib;
+using VaultServiceBase;
+using VaultServiceSQL;
+
+namespace VaultServiceAPILib
+{
+	public partial class VaultServiceAPI
+	{
+		private static VaultTreeManager TreeManager
+		{
+			get { return (VaultTreeManager)ApplicationState.Instance["TreeManager"]; }
+		}
+
+		/// <summary>
+		/// Prepares a download of the files the requests name (a file, or all files under a
+		/// folder, at the request's revision); each request gets its status. The download is
+		/// fetched by its ID from the site's download handler. Shelved and external files are not
+		/// kept by this server.
+		/// </summary>
+		public static int PrepareGetFiles(int nUserID, int nRepID, VaultRequestGetFile[] requests, bool bShelved, bool bExternal,
+			ref string strDownloadID, ref VaultIntDnld dnld)
+		{
+			if (bShelved || bExternal || requests == null || requests.Length == 0)
+				return VaultClientException.InvalidRequest;
+			VaultIntDnld prepared = new VaultIntDnld();
+			prepared.RepID = nRepID;
+			int nStatus = WithSqlConn(conn =>
+			{
+				int nResult = VaultClientException.Success;
+				foreach (VaultRequestGetFile req in requests)
+				{
+					VaultRepository tree = TreeManager.GetRepository(conn, nRepID, req.Revision);
+					if (tree == null)
+						return VaultClientException.InvalidRepository;
+					prepared.CurrRevID = Math.Max(prepared.CurrRevID, tree.RevID);
+					VaultFSObject o = tree.Find(req.ItemPath);
+					req.Response = new VaultResponseItem(o == null ? VaultClientException.ObjectNotFound : VaultClientException.Success);
+					if (o == null)
+						nResult = VaultClientException.ObjectNotFound;
+					else
+						AddFiles(o, prepared.Files);
+				}
+				return nResult;
+			});
+			if (nStatus == VaultClientException.Success)
+			{
+				dnld = prepared;
+				strDownloadID = prepared.DownloadID;
+			}
+			return nStatus;
+		}
+
+		private static void AddFiles(VaultFSObject o, Dictionary<string, long> files)
+		{
+			if (!o.IsFolder)
+				files[o.FullPath] = o.ObjVerID;
+			foreach (VaultFSObject c in o.Children)
+				AddFiles(c, files);
+		}
+
+		/// <summary>
+		/// The content of a file version of a prepared download.
+		/// </summary>
+		public static byte[] GetDownloadContent(VaultIntDnld dnld, long nObjVerID)
+		{
+			byte[] content = null;
+			int nStatus = WithSqlConn(conn => { content = VaultSqlSCC.GetContent(conn, dnld.RepID, nObjVerID); return VaultClientException.Success; });
+			if (nStatus != VaultClientException.Success)
+				throw new VaultDbException(nStatus);
+			return content ?? new byte[0];
+		}
+
+		/// <summary>
+		/// A folder (by path, or by ID when the path is empty) and all under it, at its version
+		/// nObjVersion (0 or less: the current one); with bWithCurrentName under its current name.
+		/// </summary>
+		public static int GetRepositoryFolderDelta(int nUserID, int nRepID, string strItemPath, long nObjID, long nObjVersion, bool bWithCurrentName,
+			out VaultFolderDelta vfDelta)
+		{
+			VaultFolderDelta delta = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
+				if (tree == null)
+					return VaultClientException.InvalidRepository;
+				VaultFSObject folder = string.IsNullOrEmpty(strItemPath) ? tree.FindByID(nObjID) : tree.Find(strItemPath);
+				if (folder == null || !folder.IsFolder)
+					return VaultClientException.ObjectNotFound;
+				string strCurrentName = folder.Name;
+				if (nObjVersion > 0 && nObjVersion != folder.Version)
+				{
+					long nRevision = VaultSqlSCC.GetVersionRevision(conn, folder.ID, nObjVersion);
+					if (nRevision < 0)
+						return VaultClientException.ObjectNotFound;
+					folder = TreeManager.GetRepository(conn, nRepID, nRevision).FindByID(folder.ID);
+				}
+				delta = FolderDelta(folder, null);
+				if (bWithCurrentName)
+					delta.Name = strCurrentName;
+				return VaultClientException.Success;
+			});
+			vfDelta = delta;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// The check-outs of a repository that changed after the check-out list's revision the
+		/// caller knows, and those that ended since; with no known revision (0 or less), or one
+		/// the list never had, the whole list, and bRefreshList is set. The known revision and
+		/// newest lock date become the list's.
+		/// </summary>
+		public static int GetCheckoutListChanges(int nUserID, bool bAdminRequesting, bool bStrictFiltering, int nRepID,
+			ref long nCheckoutListRevision, ref VaultDateTime dtLastLockDate, out bool bRefreshList,
+			out VaultCheckOutItemColl checkOutItems, out VaultCheckOutReleaseColl checkOutReleases)
+		{
+			long nKnown = nCheckoutListRevision, nLatest = 0;
+			DateTime dtNewest = DateTime.MinValue;
+			bool bRefresh = false;
+			VaultCheckOutItemColl items = null;
+			VaultCheckOutReleaseColl releases = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				if (VaultSqlSCC.GetRepository(conn, nRepID) == null)
+					return VaultClientException.InvalidRepository;
+				nLatest = VaultSqlSCC.GetCheckOutListRevision(conn, nRepID, out dtNewest);
+				bRefresh = nKnown <= 0 || nKnown > nLatest;
+				bool bHasCheckOuts = false;
+				return VaultSqlSCC.GetFSLockChanges(conn, false, nRepID, nUserID, bRefresh ? -1 : nKnown, 0, 0, ref bHasCheckOuts, ref items, ref releases);
+			});
+			bRefreshList = bRefresh;
+			checkOutItems = items;
+			checkOutReleases = releases;
+			if (nStatus == VaultClientException.Success)
+			{
+				nCheckoutListRevision = nLatest;
+				if (dtNewest != DateTime.MinValue)
+					dtLastLockDate = new VaultDateTime(dtNewest, VaultDateTime.LocalKind);
+			}
+			return nStatus;
+		}
+
+		/// <summary>
+		/// Which versions of a file last changed its lines nStartLine to nEndLine (1-based; 0 or
+		/// less, or past the end: to the last line) at its version nVersion (0 or less: the
+		/// current one), as regions of lines from the same version.
+		/// </summary>
+		public static int BlameRegion(int nUserID, int nRepID, string strPath, long nVersion, int nStartLine, int nEndLine, ref VaultBlameRegionResponse response)
+		{
+			List<VaultBlameRegion> regions = new List<VaultBlameRegion>();
+			int nStatus = WithSqlConn(conn =>
+			{
+				VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
+				if (tree == null)
+					return VaultClientException.InvalidRepository;
+				VaultFSObject file = tree.Find(strPath);
+				if (file == null || file.IsFolder)
+					return VaultClientException.ObjectNotFound;
+				long nTarget = nVersion > 0 ? nVersion : file.Version;
+				string[] lines = null;
+				VaultObjectVersionInfo[] owners = null;
+				foreach (VaultObjectVersionInfo v in VaultSqlSCC.GetObjectVersions(conn, file.ID, 1))
+				{
+					if (v.Version > nTarget)
+						break;
+					string[] newLines = libsgdcore_lite.GetLinesFromString(Encoding.UTF8.GetString(VaultSqlSCC.GetContent(conn, nRepID, v.ObjVerID) ?? new byte[0]));
+					VaultObjectVersionInfo[] newOwners = new VaultObjectVersionInfo[newLines.Length];
+					svn_diff_t diff = null;
+					if (lines != null)
+						libsgdcore_lite.svn_diff_strings(lines, newLines, false, out diff);
+					for (int i = 0; i < newOwners.Length; i++)
+						newOwners[i] = v;
+					for (; diff != null; diff = diff.next)
+					{
+						for (long k = 0; diff.type == type_e.svn_diff__type_common && k < diff.m_length[1]; k++)
+							newOwners[diff.m_start[1] + k] = owners[diff.m_start[0] + k];
+					}
+					lines = newLines;
+					owners = newOwners;
+					if (v.Version == nTarget)
+						nVersion = nTarget;
+				}
+				if (nVersion != nTarget)
+					return VaultClientException.ObjectNotFound;
+				int nLast = (nEndLine <= 0 || nEndLine > lines.Length) ? lines.Length : nEndLine;
+				if (nStartLine < 1 || nStartLine > nLast)
+					return VaultClientException.InvalidRequest;
+				for (int line = nStartLine; line <= nLast; line++)
+				{
+					VaultObjectVersionInfo owner = owners[line - 1];
+					VaultBlameRegion last = regions.Count > 0 ? regions[regions.Count - 1] : null;
+					if (last != null && last.Version == owner.Version)
+						last.EndLine = line;
+					else
+						regions.Add(new VaultBlameRegion { StartLine = line, EndLine = line, Version = owner.Version, TxID = owner.TxID, UserLogin = owner.UserLogin, Comment = owner.Comment });
+				}
+				return VaultClientException.Success;
+			});
+			if (nStatus == VaultClientException.Success)
+			{
+				response = new VaultBlameRegionResponse();
+				response.Regions = regions.ToArray();
+			}
+			return nStatus;
+		}
+
+		/// <summary>
+		/// Labels the version vLabel.ObjVerID (0: the current one) of the object vLabel.ObjID as
+		/// made by nTxUserID; vLabel gets the label's ID and the version labeled.
+		/// </summary>
+		public static int AddLabel(int nTxUserID, int nRepID, ref VaultLabelItem vLabel)
+		{
+			VaultLabelItem label = vLabel;
+			return WithSqlConn(conn =>
+			{
+				VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
+				if (tree == null)
+					return VaultClientException.InvalidRepository;
+				VaultFSObject o = tree.FindByID(label.ObjID);
+				long nObjVerID = label.ObjVerID > 0 ? label.ObjVerID : (o == null ? 0 : o.ObjVerID);
+				long nObjID, nParentID;
+				if (o == null || !VaultSqlSCC.GetObjectVersion(conn, nRepID, nObjVerID, out nObjID, out nParentID) || nObjID != o.ID)
+					return VaultClientException.ObjectNotFound;
+				conn.BeginTransaction();
+				long nLabelID = VaultSqlSCC.AddLabel(conn, nRepID, o.ID, nObjVerID, nTxUserID, label.Name, label.Comment);
+				conn.CommitTransaction();
+				if (nLabelID == 0)
+					return VaultClientException.DuplicateName;
+				label.LabelID = nLabelID;
+				label.ObjVerID = nObjVerID;
+				return VaultClientException.Success;
+			});
+		}
+
+		public static int UpdateLabelComment(int nRepID, long nLabelID, int nUserID, string strComment)
+		{
+			return WithSqlConn(conn => VaultSqlSCC.UpdateLabelComment(conn, nRepID, nLabelID, strComment) ? VaultClientException.Success : VaultClientException.ObjectNotFound);
+		}
+	}
+}

@@ -1,0 +1,337 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using VaultLib;
+using VaultServiceBase;
+using VaultServiceSQL;
+
+namespace Vault
+{
+	/// <summary>
+	/// What EndTx applies a transaction with: its requests, the SQL transaction, the tree being
+	/// changed (a copy of the latest, stamped with the TxID) and what the changes leave to do.
+	/// </summary>
+	public class VaultTransactionContainer : IDisposable
+	{
+		public VaultDateTime dtBeginTx;
+		public VaultIntTx IntermediateTx;
+		public VaultSqlConn SQLConn;
+		public long TxID;
+		/// <summary>
+		/// The 1-based position of the request being applied.
+		/// </summary>
+		public int TxItem;
+		public int UserID;
+		public string Hostname;
+		public VaultRepository Rep;
+		/// <summary>
+		/// The objects of the tree by the path they had when the transaction began.
+		/// </summary>
+		public readonly Dictionary<string, long> NewParentPaths = new Dictionary<string, long>(StringComparer.OrdinalIgnoreCase);
+		public readonly VaultNamespaceChangeList NamespaceChangeList;
+		public VaultCheckOutItemColl CheckOuts;
+		/// <summary>
+		/// Check-outs (VaultRequestUndoCheckOut) that the checked in files end.
+		/// </summary>
+		public readonly ArrayList UndoCheckouts = new ArrayList();
+		public readonly List<VaultFolder> ClosedOutRootFolders = new List<VaultFolder>();
+		public bool RefreshSecurityAssignments;
+		/// <summary>
+		/// The new content of files, by object ID.
+		/// </summary>
+		public readonly Dictionary<long, byte[]> Contents = new Dictionary<long, byte[]>();
+
+		public VaultTransactionContainer()
+		{
+			NamespaceChangeList = new VaultNamespaceChangeList(this);
+		}
+
+		/// <summary>
+		/// Gives a file the content uploaded for the current request (none: empty).
+		/// </summary>
+		public void SetContent(VaultFSObject file)
+		{
+			byte[] content;
+			lock (IntermediateTx.Uploads)
+			{
+				if (!IntermediateTx.Uploads.TryGetValue(TxItem - 1, out content))
+					content = new byte[0];
+			}
+			Contents[file.ID] = content;
+			file.FileLength = content.Length;
+			file.MD5 = BitConverter.ToString(new VaultMD5CryptoServiceProvider().ComputeHash(content)).Replace("-", "");
+			file.ModDate = DateTime.Now;
+		}
+
+		public void Dispose()
+		{
+			Contents.Clear();
+		}
+	}
+
+	/// <summary>
+	/// The paths a transaction renamed, moved or deleted.
+	/// </summary>
+	public class VaultNamespaceChangeList : List<string>
+	{
+		private readonly VaultTransactionContainer _vtc;
+
+		public VaultNamespaceChangeList(VaultTransactionContainer vtc)
+		{
+			_vtc = vtc;
+		}
+
+		/// <summary>
+		/// Where the item at a path from before the transaction stands now (the path itself when
+		/// it left the tree).
+		/// </summary>
+		public string GetNewPath(string strOldPath)
+		{
+			long nObjID;
+			VaultFSObject o;
+			return (_vtc.NewParentPaths.TryGetValue(strOldPath, out nObjID) && (o = _vtc.Rep.FindByID(nObjID)) != null) ? o.FullPath : strOldPath;
+		}
+	}
+
+	/// <summary>
+	/// A check-out that a rename or move carries to the item's new path.
+	/// </summary>
+	public class VaultNamespaceChangeCheckOut
+	{
+		public long ObjID;
+		public long FolderObjID;
+		public long TargetObjVerID;
+		public int CheckOutType;
+		public string Comment;
+		public string Hostname;
+		public string ItemPath;
+		public string LocalPath;
+		public string MiscInfo;
+
+		public string SearchItemPath
+		{
+			get { return ItemPath.ToLowerInvariant(); }
+		}
+	}
+
+	/// <summary>
+	/// An event that plug-ins can be told of.
+	/// </summary>
+	public abstract class VaultTriggerEvent
+	{
+		public int UserID;
+	}
+
+	public class VaultTriggerEventEndTx : VaultTriggerEvent
+	{
+		public int RepID;
+		public long TxID;
+		public long PreviousRevID;
+
+		public VaultTriggerEventEndTx(int nRepID, long nTxID, long nPreviousRevID, int nUserID)
+		{
+			RepID = nRepID;
+			TxID = nTxID;
+			PreviousRevID = nPreviousRevID;
+			UserID = nUserID;
+		}
+
+		public override string ToString()
+		{
+			return string.Format("EndTx: repository {0}, transaction {1} after revision {2}, user {3}", RepID, TxID, PreviousRevID, UserID);
+		}
+	}
+
+	public class VaultTriggerEventCheckOutChange : VaultTriggerEvent
+	{
+		public int[] CheckOutListRevisions;
+
+		public VaultTriggerEventCheckOutChange(int[] revisions, int nUserID)
+		{
+			CheckOutListRevisions = revisions;
+			UserID = nUserID;
+		}
+
+		public override string ToString()
+		{
+			return "CheckOutChange: check-out list revisions " + string.Join(", ", CheckOutListRevisions) + ", user " + UserID;
+		}
+	}
+
+	/// <summary>
+	/// The changes of a transaction's requests, made on vtc.Rep. Each takes the status of the
+	/// requests before it and changes nothing unless that is S_OK. Pins, shares, branches,
+	/// snapshots, rollbacks, undeletes, obliterations and property changes are not kept by this
+	/// server: they are refused with InvalidRequest.
+	/// </summary>
+	public sealed class VaultTransaction
+	{
+		private VaultTransaction() {}
+
+		private static int Apply(int nStatus, Func<int> change)
+		{
+			return nStatus != VaultResponseCode.S_OK ? nStatus : change();
+		}
+
+		private static int Refuse(int nStatus)
+		{
+			return Apply(nStatus, () => VaultClientException.InvalidRequest);
+		}
+
+		private static bool NameTaken(VaultFSObject folder, string strName, VaultFSObject self)
+		{
+			return folder.Children.Exists(c => c != self && string.Compare(c.Name, strName, StringComparison.OrdinalIgnoreCase) == 0);
+		}
+
+		/// <summary>
+		/// The item at a path other than the root, or null.
+		/// </summary>
+		private static VaultFSObject Item(VaultTransactionContainer vtc, string strPath)
+		{
+			VaultFSObject o = vtc.Rep.Find(strPath);
+			return (o == null || o.Parent == null) ? null : o;
+		}
+
+		private static int Add(VaultTransactionContainer vtc, string strPath, bool bFolder)
+		{
+			VaultFSObject parent = vtc.Rep.Find(RepositoryPath.GetFolder(strPath));
+			string strName = RepositoryPath.GetLeafName(strPath);
+			if (parent == null || !parent.IsFolder)
+				return VaultClientException.ObjectNotFound;
+			if (NameTaken(parent, strName, null))
+				return VaultClientException.DuplicateName;
+			VaultFSObject o = bFolder ? new VaultFolder() : new VaultFSObject();
+			o.ID = VaultSqlSCC.NextObjectID(vtc.SQLConn);
+			o.Name = strName;
+			o.IsFolder = bFolder;
+			o.ModDate = DateTime.Now;
+			vtc.Rep.Add(o, parent);
+			if (!bFolder)
+				vtc.SetContent(o);
+			return VaultResponseCode.S_OK;
+		}
+
+		public static int ProcessAddFile(int nStatus, VaultRequestAddFile req, VaultResponseAddFile resp, VaultTransactionContainer vtc)
+		{
+			return Apply(nStatus, () => Add(vtc, req.ItemPath, false));
+		}
+
+		public static int PreCheckProcessAddFolder(int nStatus, VaultRequestAddFolder req, bool bApply, VaultResponseAddFolder resp, VaultTransactionContainer vtc)
+		{
+			return Apply(nStatus, () => Add(vtc, req.ItemPath, true));
+		}
+
+		/// <summary>
+		/// A new version of a file, with the uploaded content; the user's check-out of it ends.
+		/// </summary>
+		public static int ProcessCheckIn(int nStatus, VaultRequestCheckIn req, VaultResponseCheckIn resp, VaultTransactionContainer vtc)
+		{
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject o = Item(vtc, req.ItemPath);
+				if (o == null || o.IsFolder)
+					return VaultClientException.ObjectNotFound;
+				vtc.SetContent(o);
+				vtc.UndoCheckouts.Add(new VaultRequestUndoCheckOut { ItemPath = req.ItemPath, Hostname = vtc.Hostname, ID = o.ID });
+				return VaultResponseCode.S_OK;
+			});
+		}
+
+		public static int PreCheckProcessDelete(int nStatus, VaultRequestDelete req, VaultResponseDelete resp, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject o = Item(vtc, req.ItemPath);
+				if (o == null || req.Type == VaultRequestType.DestroyBranch)
+					return o == null ? VaultClientException.ObjectNotFound : VaultClientException.InvalidRequest;
+				vtc.NamespaceChangeList.Add(o.FullPath);
+				vtc.Rep.Remove(o);
+				return VaultResponseCode.S_OK;
+			});
+		}
+
+		public static int PreCheckProcessRename(int nStatus, VaultRequestRename req, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject o = Item(vtc, req.ItemPath);
+				if (o == null)
+					return VaultClientException.ObjectNotFound;
+				if (string.IsNullOrEmpty(req.NewName) || req.NewName.IndexOf('/') >= 0)
+					return VaultClientException.InvalidRequest;
+				if (NameTaken(o.Parent, req.NewName, o))
+					return VaultClientException.DuplicateName;
+				vtc.NamespaceChangeList.Add(o.FullPath);
+				o.Name = req.NewName;
+				return VaultResponseCode.S_OK;
+			});
+		}
+
+		public static int PreCheckProcessMove(int nStatus, VaultRequestMove req, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject o = Item(vtc, req.ItemPath);
+				VaultFSObject dest = vtc.Rep.Find(req.DestFolderPath);
+				if (o == null || dest == null || !dest.IsFolder)
+					return VaultClientException.ObjectNotFound;
+				for (VaultFSObject f = dest; f != null; f = f.Parent)
+				{
+					if (f == o)
+						return VaultClientException.InvalidRequest;
+				}
+				if (NameTaken(dest, o.Name, o))
+					return VaultClientException.DuplicateName;
+				vtc.NamespaceChangeList.Add(o.FullPath);
+				vtc.Rep.Move(o, dest);
+				return VaultResponseCode.S_OK;
+			});
+		}
+
+		public static int PreCheckProcessChangeProperty(int nStatus, VaultRequestChangeProperty req, VaultResponseChangeProperty resp, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Refuse(nStatus);
+		}
+
+		public static int PreCheckProcessSetExtProperties(int nStatus, VaultRequestChangeExtProperty req, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Refuse(nStatus);
+		}
+
+		public static int PreCheckProcessPin(int nStatus, VaultRequestPin req, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Refuse(nStatus);
+		}
+
+		public static int PreCheckProcessUnpin(int nStatus, VaultRequestUnpin req, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Refuse(nStatus);
+		}
+
+		public static int PreCheckProcessShare(int nStatus, VaultRequestShare req, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Refuse(nStatus);
+		}
+
+		public static int PreCheckProcessBranchOrSnapshot(int nStatus, Guid sessionID, VaultRequestBranch req, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Refuse(nStatus);
+		}
+
+		public static int PreCheckProcessRollback(int nStatus, VaultRequestRollback req, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Refuse(nStatus);
+		}
+
+		public static int PreCheckProcessUndelete(int nStatus, VaultRequestUndelete req, bool bApply, VaultTransactionContainer vtc)
+		{
+			return Refuse(nStatus);
+		}
+
+		public static int PreCheckProcessObliterate(int nStatus, VaultRequestObliterate req, ref VaultStringColl obliteratedFolders, ref VaultStringColl branchedFolders,
+			bool bApply, VaultTransactionContainer vtc)
+		{
+			return Refuse(nStatus);
+		}
+	}
+}
