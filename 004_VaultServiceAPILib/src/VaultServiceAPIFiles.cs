@@ -35,7 +35,6 @@ namespace VaultServiceAPILib
 					VaultRepository tree = TreeManager.GetRepository(conn, nRepID, req.Revision);
 					if (tree == null)
 						return VaultClientException.InvalidRepository;
-					prepared.CurrRevID = Math.Max(prepared.CurrRevID, tree.RevID);
 					VaultFSObject o = tree.Find(req.ItemPath);
 					req.Response = new VaultResponseItem(o == null ? VaultClientException.ObjectNotFound : VaultClientException.Success);
 					if (o == null)

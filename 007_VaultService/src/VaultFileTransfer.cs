@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Web;
@@ -67,7 +68,7 @@ namespace VaultService
 			{
 				using (ZipArchive zip = new ZipArchive(archive, ZipArchiveMode.Create, true))
 				{
-					foreach (var file in dnld.Files)
+					foreach (KeyValuePair<string, long> file in dnld.Files)
 					{
 						byte[] content = VaultServiceAPI.GetDownloadContent(dnld, file.Value);
 						using (Stream s = zip.CreateEntry(file.Key.Substring(Math.Min(2, file.Key.Length))).Open())

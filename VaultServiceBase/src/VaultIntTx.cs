@@ -41,7 +41,6 @@ namespace VaultServiceBase
 	{
 		public string DownloadID = Guid.NewGuid().ToString();
 		public int RepID;
-		public long CurrRevID;
 		public readonly Dictionary<string, long> Files = new Dictionary<string, long>();
 	}
 }

@@ -196,10 +196,10 @@ namespace VaultServiceSQL
 		}
 
 		/// <summary>
-		/// The check-outs of a repository (of nUserID only, when bUserOnly) written after its
-		/// check-out list's revision nKnownListRevision (-1: all), each file with its users, and
-		/// the check-outs that ended since then. The paths are those given at check-out, of the
-		/// tree nRevID or an older one.
+		/// The check-outs of a repository written after its check-out list's revision
+		/// nKnownListRevision (-1: all), each file with all its users, and the check-outs that
+		/// ended since then. The paths are those given at check-out. The list is the same for
+		/// every caller: bUserOnly, nUserID, nRevID and nReserved do not change it.
 		/// </summary>
 		public static int GetFSLockChanges(VaultSqlConn conn, bool bUserOnly, int nRepID, int nUserID, long nKnownListRevision, long nRevID, int nReserved,
 			ref bool bHasChildCheckOuts, ref VaultCheckOutItemColl items, ref VaultCheckOutReleaseColl releases)
@@ -208,8 +208,8 @@ namespace VaultServiceSQL
 			releases = new VaultCheckOutReleaseColl();
 			Dictionary<long, List<VaultCheckOutUser>> byFile = new Dictionary<long, List<VaultCheckOutUser>>();
 			using (DbDataReader r = conn.ExecuteReader("SELECT objid, userid, userlogin, hostname, reppath, localpath, folderid, locktype, comment, miscinfo, checkouttime FROM checkouts " +
-				"WHERE repid = @p0 AND (NOT @p1 OR userid = @p2) AND objid IN (SELECT objid FROM checkouts WHERE repid = @p0 AND listrevision > @p3) ORDER BY objid, checkouttime",
-				nRepID, bUserOnly, nUserID, nKnownListRevision))
+				"WHERE repid = @p0 AND objid IN (SELECT objid FROM checkouts WHERE repid = @p0 AND listrevision > @p1) ORDER BY objid, checkouttime",
+				nRepID, nKnownListRevision))
 			{
 				while (r.Read())
 				{
