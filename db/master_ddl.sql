@@ -5,6 +5,7 @@ CREATE TABLE users (
 	login varchar(64) NOT NULL,
 	name varchar(256) NOT NULL DEFAULT '',
 	email varchar(256) NOT NULL DEFAULT '',
+	includediffs boolean NOT NULL DEFAULT false,
 	password varchar(128) NOT NULL DEFAULT '',
 	active boolean NOT NULL DEFAULT true
 );
@@ -12,6 +13,30 @@ CREATE UNIQUE INDEX users_login ON users (lower(login));
 
 -- The admin is user 1; the start sets its password.
 INSERT INTO users (login, name) VALUES ('admin', 'Administrator');
+
+-- Each user's options, by category and name.
+CREATE TABLE useroptions (
+	userid int NOT NULL REFERENCES users,
+	categoryid int NOT NULL,
+	name varchar(256) NOT NULL,
+	value text NOT NULL DEFAULT '',
+	PRIMARY KEY (userid, categoryid, name)
+);
+
+-- The paths of a repository (of sgvault) whose changes a user is to be told of.
+CREATE TABLE notificationcriteria (
+	userid int NOT NULL REFERENCES users,
+	repid int NOT NULL,
+	path varchar(4096) NOT NULL
+);
+
+-- History queries that users keep, each as the XML of its request.
+CREATE TABLE historyfavorites (
+	favid serial PRIMARY KEY,
+	userid int NOT NULL REFERENCES users,
+	name varchar(256) NOT NULL,
+	query text NULL
+);
 
 CREATE TABLE sessions (
 	sessionid uuid PRIMARY KEY,

@@ -192,6 +192,108 @@ public class VaultServiceClient : SoapHttpClientProtocol
 		return (int)r[0];
 	}
 
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/EndDownloadFiles", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int EndDownloadFiles(string strDownloadID)
+	{
+		return (int)Invoke("EndDownloadFiles", new object[] { strDownloadID })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/CheckOutFiles", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int CheckOutFiles(int nRepID, ref VaultRequestCheckOut[] vrcoCheckouts)
+	{
+		object[] r = Invoke("CheckOutFiles", new object[] { nRepID, vrcoCheckouts });
+		vrcoCheckouts = (VaultRequestCheckOut[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/UndoCheckOut", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int UndoCheckOut(int nRepID, ref VaultRequestUndoCheckOut[] requests)
+	{
+		object[] r = Invoke("UndoCheckOut", new object[] { nRepID, requests });
+		requests = (VaultRequestUndoCheckOut[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetUserOptions", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetUserOptions(int nCategoryID, ref string[] names, ref string[] values)
+	{
+		object[] r = Invoke("GetUserOptions", new object[] { nCategoryID, names, values });
+		names = (string[])r[1];
+		values = (string[])r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetUserOptionsEx", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetUserOptionsEx(int nRepID, int nCategoryID, out string[] arNames, out string[] arValues, ref NotificationCriteriaOptions nco)
+	{
+		object[] r = Invoke("GetUserOptionsEx", new object[] { nRepID, nCategoryID, nco });
+		arNames = (string[])r[1];
+		arValues = (string[])r[2];
+		nco = (NotificationCriteriaOptions)r[3];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/SetUserEmailOptions", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int SetUserEmailOptions(string emailAddress, bool includeDiffs)
+	{
+		return (int)Invoke("SetUserEmailOptions", new object[] { emailAddress, includeDiffs })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetUserEmailOptions", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetUserEmailOptions(ref string emailAddress, ref bool includeDiffs)
+	{
+		object[] r = Invoke("GetUserEmailOptions", new object[] { emailAddress, includeDiffs });
+		emailAddress = (string)r[1];
+		includeDiffs = (bool)r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetHistoryFavorites", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetHistoryFavorites(ref VaultHistoryFavorite[] vhFavs, bool bSendDetails)
+	{
+		object[] r = Invoke("GetHistoryFavorites", new object[] { vhFavs, bSendDetails });
+		vhFavs = (VaultHistoryFavorite[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetHistoryFavoriteItem", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetHistoryFavoriteItem(int nFavID, ref VaultHistoryFavorite vhFav)
+	{
+		object[] r = Invoke("GetHistoryFavoriteItem", new object[] { nFavID, vhFav });
+		vhFav = (VaultHistoryFavorite)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/AddHistoryFavorite", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int AddHistoryFavorite(VaultHistoryFavorite hfv)
+	{
+		return (int)Invoke("AddHistoryFavorite", new object[] { hfv })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/ModifyHistoryFavorite", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int ModifyHistoryFavorite(VaultHistoryFavorite hfv)
+	{
+		return (int)Invoke("ModifyHistoryFavorite", new object[] { hfv })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/DeleteHistoryFavorite", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int DeleteHistoryFavorite(int[] nFavIDs)
+	{
+		return (int)Invoke("DeleteHistoryFavorite", new object[] { nFavIDs })[0];
+	}
+
 	/// <summary>
 	/// Uploads the content of request nIndex of the open transaction, or downloads a prepared
 	/// download, through the site's VaultFileTransfer.aspx on this client's session.

@@ -12,7 +12,7 @@ using Xunit;
 /// Check-ins, downloads, check-out lists, labels and blame, through the started site.
 /// </summary>
 [Collection("server")]
-public class VaultServiceTxTests
+public partial class VaultServiceTxTests
 {
 	private readonly ServerFixture _server;
 

@@ -45,13 +45,13 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
-		/// Runs f on an open connection to the source control database; a database failure
-		/// gives its status code.
+		/// Runs f on an open connection to the source control database (bMaster: the master
+		/// database); a database failure gives its status code.
 		/// </summary>
-		private static int WithSqlConn(Func<VaultSqlConn, int> f)
+		private static int WithSqlConn(Func<VaultSqlConn, int> f, bool bMaster = false)
 		{
 			VaultSqlConn conn;
-			int nStatus = VaultServiceAPISystem.GetOpenSqlConn(out conn);
+			int nStatus = bMaster ? VaultServiceAPISystem.GetOpenMasterSqlConn(out conn) : VaultServiceAPISystem.GetOpenSqlConn(out conn);
 			if (nStatus != VaultClientException.Success)
 				return nStatus;
 			using (conn)

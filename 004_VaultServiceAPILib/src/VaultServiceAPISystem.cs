@@ -61,17 +61,20 @@ namespace VaultServiceAPILib
 		}
 
 		#region Log
-		public static VaultLogEntryType GetLogLevel()
+		/// <summary>
+		/// The most detailed VaultLogEntryType that the log keeps, as a number.
+		/// </summary>
+		public static int GetLogLevel()
 		{
 			VaultLogEntryType level;
 			string s = ConfigurationManager.AppSettings["LogLevel"];
-			return (s != null && Enum.TryParse(s, true, out level)) ? level : VaultLogEntryType.Information;
+			return (int)((s != null && Enum.TryParse(s, true, out level)) ? level : VaultLogEntryType.Information);
 		}
 
 		public static void LogMessage(VaultLogEntryType type, string strMessage)
 		{
 			string strFile = ConfigurationManager.AppSettings["LogFile"];
-			if (string.IsNullOrEmpty(strFile) || type > GetLogLevel())
+			if (string.IsNullOrEmpty(strFile) || (int)type > GetLogLevel())
 				return;
 			lock (_logLock)
 			{
@@ -271,6 +274,7 @@ namespace VaultServiceAPILib
 				session[VaultLoginInfo.SessionKey] = new VaultLoginInfo(user, sessionID, strAuthToken, strHostname);
 				session["SessionAdmin"] = IsAdmin(user.UserID);
 				session["BeginDownload"] = new object();
+				session["EndDownload"] = new object();
 				LogMessage(VaultLogEntryType.Information, "Login of " + user.Login + " from " + strHostname);
 			}
 			return VaultClientException.Success;

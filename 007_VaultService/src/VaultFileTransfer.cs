@@ -4,9 +4,9 @@ using System.IO;
 using System.IO.Compression;
 using System.Web;
 using System.Web.SessionState;
+using VaultLib;
 using VaultServiceAPILib;
 using VaultServiceBase;
-using VaultWebLib;
 
 namespace VaultService
 {

@@ -137,6 +137,18 @@ namespace VaultLib
 	}
 
 	/// <summary>
+	/// Checks out the file at ItemPath to LocalPath (CheckOutType: 1 shared, 2 exclusive).
+	/// </summary>
+	[Serializable]
+	public class VaultRequestCheckOut : VaultRequestItem
+	{
+		public int CheckOutType;
+		public string Comment;
+		public string LocalPath;
+		public string MiscInfo;
+	}
+
+	/// <summary>
 	/// Ends the check-out of object ID by the user on Hostname.
 	/// </summary>
 	[Serializable]

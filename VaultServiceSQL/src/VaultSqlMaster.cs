@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using System.IO;
+using System.Xml.Serialization;
 using VaultLib;
 
 namespace VaultServiceSQL
 {
 	/// <summary>
-	/// Queries of the master database: users and sessions.
+	/// Queries of the master database: users, their sessions, options and history favorites.
 	/// </summary>
 	public sealed class VaultSqlMaster
 	{
@@ -59,6 +61,99 @@ namespace VaultServiceSQL
 		public static void CloseSession(VaultSqlConn conn, Guid sessionID)
 		{
 			conn.ExecuteNonQuery("UPDATE sessions SET logouttime = now() WHERE sessionid = @p0 AND logouttime IS NULL", sessionID);
+		}
+
+		public static VaultUserOptions GetUserOptions(VaultSqlConn conn, int nUserID, int nCategoryID)
+		{
+			List<string> names = new List<string>(), values = new List<string>();
+			using (DbDataReader r = conn.ExecuteReader("SELECT name, value FROM useroptions WHERE userid = @p0 AND categoryid = @p1 ORDER BY name", nUserID, nCategoryID))
+			{
+				while (r.Read())
+				{
+					names.Add(r.GetString(0));
+					values.Add(r.GetString(1));
+				}
+			}
+			return new VaultUserOptions { nameList = names.ToArray(), valueList = values.ToArray() };
+		}
+
+		public static string[] GetNotificationPaths(VaultSqlConn conn, int nUserID, int nRepID)
+		{
+			List<string> paths = new List<string>();
+			using (DbDataReader r = conn.ExecuteReader("SELECT path FROM notificationcriteria WHERE userid = @p0 AND repid = @p1 ORDER BY path", nUserID, nRepID))
+			{
+				while (r.Read())
+					paths.Add(r.GetString(0));
+			}
+			return paths.ToArray();
+		}
+
+		public static bool SetUserEmailOptions(VaultSqlConn conn, int nUserID, string strEmail, bool bIncludeDiffs)
+		{
+			return conn.ExecuteNonQuery("UPDATE users SET email = @p1, includediffs = @p2 WHERE userid = @p0", nUserID, strEmail ?? "", bIncludeDiffs) > 0;
+		}
+
+		public static bool GetUserEmailOptions(VaultSqlConn conn, int nUserID, out string strEmail, out bool bIncludeDiffs)
+		{
+			strEmail = null;
+			bIncludeDiffs = false;
+			using (DbDataReader r = conn.ExecuteReader("SELECT email, includediffs FROM users WHERE userid = @p0", nUserID))
+			{
+				if (!r.Read())
+					return false;
+				strEmail = r.GetString(0);
+				bIncludeDiffs = r.GetBoolean(1);
+				return true;
+			}
+		}
+
+		private static readonly XmlSerializer _querySerializer = new XmlSerializer(typeof(VaultHistoryQueryRequest));
+
+		private static string QueryXml(VaultHistoryQueryRequest query)
+		{
+			if (query == null)
+				return null;
+			StringWriter w = new StringWriter();
+			_querySerializer.Serialize(w, query);
+			return w.ToString();
+		}
+
+		/// <summary>
+		/// The history favorites of a user (0: any), or the one of ID nFavID (0: all); their
+		/// queries with bDetails only.
+		/// </summary>
+		public static List<VaultHistoryFavorite> GetHistoryFavorites(VaultSqlConn conn, int nUserID, int nFavID, bool bDetails)
+		{
+			List<VaultHistoryFavorite> favs = new List<VaultHistoryFavorite>();
+			using (DbDataReader r = conn.ExecuteReader("SELECT favid, name, query FROM historyfavorites WHERE (@p0 = 0 OR userid = @p0) AND (@p1 = 0 OR favid = @p1) ORDER BY favid",
+				nUserID, nFavID))
+			{
+				while (r.Read())
+				{
+					VaultHistoryFavorite fav = new VaultHistoryFavorite { ID = r.GetInt32(0), Name = r.GetString(1) };
+					if (bDetails && !r.IsDBNull(2))
+						fav.Query = (VaultHistoryQueryRequest)_querySerializer.Deserialize(new StringReader(r.GetString(2)));
+					favs.Add(fav);
+				}
+			}
+			return favs;
+		}
+
+		public static int AddHistoryFavorite(VaultSqlConn conn, int nUserID, VaultHistoryFavorite fav)
+		{
+			return Convert.ToInt32(conn.ExecuteScalar("INSERT INTO historyfavorites (userid, name, query) VALUES (@p0, @p1, @p2) RETURNING favid",
+				nUserID, fav.Name ?? "", QueryXml(fav.Query)));
+		}
+
+		public static bool ModifyHistoryFavorite(VaultSqlConn conn, int nUserID, VaultHistoryFavorite fav)
+		{
+			return conn.ExecuteNonQuery("UPDATE historyfavorites SET name = @p2, query = @p3 WHERE favid = @p0 AND userid = @p1",
+				fav.ID, nUserID, fav.Name ?? "", QueryXml(fav.Query)) > 0;
+		}
+
+		public static int DeleteHistoryFavorites(VaultSqlConn conn, int[] favIDs)
+		{
+			return conn.ExecuteNonQuery("DELETE FROM historyfavorites WHERE favid = ANY(@p0)", favIDs ?? new int[0]);
 		}
 	}
 }

@@ -1,4 +1,4 @@
-namespace VaultWebLib
+namespace VaultLib
 {
 	/// <summary>
 	/// The status codes of the file transfers that run outside the SOAP calls.

@@ -1,0 +1,50 @@
+using System;
+using System.Collections;
+
+namespace VaultLib
+{
+	/// <summary>
+	/// A user's options of one category: each name with its value.
+	/// </summary>
+	public class VaultUserOptions
+	{
+		public string[] nameList = new string[0];
+		public string[] valueList = new string[0];
+	}
+
+	/// <summary>
+	/// The paths of a repository whose changes a user is to be told of.
+	/// </summary>
+	[Serializable]
+	public class NotificationCriteriaOptions
+	{
+		public string[] Paths;
+	}
+
+	/// <summary>
+	/// A history query: the transactions of repository RepID on the item TopName and under it,
+	/// from BeginDate to EndDate.
+	/// </summary>
+	[Serializable]
+	public class VaultHistoryQueryRequest
+	{
+		public int RepID;
+		public string TopName;
+		public VaultDateTime BeginDate;
+		public VaultDateTime EndDate;
+	}
+
+	/// <summary>
+	/// A history query that a user keeps under a name; Query is its details.
+	/// </summary>
+	[Serializable]
+	public class VaultHistoryFavorite
+	{
+		public int ID;
+		public string Name;
+		public VaultHistoryQueryRequest Query;
+	}
+
+	[Serializable]
+	public class VaultHistoryFavoriteColl : ArrayList {}
+}
