@@ -23,12 +23,7 @@ namespace VaultServiceAPILib
 
 		private static int WithConn(bool bMaster, Func<VaultSqlConn, int> f)
 		{
-			VaultSqlConn conn;
-			int nStatus = bMaster ? VaultServiceAPISystem.GetOpenMasterSqlConn(out conn) : VaultServiceAPISystem.GetOpenSqlConn(out conn);
-			if (nStatus != VaultClientException.Success)
-				return nStatus;
-			using (conn)
-				return f(conn);
+			return VaultServiceAPI.WithSqlConn(f, bMaster);
 		}
 
 		private static int Status(bool bDone)

@@ -48,7 +48,7 @@ namespace VaultServiceAPILib
 		/// Runs f on an open connection to the source control database (bMaster: the master
 		/// database); a database failure gives its status code.
 		/// </summary>
-		private static int WithSqlConn(Func<VaultSqlConn, int> f, bool bMaster = false)
+		internal static int WithSqlConn(Func<VaultSqlConn, int> f, bool bMaster = false)
 		{
 			VaultSqlConn conn;
 			int nStatus = bMaster ? VaultServiceAPISystem.GetOpenMasterSqlConn(out conn) : VaultServiceAPISystem.GetOpenSqlConn(out conn);
@@ -80,14 +80,8 @@ namespace VaultServiceAPILib
 
 		public static int GetUserList(ref VaultUserColl users)
 		{
-			VaultSqlConn conn;
-			int nStatus = VaultServiceAPISystem.GetOpenMasterSqlConn(out conn);
-			if (nStatus == VaultClientException.Success)
-			{
-				using (conn)
-					users.AddRange(VaultSqlMaster.GetUsers(conn));
-			}
-			return nStatus;
+			VaultUserColl coll = users;
+			return WithSqlConn(conn => { coll.AddRange(VaultSqlMaster.GetUsers(conn)); return VaultClientException.Success; }, true);
 		}
 
 		/// <summary>
