@@ -294,6 +294,130 @@ public class VaultServiceClient : SoapHttpClientProtocol
 		return (int)Invoke("DeleteHistoryFavorite", new object[] { nFavIDs })[0];
 	}
 
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/SetUserOptions", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int SetUserOptions(int nCategoryID, string[] names, string[] values)
+	{
+		return (int)Invoke("SetUserOptions", new object[] { nCategoryID, names, values })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/SetUserOptionsAndNotificationCriteria", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int SetUserOptionsAndNotificationCriteria(int nRepID, int nCategoryID, string[] names, string[] values, UpdateNotificationCriteriaOptions unco)
+	{
+		return (int)Invoke("SetUserOptionsAndNotificationCriteria", new object[] { nRepID, nCategoryID, names, values, unco })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/ListDeletedObjects", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int ListDeletedObjects(int nRepID, string directoryPath, bool recursive, ref VaultDeletedObject[] deletedlist)
+	{
+		object[] r = Invoke("ListDeletedObjects", new object[] { nRepID, directoryPath, recursive, deletedlist });
+		deletedlist = (VaultDeletedObject[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/AddLabel", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int AddLabel(int nRepID, ref VaultLabelItem vLabel)
+	{
+		object[] r = Invoke("AddLabel", new object[] { nRepID, vLabel });
+		vLabel = (VaultLabelItem)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/DeleteLabel", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int DeleteLabel(int nRepID, long nLabelID, string strItemPath)
+	{
+		return (int)Invoke("DeleteLabel", new object[] { nRepID, nLabelID, strItemPath })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/ReplaceLabel", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int ReplaceLabel(int nRepID, ref VaultReplaceLabelItem vLabel)
+	{
+		object[] r = Invoke("ReplaceLabel", new object[] { nRepID, vLabel });
+		vLabel = (VaultReplaceLabelItem)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/CopyLabelByName", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int CopyLabelByName(int nRepID, string nOldLabelName, string strItemPath, string strNewName, string strLabelComment, out VaultLabelResult lRes)
+	{
+		object[] r = Invoke("CopyLabelByName", new object[] { nRepID, nOldLabelName, strItemPath, strNewName, strLabelComment });
+		lRes = (VaultLabelResult)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/CopyLabelByID", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int CopyLabelByID(int nRepID, long nOldLabelID, string strItemPath, string strNewName, string strLabelComment, out VaultLabelResult lRes)
+	{
+		object[] r = Invoke("CopyLabelByID", new object[] { nRepID, nOldLabelID, strItemPath, strNewName, strLabelComment });
+		lRes = (VaultLabelResult)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginHistoryQuery", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginHistoryQuery(VaultHistoryQueryRequest reqHQ, int nRowLimit, ref int nRowsRetrieved, ref string strQryToken)
+	{
+		object[] r = Invoke("BeginHistoryQuery", new object[] { reqHQ, nRowLimit, nRowsRetrieved, strQryToken });
+		nRowsRetrieved = (int)r[1];
+		strQryToken = (string)r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginHistoryFavoriteQuery", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginHistoryFavoriteQuery(ref VaultHistoryFavorite vhFav, int nRowLimit, ref int nRowsRetrieved, ref string strQryToken)
+	{
+		object[] r = Invoke("BeginHistoryFavoriteQuery", new object[] { vhFav, nRowLimit, nRowsRetrieved, strQryToken });
+		vhFav = (VaultHistoryFavorite)r[1];
+		nRowsRetrieved = (int)r[2];
+		strQryToken = (string)r[3];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetHistoryQueryItems", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetHistoryQueryItems(string strQryToken, int nStart, int nEnd, ref VaultHistoryItem[] vhiItems)
+	{
+		object[] r = Invoke("GetHistoryQueryItems", new object[] { strQryToken, nStart, nEnd, vhiItems });
+		vhiItems = (VaultHistoryItem[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/EndHistoryQuery", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int EndHistoryQuery(string strQryToken)
+	{
+		return (int)Invoke("EndHistoryQuery", new object[] { strQryToken })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginVersionHistoryQuery", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginVersionHistoryQuery(int nRepID, int nRowLimit, long nStartVersion, VaultHistoryQueryRequest hqr, ref int nRowsRetrieved, ref string strQryToken)
+	{
+		object[] r = Invoke("BeginVersionHistoryQuery", new object[] { nRepID, nRowLimit, nStartVersion, hqr, nRowsRetrieved, strQryToken });
+		nRowsRetrieved = (int)r[1];
+		strQryToken = (string)r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginVersionHistoryFavoriteQuery", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginVersionHistoryFavoriteQuery(ref VaultHistoryFavorite hfav, int nRepID, int nRowLimit, long nStartVersion, ref int nRowsRetrieved, ref string strQryToken)
+	{
+		object[] r = Invoke("BeginVersionHistoryFavoriteQuery", new object[] { hfav, nRepID, nRowLimit, nStartVersion, nRowsRetrieved, strQryToken });
+		hfav = (VaultHistoryFavorite)r[1];
+		nRowsRetrieved = (int)r[2];
+		strQryToken = (string)r[3];
+		return (int)r[0];
+	}
+
 	/// <summary>
 	/// Uploads the content of request nIndex of the open transaction, or downloads a prepared
 	/// download, through the site's VaultFileTransfer.aspx on this client's session.

@@ -68,13 +68,21 @@ public partial class VaultServiceTxTests
 	}
 
 	[Fact]
-	public void UserOptionsAndEmailOptionsAreTheUsersOwn()
+	public void UserOptionsAndEmailOptionsAreSetAndReadBackAsTheUsersOwn()
 	{
 		VaultUser u = AddUser();
 		VaultServiceClient c = Login(u.Login, "pw");
 		int nRepID = _server.AddRepository("TxOptions");
-		_server.Sql("sgmaster", "INSERT INTO useroptions (userid, categoryid, name, value) VALUES (@p0, 2, 'b', '2'), (@p0, 2, 'a', '1'), (@p0, 3, 'c', '3'), (1, 2, 'z', '9') ON CONFLICT DO NOTHING", u.UserID);
-		_server.Sql("sgmaster", "INSERT INTO notificationcriteria (userid, repid, path) VALUES (@p0, @p1, '$/src'), (@p0, @p1 + 1, '$/doc')", u.UserID, nRepID);
+		Assert.Equal(0, c.SetUserOptions(2, new[] { "b", "a" }, new[] { "2", "0" }));
+		Assert.Equal(0, c.SetUserOptions(2, new[] { "a" }, new[] { "1" }));
+		Assert.Equal(0, _server.AdminClient().SetUserOptions(2, new[] { "z" }, new[] { "9" }));
+		AssertFault("1007", () => c.SetUserOptions(2, new[] { "a", "b" }, new[] { "1" }));
+		UpdateNotificationCriteriaOptions unco = new UpdateNotificationCriteriaOptions { Paths = new[] { "$/old" } };
+		Assert.Equal(0, c.SetUserOptionsAndNotificationCriteria(nRepID, 3, new[] { "c" }, new[] { "3" }, unco));
+		unco.Paths = new[] { "$/src" };
+		Assert.Equal(0, c.SetUserOptionsAndNotificationCriteria(nRepID, 3, new string[0], new string[0], unco));
+		unco.Paths = new[] { "$/doc" };
+		Assert.Equal(0, c.SetUserOptionsAndNotificationCriteria(nRepID + 1, 3, new string[0], new string[0], unco));
 
 		string[] names = null, values = null;
 		Assert.Equal(0, c.GetUserOptions(2, ref names, ref values));

@@ -517,7 +517,7 @@ namespace VaultServiceAPILib
 				if (nRevision == 0 || VaultSqlSCC.GetObjectRepository(conn, nFolderObjID) != nRepID)
 					return VaultClientException.ObjectNotFound;
 				objIDs = VaultSqlSCC.GetFolderObjIDs(conn, nFolderObjID, nRevision, bGetDeletedItems).ToArray();
-				txs = VaultSqlSCC.GetObjectTransactions(conn, objIDs, nRevision).ToArray();
+				txs = VaultSqlSCC.GetObjectTransactions<VaultFolderExportTxInfo>(conn, objIDs, nRevision).ToArray();
 				branches = VaultSqlSCC.GetObjectBranchPoints(conn, objIDs, nTxID).ToArray();
 				return VaultClientException.Success;
 			});
@@ -541,7 +541,7 @@ namespace VaultServiceAPILib
 				long nRevision = VaultSqlSCC.GetTxRevision(conn, nRepID, nTxID);
 				if (nRevision == 0)
 					return VaultClientException.ObjectNotFound;
-				txs = VaultSqlSCC.GetObjectTransactions(conn, arFolderObjIDs ?? new long[0], nRevision).ToArray();
+				txs = VaultSqlSCC.GetObjectTransactions<VaultFolderExportTxInfo>(conn, arFolderObjIDs ?? new long[0], nRevision).ToArray();
 				branches = VaultSqlSCC.GetObjectBranchPoints(conn, arFolderObjIDs ?? new long[0], nTxID).ToArray();
 				return VaultClientException.Success;
 			});

@@ -160,7 +160,7 @@ namespace VaultServiceAPILib
 				long nTarget = nVersion > 0 ? nVersion : file.Version;
 				string[] lines = null;
 				VaultObjectVersionInfo[] owners = null;
-				foreach (VaultObjectVersionInfo v in VaultSqlSCC.GetObjectVersions(conn, file.ID, 1))
+				foreach (VaultObjectVersionInfo v in VaultSqlSCC.GetObjectVersions<VaultObjectVersionInfo>(conn, new long[] { file.ID }, 1))
 				{
 					if (v.Version > nTarget)
 						break;
@@ -230,6 +230,21 @@ namespace VaultServiceAPILib
 				label.LabelID = nLabelID;
 				label.ObjVerID = nObjVerID;
 				return VaultClientException.Success;
+			});
+		}
+
+		/// <summary>
+		/// Deletes the label nLabelID of the item at strItemPath of the latest tree.
+		/// </summary>
+		public static int DeleteLabel(int nUserID, int nRepID, long nLabelID, string strItemPath)
+		{
+			return WithSqlConn(conn =>
+			{
+				VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
+				if (tree == null)
+					return VaultClientException.InvalidRepository;
+				VaultFSObject o = tree.Find(strItemPath);
+				return o != null && VaultSqlSCC.DeleteLabel(conn, nRepID, nLabelID, o.ID) ? VaultClientException.Success : VaultClientException.ObjectNotFound;
 			});
 		}
 

@@ -94,7 +94,7 @@ namespace VaultServiceAPILib
 			{
 				if (VaultSqlSCC.GetObjectRepository(conn, nObjID) == 0)
 					return VaultClientException.ObjectNotFound;
-				coll.AddRange(VaultSqlSCC.GetObjectVersions(conn, nObjID, nStartVersion));
+				coll.AddRange(VaultSqlSCC.GetObjectVersions<VaultObjectVersionInfo>(conn, new long[] { nObjID }, nStartVersion));
 				return VaultClientException.Success;
 			});
 			versions = coll;

@@ -123,6 +123,34 @@ namespace VaultServiceAPILib
 			return nStatus;
 		}
 
+		/// <summary>
+		/// Keeps each of the names with the value of the same index as the user's option of the
+		/// category.
+		/// </summary>
+		public static int SetUserOptions(int nUserID, int nCategoryID, string[] names, string[] values)
+		{
+			return SetUserOptionsAndNotificationCriteria(nUserID, 0, nCategoryID, names, values, null);
+		}
+
+		/// <summary>
+		/// Sets the user's options as SetUserOptions does and, where unco is given, its paths as
+		/// those of repository nRepID that the user is told of; all or nothing.
+		/// </summary>
+		public static int SetUserOptionsAndNotificationCriteria(int nUserID, int nRepID, int nCategoryID, string[] names, string[] values, UpdateNotificationCriteriaOptions unco)
+		{
+			if (names == null || values == null || names.Length != values.Length)
+				return VaultClientException.InvalidRequest;
+			return WithSqlConn(conn =>
+			{
+				conn.BeginTransaction();
+				for (int i = 0; i < names.Length; i++)
+					VaultSqlMaster.SetUserOption(conn, nUserID, nCategoryID, names[i], values[i]);
+				if (unco != null)
+					VaultSqlMaster.SetNotificationPaths(conn, nUserID, nRepID, unco.Paths ?? new string[0]);
+				return conn.CommitTransaction() ? VaultClientException.Success : VaultClientException.DatabaseError;
+			}, true);
+		}
+
 		public static int SetUserEmailOptions(int nUserID, string strEmail, bool bIncludeDiffs)
 		{
 			return WithSqlConn(conn => VaultSqlMaster.SetUserEmailOptions(conn, nUserID, strEmail, bIncludeDiffs)

@@ -67,6 +67,18 @@ namespace VaultLib
 	}
 
 	/// <summary>
+	/// A label to put in place of another (ReplaceLabel).
+	/// </summary>
+	[Serializable]
+	public class VaultReplaceLabelItem : VaultLabelItem {}
+
+	/// <summary>
+	/// The label that a copy of a label made (CopyLabelByName, CopyLabelByID).
+	/// </summary>
+	[Serializable]
+	public class VaultLabelResult : VaultLabelItem {}
+
+	/// <summary>
 	/// Who last changed lines of a file: each region is a run of lines (1-based, inclusive)
 	/// that the same version of the file made.
 	/// </summary>

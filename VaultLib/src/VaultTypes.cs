@@ -58,6 +58,23 @@ namespace VaultLib
 	public class VaultObjectVersionInfoColl : ArrayList {}
 
 	/// <summary>
+	/// An object whose last version the transaction TxID deleted from the folder it stood in.
+	/// </summary>
+	[Serializable]
+	public class VaultDeletedObject
+	{
+		public long ObjID;
+		public string FullPath;
+		public bool IsFolder;
+		public long TxID;
+		public VaultDateTime DeletedDate;
+		public string UserLogin;
+	}
+
+	[Serializable]
+	public class VaultDeletedObjectColl : ArrayList {}
+
+	/// <summary>
 	/// Where an object was branched from: the object and version it was copied from, and the
 	/// transaction that branched it.
 	/// </summary>

@@ -22,6 +22,13 @@ namespace VaultLib
 	}
 
 	/// <summary>
+	/// The paths of a repository whose changes a user is to be told of from now on, in place of
+	/// those kept before.
+	/// </summary>
+	[Serializable]
+	public class UpdateNotificationCriteriaOptions : NotificationCriteriaOptions {}
+
+	/// <summary>
 	/// A history query: the transactions of repository RepID on the item TopName and under it,
 	/// from BeginDate to EndDate.
 	/// </summary>
@@ -47,4 +54,17 @@ namespace VaultLib
 
 	[Serializable]
 	public class VaultHistoryFavoriteColl : ArrayList {}
+
+	/// <summary>
+	/// A version that a history query found; Name is its path in the latest tree, or its own
+	/// name when it has left it.
+	/// </summary>
+	[Serializable]
+	public class VaultHistoryItem : VaultObjectVersionInfo {}
+
+	/// <summary>
+	/// A transaction that a version history query found.
+	/// </summary>
+	[Serializable]
+	public class VaultTxHistoryItem : VaultFolderExportTxInfo {}
 }

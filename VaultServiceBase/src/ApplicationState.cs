@@ -41,6 +41,16 @@ namespace VaultServiceBase
 	}
 
 	/// <summary>
+	/// The return value of a web method that succeeded.
+	/// </summary>
+	public sealed class VaultRetVals
+	{
+		public const int Success = VaultClientException.Success;
+
+		private VaultRetVals() {}
+	}
+
+	/// <summary>
 	/// The server's status codes as its web methods name them, and the width log lines pad a
 	/// status to.
 	/// </summary>

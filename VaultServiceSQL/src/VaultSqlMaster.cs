@@ -88,6 +88,22 @@ namespace VaultServiceSQL
 			return paths.ToArray();
 		}
 
+		public static void SetUserOption(VaultSqlConn conn, int nUserID, int nCategoryID, string strName, string strValue)
+		{
+			conn.ExecuteNonQuery("INSERT INTO useroptions (userid, categoryid, name, value) VALUES (@p0, @p1, @p2, @p3) " +
+				"ON CONFLICT (userid, categoryid, name) DO UPDATE SET value = EXCLUDED.value", nUserID, nCategoryID, strName, strValue ?? "");
+		}
+
+		/// <summary>
+		/// Keeps the paths as the only ones of the repository that the user is told of.
+		/// </summary>
+		public static void SetNotificationPaths(VaultSqlConn conn, int nUserID, int nRepID, string[] paths)
+		{
+			conn.ExecuteNonQuery("DELETE FROM notificationcriteria WHERE userid = @p0 AND repid = @p1", nUserID, nRepID);
+			foreach (string strPath in paths)
+				conn.ExecuteNonQuery("INSERT INTO notificationcriteria (userid, repid, path) VALUES (@p0, @p1, @p2)", nUserID, nRepID, strPath);
+		}
+
 		public static bool SetUserEmailOptions(VaultSqlConn conn, int nUserID, string strEmail, bool bIncludeDiffs)
 		{
 			return conn.ExecuteNonQuery("UPDATE users SET email = @p1, includediffs = @p2 WHERE userid = @p0", nUserID, strEmail ?? "", bIncludeDiffs) > 0;

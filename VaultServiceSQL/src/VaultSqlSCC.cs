@@ -100,20 +100,20 @@ namespace VaultServiceSQL
 		}
 
 		/// <summary>
-		/// The versions of an object from nStartVersion on, oldest first, each with the
+		/// The versions of the objects from nStartVersion on, oldest first, each with the
 		/// transaction that made it.
 		/// </summary>
-		public static List<VaultObjectVersionInfo> GetObjectVersions(VaultSqlConn conn, long nObjID, long nStartVersion)
+		public static List<T> GetObjectVersions<T>(VaultSqlConn conn, long[] objIDs, long nStartVersion) where T : VaultObjectVersionInfo, new()
 		{
-			List<VaultObjectVersionInfo> versions = new List<VaultObjectVersionInfo>();
+			List<T> versions = new List<T>();
 			using (DbDataReader r = conn.ExecuteReader(
 				"SELECT v.objid, v.objverid, v.version, v.name, t.txid, t.txdate, t.userlogin, t.comment " +
 				"FROM fsobjectversions v JOIN transactions t ON t.txid = v.txid " +
-				"WHERE v.objid = @p0 AND v.version >= @p1 ORDER BY v.version", nObjID, nStartVersion))
+				"WHERE v.objid = ANY(@p0) AND v.version >= @p1 ORDER BY v.objverid", objIDs, nStartVersion))
 			{
 				while (r.Read())
 				{
-					VaultObjectVersionInfo vi = new VaultObjectVersionInfo();
+					T vi = new T();
 					vi.ObjID = r.GetInt64(0);
 					vi.ObjVerID = r.GetInt64(1);
 					vi.Version = r.GetInt64(2);
@@ -126,6 +126,36 @@ namespace VaultServiceSQL
 				}
 			}
 			return versions;
+		}
+
+		/// <summary>
+		/// The objects deleted from any of the folders: their last version, which a transaction
+		/// ended with no other after it, and that transaction; FullPath is the object's name, and
+		/// parentIDs the folder of each.
+		/// </summary>
+		public static List<VaultDeletedObject> GetDeletedObjects(VaultSqlConn conn, long[] folderIDs, out List<long> parentIDs)
+		{
+			List<VaultDeletedObject> deleted = new List<VaultDeletedObject>();
+			parentIDs = new List<long>();
+			using (DbDataReader r = conn.ExecuteReader(
+				"SELECT v.objid, v.parentobjid, v.name, o.isfolder, t.txid, t.txdate, t.userlogin FROM fsobjectversions v " +
+				"JOIN fsobjects o ON o.objid = v.objid JOIN transactions t ON t.repid = o.repid AND t.revision = v.torevision " +
+				"WHERE v.parentobjid = ANY(@p0) AND NOT EXISTS (SELECT 1 FROM fsobjectversions n WHERE n.objid = v.objid AND n.version > v.version) ORDER BY v.objid", folderIDs))
+			{
+				while (r.Read())
+				{
+					VaultDeletedObject d = new VaultDeletedObject();
+					d.ObjID = r.GetInt64(0);
+					parentIDs.Add(r.GetInt64(1));
+					d.FullPath = r.GetString(2);
+					d.IsFolder = r.GetBoolean(3);
+					d.TxID = r.GetInt64(4);
+					d.DeletedDate = new VaultDateTime(r.GetDateTime(5), VaultDateTime.LocalKind);
+					d.UserLogin = r.GetString(6);
+					deleted.Add(d);
+				}
+			}
+			return deleted;
 		}
 
 		/// <summary>

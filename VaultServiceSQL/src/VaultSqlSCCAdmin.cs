@@ -166,16 +166,16 @@ namespace VaultServiceSQL
 		/// <summary>
 		/// The transactions up to a revision that made versions of any of the objects.
 		/// </summary>
-		public static List<VaultFolderExportTxInfo> GetObjectTransactions(VaultSqlConn conn, long[] objIDs, long nRevision)
+		public static List<T> GetObjectTransactions<T>(VaultSqlConn conn, long[] objIDs, long nRevision) where T : VaultFolderExportTxInfo, new()
 		{
-			List<VaultFolderExportTxInfo> txs = new List<VaultFolderExportTxInfo>();
+			List<T> txs = new List<T>();
 			using (DbDataReader r = conn.ExecuteReader(
 				"SELECT DISTINCT t.txid, t.revision, t.txdate, t.userlogin, t.comment FROM transactions t JOIN fsobjectversions v ON v.txid = t.txid " +
 				"WHERE v.objid = ANY(@p0) AND t.revision <= @p1 ORDER BY t.revision", objIDs, nRevision))
 			{
 				while (r.Read())
 				{
-					VaultFolderExportTxInfo t = new VaultFolderExportTxInfo();
+					T t = new T();
 					t.TxID = r.GetInt64(0);
 					t.Revision = r.GetInt64(1);
 					t.TxDate = new VaultDateTime(r.GetDateTime(2), VaultDateTime.LocalKind);

@@ -300,6 +300,11 @@ namespace VaultServiceSQL
 			return nLabelID;
 		}
 
+		public static bool DeleteLabel(VaultSqlConn conn, int nRepID, long nLabelID, long nObjID)
+		{
+			return conn.ExecuteNonQuery("DELETE FROM labels WHERE repid = @p0 AND labelid = @p1 AND objid = @p2", nRepID, nLabelID, nObjID) > 0;
+		}
+
 		public static bool UpdateLabelComment(VaultSqlConn conn, int nRepID, long nLabelID, string strComment)
 		{
 			return conn.ExecuteNonQuery("UPDATE labels SET comment = @p2 WHERE repid = @p0 AND labelid = @p1", nRepID, nLabelID, strComment ?? "") > 0;

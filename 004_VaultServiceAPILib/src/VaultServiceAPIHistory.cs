@@ -1,0 +1,212 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using VaultLib;
+using VaultServiceBase;
+using VaultServiceSQL;
+
+namespace VaultServiceAPILib
+{
+	/// <summary>
+	/// A history query that a session has open: the items it found, under its token QueryID.
+	/// </summary>
+	public class VaultIntHistoryQuery : IDisposable
+	{
+		public readonly string QueryID = Guid.NewGuid().ToString("N");
+		public readonly ArrayList Items;
+
+		public VaultIntHistoryQuery(ICollection items, int nRowLimit)
+		{
+			Items = new ArrayList(items);
+			if (nRowLimit > 0 && Items.Count > nRowLimit)
+				Items.RemoveRange(nRowLimit, Items.Count - nRowLimit);
+		}
+
+		public void Dispose()
+		{
+			Items.Clear();
+		}
+	}
+
+	/// <summary>
+	/// History queries and deleted objects.
+	/// </summary>
+	public partial class VaultServiceAPI
+	{
+		/// <summary>
+		/// The latest tree of a repository, the item at strPath in it, and the IDs of that item
+		/// and of every object that ever stood under it; a missing repository or item gives
+		/// its status code.
+		/// </summary>
+		private static int FindHistoryObjects(VaultSqlConn conn, int nRepID, string strPath, out VaultRepository tree, out long[] objIDs)
+		{
+			objIDs = null;
+			tree = TreeManager.GetRepository(conn, nRepID, 0);
+			if (tree == null)
+				return VaultClientException.InvalidRepository;
+			VaultFSObject item = tree.Find(strPath);
+			if (item == null)
+				return VaultClientException.ObjectNotFound;
+			objIDs = VaultSqlSCC.GetFolderObjIDs(conn, item.ID, tree.RevID, true).ToArray();
+			return VaultClientException.Success;
+		}
+
+		/// <summary>
+		/// Whether a date lies from the query's BeginDate to its EndDate; an empty date sets no
+		/// bound.
+		/// </summary>
+		private static bool InQueryDates(VaultHistoryQueryRequest req, VaultDateTime dt)
+		{
+			DateTime d = dt.ToLocalTime().ToDateTime();
+			return (req.BeginDate == null || VaultDate.IsEmptyDate(req.BeginDate) || d >= req.BeginDate.ToLocalTime().ToDateTime())
+				&& (req.EndDate == null || VaultDate.IsEmptyDate(req.EndDate) || d <= req.EndDate.ToLocalTime().ToDateTime());
+		}
+
+		/// <summary>
+		/// Reads the user's history favorite of fav.ID into fav.
+		/// </summary>
+		private static int ReadHistoryFavorite(int nUserID, ref VaultHistoryFavorite fav)
+		{
+			List<VaultHistoryFavorite> favs = null;
+			int nFavID = fav.ID;
+			int nStatus = WithSqlConn(conn => { favs = VaultSqlMaster.GetHistoryFavorites(conn, nUserID, nFavID, true); return VaultClientException.Success; }, true);
+			if (nStatus == VaultClientException.Success && (favs.Count == 0 || favs[0].Query == null))
+				return VaultClientException.ObjectNotFound;
+			if (nStatus == VaultClientException.Success)
+				fav = favs[0];
+			return nStatus;
+		}
+
+		/// <summary>
+		/// Opens a query of the versions made of the item reqHQ.TopName and of the items under it
+		/// between the query's dates, newest first and at most nRowLimit when it is above 0.
+		/// </summary>
+		public static int BeginHistoryQuery(int nUserID, int nRowLimit, VaultHistoryQueryRequest reqHQ, ref int nRowsRetrieved, ref VaultIntHistoryQuery q)
+		{
+			List<VaultHistoryItem> items = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				VaultRepository tree;
+				long[] objIDs;
+				int nFound = FindHistoryObjects(conn, reqHQ.RepID, reqHQ.TopName, out tree, out objIDs);
+				if (nFound != VaultClientException.Success)
+					return nFound;
+				items = VaultSqlSCC.GetObjectVersions<VaultHistoryItem>(conn, objIDs, 0).FindAll(i => InQueryDates(reqHQ, i.TxDate));
+				foreach (VaultHistoryItem i in items)
+				{
+					VaultFSObject o = tree.FindByID(i.ObjID);
+					if (o != null)
+						i.Name = o.FullPath;
+				}
+				return VaultClientException.Success;
+			});
+			if (nStatus != VaultClientException.Success)
+				return nStatus;
+			items.Reverse();
+			q = new VaultIntHistoryQuery(items, nRowLimit);
+			nRowsRetrieved = q.Items.Count;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// Opens the query of the user's history favorite vhFav.ID, which vhFav receives.
+		/// </summary>
+		public static int BeginHistoryFavoriteQuery(ref VaultHistoryFavorite vhFav, int nUserID, int nRowLimit, ref int nRowsRetrieved, ref VaultIntHistoryQuery q)
+		{
+			int nStatus = ReadHistoryFavorite(nUserID, ref vhFav);
+			return nStatus != VaultClientException.Success ? nStatus : BeginHistoryQuery(nUserID, nRowLimit, vhFav.Query, ref nRowsRetrieved, ref q);
+		}
+
+		/// <summary>
+		/// Items nStart to nEnd (inclusive) of an open history query.
+		/// </summary>
+		public static int GetHistoryQueryItems(VaultIntHistoryQuery q, int nStart, int nEnd, ref VaultHistoryItem[] vhiItems)
+		{
+			if (nStart < 0 || nEnd < nStart || nEnd >= q.Items.Count)
+				return VaultClientException.InvalidRequest;
+			vhiItems = (VaultHistoryItem[])q.Items.GetRange(nStart, nEnd - nStart + 1).ToArray(typeof(VaultHistoryItem));
+			return VaultClientException.Success;
+		}
+
+		/// <summary>
+		/// Opens a query of the transactions, from revision nStartVersion on and between the
+		/// query's dates, that changed the item hqr.TopName of repository nRepID or the items under
+		/// it, newest first and at most nRowLimit when it is above 0.
+		/// </summary>
+		public static int BeginVersionHistoryQuery(int nRepID, int nUserID, int nRowLimit, long nStartVersion, VaultHistoryQueryRequest hqr,
+			out long nRowsRetrieved, out VaultIntHistoryQuery q, ref VaultTxHistoryItem ti)
+		{
+			List<VaultTxHistoryItem> txs = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				VaultRepository tree;
+				long[] objIDs;
+				int nFound = FindHistoryObjects(conn, nRepID, hqr.TopName, out tree, out objIDs);
+				if (nFound != VaultClientException.Success)
+					return nFound;
+				txs = VaultSqlSCC.GetObjectTransactions<VaultTxHistoryItem>(conn, objIDs, tree.RevID)
+					.FindAll(t => t.Revision >= nStartVersion && InQueryDates(hqr, t.TxDate));
+				return VaultClientException.Success;
+			});
+			q = null;
+			nRowsRetrieved = 0;
+			if (nStatus != VaultClientException.Success)
+				return nStatus;
+			txs.Reverse();
+			q = new VaultIntHistoryQuery(txs, nRowLimit);
+			nRowsRetrieved = q.Items.Count;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// Opens the version history query of the user's history favorite hfav.ID, which hfav
+		/// receives.
+		/// </summary>
+		public static int BeginVersionHistoryFavoriteQuery(ref VaultHistoryFavorite hfav, int nRepID, int nUserID, int nRowLimit, long nStartVersion,
+			ref int nRowsRetrieved, ref VaultIntHistoryQuery q)
+		{
+			int nStatus = ReadHistoryFavorite(nUserID, ref hfav);
+			if (nStatus != VaultClientException.Success)
+				return nStatus;
+			long nRows;
+			VaultTxHistoryItem ti = null;
+			nStatus = BeginVersionHistoryQuery(nRepID, nUserID, nRowLimit, nStartVersion, hfav.Query, out nRows, out q, ref ti);
+			nRowsRetrieved = (int)nRows;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// The objects deleted from the folder strPath of the latest tree (bRecursive: also from
+		/// the folders under it); a connection or tree not given is opened or built here.
+		/// </summary>
+		public static int ListDeletedObjects(VaultSqlConn sc, VaultRepository vr, VaultUserSecurityRights vsr, int nRepID, int nUserID,
+			string strPath, bool bRecursive, ref VaultDeletedObjectColl dlist)
+		{
+			VaultDeletedObjectColl coll = dlist;
+			if (sc == null)
+				return WithSqlConn(conn => ListDeletedObjects(conn, vr, vsr, nRepID, nUserID, strPath, bRecursive, ref coll));
+			VaultRepository tree = vr ?? TreeManager.GetRepository(sc, nRepID, 0);
+			if (tree == null)
+				return VaultClientException.InvalidRepository;
+			VaultFSObject folder = tree.Find(strPath);
+			if (folder == null || !folder.IsFolder)
+				return VaultClientException.ObjectNotFound;
+			List<long> folderIDs = new List<long>();
+			Stack<VaultFSObject> todo = new Stack<VaultFSObject>();
+			todo.Push(folder);
+			while (todo.Count > 0)
+			{
+				VaultFSObject o = todo.Pop();
+				folderIDs.Add(o.ID);
+				if (bRecursive)
+					o.Children.FindAll(c => c.IsFolder).ForEach(todo.Push);
+			}
+			List<long> parentIDs;
+			List<VaultDeletedObject> deleted = VaultSqlSCC.GetDeletedObjects(sc, folderIDs.ToArray(), out parentIDs);
+			for (int i = 0; i < deleted.Count; i++)
+				deleted[i].FullPath = tree.FindByID(parentIDs[i]).FullPath + "/" + deleted[i].FullPath;
+			dlist.AddRange(deleted);
+			return VaultClientException.Success;
+		}
+	}
+}
