@@ -63,18 +63,12 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
-		/// Reads the user's history favorite of fav.ID into fav.
+		/// Reads the history favorite of fav.ID, which must hold a query, into fav.
 		/// </summary>
-		private static int ReadHistoryFavorite(int nUserID, ref VaultHistoryFavorite fav)
+		private static int ReadHistoryFavorite(ref VaultHistoryFavorite fav)
 		{
-			List<VaultHistoryFavorite> favs = null;
-			int nFavID = fav.ID;
-			int nStatus = WithSqlConn(conn => { favs = VaultSqlMaster.GetHistoryFavorites(conn, nUserID, nFavID, true); return VaultClientException.Success; }, true);
-			if (nStatus == VaultClientException.Success && (favs.Count == 0 || favs[0].Query == null))
-				return VaultClientException.ObjectNotFound;
-			if (nStatus == VaultClientException.Success)
-				fav = favs[0];
-			return nStatus;
+			int nStatus = GetHistoryFavoriteItem(fav.ID, ref fav);
+			return nStatus == VaultClientException.Success && fav.Query == null ? VaultClientException.ObjectNotFound : nStatus;
 		}
 
 		/// <summary>
@@ -109,11 +103,11 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
-		/// Opens the query of the user's history favorite vhFav.ID, which vhFav receives.
+		/// Opens the query of the history favorite vhFav.ID, which vhFav receives.
 		/// </summary>
 		public static int BeginHistoryFavoriteQuery(ref VaultHistoryFavorite vhFav, int nUserID, int nRowLimit, ref int nRowsRetrieved, ref VaultIntHistoryQuery q)
 		{
-			int nStatus = ReadHistoryFavorite(nUserID, ref vhFav);
+			int nStatus = ReadHistoryFavorite(ref vhFav);
 			return nStatus != VaultClientException.Success ? nStatus : BeginHistoryQuery(nUserID, nRowLimit, vhFav.Query, ref nRowsRetrieved, ref q);
 		}
 
@@ -159,13 +153,13 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
-		/// Opens the version history query of the user's history favorite hfav.ID, which hfav
+		/// Opens the version history query of the history favorite hfav.ID, which hfav
 		/// receives.
 		/// </summary>
 		public static int BeginVersionHistoryFavoriteQuery(ref VaultHistoryFavorite hfav, int nRepID, int nUserID, int nRowLimit, long nStartVersion,
 			ref int nRowsRetrieved, ref VaultIntHistoryQuery q)
 		{
-			int nStatus = ReadHistoryFavorite(nUserID, ref hfav);
+			int nStatus = ReadHistoryFavorite(ref hfav);
 			if (nStatus != VaultClientException.Success)
 				return nStatus;
 			long nRows;
