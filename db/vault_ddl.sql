@@ -108,7 +108,8 @@ CREATE TABLE labels (
 	comment text NOT NULL DEFAULT '',
 	userid int NOT NULL,
 	userlogin varchar(64) NOT NULL,
-	labeldate timestamp NOT NULL DEFAULT now()
+	labeldate timestamp NOT NULL DEFAULT now(),
+	revision bigint NOT NULL
 );
 
 CREATE TABLE labelitems (
@@ -125,6 +126,53 @@ CREATE TABLE labelpromotions (
 	toobjverid bigint NOT NULL,
 	userlogin varchar(64) NOT NULL,
 	promotiondate timestamp NOT NULL DEFAULT now()
+);
+
+-- Merges of versions startversion to endversion of one item into another (SaveMergeMarker).
+CREATE TABLE mergemarkers (
+	mergemarkerid serial PRIMARY KEY,
+	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
+	srcobjid bigint NOT NULL,
+	srcitempath text NOT NULL,
+	tgtobjid bigint NOT NULL,
+	tgtitempath text NOT NULL,
+	userid int NOT NULL,
+	startversion bigint NOT NULL,
+	endversion bigint NOT NULL
+);
+
+-- Changes a user keeps under a name without checking them in; an item's content is the file
+-- uploaded for it, serialized the change as the client keeps it.
+CREATE TABLE shelvesets (
+	shelvesetid bigserial PRIMARY KEY,
+	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
+	userid int NOT NULL,
+	name varchar(256) NOT NULL,
+	comment text NOT NULL DEFAULT '',
+	commonancestorpath text NOT NULL DEFAULT '',
+	commonancestorobjpath text NOT NULL DEFAULT ''
+);
+CREATE UNIQUE INDEX shelvesets_name ON shelvesets (repid, userid, lower(name));
+
+CREATE TABLE shelvesetitems (
+	shelvesetid bigint NOT NULL REFERENCES shelvesets ON DELETE CASCADE,
+	idx int NOT NULL,
+	name text NOT NULL,
+	repositorypath text NOT NULL,
+	details text NOT NULL,
+	type int NOT NULL,
+	comment text NOT NULL,
+	objid bigint NOT NULL,
+	objverid bigint NOT NULL,
+	objfullpath text NOT NULL,
+	completeobjpath boolean NOT NULL,
+	modifieddate bigint NOT NULL,
+	ideclientrownum int NOT NULL,
+	serialized bytea NOT NULL DEFAULT '',
+	filelength bigint,
+	crc bigint,
+	content bytea,
+	PRIMARY KEY (shelvesetid, idx)
 );
 
 -- Connections of a repository to other systems (typeid: the kind of system).

@@ -316,8 +316,8 @@ public class VaultAdminServiceTests
 		Assert.Equal("$", Assert.Single(parents).FullPath);
 
 		// A label on the root holds "a" at version 1; promoting it moves the item to version 2.
-		long nLabelID = Convert.ToInt64(_server.Sql("sgvault", "INSERT INTO labels (repid, objid, objverid, name, userid, userlogin) " +
-			"SELECT repid, objid, (SELECT objverid FROM fsobjectversions WHERE objid = @p1), 'L1', 1, 'admin' FROM fsobjects WHERE objid = @p1 RETURNING labelid", nRepID, nRootID));
+		long nLabelID = Convert.ToInt64(_server.Sql("sgvault", "INSERT INTO labels (repid, objid, objverid, name, userid, userlogin, revision) " +
+			"SELECT repid, objid, (SELECT objverid FROM fsobjectversions WHERE objid = @p1), 'L1', 1, 'admin', 1 FROM fsobjects WHERE objid = @p1 RETURNING labelid", nRepID, nRootID));
 		_server.Sql("sgvault", "INSERT INTO labelitems (labelid, objid, objverid) VALUES (@p0, @p1, @p2)", nLabelID, nObjID, nVer1);
 		long nRows, nRowsRecursive;
 		string strToken;

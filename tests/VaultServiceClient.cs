@@ -418,6 +418,148 @@ public class VaultServiceClient : SoapHttpClientProtocol
 		return (int)r[0];
 	}
 
+	[SoapDocumentMethod(Ns + "/Ping", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int Ping()
+	{
+		return (int)Invoke("Ping", new object[0])[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/ValidateSession", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int ValidateSession()
+	{
+		return (int)Invoke("ValidateSession", new object[0])[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginLabelQuery", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginLabelQuery(int nRepID, string strItemPath, long nObjID, bool bGetRecursive, bool bGetInherited, ushort nObjTypeFlags, long nRowLimit,
+		out long nRowsRetrieved, out long nRowsRetrievedRecursive, out string strQryToken)
+	{
+		object[] r = Invoke("BeginLabelQuery", new object[] { nRepID, strItemPath, nObjID, bGetRecursive, bGetInherited, nObjTypeFlags, nRowLimit });
+		nRowsRetrieved = (long)r[1];
+		nRowsRetrievedRecursive = (long)r[2];
+		strQryToken = (string)r[3];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetLabelQueryItems", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetLabelQueryItems(string strQryToken, int nQueryResultSet, long nBegin, long nEnd, out VaultLabelItemX[] vliItems)
+	{
+		object[] r = Invoke("GetLabelQueryItems", new object[] { strQryToken, nQueryResultSet, nBegin, nEnd });
+		vliItems = (VaultLabelItemX[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/EndLabelQuery", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int EndLabelQuery(string strQryToken)
+	{
+		return (int)Invoke("EndLabelQuery", new object[] { strQryToken })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetLabelStructure", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetLabelStructure(int nRepID, string strItemPath, ref long nLabelID, ref string strLabel, string strLabelSubPath, out string[] arLabelPaths,
+		out string[] arObjLabelPaths, out long nRootID, out VaultDateTime dtLastModified, out VaultRepositoryDelta rd, out VaultFileDelta fd)
+	{
+		object[] r = Invoke("GetLabelStructure", new object[] { nRepID, strItemPath, nLabelID, strLabel, strLabelSubPath });
+		nLabelID = (long)r[1];
+		strLabel = (string)r[2];
+		arLabelPaths = (string[])r[3];
+		arObjLabelPaths = (string[])r[4];
+		nRootID = (long)r[5];
+		dtLastModified = (VaultDateTime)r[6];
+		rd = (VaultRepositoryDelta)r[7];
+		fd = (VaultFileDelta)r[8];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginDownloadLabelFiles", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginDownloadLabelFiles(int nRepID, string strPathToLabelItem, long nLabelID, ref VaultRequestGetFile[] requests, ref string strDownloadID)
+	{
+		object[] r = Invoke("BeginDownloadLabelFiles", new object[] { nRepID, strPathToLabelItem, nLabelID, requests, strDownloadID });
+		requests = (VaultRequestGetFile[])r[1];
+		strDownloadID = (string)r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/PromoteLabelItems", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int PromoteLabelItems(int nRepID, string strItemPath, long nLabelID, string strLabelName, VaultLabelPromotionItem[] vlpi,
+		ref VaultDateTime dtLastChange, out int nIdxFailed, out string strRootPathConflict)
+	{
+		object[] r = Invoke("PromoteLabelItems", new object[] { nRepID, strItemPath, nLabelID, strLabelName, vlpi, dtLastChange });
+		dtLastChange = (VaultDateTime)r[1];
+		nIdxFailed = (int)r[2];
+		strRootPathConflict = (string)r[3];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/ImportPromoteLabelItems", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int ImportPromoteLabelItems(int nRepID, string strItemPath, long nLabelID, string strLabelName, VaultLabelPromotionItem[] vlpi,
+		VaultDateTime labelDate, ref VaultDateTime dtLastChange, out int nIdxFailed)
+	{
+		object[] r = Invoke("ImportPromoteLabelItems", new object[] { nRepID, strItemPath, nLabelID, strLabelName, vlpi, labelDate, dtLastChange });
+		dtLastChange = (VaultDateTime)r[1];
+		nIdxFailed = (int)r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginMergeBranchesHistoryQuery", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginMergeBranchesHistoryQuery(VaultMergeBranchesHistoryQueryRequest mbhqr, long nRowLimit, out long nVersionRowsRetrieved,
+		out string strVersionQryToken, out long nGenesisVersion, out long nLabelsRowsRetrieved, out string strLabelQryToken, out MergeMarker[] arMergeMarkers)
+	{
+		object[] r = Invoke("BeginMergeBranchesHistoryQuery", new object[] { mbhqr, nRowLimit });
+		nVersionRowsRetrieved = (long)r[1];
+		strVersionQryToken = (string)r[2];
+		nGenesisVersion = (long)r[3];
+		nLabelsRowsRetrieved = (long)r[4];
+		strLabelQryToken = (string)r[5];
+		arMergeMarkers = (MergeMarker[])r[6];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetObjVerIDTreeRevOrigin", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetObjVerIDTreeRevOrigin(int nRepID, long[] nObjVerIDs, ref long[] nOriginTreeRevIDs)
+	{
+		object[] r = Invoke("GetObjVerIDTreeRevOrigin", new object[] { nRepID, nObjVerIDs, nOriginTreeRevIDs });
+		nOriginTreeRevIDs = (long[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetFolderEntries", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetFolderEntries(int nRepID, long nID, long nVersion, out VaultFolderDelta vfdFolder)
+	{
+		object[] r = Invoke("GetFolderEntries", new object[] { nRepID, nID, nVersion });
+		vfdFolder = (VaultFolderDelta)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/ListSerialNums", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int ListSerialNums(ref string[] SNs)
+	{
+		object[] r = Invoke("ListSerialNums", new object[] { SNs });
+		SNs = (string[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/ListOldSerialNums", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int ListOldSerialNums(ref string[] SNs)
+	{
+		object[] r = Invoke("ListOldSerialNums", new object[] { SNs });
+		SNs = (string[])r[1];
+		return (int)r[0];
+	}
+
 	/// <summary>
 	/// Uploads the content of request nIndex of the open transaction, or downloads a prepared
 	/// download, through the site's VaultFileTransfer.aspx on this client's session.

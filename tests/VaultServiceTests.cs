@@ -38,8 +38,11 @@ public class VaultServiceTests
 		c.VaultAuthValue.Token = strToken;
 		Assert.Equal(0, c.GetRepositories(ref reps));
 
+		Assert.Equal(1, c.Ping());
+		Assert.Equal(0, c.ValidateSession());
 		Assert.Equal(0, c.Logout());
 		Assert.Contains("1002", Assert.Throws<SoapException>(() => c.GetRepositories(ref reps)).Message);
+		Assert.Contains("1002", Assert.Throws<SoapException>(() => c.ValidateSession()).Message);
 	}
 
 	[Fact]

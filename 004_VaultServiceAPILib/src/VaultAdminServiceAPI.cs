@@ -338,6 +338,25 @@ namespace VaultServiceAPILib
 			return VaultClientException.InvalidSerialNumber;
 		}
 
+		/// <summary>
+		/// The serial numbers the server holds; as none is ever added, the list stays empty.
+		/// </summary>
+		public static int GetSerialNums(out VaultStringColl serials)
+		{
+			VaultStringColl list = new VaultStringColl();
+			serials = list;
+			return WithConn(true, conn => { list.AddRange(VaultSqlAdmin.GetSerialNumbers(conn)); return VaultClientException.Success; });
+		}
+
+		/// <summary>
+		/// The serial numbers that have expired: none, as none is held.
+		/// </summary>
+		public static int GetOldSerialNums(out VaultStringColl serials)
+		{
+			serials = new VaultStringColl();
+			return VaultClientException.Success;
+		}
+
 		public static int DeleteSerialNum(string strSerial)
 		{
 			return WithConn(true, conn => Status(VaultSqlAdmin.DeleteSerialNumber(conn, strSerial)));

@@ -7,6 +7,24 @@ using VaultServiceSQL;
 
 namespace VaultServiceAPILib
 {
+	/// <summary>
+	/// A download prepared on a session and fetched outside the SOAP call, by its ID: the
+	/// versions of files it holds, by their repository path. Once ended it holds none.
+	/// </summary>
+	[Serializable]
+	public class VaultIntDnld : IDisposable
+	{
+		public string DownloadID = Guid.NewGuid().ToString();
+		public int RepID;
+		public long CurrRevID;
+		public readonly Dictionary<string, long> Files = new Dictionary<string, long>();
+
+		public void Dispose()
+		{
+			Files.Clear();
+		}
+	}
+
 	public partial class VaultServiceAPI
 	{
 		private static VaultTreeManager TreeManager
@@ -102,6 +120,30 @@ namespace VaultServiceAPILib
 				return VaultClientException.Success;
 			});
 			vfDelta = delta;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// The folder nID at its version nVersion (0 or less: the current one) and all under it.
+		/// </summary>
+		public static int GetFolderEntriesDelta(int nUserID, int nRepID, long nID, long nVersion, out VaultFolderDelta vfdFolder)
+		{
+			return GetRepositoryFolderDelta(nUserID, nRepID, null, nID, nVersion, false, out vfdFolder);
+		}
+
+		/// <summary>
+		/// For each object version of a repository, the revision that made it; all or none.
+		/// </summary>
+		public static int GetObjVerIDTreeRevOrigin(int nRepID, int nUserID, long[] objVerIDs, ref long[] originRevisions)
+		{
+			Dictionary<long, long> origins = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				origins = VaultSqlSCC.GetVersionOrigins(conn, nRepID, objVerIDs);
+				return origins.Count == new HashSet<long>(objVerIDs).Count ? VaultClientException.Success : VaultClientException.ObjectNotFound;
+			});
+			if (nStatus == VaultClientException.Success)
+				originRevisions = Array.ConvertAll(objVerIDs, id => origins[id]);
 			return nStatus;
 		}
 

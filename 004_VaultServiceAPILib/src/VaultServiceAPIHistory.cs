@@ -170,6 +170,47 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
+		/// Opens what merging the item mbhqr.TopName into another needs: the query of its
+		/// transactions (as BeginVersionHistoryQuery; nGenesisVersion is the revision of the
+		/// oldest), a label query of its own labels, and the merge markers from it (into the item
+		/// mbhqr.TargetName only, when that is set).
+		/// </summary>
+		public static int BeginMergeBranchesHistoryQuery(string strSessionID, int nUserID, VaultMergeBranchesHistoryQueryRequest mbhqr, long nRowLimit,
+			out long nVersionRowsRetrieved, out VaultIntHistoryQuery q, out long nGenesisVersion, out long nLabelsRowsRetrieved, out string strLabelQryToken,
+			out List<MergeMarker> markers)
+		{
+			VaultTxHistoryItem ti = null;
+			long nRows, nRecursive;
+			List<MergeMarker> found = null;
+			q = null;
+			nVersionRowsRetrieved = nLabelsRowsRetrieved = 0;
+			nGenesisVersion = 1;
+			strLabelQryToken = null;
+			markers = null;
+			int nStatus = BeginVersionHistoryQuery(mbhqr.RepID, nUserID, 0, 0, mbhqr, out nRows, out q, ref ti);
+			if (nStatus == VaultClientException.Success)
+				nStatus = WithSqlConn(conn =>
+				{
+					VaultRepository tree = TreeManager.GetRepository(conn, mbhqr.RepID, 0);
+					VaultFSObject target = string.IsNullOrEmpty(mbhqr.TargetName) ? null : tree.Find(mbhqr.TargetName);
+					if (target == null && !string.IsNullOrEmpty(mbhqr.TargetName))
+						return VaultClientException.ObjectNotFound;
+					found = VaultSqlSCC.GetMergeMarkers(conn, mbhqr.RepID, tree.Find(mbhqr.TopName).ID, target == null ? 0 : target.ID);
+					return VaultClientException.Success;
+				});
+			if (nStatus == VaultClientException.Success)
+				nStatus = BeginLabelQuery(strSessionID, mbhqr.RepID, nUserID, 0, mbhqr.TopName, 0, false, false, 0, nRowLimit, out nLabelsRowsRetrieved, out nRecursive, out strLabelQryToken);
+			if (nStatus != VaultClientException.Success)
+				return nStatus;
+			if (q.Items.Count > 0)
+				nGenesisVersion = ((VaultTxHistoryItem)q.Items[q.Items.Count - 1]).Revision;
+			q = new VaultIntHistoryQuery(q.Items, (int)nRowLimit);
+			nVersionRowsRetrieved = q.Items.Count;
+			markers = found;
+			return nStatus;
+		}
+
+		/// <summary>
 		/// The objects deleted from the folder strPath of the latest tree (bRecursive: also from
 		/// the folders under it); a connection or tree not given is opened or built here.
 		/// </summary>

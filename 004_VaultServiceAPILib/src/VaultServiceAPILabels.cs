@@ -12,9 +12,10 @@ namespace VaultServiceAPILib
 	public partial class VaultServiceAPI
 	{
 		/// <summary>
-		/// The label queries begun, by token: the IDs of the labels found.
+		/// The label queries begun, by token: the IDs of the labels found, in two result sets
+		/// (0: those of the item and the folders that hold it, 1: those under it).
 		/// </summary>
-		private static readonly Dictionary<string, List<long>> _labelQueries = new Dictionary<string, List<long>>();
+		private static readonly Dictionary<string, List<long>[]> _labelQueries = new Dictionary<string, List<long>[]>();
 
 		/// <summary>
 		/// A transaction of a repository: its date, user and comment, and the object versions it
@@ -94,10 +95,133 @@ namespace VaultServiceAPILib
 			nRowsRetrieved = own.Count;
 			nRowsRetrievedRecursive = under.Count;
 			strQryToken = strSessionID + ":" + Guid.NewGuid().ToString("N");
-			own.AddRange(under);
 			lock (_labelQueries)
-				_labelQueries[strQryToken] = own;
+				_labelQueries[strQryToken] = new List<long>[] { own, under };
 			return VaultClientException.Success;
+		}
+
+		/// <summary>
+		/// The label query of a token that the session began, or null.
+		/// </summary>
+		private static List<long>[] FindLabelQuery(string strSessionID, string strQryToken)
+		{
+			List<long>[] q;
+			lock (_labelQueries)
+				return strQryToken != null && strQryToken.StartsWith(strSessionID + ":") && _labelQueries.TryGetValue(strQryToken, out q) ? q : null;
+		}
+
+		/// <summary>
+		/// Labels nBegin to nEnd (inclusive) of a result set of an open label query, each with
+		/// the path of its item in the latest tree.
+		/// </summary>
+		public static int GetLabelQueryItems(string strSessionID, string strQryToken, int nQueryResultSet, long nBegin, long nEnd, out VaultLabelItemX[] items)
+		{
+			items = null;
+			List<long>[] q = FindLabelQuery(strSessionID, strQryToken);
+			if (q == null)
+				return VaultClientException.ObjectNotFound;
+			if (nQueryResultSet < 0 || nQueryResultSet >= q.Length || nBegin < 0 || nEnd < nBegin || nEnd >= q[nQueryResultSet].Count)
+				return VaultClientException.InvalidRequest;
+			List<VaultLabelItemX> found = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				found = VaultSqlSCC.GetLabels(conn, q[nQueryResultSet].GetRange((int)nBegin, (int)(nEnd - nBegin + 1)).ToArray());
+				foreach (VaultLabelItemX l in found)
+				{
+					VaultRepository tree = TreeManager.GetRepository(conn, VaultSqlSCC.GetObjectRepository(conn, l.ObjID), 0);
+					VaultFSObject o = tree == null ? null : tree.FindByID(l.ObjID);
+					l.ItemPath = o == null ? null : o.FullPath;
+				}
+				return VaultClientException.Success;
+			});
+			if (nStatus == VaultClientException.Success)
+				items = found.ToArray();
+			return nStatus;
+		}
+
+		public static int EndLabelQuery(string strSessionID, string strQryToken)
+		{
+			lock (_labelQueries)
+				return FindLabelQuery(strSessionID, strQryToken) != null && _labelQueries.Remove(strQryToken) ? VaultClientException.Success : VaultClientException.ObjectNotFound;
+		}
+
+		/// <summary>
+		/// Finds the label nLabelID, or when it is 0 the label named strLabel, of the item at
+		/// strItemPath of the latest tree or of a folder holding it, and gives what the label
+		/// holds at strLabelSubPath (its path in the label; empty: the labeled item): a folder as
+		/// rd, a file as fd. nRootID is the root of the repository, dtLastModified when the label
+		/// was made or last promoted. Label paths and downloads come with none.
+		/// </summary>
+		public static int GetLabelStructureDelta(int nUserID, int nRepID, string strItemPath, ref long nLabelID, ref string strLabel, string strLabelSubPath,
+			out long nRootID, out VaultDateTime dtLastModified, out System.Collections.Specialized.StringCollection labelPaths,
+			out System.Collections.Specialized.StringCollection objLabelPaths, out VaultRepositoryDelta rd, out VaultFileDelta fd, out VaultIntDnld dnld)
+		{
+			long nID = nLabelID, nRoot = 0;
+			string strName = strLabel;
+			DateTime dtChanged = DateTime.MinValue;
+			VaultRepositoryDelta repDelta = null;
+			VaultFileDelta fileDelta = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
+				if (tree == null)
+					return VaultClientException.InvalidRepository;
+				VaultFSObject item = tree.Find(strItemPath);
+				if (item == null)
+					return VaultClientException.ObjectNotFound;
+				VaultLabelItemX label = VaultSqlSCC.GetLabels(conn, VaultSqlSCC.GetLabelIDs(conn, new long[] { item.ID }, true).ToArray())
+					.Find(l => nID > 0 ? l.LabelID == nID : string.Compare(l.Name, strName, StringComparison.OrdinalIgnoreCase) == 0);
+				if (label == null)
+					return StatusNotInLabel;
+				VaultRepository labelTree = VaultSqlSCC.GetLabelTree(conn, nRepID, label.LabelID);
+				VaultFSObject top = string.IsNullOrEmpty(strLabelSubPath) ? labelTree.FindByID(label.ObjID) : labelTree.Find(strLabelSubPath);
+				if (top == null)
+					return VaultClientException.ObjectNotFound;
+				if (top.IsFolder)
+					repDelta = new VaultRepositoryDelta { RepID = nRepID, TargetRevision = labelTree.RevID, Root = FolderDelta(top, null) };
+				else
+					fileDelta = FileDelta(top);
+				nID = label.LabelID;
+				strName = label.Name;
+				nRoot = tree.Root.ID;
+				dtChanged = VaultSqlSCC.GetLabelLastChange(conn, label.LabelID);
+				return VaultClientException.Success;
+			});
+			nLabelID = nID;
+			strLabel = strName;
+			nRootID = nRoot;
+			dtLastModified = nStatus == VaultClientException.Success ? new VaultDateTime(dtChanged, VaultDateTime.LocalKind) : VaultDate.EmptyDate();
+			labelPaths = objLabelPaths = null;
+			rd = repDelta;
+			fd = fileDelta;
+			dnld = null;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// A request of a label download (PrepareGetLabelFiles) whose file the label holds gets
+		/// it into the download; one not found in this or an earlier batch is not in the label.
+		/// </summary>
+		private static void ProcessCheckLabelResults(VaultRequestGetFile[] requests, ref VaultIntDnld dl, VaultFSObjects found)
+		{
+			foreach (VaultRequestGetFile req in requests)
+			{
+				VaultFSObject o = null;
+				foreach (VaultFSObject f in found)
+				{
+					if (req != null && f.ID == req.ObjID)
+						o = f;
+				}
+				if (o != null)
+				{
+					req.Response = new VaultResponseItem(VaultClientException.Success);
+					dl.Files[req.ItemPath] = o.ObjVerID;
+				}
+				else if (req != null && req.Response == null)
+				{
+					req.Response = new VaultResponseItem(StatusNotInLabel);
+				}
+			}
 		}
 
 		/// <summary>

@@ -58,6 +58,23 @@ namespace VaultServiceAPILib
 				return f(conn);
 		}
 
+		/// <summary>
+		/// Success when the repository exists; every user may reach every repository.
+		/// </summary>
+		public static int CheckUserRepositoryAccess(VaultSqlConn sc, int nRepID, int nUserID, bool bIsAdmin)
+		{
+			return VaultSqlSCC.GetRepository(sc, nRepID) == null ? VaultClientException.InvalidRepository : VaultClientException.Success;
+		}
+
+		/// <summary>
+		/// Whether the user whose rights vsr holds has a right on the item at a path; rights
+		/// on folders are not applied to what users read, so every user has them.
+		/// </summary>
+		public static bool CheckPermissions(VaultRepository vr, string strPath, int nRight, VaultUserSecurityRights vsr)
+		{
+			return true;
+		}
+
 		public static int GetRepositories(int nUserID, ref VaultRepositoryInfoColl reps)
 		{
 			VaultRepositoryInfoColl coll = new VaultRepositoryInfoColl();

@@ -56,8 +56,26 @@ namespace VaultServiceAPILib
 		private static readonly ResourceManager _strings = new ResourceManager("VaultServiceAPILib.Strings", typeof(VaultServiceAPISystem).Assembly);
 		private static readonly VaultLogManager _logManager = new VaultLogManager();
 
+		public const int VAULT_OK = VaultClientException.Success;
+
 		private VaultServiceAPISystem()
 		{
+		}
+
+		/// <summary>
+		/// How many requests of a label download are checked in one query.
+		/// </summary>
+		public static int GetFileCheckBatchSize()
+		{
+			return 100;
+		}
+
+		/// <summary>
+		/// How many bytes of a shelveset's content are written to the database at a time.
+		/// </summary>
+		public static int GetDBBufferSize()
+		{
+			return 65536;
 		}
 
 		#region Log

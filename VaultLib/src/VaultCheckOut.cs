@@ -49,9 +49,6 @@ namespace VaultLib
 	[Serializable]
 	public class VaultCheckOutReleaseColl : ArrayList {}
 
-	[Serializable]
-	public class VaultStringColl : ArrayList {}
-
 	/// <summary>
 	/// A label: its Name on the version ObjVerID (0: the current one) of object ObjID, and the
 	/// ID the server gave it.
@@ -77,6 +74,18 @@ namespace VaultLib
 	/// </summary>
 	[Serializable]
 	public class VaultLabelResult : VaultLabelItem {}
+
+	/// <summary>
+	/// A label that a label query found: also the path of the item it is on, who made it and
+	/// when.
+	/// </summary>
+	[Serializable]
+	public class VaultLabelItemX : VaultLabelItem
+	{
+		public string ItemPath;
+		public string UserLogin;
+		public VaultDateTime LabelDate;
+	}
 
 	/// <summary>
 	/// Who last changed lines of a file: each region is a run of lines (1-based, inclusive)
@@ -120,6 +129,26 @@ namespace VaultLib
 			string s = strPath.TrimEnd('/');
 			return s.Substring(s.LastIndexOf('/') + 1);
 		}
+
+		/// <summary>
+		/// The path without surrounding blanks and trailing slashes.
+		/// </summary>
+		public static string CleanPath(string strPath)
+		{
+			return strPath.Trim().TrimEnd('/');
+		}
+
+		/// <summary>
+		/// The deepest folder that holds both paths ("" when none does).
+		/// </summary>
+		public static string GetCommonRoot(string strPath1, string strPath2)
+		{
+			string[] a = CleanPath(strPath1).Split('/'), b = CleanPath(strPath2).Split('/');
+			int n = 0;
+			while (n < a.Length && n < b.Length && string.Compare(a[n], b[n], StringComparison.OrdinalIgnoreCase) == 0)
+				n++;
+			return string.Join("/", a, 0, n);
+		}
 	}
 
 	public sealed class Misc
@@ -131,9 +160,55 @@ namespace VaultLib
 		/// </summary>
 		public static void ConvertStringToMD5BufferSqlInt64s(string s, out long nHash, out long nXtraHash)
 		{
-			byte[] md5 = new VaultMD5CryptoServiceProvider().ComputeHash(System.Text.Encoding.UTF8.GetBytes(s ?? ""));
-			nHash = BitConverter.ToInt64(md5, 0);
-			nXtraHash = BitConverter.ToInt64(md5, 8);
+			ConvertMD5BufferToSqlInt64s(GetStringMD5HashCode(s), out nHash, out nXtraHash);
+		}
+
+		public static byte[] GetStringMD5HashCode(string s)
+		{
+			return new VaultMD5CryptoServiceProvider().ComputeHash(System.Text.Encoding.UTF8.GetBytes(s ?? ""));
+		}
+
+		/// <summary>
+		/// An MD5 as two 64-bit numbers (first and second half); no MD5 gives 0 and 0.
+		/// </summary>
+		public static void ConvertMD5BufferToSqlInt64s(byte[] md5, out long nHash, out long nXtraHash)
+		{
+			nHash = md5 == null ? 0 : BitConverter.ToInt64(md5, 0);
+			nXtraHash = md5 == null ? 0 : BitConverter.ToInt64(md5, 8);
+		}
+
+		/// <summary>
+		/// A hash of a text that stays the same from run to run (FNV-1a of its UTF-8 bytes).
+		/// </summary>
+		public static int GetStringHashCode(string s)
+		{
+			uint h = 2166136261;
+			foreach (byte b in System.Text.Encoding.UTF8.GetBytes(s ?? ""))
+				h = (h ^ b) * 16777619;
+			return (int)h;
+		}
+	}
+
+	/// <summary>
+	/// The CRC-32 (IEEE) of a file's content.
+	/// </summary>
+	public class FileCRC32
+	{
+		public uint GetCRC(string strFilename)
+		{
+			return GetCRC(System.IO.File.ReadAllBytes(strFilename));
+		}
+
+		public uint GetCRC(byte[] content)
+		{
+			uint crc = 0xFFFFFFFF;
+			foreach (byte b in content)
+			{
+				crc ^= b;
+				for (int k = 0; k < 8; k++)
+					crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+			}
+			return ~crc;
 		}
 	}
 }

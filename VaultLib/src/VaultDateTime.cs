@@ -33,6 +33,11 @@ namespace VaultLib
 			return new DateTime(Ticks, Kind == UtcKind ? DateTimeKind.Utc : DateTimeKind.Local);
 		}
 
+		public DateTime ToUniversalDateTime()
+		{
+			return ToDateTime().ToUniversalTime();
+		}
+
 		/// <summary>
 		/// The same moment in local time (the empty date stays empty).
 		/// </summary>

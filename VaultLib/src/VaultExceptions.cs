@@ -3,6 +3,18 @@ using System;
 namespace VaultLib
 {
 	/// <summary>
+	/// The status codes of the database work of a web method.
+	/// </summary>
+	public sealed class VaultError
+	{
+		public const int E_SUCCESS = VaultClientException.Success;
+		public const int E_DB_TRAN_FAILURE = 1101;
+		public const int E_DB_COMMIT_FAILURE = 1102;
+
+		private VaultError() {}
+	}
+
+	/// <summary>
 	/// The status codes the server returns, and an exception carrying one.
 	/// </summary>
 	public class VaultClientException : Exception

@@ -244,6 +244,16 @@ namespace VaultLib
 	public class VaultRequestGetFile : VaultRequestItem
 	{
 		public long Revision;
+		/// <summary>
+		/// Of a file of a label: its path in the label, the IDs of the objects along it ("1/5/7",
+		/// filled in by the server), the object, and the versions the client has and wants (0:
+		/// none, and the label's).
+		/// </summary>
+		public string SearchItemPath;
+		public string ObjIDPath;
+		public long ObjID;
+		public long BaseObjVerID;
+		public long TargetObjVerID;
 	}
 
 	[Serializable] public class VaultResponseAddFile : VaultResponseItem {}

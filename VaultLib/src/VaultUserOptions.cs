@@ -42,6 +42,33 @@ namespace VaultLib
 	}
 
 	/// <summary>
+	/// The history of an item to merge into another: the query of its transactions, and the
+	/// item TargetName that the merge markers found lead to (any item when it is empty).
+	/// </summary>
+	[Serializable]
+	public class VaultMergeBranchesHistoryQueryRequest : VaultHistoryQueryRequest
+	{
+		public string TargetName;
+	}
+
+	/// <summary>
+	/// A merge of versions StartVersion to EndVersion of one item into another, as kept by
+	/// SaveMergeMarker.
+	/// </summary>
+	[Serializable]
+	public class MergeMarker
+	{
+		public int MergeMarkerID;
+		public long SrcObjID;
+		public string SrcItemPath;
+		public long TgtObjID;
+		public string TgtItemPath;
+		public int UserID;
+		public long StartVersion;
+		public long EndVersion;
+	}
+
+	/// <summary>
 	/// A history query that a user keeps under a name; Query is its details.
 	/// </summary>
 	[Serializable]

@@ -57,6 +57,11 @@ namespace VaultServiceBase
 	public sealed class VaultError
 	{
 		public const int E_SUCCESS = VaultClientException.Success;
+		public const int E_NO_SUCH_OBJECT = VaultClientException.ObjectNotFound;
+		public const int E_DB_TRAN_FAILURE = VaultLib.VaultError.E_DB_TRAN_FAILURE;
+		public const int E_DB_COMMIT_FAILURE = VaultLib.VaultError.E_DB_COMMIT_FAILURE;
+		public const int E_SHELVESET_ALREADY_EXISTS = VaultClientException.DuplicateName;
+		public const int E_INVALID_SHELVESET_ITEM = VaultClientException.InvalidRequest;
 		public const int Success = VaultClientException.Success;
 		public const int NoSession = VaultClientException.NotLoggedIn;
 		public const int FuncFail = VaultClientException.Fail;

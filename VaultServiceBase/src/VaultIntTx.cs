@@ -32,20 +32,6 @@ namespace VaultServiceBase
 		}
 	}
 
-	/// <summary>
-	/// A download prepared on a session and fetched outside the SOAP call, by its ID: the
-	/// versions of files it holds, by their repository path. Once ended it holds none.
-	/// </summary>
 	[Serializable]
-	public class VaultIntDnld : IDisposable
-	{
-		public string DownloadID = Guid.NewGuid().ToString();
-		public int RepID;
-		public readonly Dictionary<string, long> Files = new Dictionary<string, long>();
-
-		public void Dispose()
-		{
-			Files.Clear();
-		}
-	}
+	public class VaultStringColl : System.Collections.ArrayList {}
 }

@@ -55,7 +55,21 @@ namespace VaultServiceBase
 	/// <summary>
 	/// Objects of a tree, such as those along a path from the root.
 	/// </summary>
-	public class VaultFSObjects : List<VaultFSObject> {}
+	public class VaultFSObjects : System.Collections.ArrayList
+	{
+		public new VaultFSObject this[int nIndex]
+		{
+			get { return (VaultFSObject)base[nIndex]; }
+		}
+	}
+
+	/// <summary>
+	/// How a label keeps the paths of its items: by the IDs of the objects along them.
+	/// </summary>
+	public enum LabelFormat
+	{
+		E_FULL_OBJID_PATH
+	}
 
 	/// <summary>
 	/// An object found in a tree by its path.

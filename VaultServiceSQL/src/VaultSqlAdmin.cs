@@ -318,6 +318,17 @@ namespace VaultServiceSQL
 			conn.ExecuteNonQuery("INSERT INTO serveroptions (name, value) VALUES (@p0, @p1) ON CONFLICT (name) DO UPDATE SET value = @p1", strName, strValue);
 		}
 
+		public static List<string> GetSerialNumbers(VaultSqlConn conn)
+		{
+			List<string> serials = new List<string>();
+			using (DbDataReader r = conn.ExecuteReader("SELECT serialnumber FROM serialnumbers ORDER BY serialnumber"))
+			{
+				while (r.Read())
+					serials.Add(r.GetString(0));
+			}
+			return serials;
+		}
+
 		public static bool DeleteSerialNumber(VaultSqlConn conn, string strSerial)
 		{
 			return conn.ExecuteNonQuery("DELETE FROM serialnumbers WHERE serialnumber = @p0", strSerial) > 0;

@@ -161,4 +161,18 @@ namespace VaultServiceSQL
 			CloseConn();
 		}
 	}
+
+	public sealed class VaultServiceSQLSystem
+	{
+		private VaultServiceSQLSystem() {}
+
+		/// <summary>
+		/// A repository path as the queries take it: trimmed, with forward slashes and no
+		/// trailing slash.
+		/// </summary>
+		public static string MakeCheckedPath(string strPath)
+		{
+			return strPath.Trim().Replace('\\', '/').TrimEnd('/');
+		}
+	}
 }

@@ -70,16 +70,13 @@ namespace VaultServiceSQL
 			return nRepID;
 		}
 
-		/// <summary>
-		/// The files and folders of a repository's tree at a revision.
-		/// </summary>
-		public static List<VaultFSObject> GetTreeObjects(VaultSqlConn conn, int nRepID, long nRevision)
+		private const string TreeObjectColumns = "SELECT o.objid, v.objverid, v.version, COALESCE(v.parentobjid, 0), v.name, o.isfolder, v.filelength, v.md5, v.moddate " +
+			"FROM fsobjectversions v JOIN fsobjects o ON o.objid = v.objid ";
+
+		private static List<VaultFSObject> ReadTreeObjects(DbDataReader r)
 		{
 			List<VaultFSObject> objects = new List<VaultFSObject>();
-			using (DbDataReader r = conn.ExecuteReader(
-				"SELECT o.objid, v.objverid, v.version, COALESCE(v.parentobjid, 0), v.name, o.isfolder, v.filelength, v.md5, v.moddate " +
-				"FROM fsobjectversions v JOIN fsobjects o ON o.objid = v.objid " +
-				"WHERE o.repid = @p0 AND v.fromrevision <= @p1 AND (v.torevision IS NULL OR v.torevision > @p1)", nRepID, nRevision))
+			using (r)
 			{
 				while (r.Read())
 				{
@@ -97,6 +94,15 @@ namespace VaultServiceSQL
 				}
 			}
 			return objects;
+		}
+
+		/// <summary>
+		/// The files and folders of a repository's tree at a revision.
+		/// </summary>
+		public static List<VaultFSObject> GetTreeObjects(VaultSqlConn conn, int nRepID, long nRevision)
+		{
+			return ReadTreeObjects(conn.ExecuteReader(TreeObjectColumns +
+				"WHERE o.repid = @p0 AND v.fromrevision <= @p1 AND (v.torevision IS NULL OR v.torevision > @p1)", nRepID, nRevision));
 		}
 
 		/// <summary>

@@ -291,8 +291,8 @@ namespace VaultServiceSQL
 			if (conn.ExecuteScalar("SELECT 1 FROM labels WHERE repid = @p0 AND objid = @p1 AND lower(name) = lower(@p2)", nRepID, nObjID, strName) != null)
 				return 0;
 			long nRevision = Convert.ToInt64(conn.ExecuteScalar("SELECT COALESCE(torevision - 1, (SELECT revision FROM repositories WHERE repid = @p1)) FROM fsobjectversions WHERE objverid = @p0", nObjVerID, nRepID));
-			long nLabelID = Convert.ToInt64(conn.ExecuteScalar("INSERT INTO labels (repid, objid, objverid, name, comment, userid, userlogin) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6) RETURNING labelid",
-				nRepID, nObjID, nObjVerID, strName, strComment ?? "", nUserID, UserLogin(nUserID)));
+			long nLabelID = Convert.ToInt64(conn.ExecuteScalar("INSERT INTO labels (repid, objid, objverid, name, comment, userid, userlogin, revision) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7) RETURNING labelid",
+				nRepID, nObjID, nObjVerID, strName, strComment ?? "", nUserID, UserLogin(nUserID), nRevision));
 			conn.ExecuteNonQuery("WITH RECURSIVE sub(objid) AS (SELECT @p1::bigint UNION SELECT v.objid FROM fsobjectversions v JOIN sub ON v.parentobjid = sub.objid " +
 				"WHERE v.fromrevision <= @p2 AND (v.torevision IS NULL OR v.torevision > @p2)) INSERT INTO labelitems (labelid, objid, objverid) " +
 				"SELECT @p0, v.objid, v.objverid FROM fsobjectversions v JOIN sub ON sub.objid = v.objid WHERE v.fromrevision <= @p2 AND (v.torevision IS NULL OR v.torevision > @p2)",
