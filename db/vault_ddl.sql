@@ -148,7 +148,6 @@ CREATE TABLE shelvesets (
 	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
 	userid int NOT NULL,
 	name varchar(256) NOT NULL,
-	comment text NOT NULL DEFAULT '',
 	commonancestorpath text NOT NULL DEFAULT '',
 	commonancestorobjpath text NOT NULL DEFAULT ''
 );

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using VaultLib;
 using VaultServiceBase;
 using VaultServiceSQL;
@@ -153,8 +154,8 @@ namespace VaultServiceAPILib
 		/// was made or last promoted. Label paths and downloads come with none.
 		/// </summary>
 		public static int GetLabelStructureDelta(int nUserID, int nRepID, string strItemPath, ref long nLabelID, ref string strLabel, string strLabelSubPath,
-			out long nRootID, out VaultDateTime dtLastModified, out System.Collections.Specialized.StringCollection labelPaths,
-			out System.Collections.Specialized.StringCollection objLabelPaths, out VaultRepositoryDelta rd, out VaultFileDelta fd, out VaultIntDnld dnld)
+			out long nRootID, out VaultDateTime dtLastModified, out StringCollection labelPaths,
+			out StringCollection objLabelPaths, out VaultRepositoryDelta rd, out VaultFileDelta fd, out VaultIntDnld dnld)
 		{
 			long nID = nLabelID, nRoot = 0;
 			string strName = strLabel;

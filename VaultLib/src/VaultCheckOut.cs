@@ -76,15 +76,12 @@ namespace VaultLib
 	public class VaultLabelResult : VaultLabelItem {}
 
 	/// <summary>
-	/// A label that a label query found: also the path of the item it is on, who made it and
-	/// when.
+	/// A label that a label query found: also the path of the item it is on.
 	/// </summary>
 	[Serializable]
 	public class VaultLabelItemX : VaultLabelItem
 	{
 		public string ItemPath;
-		public string UserLogin;
-		public VaultDateTime LabelDate;
 	}
 
 	/// <summary>

@@ -13,7 +13,6 @@ namespace VaultLib
 		public long ShelvesetId;
 		public int CreatorId;
 		public string Name;
-		public string Comment;
 		public string CommonAncestorPath;
 	}
 

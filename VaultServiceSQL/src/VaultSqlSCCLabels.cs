@@ -106,7 +106,7 @@ namespace VaultServiceSQL
 		public static List<VaultLabelItemX> GetLabels(VaultSqlConn conn, long[] labelIDs)
 		{
 			List<VaultLabelItemX> labels = new List<VaultLabelItemX>();
-			using (DbDataReader r = conn.ExecuteReader("SELECT labelid, name, comment, objid, objverid, userlogin, labeldate FROM labels WHERE labelid = ANY(@p0) " +
+			using (DbDataReader r = conn.ExecuteReader("SELECT labelid, name, comment, objid, objverid FROM labels WHERE labelid = ANY(@p0) " +
 				"ORDER BY array_position(@p0, labelid)", labelIDs))
 			{
 				while (r.Read())
@@ -117,8 +117,6 @@ namespace VaultServiceSQL
 					l.Comment = r.GetString(2);
 					l.ObjID = r.GetInt64(3);
 					l.ObjVerID = r.GetInt64(4);
-					l.UserLogin = r.GetString(5);
-					l.LabelDate = new VaultDateTime(r.GetDateTime(6), VaultDateTime.LocalKind);
 					labels.Add(l);
 				}
 			}

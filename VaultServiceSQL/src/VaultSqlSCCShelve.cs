@@ -35,8 +35,8 @@ namespace VaultServiceSQL
 		{
 			if (ss.ShelvesetId > 0)
 				conn.ExecuteNonQuery("DELETE FROM shelvesets WHERE shelvesetid = @p0", ss.ShelvesetId);
-			ssid = Convert.ToInt64(conn.ExecuteScalar("INSERT INTO shelvesets (repid, userid, name, comment, commonancestorpath, commonancestorobjpath) " +
-				"VALUES (@p0, @p1, @p2, @p3, @p4, @p5) RETURNING shelvesetid", ss.RepositoryId, nUserID, ss.Name, ss.Comment ?? "", ss.CommonAncestorPath ?? "", ss.CommonAncestorObjPath ?? ""));
+			ssid = Convert.ToInt64(conn.ExecuteScalar("INSERT INTO shelvesets (repid, userid, name, commonancestorpath, commonancestorobjpath) " +
+				"VALUES (@p0, @p1, @p2, @p3, @p4) RETURNING shelvesetid", ss.RepositoryId, nUserID, ss.Name, ss.CommonAncestorPath ?? "", ss.CommonAncestorObjPath ?? ""));
 			foreach (XmlElement e in LoadItems(strXml))
 			{
 				conn.ExecuteNonQuery("INSERT INTO shelvesetitems (shelvesetid, idx, name, repositorypath, details, type, comment, objverid, objfullpath, objid, completeobjpath, " +
@@ -119,7 +119,7 @@ namespace VaultServiceSQL
 				? VaultClientException.Success : VaultClientException.ObjectNotFound;
 		}
 
-		private const string ShelvesetColumns = "SELECT shelvesetid, userid, name, comment, commonancestorpath, repid, commonancestorobjpath FROM shelvesets ";
+		private const string ShelvesetColumns = "SELECT shelvesetid, userid, name, commonancestorpath, repid, commonancestorobjpath FROM shelvesets ";
 
 		private static T ReadShelveset<T>(DbDataReader r) where T : ShelvesetSummary, new()
 		{
@@ -127,13 +127,12 @@ namespace VaultServiceSQL
 			ss.ShelvesetId = r.GetInt64(0);
 			ss.CreatorId = r.GetInt32(1);
 			ss.Name = r.GetString(2);
-			ss.Comment = r.GetString(3);
-			ss.CommonAncestorPath = r.GetString(4);
+			ss.CommonAncestorPath = r.GetString(3);
 			ShelvesetDetails d = ss as ShelvesetDetails;
 			if (d != null)
 			{
-				d.RepositoryId = r.GetInt32(5);
-				d.CommonAncestorObjPath = r.GetString(6);
+				d.RepositoryId = r.GetInt32(4);
+				d.CommonAncestorObjPath = r.GetString(5);
 			}
 			return ss;
 		}
@@ -191,7 +190,7 @@ namespace VaultServiceSQL
 		public static int RenameShelveSet(VaultSqlConn conn, int nUserID, int nRepID, string strName, string strNewName, ref ShelvesetSummary summary)
 		{
 			using (DbDataReader r = conn.ExecuteReader("UPDATE shelvesets SET name = @p3 WHERE repid = @p0 AND userid = @p1 AND lower(name) = lower(@p2) " +
-				"RETURNING shelvesetid, userid, name, comment, commonancestorpath", nRepID, nUserID, strName, strNewName))
+				"RETURNING shelvesetid, userid, name, commonancestorpath", nRepID, nUserID, strName, strNewName))
 			{
 				if (!r.Read())
 					return VaultClientException.ObjectNotFound;
