@@ -141,6 +141,14 @@ CREATE TABLE mergemarkers (
 	endversion bigint NOT NULL
 );
 
+-- Objects whose changes (watchertype: VaultWatcherType) a user watches.
+CREATE TABLE watchers (
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	userid int NOT NULL,
+	watchertype int NOT NULL,
+	PRIMARY KEY (objid, userid, watchertype)
+);
+
 -- Changes a user keeps under a name without checking them in; an item's content is the file
 -- uploaded for it, serialized the change as the client keeps it.
 CREATE TABLE shelvesets (

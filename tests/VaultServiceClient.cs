@@ -560,9 +560,112 @@ public class VaultServiceClient : SoapHttpClientProtocol
 		return (int)r[0];
 	}
 
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/FindVersionsByCRCs", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int FindVersionsByCRCs(int nRepID, ref VaultVersionByCRCRequest[] requests)
+	{
+		object[] r = Invoke("FindVersionsByCRCs", new object[] { nRepID, requests });
+		requests = (VaultVersionByCRCRequest[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/Blame", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int Blame(int nRepID, string path, long startVersion, long endVersion, ref VaultBlameNode[] blames)
+	{
+		object[] r = Invoke("Blame", new object[] { nRepID, path, startVersion, endVersion, blames });
+		blames = (VaultBlameNode[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/SubscribeWatcher", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int SubscribeWatcher(int nRepID, string strPath, VaultWatcherType watcherType)
+	{
+		return (int)Invoke("SubscribeWatcher", new object[] { nRepID, strPath, watcherType })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/UnsubscribeWatcher", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int UnsubscribeWatcher(long objID, VaultWatcherType watcherType)
+	{
+		return (int)Invoke("UnsubscribeWatcher", new object[] { objID, watcherType })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/ListWatchers", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int ListWatchers(int nRepID, ref VaultWatcher[] watchers)
+	{
+		object[] r = Invoke("ListWatchers", new object[] { nRepID, watchers });
+		watchers = (VaultWatcher[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetPublicKey", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetPublicKey(ref byte[] publicKey, ref byte[] exponent)
+	{
+		object[] r = Invoke("GetPublicKey", new object[] { publicKey, exponent });
+		publicKey = (byte[])r[1];
+		exponent = (byte[])r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginSaveShelveSet", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginSaveShelveSet(ShelvesetDetails ss, bool bReplace, out string strShelveID)
+	{
+		object[] r = Invoke("BeginSaveShelveSet", new object[] { ss, bReplace });
+		strShelveID = (string)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/EndSaveShelveSet", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int EndSaveShelveSet(string strShelveID, out long ssid)
+	{
+		object[] r = Invoke("EndSaveShelveSet", new object[] { strShelveID });
+		ssid = (long)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/DeleteShelveSet", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int DeleteShelveSet(int userid, int repid, string strShelveSetName)
+	{
+		return (int)Invoke("DeleteShelveSet", new object[] { userid, repid, strShelveSetName })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetShelveSetList", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetShelveSetList(int userid, int repid, ref ShelvesetSummary[] ssSummaries)
+	{
+		object[] r = Invoke("GetShelveSetList", new object[] { userid, repid, ssSummaries });
+		ssSummaries = (ShelvesetSummary[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/RenameShelveSet", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int RenameShelveSet(int userid, int repid, string strShelveSetName, string strNewName, ref ShelvesetSummary ssSummary)
+	{
+		object[] r = Invoke("RenameShelveSet", new object[] { userid, repid, strShelveSetName, strNewName, ssSummary });
+		ssSummary = (ShelvesetSummary)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetShelveSetDetails", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetShelveSetDetails(int userid, int repid, string strShelveSetName, ref ShelvesetDetails ssDetails)
+	{
+		object[] r = Invoke("GetShelveSetDetails", new object[] { userid, repid, strShelveSetName, ssDetails });
+		ssDetails = (ShelvesetDetails)r[1];
+		return (int)r[0];
+	}
+
 	/// <summary>
-	/// Uploads the content of request nIndex of the open transaction, or downloads a prepared
-	/// download, through the site's VaultFileTransfer.aspx on this client's session.
+	/// Uploads the content of request nIndex of the open transaction or a shelveset item's
+	/// file, or downloads a prepared download, through the site's VaultFileTransfer.aspx on this client's session.
 	/// </summary>
 	public byte[] Transfer(string strQuery, byte[] upload)
 	{

@@ -25,11 +25,12 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
-		/// The item whose file is uploaded under the token, or null.
+		/// The item whose file is uploaded under the token (an item without a file has none), or
+		/// null.
 		/// </summary>
 		public ShelvesetItem Lookup(string strFileToken)
 		{
-			return Array.Find(ShelvesetDetails.Items, i => i.FileToken != null && i.FileToken == strFileToken);
+			return Array.Find(ShelvesetDetails.Items, i => i.FileToken == strFileToken);
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using VaultLib;
@@ -193,38 +194,11 @@ namespace VaultServiceAPILib
 			List<VaultBlameRegion> regions = new List<VaultBlameRegion>();
 			int nStatus = WithSqlConn(conn =>
 			{
-				VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
-				if (tree == null)
-					return VaultClientException.InvalidRepository;
-				VaultFSObject file = tree.Find(strPath);
-				if (file == null || file.IsFolder)
-					return VaultClientException.ObjectNotFound;
-				long nTarget = nVersion > 0 ? nVersion : file.Version;
-				string[] lines = null;
-				VaultObjectVersionInfo[] owners = null;
-				foreach (VaultObjectVersionInfo v in VaultSqlSCC.GetObjectVersions<VaultObjectVersionInfo>(conn, new long[] { file.ID }, 1))
-				{
-					if (v.Version > nTarget)
-						break;
-					string[] newLines = libsgdcore_lite.GetLinesFromString(Encoding.UTF8.GetString(VaultSqlSCC.GetContent(conn, nRepID, v.ObjVerID) ?? new byte[0]));
-					VaultObjectVersionInfo[] newOwners = new VaultObjectVersionInfo[newLines.Length];
-					svn_diff_t diff = null;
-					if (lines != null)
-						libsgdcore_lite.svn_diff_strings(lines, newLines, false, out diff);
-					for (int i = 0; i < newOwners.Length; i++)
-						newOwners[i] = v;
-					for (; diff != null; diff = diff.next)
-					{
-						for (long k = 0; diff.type == type_e.svn_diff__type_common && k < diff.m_length[1]; k++)
-							newOwners[diff.m_start[1] + k] = owners[diff.m_start[0] + k];
-					}
-					lines = newLines;
-					owners = newOwners;
-					if (v.Version == nTarget)
-						nVersion = nTarget;
-				}
-				if (nVersion != nTarget)
-					return VaultClientException.ObjectNotFound;
+				string[] lines;
+				VaultObjectVersionInfo[] owners;
+				int nBlamed = BlameLines(conn, nRepID, strPath, 0, ref nVersion, out lines, out owners);
+				if (nBlamed != VaultClientException.Success)
+					return nBlamed;
 				int nLast = (nEndLine <= 0 || nEndLine > lines.Length) ? lines.Length : nEndLine;
 				if (nStartLine < 1 || nStartLine > nLast)
 					return VaultClientException.InvalidRequest;
@@ -244,6 +218,124 @@ namespace VaultServiceAPILib
 				response = new VaultBlameRegionResponse();
 				response.Regions = regions.ToArray();
 			}
+			return nStatus;
+		}
+
+		/// <summary>
+		/// The lines of a file at its version nVersion (0 or less: the current one, which
+		/// nVersion becomes) and the version that last changed each, counting from its version
+		/// nFirst (0 or less: the first), whose lines are all its own.
+		/// </summary>
+		private static int BlameLines(VaultSqlConn conn, int nRepID, string strPath, long nFirst, ref long nVersion,
+			out string[] lines, out VaultObjectVersionInfo[] owners)
+		{
+			lines = null;
+			owners = null;
+			VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
+			if (tree == null)
+				return VaultClientException.InvalidRepository;
+			VaultFSObject file = tree.Find(strPath);
+			if (file == null || file.IsFolder)
+				return VaultClientException.ObjectNotFound;
+			long nTarget = nVersion > 0 ? nVersion : file.Version;
+			bool bFound = false;
+			foreach (VaultObjectVersionInfo v in VaultSqlSCC.GetObjectVersions<VaultObjectVersionInfo>(conn, new long[] { file.ID }, 1))
+			{
+				if (v.Version > nTarget)
+					break;
+				if (v.Version < nFirst)
+					continue;
+				string[] newLines = libsgdcore_lite.GetLinesFromString(Encoding.UTF8.GetString(VaultSqlSCC.GetContent(conn, nRepID, v.ObjVerID) ?? new byte[0]));
+				VaultObjectVersionInfo[] newOwners = new VaultObjectVersionInfo[newLines.Length];
+				svn_diff_t diff = null;
+				if (lines != null)
+					libsgdcore_lite.svn_diff_strings(lines, newLines, false, out diff);
+				for (int i = 0; i < newOwners.Length; i++)
+					newOwners[i] = v;
+				for (; diff != null; diff = diff.next)
+				{
+					for (long k = 0; diff.type == type_e.svn_diff__type_common && k < diff.m_length[1]; k++)
+						newOwners[diff.m_start[1] + k] = owners[diff.m_start[0] + k];
+				}
+				lines = newLines;
+				owners = newOwners;
+				bFound = v.Version == nTarget;
+			}
+			nVersion = nTarget;
+			return bFound ? VaultClientException.Success : VaultClientException.ObjectNotFound;
+		}
+
+		/// <summary>
+		/// Each line of a file at its version endVersion (0 or less: the current one, which
+		/// endVersion becomes) with the version that last changed it, counting from its version
+		/// startVersion (0 or less: the first), whose lines are all its own.
+		/// </summary>
+		public static int Blame(int nRepID, int nUserID, string strPath, ref long startVersion, ref long endVersion, ref ArrayList list)
+		{
+			long nFirst = startVersion, nVersion = endVersion;
+			ArrayList nodes = list;
+			int nStatus = WithSqlConn(conn =>
+			{
+				string[] lines;
+				VaultObjectVersionInfo[] owners;
+				int nBlamed = BlameLines(conn, nRepID, strPath, nFirst, ref nVersion, out lines, out owners);
+				for (int i = 0; nBlamed == VaultClientException.Success && i < lines.Length; i++)
+					nodes.Add(new VaultBlameNode { Line = lines[i], Version = owners[i].Version, TxID = owners[i].TxID, UserLogin = owners[i].UserLogin });
+				return nBlamed;
+			});
+			endVersion = nVersion;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// Has the user watch the item at the path for the changes of the type.
+		/// </summary>
+		public static int SubscribeWatcher(int nRepID, int nUserID, string strPath, VaultWatcherType watcherType)
+		{
+			return WithSqlConn(conn =>
+			{
+				VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
+				if (tree == null)
+					return VaultClientException.InvalidRepository;
+				VaultFSObject o = tree.Find(strPath);
+				if (o == null)
+					return VaultClientException.ObjectNotFound;
+				VaultSqlSCC.AddWatcher(conn, o.ID, nUserID, watcherType);
+				return VaultClientException.Success;
+			});
+		}
+
+		/// <summary>
+		/// Has the user stop watching the object for the changes of the type.
+		/// </summary>
+		public static int UnsubscribeWatcher(int nUserID, long nObjID, VaultWatcherType watcherType)
+		{
+			return WithSqlConn(conn => VaultSqlSCC.DeleteWatcher(conn, nObjID, nUserID, watcherType)
+				? VaultClientException.Success : VaultClientException.ObjectNotFound);
+		}
+
+		/// <summary>
+		/// The items of the repository that the user watches, with their current paths.
+		/// </summary>
+		public static int ListWatchers(int nRepID, int nUserID, ref VaultWatcher[] watchers)
+		{
+			VaultWatcher[] found = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
+				if (tree == null)
+					return VaultClientException.InvalidRepository;
+				List<VaultWatcher> list = VaultSqlSCC.GetWatchers(conn, nRepID, nUserID);
+				foreach (VaultWatcher w in list)
+				{
+					VaultFSObject o = tree.FindByID(w.ObjID);
+					w.Path = o == null ? null : o.FullPath;
+				}
+				found = list.ToArray();
+				return VaultClientException.Success;
+			});
+			if (nStatus == VaultClientException.Success)
+				watchers = found;
 			return nStatus;
 		}
 

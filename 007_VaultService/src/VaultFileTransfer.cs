@@ -15,6 +15,8 @@ namespace VaultService
 	/// (VaultFileTransfer.aspx):
 	/// POST ?tx=TxID&amp;index=n - the body is the content of request n (0-based) of the
 	/// session's open transaction (BeginTx);
+	/// POST ?shelve=ShelveID&amp;token=FileToken - the body is the file of the item with that
+	/// token of the shelveset the session is saving (BeginSaveShelveSet);
 	/// GET ?download=DownloadID - the files of the session's download (BeginDownloadFiles), as a
 	/// zip archive whose entries are their repository paths without "$/".
 	/// A refusal answers 403 with one of HTTPReturnCodes as its text.
@@ -55,6 +57,23 @@ namespace VaultService
 					lock (vit.Uploads)
 						vit.Uploads[nIndex] = content.ToArray();
 				}
+				return;
+			}
+
+			string strShelveID = ctx.Request.QueryString["shelve"];
+			if (strShelveID != null)
+			{
+				VaultIntShelve vis = ctx.Session["SessionShelve"] as VaultIntShelve;
+				ShelvesetItem item = vis == null || vis.ShelveSessionID != strShelveID ? null : vis.Lookup(ctx.Request.QueryString["token"]);
+				if (item == null || item.FileToken == null)
+				{
+					Refuse(ctx, HTTPReturnCodes.INVALID_SESSION);
+					return;
+				}
+				string strFile = Path.GetTempFileName();
+				using (FileStream fs = File.Create(strFile))
+					ctx.Request.InputStream.CopyTo(fs);
+				item.UploadedFilename = strFile;
 				return;
 			}
 

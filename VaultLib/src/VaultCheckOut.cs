@@ -106,6 +106,38 @@ namespace VaultLib
 	}
 
 	/// <summary>
+	/// A line of a file, with the version that last changed it and who checked that version in.
+	/// </summary>
+	[Serializable]
+	public class VaultBlameNode
+	{
+		public string Line;
+		public long Version;
+		public long TxID;
+		public string UserLogin;
+	}
+
+	/// <summary>
+	/// Which changes to an item a user watches.
+	/// </summary>
+	public enum VaultWatcherType
+	{
+		CheckIns,
+		CheckOuts
+	}
+
+	/// <summary>
+	/// An item a user watches: its object, its current path and what is watched.
+	/// </summary>
+	[Serializable]
+	public class VaultWatcher
+	{
+		public long ObjID;
+		public string Path;
+		public VaultWatcherType Type;
+	}
+
+	/// <summary>
 	/// Paths of a repository, as "$/folder/file".
 	/// </summary>
 	public sealed class RepositoryPath

@@ -15,6 +15,16 @@ namespace VaultLib
 	}
 
 	/// <summary>
+	/// The result of a web method that did its work.
+	/// </summary>
+	public sealed class SoapErrors
+	{
+		public const int OK = VaultClientException.Success;
+
+		private SoapErrors() {}
+	}
+
+	/// <summary>
 	/// The status codes the server returns, and an exception carrying one.
 	/// </summary>
 	public class VaultClientException : Exception

@@ -192,5 +192,37 @@ namespace VaultServiceSQL
 			}
 			return points;
 		}
+
+		/// <summary>
+		/// Has the user watch the object; true also when the user already does.
+		/// </summary>
+		public static bool AddWatcher(VaultSqlConn conn, long nObjID, int nUserID, VaultWatcherType type)
+		{
+			conn.ExecuteNonQuery("INSERT INTO watchers (objid, userid, watchertype) VALUES (@p0, @p1, @p2) ON CONFLICT DO NOTHING", nObjID, nUserID, (int)type);
+			return true;
+		}
+
+		/// <summary>
+		/// Whether the user watched the object, which the user then no longer does.
+		/// </summary>
+		public static bool DeleteWatcher(VaultSqlConn conn, long nObjID, int nUserID, VaultWatcherType type)
+		{
+			return conn.ExecuteNonQuery("DELETE FROM watchers WHERE objid = @p0 AND userid = @p1 AND watchertype = @p2", nObjID, nUserID, (int)type) > 0;
+		}
+
+		/// <summary>
+		/// The objects of the repository that the user watches, without their paths.
+		/// </summary>
+		public static List<VaultWatcher> GetWatchers(VaultSqlConn conn, int nRepID, int nUserID)
+		{
+			List<VaultWatcher> watchers = new List<VaultWatcher>();
+			using (DbDataReader r = conn.ExecuteReader(
+				"SELECT w.objid, w.watchertype FROM watchers w JOIN fsobjects o ON o.objid = w.objid WHERE o.repid = @p0 AND w.userid = @p1 ORDER BY w.objid, w.watchertype", nRepID, nUserID))
+			{
+				while (r.Read())
+					watchers.Add(new VaultWatcher { ObjID = r.GetInt64(0), Type = (VaultWatcherType)r.GetInt32(1) });
+			}
+			return watchers;
+		}
 	}
 }
