@@ -280,7 +280,7 @@ namespace VaultServiceAPILib
 				VaultObjectVersionInfo[] owners;
 				int nBlamed = BlameLines(conn, nRepID, strPath, nFirst, ref nVersion, out lines, out owners);
 				for (int i = 0; nBlamed == VaultClientException.Success && i < lines.Length; i++)
-					nodes.Add(new VaultBlameNode { Line = lines[i], Version = owners[i].Version, TxID = owners[i].TxID, UserLogin = owners[i].UserLogin });
+					nodes.Add(new VaultBlameNode { Line = lines[i], Version = owners[i].Version, UserLogin = owners[i].UserLogin });
 				return nBlamed;
 			});
 			endVersion = nVersion;

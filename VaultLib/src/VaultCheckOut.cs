@@ -113,7 +113,6 @@ namespace VaultLib
 	{
 		public string Line;
 		public long Version;
-		public long TxID;
 		public string UserLogin;
 	}
 

@@ -194,12 +194,11 @@ namespace VaultServiceSQL
 		}
 
 		/// <summary>
-		/// Has the user watch the object; true also when the user already does.
+		/// Has the user watch the object, unless the user already does.
 		/// </summary>
-		public static bool AddWatcher(VaultSqlConn conn, long nObjID, int nUserID, VaultWatcherType type)
+		public static void AddWatcher(VaultSqlConn conn, long nObjID, int nUserID, VaultWatcherType type)
 		{
 			conn.ExecuteNonQuery("INSERT INTO watchers (objid, userid, watchertype) VALUES (@p0, @p1, @p2) ON CONFLICT DO NOTHING", nObjID, nUserID, (int)type);
-			return true;
 		}
 
 		/// <summary>
