@@ -149,6 +149,14 @@ CREATE TABLE watchers (
 	PRIMARY KEY (objid, userid, watchertype)
 );
 
+-- Objects a user leaves out of what he gets.
+CREATE TABLE cloakedobjects (
+	repid int NOT NULL REFERENCES repositories ON DELETE CASCADE,
+	userid int NOT NULL,
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	PRIMARY KEY (repid, userid, objid)
+);
+
 -- Changes a user keeps under a name without checking them in; an item's content is the file
 -- uploaded for it, serialized the change as the client keeps it.
 CREATE TABLE shelvesets (

@@ -663,6 +663,215 @@ public class VaultServiceClient : SoapHttpClientProtocol
 		return (int)r[0];
 	}
 
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/ChangePassword", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int ChangePassword(string strOldPass, string strNewPass)
+	{
+		return (int)Invoke("ChangePassword", new object[] { strOldPass, strNewPass })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/UpdateTxComment", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int UpdateTxComment(int nRepID, long nTxID, long nObjVerID, string newComment)
+	{
+		return (int)Invoke("UpdateTxComment", new object[] { nRepID, nTxID, nObjVerID, newComment })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetTxItemDetail", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetTxItemDetail(int nRepID, long nTxID, out int nTxUserID, out string strTxUserLogin, out string strChangeSetComment, out VaultTxDetailHistoryItem[] vtdhiItems)
+	{
+		object[] r = Invoke("GetTxItemDetail", new object[] { nRepID, nTxID });
+		nTxUserID = (int)r[1];
+		strTxUserLogin = (string)r[2];
+		strChangeSetComment = (string)r[3];
+		vtdhiItems = (VaultTxDetailHistoryItem[])r[4];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetTransactionDetail", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetTransactionDetail(int nRepID, long nTxID, out VaultDateTime dtTxBegin, out VaultDateTime dtTxEnd, out int nUserID, out string strLogin,
+		out string strChangeSetComment, out VaultTxDetailHistoryItem[] vtdhiItems)
+	{
+		object[] r = Invoke("GetTransactionDetail", new object[] { nRepID, nTxID });
+		dtTxBegin = (VaultDateTime)r[1];
+		dtTxEnd = (VaultDateTime)r[2];
+		nUserID = (int)r[3];
+		strLogin = (string)r[4];
+		strChangeSetComment = (string)r[5];
+		vtdhiItems = (VaultTxDetailHistoryItem[])r[6];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetVersionHistoryQueryItems", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetVersionHistoryQueryItems(string strQryToken, int nStart, int nEnd, ref VaultTxHistoryItem[] vthiItems)
+	{
+		object[] r = Invoke("GetVersionHistoryQueryItems", new object[] { strQryToken, nStart, nEnd, vthiItems });
+		vthiItems = (VaultTxHistoryItem[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/EndVersionHistoryQuery", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int EndVersionHistoryQuery(string strQryToken)
+	{
+		return (int)Invoke("EndVersionHistoryQuery", new object[] { strQryToken })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/CloakObject", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int CloakObject(int nRepID, string ItemPath)
+	{
+		return (int)Invoke("CloakObject", new object[] { nRepID, ItemPath })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/UnCloakObject", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int UnCloakObject(int nRepID, string ItemPath)
+	{
+		return (int)Invoke("UnCloakObject", new object[] { nRepID, ItemPath })[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/ListCloakedObjects", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int ListCloakedObjects(int nRepID, ref string[][] CloakedObjectsArray)
+	{
+		object[] r = Invoke("ListCloakedObjects", new object[] { nRepID, CloakedObjectsArray });
+		CloakedObjectsArray = (string[][])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetRepositoryOptions", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetRepositoryOptions(ref VaultRepositoryOptions vOptions)
+	{
+		object[] r = Invoke("GetRepositoryOptions", new object[] { vOptions });
+		vOptions = (VaultRepositoryOptions)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetObjectProperties", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetObjectProperties(int nRepID, string strItemPath, long nObjVerID, ref VaultObjectProperties vProperties)
+	{
+		object[] r = Invoke("GetObjectProperties", new object[] { nRepID, strItemPath, nObjVerID, vProperties });
+		vProperties = (VaultObjectProperties)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetExtObjectProperties", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetExtObjectProperties(int nRepID, string strItemPath, long nObjVerID, ref string[][] strNameValues)
+	{
+		object[] r = Invoke("GetExtObjectProperties", new object[] { nRepID, strItemPath, nObjVerID, strNameValues });
+		strNameValues = (string[][])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginDownloadShelvedFiles", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginDownloadShelvedFiles(int repid, long ssid, ref VaultRequestGetShelvedFile[] requests, ref string strDownloadID)
+	{
+		object[] r = Invoke("BeginDownloadShelvedFiles", new object[] { repid, ssid, requests, strDownloadID });
+		requests = (VaultRequestGetShelvedFile[])r[1];
+		strDownloadID = (string)r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/BeginDownloadExternalFiles", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int BeginDownloadExternalFiles(int repid, ref VaultRequestGetExternalFile[] requests, ref string strDownloadID)
+	{
+		object[] r = Invoke("BeginDownloadExternalFiles", new object[] { repid, requests, strDownloadID });
+		requests = (VaultRequestGetExternalFile[])r[1];
+		strDownloadID = (string)r[2];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/FindInFilesByFolder", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int FindInFilesByFolder(VaultPluginClient.FindInFilesByFolderQuery q, bool bUseExceptions, out VaultPluginClient.FindInFilesData[] arFifData)
+	{
+		object[] r = Invoke("FindInFilesByFolder", new object[] { q, bUseExceptions });
+		arFifData = (VaultPluginClient.FindInFilesData[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/FindInFilesByFileList", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int FindInFilesByFileList(VaultPluginClient.FindInFilesByFileListQuery q, bool bUseExceptions, out VaultPluginClient.FindInFilesData[] arFifData)
+	{
+		object[] r = Invoke("FindInFilesByFileList", new object[] { q, bUseExceptions });
+		arFifData = (VaultPluginClient.FindInFilesData[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/SaveMergeMarker", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int SaveMergeMarker(int nRepID, long nSrcObjID, string strSrcItemPath, long nTgtObjID, string strTgtItemPath, long nStartVersion, long nEndVersion, out int nMergeMarkerID)
+	{
+		object[] r = Invoke("SaveMergeMarker", new object[] { nRepID, nSrcObjID, strSrcItemPath, nTgtObjID, strTgtItemPath, nStartVersion, nEndVersion });
+		nMergeMarkerID = (int)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetIntegrations", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetIntegrations(int nRepID, bool bGetActiveOnly, ref string[] integrations)
+	{
+		object[] r = Invoke("GetIntegrations", new object[] { nRepID, bGetActiveOnly, integrations });
+		integrations = (string[])r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetExternalProperties", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetExternalProperties(int nRepID, string path, out VaultItemExternInfo externInfo)
+	{
+		object[] r = Invoke("GetExternalProperties", new object[] { nRepID, path });
+		externInfo = (VaultItemExternInfo)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetPluginURLByName", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetPluginURLByName(string strPluginName, out string strURL)
+	{
+		object[] r = Invoke("GetPluginURLByName", new object[] { strPluginName });
+		strURL = (string)r[1];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/AuthenticateWithNotificationServer", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int AuthenticateWithNotificationServer(out int nAppNotifyEnabled, out string strNotifyServerURL, out string strAuthTicket)
+	{
+		object[] r = Invoke("AuthenticateWithNotificationServer", new object[0]);
+		nAppNotifyEnabled = (int)r[1];
+		strNotifyServerURL = (string)r[2];
+		strAuthTicket = (string)r[3];
+		return (int)r[0];
+	}
+
+	[SoapHeader("VaultAuthValue")]
+	[SoapDocumentMethod(Ns + "/GetNotificationCriteriaOptions", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetNotificationCriteriaOptions(int nRepID, out NotificationCriteriaOptions nco)
+	{
+		object[] r = Invoke("GetNotificationCriteriaOptions", new object[] { nRepID });
+		nco = (NotificationCriteriaOptions)r[1];
+		return (int)r[0];
+	}
+
+	[SoapDocumentMethod(Ns + "/GetRepositoryStructureDelta", RequestNamespace = Ns, ResponseNamespace = Ns)]
+	public int GetRepositoryStructureDelta(Guid guidSecurityToken, int nRepID, long nBaseRevision, long nTargetRevision, out VaultRepositoryDelta rd)
+	{
+		object[] r = Invoke("GetRepositoryStructureDelta", new object[] { guidSecurityToken, nRepID, nBaseRevision, nTargetRevision });
+		rd = (VaultRepositoryDelta)r[1];
+		return (int)r[0];
+	}
+
 	/// <summary>
 	/// Uploads the content of request nIndex of the open transaction or a shelveset item's
 	/// file, or downloads a prepared download, through the site's VaultFileTransfer.aspx on this client's session.

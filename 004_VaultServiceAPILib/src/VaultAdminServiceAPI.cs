@@ -278,6 +278,21 @@ namespace VaultServiceAPILib
 
 		#region Settings
 		/// <summary>
+		/// Fills in the options of the repository vOptions.RepID.
+		/// </summary>
+		public static int ListRepositoryOptions(VaultRepositoryOptions vOptions)
+		{
+			return WithConn(false, conn =>
+			{
+				VaultRepositoryInfo rep = VaultSqlSCC.GetRepository(conn, vOptions.RepID);
+				if (rep == null)
+					return VaultClientException.InvalidRepository;
+				vOptions.SecurityEnabled = rep.SecurityEnabled;
+				return VaultClientException.Success;
+			});
+		}
+
+		/// <summary>
 		/// Reads a setting kept as the XML of its object; a new object when it was never set.
 		/// </summary>
 		internal static int GetOption<T>(string strName, out T value) where T : new()

@@ -10,7 +10,8 @@ namespace VaultServiceAPILib
 {
 	/// <summary>
 	/// A download prepared on a session and fetched outside the SOAP call, by its ID: the
-	/// versions of files it holds, by their repository path. Once ended it holds none.
+	/// versions of files it holds, and the shelved files with their content, by their
+	/// repository path. Once ended it holds none.
 	/// </summary>
 	[Serializable]
 	public class VaultIntDnld : IDisposable
@@ -19,10 +20,12 @@ namespace VaultServiceAPILib
 		public int RepID;
 		public long CurrRevID;
 		public readonly Dictionary<string, long> Files = new Dictionary<string, long>();
+		public readonly Dictionary<string, byte[]> Contents = new Dictionary<string, byte[]>();
 
 		public void Dispose()
 		{
 			Files.Clear();
+			Contents.Clear();
 		}
 	}
 
@@ -35,14 +38,15 @@ namespace VaultServiceAPILib
 
 		/// <summary>
 		/// Prepares a download of the files the requests name (a file, or all files under a
-		/// folder, at the request's revision); each request gets its status. The download is
-		/// fetched by its ID from the site's download handler. Shelved and external files are not
-		/// kept by this server.
+		/// folder, at the request's revision; bShelved: the files uploaded for items of
+		/// shelvesets); each request gets its status. The download is fetched by its ID from the
+		/// site's download handler. No file here was imported with what its external source
+		/// holds, so external files (bExternal) are not found.
 		/// </summary>
 		public static int PrepareGetFiles(int nUserID, int nRepID, VaultRequestGetFile[] requests, bool bShelved, bool bExternal,
 			ref string strDownloadID, ref VaultIntDnld dnld)
 		{
-			if (bShelved || bExternal || requests == null || requests.Length == 0)
+			if (requests == null || requests.Length == 0)
 				return VaultClientException.InvalidRequest;
 			VaultIntDnld prepared = new VaultIntDnld();
 			prepared.RepID = nRepID;
@@ -51,15 +55,31 @@ namespace VaultServiceAPILib
 				int nResult = VaultClientException.Success;
 				foreach (VaultRequestGetFile req in requests)
 				{
-					VaultRepository tree = TreeManager.GetRepository(conn, nRepID, req.Revision);
-					if (tree == null)
-						return VaultClientException.InvalidRepository;
-					VaultFSObject o = tree.Find(req.ItemPath);
-					req.Response = new VaultResponseItem(o == null ? VaultClientException.ObjectNotFound : VaultClientException.Success);
-					if (o == null)
-						nResult = VaultClientException.ObjectNotFound;
-					else
-						AddFiles(o, prepared.Files);
+					int nFound = VaultClientException.ObjectNotFound;
+					if (bShelved)
+					{
+						byte[] content = VaultSqlSCC.GetShelvedContent(conn, nRepID, ((VaultRequestGetShelvedFile)req).ShelveSetID, req.ItemPath);
+						if (content != null)
+						{
+							prepared.Contents[req.ItemPath] = content;
+							nFound = VaultClientException.Success;
+						}
+					}
+					else if (!bExternal)
+					{
+						VaultRepository tree = TreeManager.GetRepository(conn, nRepID, req.Revision);
+						if (tree == null)
+							return VaultClientException.InvalidRepository;
+						VaultFSObject o = tree.Find(req.ItemPath);
+						if (o != null)
+						{
+							AddFiles(o, prepared.Files);
+							nFound = VaultClientException.Success;
+						}
+					}
+					req.Response = new VaultResponseItem(nFound);
+					if (nFound != VaultClientException.Success)
+						nResult = nFound;
 				}
 				return nResult;
 			});

@@ -116,9 +116,22 @@ namespace VaultServiceAPILib
 		/// </summary>
 		public static int GetHistoryQueryItems(VaultIntHistoryQuery q, int nStart, int nEnd, ref VaultHistoryItem[] vhiItems)
 		{
+			return GetQueryItems(q, nStart, nEnd, ref vhiItems);
+		}
+
+		/// <summary>
+		/// Items nStart to nEnd (inclusive) of an open version history query.
+		/// </summary>
+		public static int GetVersionHistoryQueryItems(VaultIntHistoryQuery q, int nStart, int nEnd, ref VaultTxHistoryItem[] vthiItems)
+		{
+			return GetQueryItems(q, nStart, nEnd, ref vthiItems);
+		}
+
+		private static int GetQueryItems<T>(VaultIntHistoryQuery q, int nStart, int nEnd, ref T[] items)
+		{
 			if (nStart < 0 || nEnd < nStart || nEnd >= q.Items.Count)
 				return VaultClientException.InvalidRequest;
-			vhiItems = (VaultHistoryItem[])q.Items.GetRange(nStart, nEnd - nStart + 1).ToArray(typeof(VaultHistoryItem));
+			items = (T[])q.Items.GetRange(nStart, nEnd - nStart + 1).ToArray(typeof(T));
 			return VaultClientException.Success;
 		}
 

@@ -51,6 +51,34 @@ namespace VaultServiceAPILib
 			return nStatus;
 		}
 
+		public static int GetTxItemDetail(int nRepID, int nUserID, long nTxID, out VaultDateTime dtLastChange, out VaultDateTime dtTxDate,
+			out int nTxUserID, out string strTxUserLogin, out string strChangeSetComment, out VaultTxDetailHistoryItemColl items)
+		{
+			return GetTxItemDetail(VaultServiceAPISystem.IsAdmin(nUserID), nRepID, nUserID, nTxID, out dtLastChange, out dtTxDate,
+				out nTxUserID, out strTxUserLogin, out strChangeSetComment, out items);
+		}
+
+		/// <summary>
+		/// Changes the comment of a transaction, which only its user or the admin may do. The
+		/// items of a transaction keep no comment of their own, so one of its object versions
+		/// (nObjVerID above 0) gives InvalidRequest.
+		/// </summary>
+		public static int UpdateTxComment(int nRepID, long nTxID, int nUserID, long nObjVerID, string strComment)
+		{
+			if (nObjVerID > 0)
+				return VaultClientException.InvalidRequest;
+			return WithSqlConn(conn =>
+			{
+				int nTxUserID;
+				if (VaultSqlSCC.GetTransaction(conn, nRepID, nTxID, out nTxUserID, new List<VaultTxDetailHistoryItem>()) == null)
+					return VaultClientException.ObjectNotFound;
+				if (nTxUserID != nUserID && !VaultServiceAPISystem.IsAdmin(nUserID))
+					return VaultClientException.NoPermissionForOperation;
+				VaultSqlSCC.UpdateTxComment(conn, nRepID, nTxID, strComment);
+				return VaultClientException.Success;
+			});
+		}
+
 		/// <summary>
 		/// Finds the labels of an item (nObjID, or the item at strItemPath when it is 0) of the
 		/// latest tree, those of the folders that hold it (bGetInherited) and those of the items

@@ -170,6 +170,30 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
+		/// The same delta for the user of an open login session, named by its ID (the ticket
+		/// AuthenticateWithNotificationServer hands out) instead of by a session of the site;
+		/// NotLoggedIn when no such session is open.
+		/// </summary>
+		public static int GetRepositoryTreeDelta(Guid sessionID, string strHost, VaultTreeManager treeManager, int nRepID, long nBaseRevision,
+			long nTargetRevision, out VaultRepositoryDelta rd)
+		{
+			int nUserID = 0;
+			rd = null;
+			int nStatus = WithSqlConn(conn => { nUserID = VaultSqlMaster.GetSessionUserID(conn, sessionID); return VaultClientException.Success; }, true);
+			if (nStatus != VaultClientException.Success)
+				return nStatus;
+			if (nUserID == 0)
+			{
+				VaultServiceAPISystem.LogMessage(VaultLogEntryType.Error, "Repository delta for " + strHost + " refused: no session " + sessionID);
+				return VaultClientException.NotLoggedIn;
+			}
+			VaultDateTime dtSecurity = VaultDate.EmptyDate();
+			VaultIntDnld dnld;
+			return GetRepositoryTreeDelta(treeManager, VaultServiceAPISystem.IsAdmin(nUserID), nUserID, nRepID, nBaseRevision,
+				VaultDate.EmptyDate(), false, false, ref dtSecurity, ref nTargetRevision, out rd, out dnld);
+		}
+
+		/// <summary>
 		/// The delta of a folder of the target tree against the base tree (null: the empty
 		/// tree), or null when nothing in it changed.
 		/// </summary>

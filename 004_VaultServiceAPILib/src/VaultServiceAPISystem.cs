@@ -326,6 +326,11 @@ namespace VaultServiceAPILib
 			return VaultLoginInfo.Current.LoginVaultUser.UserID;
 		}
 
+		public static string GetLogin()
+		{
+			return VaultLoginInfo.Current.LoginVaultUser.Login;
+		}
+
 		/// <summary>
 		/// The login of a user ("" when there is none).
 		/// </summary>

@@ -115,6 +115,22 @@ namespace VaultServiceAPILib
 			return nStatus;
 		}
 
+		/// <summary>
+		/// Changes the password of the user with that login, when the old password is his.
+		/// </summary>
+		public static int ChangePassword(int nUserID, string strLogin, string strOldPass, string strNewPass)
+		{
+			return WithSqlConn(conn =>
+			{
+				string strHash;
+				VaultUser user = VaultSqlMaster.GetUser(conn, strLogin, out strHash);
+				if (user == null || user.UserID != nUserID || strHash != VaultPasswordHash.Compute(strOldPass ?? string.Empty))
+					return VaultClientException.InvalidLogin;
+				VaultSqlMaster.SetPassword(conn, nUserID, strNewPass ?? string.Empty);
+				return VaultClientException.Success;
+			}, true);
+		}
+
 		public static int GetNotificationCriteriaOptions(int nUserID, int nRepID, out NotificationCriteriaOptions nco)
 		{
 			NotificationCriteriaOptions read = new NotificationCriteriaOptions();

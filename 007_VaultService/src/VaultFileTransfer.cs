@@ -88,15 +88,22 @@ namespace VaultService
 				using (ZipArchive zip = new ZipArchive(archive, ZipArchiveMode.Create, true))
 				{
 					foreach (KeyValuePair<string, long> file in dnld.Files)
-					{
-						byte[] content = VaultServiceAPI.GetDownloadContent(dnld, file.Value);
-						using (Stream s = zip.CreateEntry(file.Key.Substring(Math.Min(2, file.Key.Length))).Open())
-							s.Write(content, 0, content.Length);
-					}
+						AddEntry(zip, file.Key, VaultServiceAPI.GetDownloadContent(dnld, file.Value));
+					foreach (KeyValuePair<string, byte[]> file in dnld.Contents)
+						AddEntry(zip, file.Key, file.Value);
 				}
 				ctx.Response.ContentType = "application/zip";
 				archive.WriteTo(ctx.Response.OutputStream);
 			}
+		}
+
+		/// <summary>
+		/// Writes a file of a download, under its repository path without the leading "$/".
+		/// </summary>
+		private static void AddEntry(ZipArchive zip, string strPath, byte[] content)
+		{
+			using (Stream s = zip.CreateEntry(strPath.Substring(Math.Min(2, strPath.Length))).Open())
+				s.Write(content, 0, content.Length);
 		}
 	}
 }

@@ -136,7 +136,7 @@ namespace VaultService
             string strMethod = null;
             // The method name is looked up by reflection only at Verbose level; strMethod stays
             // null otherwise and also gates the "finished" line.
-            if (VaultServiceAPILib.VaultServiceAPISystem.GetLogLevel() == VaultServiceBase.VaultLogEntryType.Verbose)
+            if (VaultServiceAPILib.VaultServiceAPISystem.GetLogLevel() == (int)VaultServiceBase.VaultLogEntryType.Verbose)
             {
                 strMethod = System.Reflection.MethodBase.GetCurrentMethod().Name;
                 VaultServiceAPILib.VaultServiceAPISystem.LogMessage(VaultServiceBase.VaultLogEntryType.Verbose, "ASMX: {0} started.", strMethod);
@@ -179,7 +179,7 @@ namespace VaultService
             rd = null;
 
             string strMethod = null;
-            if (VaultServiceAPILib.VaultServiceAPISystem.GetLogLevel() == VaultServiceBase.VaultLogEntryType.Verbose)
+            if (VaultServiceAPILib.VaultServiceAPISystem.GetLogLevel() == (int)VaultServiceBase.VaultLogEntryType.Verbose)
             {
                 strMethod = System.Reflection.MethodBase.GetCurrentMethod().Name;
                 VaultServiceAPILib.VaultServiceAPISystem.LogMessage(VaultServiceBase.VaultLogEntryType.Verbose, "ASMX: {0} started.", strMethod);

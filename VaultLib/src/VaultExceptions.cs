@@ -25,6 +25,14 @@ namespace VaultLib
 	}
 
 	/// <summary>
+	/// The status of a web method that did its work, as an enumeration.
+	/// </summary>
+	public enum VaultStatusCode
+	{
+		S_OK = VaultClientException.Success
+	}
+
+	/// <summary>
 	/// The status codes the server returns, and an exception carrying one.
 	/// </summary>
 	public class VaultClientException : Exception

@@ -256,6 +256,22 @@ namespace VaultLib
 		public long TargetObjVerID;
 	}
 
+	/// <summary>
+	/// Asks for the file uploaded for the item at ItemPath (its repository path) of shelveset
+	/// ShelveSetID.
+	/// </summary>
+	[Serializable]
+	public class VaultRequestGetShelvedFile : VaultRequestGetFile
+	{
+		public long ShelveSetID;
+	}
+
+	/// <summary>
+	/// Asks for a file as the product it was imported from holds it.
+	/// </summary>
+	[Serializable]
+	public class VaultRequestGetExternalFile : VaultRequestGetFile {}
+
 	[Serializable] public class VaultResponseAddFile : VaultResponseItem {}
 	[Serializable] public class VaultResponseAddFolder : VaultResponseItem {}
 	[Serializable] public class VaultResponseCheckIn : VaultResponseItem {}

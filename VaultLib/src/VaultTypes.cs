@@ -101,4 +101,50 @@ namespace VaultLib
 		public int Build;
 		public int Revision;
 	}
+
+	/// <summary>
+	/// Names, each with its values.
+	/// </summary>
+	public class VaultNameValueCollection : System.Collections.Specialized.NameValueCollection
+	{
+		/// <summary>
+		/// The names and their values as two arrays of the same length, a value of several
+		/// values joined with commas.
+		/// </summary>
+		public string[][] GetNameValuesArray()
+		{
+			string[] values = new string[Count];
+			for (int i = 0; i < Count; i++)
+				values[i] = Get(i);
+			return new string[][] { AllKeys, values };
+		}
+	}
+
+	/// <summary>
+	/// A file or folder as one of its versions stands.
+	/// </summary>
+	[Serializable]
+	public class VaultObjectProperties
+	{
+		public long ObjID;
+		public long ObjVerID;
+		public long Version;
+		public string ItemPath;
+		public bool IsFolder;
+		public long FileLength;
+		public string MD5;
+		public VaultDateTime ModifiedDate;
+	}
+
+	/// <summary>
+	/// What the product an object was imported from holds of it.
+	/// </summary>
+	[Serializable]
+	public class VaultItemExternInfo {}
+
+	/// <summary>
+	/// A change of an imported object, as the product it came from holds it.
+	/// </summary>
+	[Serializable]
+	public class VaultExternalHistoryItem {}
 }

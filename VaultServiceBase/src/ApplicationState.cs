@@ -41,6 +41,14 @@ namespace VaultServiceBase
 	}
 
 	/// <summary>
+	/// Log levels, as the numbers GetLogLevel gives.
+	/// </summary>
+	public enum LogLevels
+	{
+		Verbose = VaultLogEntryType.Verbose
+	}
+
+	/// <summary>
 	/// The return value of a web method that succeeded.
 	/// </summary>
 	public sealed class VaultRetVals

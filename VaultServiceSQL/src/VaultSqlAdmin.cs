@@ -41,7 +41,7 @@ namespace VaultServiceSQL
 			int n = conn.ExecuteNonQuery("UPDATE users SET login = @p1, name = @p2, email = @p3, active = @p4 WHERE userid = @p0",
 				u.UserID, u.Login, u.Name ?? string.Empty, u.Email ?? string.Empty, u.isActive);
 			if (n > 0 && !string.IsNullOrEmpty(u.Password))
-				conn.ExecuteNonQuery("UPDATE users SET password = @p1 WHERE userid = @p0", u.UserID, VaultPasswordHash.Compute(u.Password));
+				VaultSqlMaster.SetPassword(conn, u.UserID, u.Password);
 			return n > 0 ? VaultClientException.Success : VaultClientException.ObjectNotFound;
 		}
 
@@ -342,6 +342,14 @@ namespace VaultServiceSQL
 		public static bool SetPluginNotificationTriggers(VaultSqlConn conn, string strURL, string strName, string strTriggers)
 		{
 			return conn.ExecuteNonQuery("UPDATE pluginnotifications SET triggerevents = @p2 WHERE callbackurl = @p0 AND name = @p1", strURL, strName, strTriggers) > 0;
+		}
+
+		/// <summary>
+		/// The callback URL of the plug-in registered under a name, or null.
+		/// </summary>
+		public static string GetPluginURL(VaultSqlConn conn, string strName)
+		{
+			return conn.ExecuteScalar("SELECT callbackurl FROM pluginnotifications WHERE name = @p0 ORDER BY callbackurl LIMIT 1", strName) as string;
 		}
 
 		public static bool DeletePluginNotification(VaultSqlConn conn, string strURL, string strName)

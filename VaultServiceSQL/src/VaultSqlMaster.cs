@@ -63,6 +63,20 @@ namespace VaultServiceSQL
 			conn.ExecuteNonQuery("UPDATE sessions SET logouttime = now() WHERE sessionid = @p0 AND logouttime IS NULL", sessionID);
 		}
 
+		/// <summary>
+		/// The user of an open session, or 0.
+		/// </summary>
+		public static int GetSessionUserID(VaultSqlConn conn, Guid sessionID)
+		{
+			object o = conn.ExecuteScalar("SELECT userid FROM sessions WHERE sessionid = @p0 AND logouttime IS NULL", sessionID);
+			return o == null ? 0 : Convert.ToInt32(o);
+		}
+
+		public static void SetPassword(VaultSqlConn conn, int nUserID, string strPassword)
+		{
+			conn.ExecuteNonQuery("UPDATE users SET password = @p1 WHERE userid = @p0", nUserID, VaultPasswordHash.Compute(strPassword));
+		}
+
 		public static VaultUserOptions GetUserOptions(VaultSqlConn conn, int nUserID, int nCategoryID)
 		{
 			List<string> names = new List<string>(), values = new List<string>();
