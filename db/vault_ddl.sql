@@ -157,6 +157,14 @@ CREATE TABLE cloakedobjects (
 	PRIMARY KEY (repid, userid, objid)
 );
 
+-- Whether a repository's files are indexed for finding text (status: RepositoryIndexStatus), as
+-- the index service sets it.
+CREATE TABLE repositoryindexinfo (
+	repid int PRIMARY KEY REFERENCES repositories ON DELETE CASCADE,
+	status int NOT NULL,
+	laststatusmessage text NOT NULL DEFAULT ''
+);
+
 -- Changes a user keeps under a name without checking them in; an item's content is the file
 -- uploaded for it, serialized the change as the client keeps it.
 CREATE TABLE shelvesets (

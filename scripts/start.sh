@@ -1,6 +1,7 @@
 #!/bin/bash
 # Builds, starts PostgreSQL, creates the databases from db/ when missing, sets the admin
-# password, and starts the sites (fastcgi-mono-server4 behind nginx). Settings: settings.env.
+# password, and starts the sites (fastcgi-mono-server4 behind nginx: the server and the stand-in
+# index service) and the stand-in mail server. Settings: settings.env.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 . "$ROOT/scripts/settings.env"
@@ -33,12 +34,15 @@ echo "UPDATE users SET password = :'hash' WHERE userid = 1" | asuser -d sgmaster
 # The sites' settings
 SITE="$ROOT/007_VaultService/src"
 CONN="Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD"
-cat > "$SITE/connections.config" <<XML
+INDEX="$ROOT/stubs/VaultIndexService"
+for dir in "$SITE" "$INDEX"; do
+	cat > "$dir/connections.config" <<XML
 <connectionStrings>
   <add name="sgmaster" connectionString="$CONN;Database=sgmaster" />
   <add name="sgvault" connectionString="$CONN;Database=sgvault" />
 </connectionStrings>
 XML
+done
 cat > "$SITE/log.config" <<XML
 <appSettings>
   <add key="LogFile" value="$RUN/sgvault.log" />
@@ -46,9 +50,11 @@ cat > "$SITE/log.config" <<XML
 </appSettings>
 XML
 
-# fastcgi-mono-server4 and nginx
+# fastcgi-mono-server4 and nginx, and the stand-in mail server (stubs/SmtpSink)
 "$ROOT/scripts/stop.sh" >/dev/null 2>&1 || true
-nohup fastcgi-mono-server4 /applications=/VaultService:"$SITE" /socket=tcp:127.0.0.1:$VAULT_FCGI_PORT \
+nohup python3 "$ROOT/stubs/SmtpSink/smtp_sink.py" "$VAULT_SMTP_PORT" "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
+echo $! > "$RUN/smtp.pid"
+nohup fastcgi-mono-server4 /applications=/VaultService:"$SITE",/VaultIndexService:"$INDEX" /socket=tcp:127.0.0.1:$VAULT_FCGI_PORT \
 	> "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 cat > "$RUN/nginx.conf" <<CONF
@@ -61,7 +67,7 @@ http {
 	server {
 		listen 127.0.0.1:$VAULT_HTTP_PORT;
 		root $RUN/www;
-		location /VaultService/ {
+		location ~ ^/(VaultService|VaultIndexService)/ {
 			include /etc/nginx/fastcgi_params;
 			fastcgi_param PATH_INFO "";
 			fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
@@ -70,7 +76,7 @@ http {
 	}
 }
 CONF
-mkdir -p "$RUN/www" && ln -sfn "$SITE" "$RUN/www/VaultService"
+mkdir -p "$RUN/www" && ln -sfn "$SITE" "$RUN/www/VaultService" && ln -sfn "$INDEX" "$RUN/www/VaultIndexService"
 nginx -c "$RUN/nginx.conf"
 
 # Wait for the service to answer (its first request compiles the site).

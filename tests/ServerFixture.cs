@@ -13,16 +13,18 @@ public class ServerFixture
 	public static readonly string Root = FindRoot();
 	public readonly string BaseUrl;
 	public readonly string AdminPassword;
+	public readonly string SmtpPort;
 	private readonly string _strDbConn;
 
 	public ServerFixture()
 	{
 		Run("scripts/start.sh --no-build");
 		string[] s = Run(". scripts/settings.env; echo $VAULT_HTTP_PORT; echo $VAULT_ADMIN_PASSWORD; " +
-			"echo \"Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD\"").Split('\n');
+			"echo \"Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD\"; echo $VAULT_SMTP_PORT").Split('\n');
 		BaseUrl = "http://127.0.0.1:" + s[0] + "/VaultService/";
 		AdminPassword = s[1];
 		_strDbConn = s[2];
+		SmtpPort = s[3];
 	}
 
 	/// <summary>

@@ -310,6 +310,41 @@ namespace VaultServiceAPILib
 			return WithConn(true, conn => { VaultSqlAdmin.SetServerOption(conn, strName, w.ToString()); return VaultClientException.Success; });
 		}
 
+		/// <summary>
+		/// Whether the repository's files are indexed, as the index service last set it; off
+		/// when it never did.
+		/// </summary>
+		public static int GetRepositoryIndexInfo(int nRepID, out RepositoryIndexInfo info)
+		{
+			RepositoryIndexInfo found = null;
+			int nStatus = WithConn(false, conn =>
+			{
+				if (VaultSqlSCC.GetRepository(conn, nRepID) == null)
+					return VaultClientException.InvalidRepository;
+				found = VaultSqlSCC.GetRepositoryIndexInfo(conn, nRepID);
+				return VaultClientException.Success;
+			});
+			info = found;
+			return nStatus;
+		}
+
+		/// <summary>
+		/// Sends a test message with the given mail settings: "OK", or what went wrong.
+		/// </summary>
+		public static string SendTestEmail(VaultServerEmailOptions vOptions, string strAddress)
+		{
+			try
+			{
+				Emailer.Send(vOptions, strAddress, "Test message", "The server can send mail with these settings.");
+				return "OK";
+			}
+			catch (Exception e)
+			{
+				VaultServiceAPISystem.LogMessage(VaultLogEntryType.Error, e, "Test mail to {0} through {1}:{2} failed.", strAddress, vOptions.SMTPServer, vOptions.SMTPPort);
+				return e.InnerException != null ? e.Message + " " + e.InnerException.Message : e.Message;
+			}
+		}
+
 		public static int GetServerEmailOptions(out VaultServerEmailOptions vOptions)
 		{
 			return GetOption("EmailOptions", out vOptions);

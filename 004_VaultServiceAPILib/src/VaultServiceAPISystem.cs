@@ -105,6 +105,11 @@ namespace VaultServiceAPILib
 			LogMessage(type, string.Format(strFormat, args));
 		}
 
+		public static void LogMessage(VaultLogEntryType type, Exception e, string strFormat, params object[] args)
+		{
+			LogMessage(type, string.Format(strFormat, args) + Environment.NewLine + e.Message);
+		}
+
 		public static void LogException(Exception e)
 		{
 			LogMessage(VaultLogEntryType.Error, e.Message + Environment.NewLine + e.StackTrace);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using VaultLib;
 using VaultServiceBase;
 using VaultServiceSQL;
@@ -81,6 +82,36 @@ namespace VaultServiceAPILib
 				strTxID = vit.TxSessionID;
 			}
 			return nStatus;
+		}
+
+		public static VaultCheckInRequest CreateRequestCheckIn(int nRepID, string strItemPath, string strBaseFile, string strContentFile)
+		{
+			return new VaultCheckInRequest { RepID = nRepID, ItemPath = strItemPath, BaseFile = strBaseFile, ContentFile = strContentFile };
+		}
+
+		/// <summary>
+		/// Checks in the files of the check-in requests (VaultCheckInRequest), and then the other
+		/// requests, in one transaction of nUserID on the login's session.
+		/// </summary>
+		public static int CommitRequests(int nUserID, int nRepID, ArrayList checkIns, VaultRequestItem[] otherRequests, string strComment)
+		{
+			List<VaultRequestItem> items = new List<VaultRequestItem>();
+			foreach (VaultCheckInRequest req in checkIns)
+				items.Add(new VaultRequestCheckIn { ItemPath = req.ItemPath });
+			items.AddRange(otherRequests ?? new VaultRequestItem[0]);
+			VaultRequestItem[] requests = items.ToArray();
+			string strTxID;
+			VaultIntTx vit;
+			int nStatus = BeginTx(nUserID, nRepID, VaultDate.EmptyDate(), strComment, ref requests, out strTxID, out vit);
+			if (nStatus != VaultClientException.Success)
+				return nStatus;
+			for (int i = 0; i < checkIns.Count; i++)
+				vit.Uploads[i] = File.ReadAllBytes(((VaultCheckInRequest)checkIns[i]).ContentFile);
+			VaultDateTime dtTxBegin;
+			long nNewRevision;
+			VaultResponseItem[] responses;
+			VaultRepository repNew;
+			return EndTx(nUserID, strTxID, 1, vit, out dtTxBegin, out nNewRevision, out responses, out repNew);
 		}
 
 		/// <summary>
@@ -165,5 +196,17 @@ namespace VaultServiceAPILib
 		private static void PostTransactionCleanup(Guid sessionID)
 		{
 		}
+	}
+
+	/// <summary>
+	/// A file to check in from the server's disk: its repository path, the file its current
+	/// content was read to, and the file with its new content.
+	/// </summary>
+	public class VaultCheckInRequest
+	{
+		public int RepID;
+		public string ItemPath;
+		public string BaseFile;
+		public string ContentFile;
 	}
 }

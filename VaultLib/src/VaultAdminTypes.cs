@@ -144,7 +144,7 @@ namespace VaultLib
 		public string SMTPFromAddress = string.Empty;
 		public bool SMTPUseSSL;
 		public string ServerURL = string.Empty;
-		public VaultDateTime DigestSendTime;
+		public VaultDateTime DigestSendTime = new VaultDateTime(new DateTime(1900, 1, 1), VaultDateTime.LocalKind);
 	}
 
 	/// <summary>

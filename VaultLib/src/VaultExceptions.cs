@@ -25,6 +25,34 @@ namespace VaultLib
 	}
 
 	/// <summary>
+	/// Reads a fault the server threw: its message is "status: text" on the first line.
+	/// </summary>
+	public sealed class SoapExceptions
+	{
+		private SoapExceptions() {}
+
+		private static System.Text.RegularExpressions.Match Read(Exception ex)
+		{
+			return System.Text.RegularExpressions.Regex.Match(ex.Message, @"^(?:.*?: )?(\d+): (.*)$", System.Text.RegularExpressions.RegexOptions.Multiline);
+		}
+
+		/// <summary>
+		/// The fault's status, or Fail when its message has none.
+		/// </summary>
+		public static int GetSoapExceptionStatusCodeInt(Exception ex)
+		{
+			System.Text.RegularExpressions.Match m = Read(ex);
+			return m.Success ? int.Parse(m.Groups[1].Value) : VaultClientException.Fail;
+		}
+
+		public static string GetSoapExceptionErrorMessage(Exception ex)
+		{
+			System.Text.RegularExpressions.Match m = Read(ex);
+			return m.Success ? m.Groups[2].Value.TrimEnd() : ex.Message;
+		}
+	}
+
+	/// <summary>
 	/// The status of a web method that did its work, as an enumeration.
 	/// </summary>
 	public enum VaultStatusCode

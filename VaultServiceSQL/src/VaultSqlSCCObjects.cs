@@ -7,7 +7,8 @@ namespace VaultServiceSQL
 {
 	/// <summary>
 	/// Queries of the source control database about single objects and versions: cloaks, merge
-	/// markers, transaction comments, shelved files, and the connections of a repository.
+	/// markers, transaction comments, shelved files, the find-in-files index state, and the
+	/// connections of a repository.
 	/// </summary>
 	public sealed partial class VaultSqlSCC
 	{
@@ -67,6 +68,31 @@ namespace VaultServiceSQL
 					ids.Add(r.GetInt64(0));
 			}
 			return ids;
+		}
+		#endregion
+
+		#region Find-in-files index
+		/// <summary>
+		/// The index state of a repository; off, with no message, when none was ever set.
+		/// </summary>
+		public static RepositoryIndexInfo GetRepositoryIndexInfo(VaultSqlConn conn, int nRepID)
+		{
+			RepositoryIndexInfo info = new RepositoryIndexInfo { IndexStatus = RepositoryIndexInfo.RepositoryIndexStatus.Disabled, LastStatusMessage = string.Empty };
+			using (DbDataReader r = conn.ExecuteReader("SELECT status, laststatusmessage FROM repositoryindexinfo WHERE repid = @p0", nRepID))
+			{
+				if (r.Read())
+				{
+					info.IndexStatus = (RepositoryIndexInfo.RepositoryIndexStatus)r.GetInt32(0);
+					info.LastStatusMessage = r.GetString(1);
+				}
+			}
+			return info;
+		}
+
+		public static void SetRepositoryIndexInfo(VaultSqlConn conn, int nRepID, RepositoryIndexInfo info)
+		{
+			conn.ExecuteNonQuery("INSERT INTO repositoryindexinfo (repid, status, laststatusmessage) VALUES (@p0, @p1, @p2) " +
+				"ON CONFLICT (repid) DO UPDATE SET status = @p1, laststatusmessage = @p2", nRepID, (int)info.IndexStatus, info.LastStatusMessage ?? string.Empty);
 		}
 		#endregion
 

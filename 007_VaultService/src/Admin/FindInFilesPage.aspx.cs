@@ -75,6 +75,10 @@ namespace VaultService.Admin
         {
             // Page_Load is wired up here, so it runs on every request, including postbacks.
             Load += new EventHandler(Page_Load);
+            // The list's items carry no IDs, so their fields are set from it (by value).
+            _liOn = _rbFindInFilesStatus.Items.FindByValue("1");
+            _liSuspend = _rbFindInFilesStatus.Items.FindByValue("2");
+            _liOff = _rbFindInFilesStatus.Items.FindByValue("3");
             base.OnInit(e);
         }
 

@@ -39,7 +39,7 @@ namespace VaultService.Admin
             // The project access section is shown only for the Pro brand.
             spanProjectAccess.Visible = Brander.IsVaultPro();
 
-            VaultService.AdminMaster master = Page.Master as VaultService.AdminMaster;
+            AdminMaster master = Page.Master as AdminMaster;
             // This assumes the page runs under AdminMaster. Under any other master page the cast
             // gives null and this line throws.
             master.InnerPageTitle = this.Title;

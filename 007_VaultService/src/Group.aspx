@@ -1,0 +1,63 @@
+<%@ Page Language="C#" Inherits="VaultService.Group" %>
+<%@ Register TagPrefix="vwl" Namespace="VaultWebLib" Assembly="VaultWebLib" %>
+<!DOCTYPE html>
+<html>
+<head runat="server"><title>Group</title></head>
+<body>
+  <form id="GroupForm" runat="server">
+    <asp:MultiView ID="MultiViewGroup" runat="server" ActiveViewIndex="0">
+      <asp:View ID="ViewGroup" runat="server">
+        <vwl:CustomCaption ID="cc1" runat="server" />
+        <table runat="server">
+          <tr><td>Name</td><td><asp:TextBox ID="TextBoxName" runat="server" /></td></tr>
+          <tr><td>Description</td><td><asp:TextBox ID="TextBoxDescription" runat="server" /></td></tr>
+          <tr><td>Owner</td><td><asp:Label ID="LabelOwner" runat="server" />
+            <asp:HiddenField ID="HiddenFieldOwnerType" runat="server" /><asp:HiddenField ID="HiddenFieldOwnerID" runat="server" /></td></tr>
+          <tr><td>Members</td><td>
+            <asp:ListBox ID="ListBoxUsersNotInGroup" runat="server" SelectionMode="Multiple" Rows="8" />
+            <asp:Button ID="ButtonArrowRight" runat="server" Text="&gt;" OnClick="ButtonArrowRight_Click" />
+            <asp:Button ID="ButtonArrowLeft" runat="server" Text="&lt;" OnClick="ButtonArrowLeft_Click" />
+            <asp:ListBox ID="ListBoxUsersInGroup" runat="server" SelectionMode="Multiple" Rows="8" /></td></tr>
+          <tr id="trGroupShares" runat="server"><td>Shared with</td><td>
+            <asp:GridView ID="GridViewRepositories" runat="server" DataSourceID="ObjectDataSourceRepositories" AutoGenerateColumns="false" OnRowDataBound="GridViewRepositories_RowDataBound">
+              <Columns>
+                <asp:BoundField HeaderText="Repository" DataField="Name" />
+                <asp:TemplateField HeaderText="Access">
+                  <ItemTemplate>
+                    <asp:HiddenField ID="HiddenFieldRepID" runat="server" Value='<%# Eval("ID") %>' />
+                    <asp:DropDownList ID="DropDownListAccessLevel" runat="server"><asp:ListItem>No access</asp:ListItem><asp:ListItem>Read only</asp:ListItem><asp:ListItem>Read and write</asp:ListItem></asp:DropDownList>
+                  </ItemTemplate>
+                </asp:TemplateField>
+              </Columns>
+            </asp:GridView>
+            <span id="spanProjects" runat="server">
+              <asp:GridView ID="GridViewProjects" runat="server" DataSourceID="ObjectDataSourceProjects" AutoGenerateColumns="false" OnRowDataBound="GridViewProjects_RowDataBound">
+                <Columns>
+                  <asp:BoundField HeaderText="Project" DataField="Name" />
+                  <asp:TemplateField HeaderText="Access">
+                    <ItemTemplate>
+                      <asp:HiddenField ID="HiddenFieldPID" runat="server" Value='<%# Eval("ID") %>' />
+                      <asp:DropDownList ID="DropDownListAccessLevel" runat="server"><asp:ListItem>No access</asp:ListItem><asp:ListItem>Read only</asp:ListItem><asp:ListItem>Read and write</asp:ListItem></asp:DropDownList>
+                    </ItemTemplate>
+                  </asp:TemplateField>
+                </Columns>
+              </asp:GridView>
+            </span></td></tr>
+        </table>
+        <asp:Button ID="ButtonSubmit" runat="server" Text="Save" OnClick="ButtonSubmit_Click" />
+        <asp:Button ID="ButtonCancel" runat="server" Text="Cancel" OnClick="ButtonCancel_OnClick" />
+      </asp:View>
+      <asp:View ID="ViewMessageGroupInaccessibleFromHere" runat="server">
+        This group cannot be changed from this <asp:Label ID="LabelType" runat="server" />.
+        <asp:Button ID="ButtonOK" runat="server" Text="OK" OnClick="ButtonCancel_OnClick" />
+      </asp:View>
+    </asp:MultiView>
+    <asp:ObjectDataSource ID="ObjectDataSourceRepositories" runat="server" TypeName="VaultWebLib.GroupShareData" SelectMethod="GetRepositoryShares">
+      <SelectParameters><asp:QueryStringParameter Name="gid" QueryStringField="gid" Type="String" /></SelectParameters>
+    </asp:ObjectDataSource>
+    <asp:ObjectDataSource ID="ObjectDataSourceProjects" runat="server" TypeName="VaultWebLib.GroupShareData" SelectMethod="GetProjectShares">
+      <SelectParameters><asp:QueryStringParameter Name="gid" QueryStringField="gid" Type="String" /></SelectParameters>
+    </asp:ObjectDataSource>
+  </form>
+</body>
+</html>
