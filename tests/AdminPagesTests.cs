@@ -26,6 +26,7 @@ public partial class VaultServiceTxTests
 		web.Get(strPage);
 		Assert.Equal("3", WebPageClient.Fields(web.Html)["_rbFindInFilesStatus"]);
 		web.Post(strPage, "_btnSave", "_rbFindInFilesStatus", "1");
+		Assert.Empty(web.Messages("error"));
 		Assert.Single(web.Messages("information"));
 		web.Get(strPage);
 		Assert.Equal("1", WebPageClient.Fields(web.Html)["_rbFindInFilesStatus"]);
