@@ -51,7 +51,7 @@ public class WebPageClient
 	public List<string> Messages(string strKind)
 	{
 		List<string> list = new List<string>();
-		foreach (Match m in Regex.Matches(Html, "<div class=\"" + strKind + "\">(.*?)</div>"))
+		foreach (Match m in Regex.Matches(Html, "<div class=\"" + strKind + "\">(.*?)</div>", RegexOptions.Singleline))
 			list.Add(HttpUtility.HtmlDecode(m.Groups[1].Value));
 		return list;
 	}
