@@ -1,7 +1,7 @@
 #!/bin/bash
 # Builds, starts PostgreSQL, creates the databases from db/ when missing, sets the admin
-# password, and starts the sites (fastcgi-mono-server4 behind nginx: the server and the stand-in
-# index service) and the stand-in mail server. Settings: settings.env.
+# password, and starts the sites (fastcgi-mono-server4 behind nginx: the server, the work item
+# tracker and the stand-in index service) and the stand-in mail server. Settings: settings.env.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 . "$ROOT/scripts/settings.env"
@@ -21,7 +21,7 @@ if [ -z "$(asadmin -c "SELECT 1 FROM pg_roles WHERE rolname = '$VAULT_DB_USER'")
 fi
 export PGPASSWORD="$VAULT_DB_PASSWORD"
 asuser() { psql -qAt -v ON_ERROR_STOP=1 -h "$VAULT_DB_HOST" -p "$VAULT_DB_PORT" -U "$VAULT_DB_USER" "$@"; }
-for db in master:sgmaster vault:sgvault; do
+for db in master:sgmaster vault:sgvault dragnet:sgdragnet; do
 	name=${db#*:}
 	if [ -z "$(asadmin -c "SELECT 1 FROM pg_database WHERE datname = '$name'")" ]; then
 		echo "CREATE DATABASE :\"db\" OWNER :\"user\"" | asadmin -v db="$name" -v user="$VAULT_DB_USER"
@@ -35,11 +35,13 @@ echo "UPDATE users SET password = :'hash' WHERE userid = 1" | asuser -d sgmaster
 SITE="$ROOT/007_VaultService/src"
 CONN="Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD"
 INDEX="$ROOT/stubs/VaultIndexService"
-for dir in "$SITE" "$INDEX"; do
+TRACKER="$ROOT/002_Mantis/src"
+for dir in "$SITE" "$INDEX" "$TRACKER"; do
 	cat > "$dir/connections.config" <<XML
 <connectionStrings>
   <add name="sgmaster" connectionString="$CONN;Database=sgmaster" />
   <add name="sgvault" connectionString="$CONN;Database=sgvault" />
+  <add name="sgdragnet" connectionString="$CONN;Database=sgdragnet" />
 </connectionStrings>
 XML
 done
@@ -49,12 +51,17 @@ cat > "$SITE/log.config" <<XML
   <add key="BackupFolder" value="$RUN/backups" />
 </appSettings>
 XML
+cat > "$TRACKER/log.config" <<XML
+<appSettings>
+  <add key="LogDirectory" value="$RUN" />
+</appSettings>
+XML
 
 # fastcgi-mono-server4 and nginx, and the stand-in mail server (stubs/SmtpSink)
 "$ROOT/scripts/stop.sh" >/dev/null 2>&1 || true
 nohup python3 "$ROOT/stubs/SmtpSink/smtp_sink.py" "$VAULT_SMTP_PORT" "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
 echo $! > "$RUN/smtp.pid"
-nohup fastcgi-mono-server4 /applications=/VaultService:"$SITE",/VaultIndexService:"$INDEX" /socket=tcp:127.0.0.1:$VAULT_FCGI_PORT \
+nohup fastcgi-mono-server4 /applications=/VaultService:"$SITE",/VaultIndexService:"$INDEX",/VaultPro:"$TRACKER" /socket=tcp:127.0.0.1:$VAULT_FCGI_PORT \
 	> "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 cat > "$RUN/nginx.conf" <<CONF
@@ -67,7 +74,7 @@ http {
 	server {
 		listen 127.0.0.1:$VAULT_HTTP_PORT;
 		root $RUN/www;
-		location ~ ^/(VaultService|VaultIndexService)/ {
+		location ~ ^/(VaultService|VaultIndexService|VaultPro)/ {
 			include /etc/nginx/fastcgi_params;
 			fastcgi_param PATH_INFO "";
 			fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
@@ -76,13 +83,15 @@ http {
 	}
 }
 CONF
-mkdir -p "$RUN/www" && ln -sfn "$SITE" "$RUN/www/VaultService" && ln -sfn "$INDEX" "$RUN/www/VaultIndexService"
+mkdir -p "$RUN/www" && ln -sfn "$SITE" "$RUN/www/VaultService" && ln -sfn "$INDEX" "$RUN/www/VaultIndexService" && ln -sfn "$TRACKER" "$RUN/www/VaultPro"
 nginx -c "$RUN/nginx.conf"
 
-# Wait for the service to answer (its first request compiles the site).
+# Wait for the services to answer (the first request compiles a site).
 for i in $(seq 1 120); do
-	if curl -sf "http://127.0.0.1:$VAULT_HTTP_PORT/VaultService/VaultService.asmx" >/dev/null; then
+	if curl -sf "http://127.0.0.1:$VAULT_HTTP_PORT/VaultService/VaultService.asmx" >/dev/null &&
+		curl -sf "http://127.0.0.1:$VAULT_HTTP_PORT/VaultPro/DragnetWebService.asmx" >/dev/null; then
 		echo "Started: http://127.0.0.1:$VAULT_HTTP_PORT/VaultService/VaultService.asmx"
+		echo "Started: http://127.0.0.1:$VAULT_HTTP_PORT/VaultPro/DragnetWebService.asmx"
 		exit 0
 	fi
 	sleep 1

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using VaultLib;
 using VaultServiceSQL;
 using Xunit;
 
@@ -12,6 +13,7 @@ public class ServerFixture
 {
 	public static readonly string Root = FindRoot();
 	public readonly string BaseUrl;
+	public readonly string TrackerUrl;
 	public readonly string AdminPassword;
 	public readonly string SmtpPort;
 	private readonly string _strDbConn;
@@ -22,6 +24,7 @@ public class ServerFixture
 		string[] s = Run(". scripts/settings.env; echo $VAULT_HTTP_PORT; echo $VAULT_ADMIN_PASSWORD; " +
 			"echo \"Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD\"; echo $VAULT_SMTP_PORT").Split('\n');
 		BaseUrl = "http://127.0.0.1:" + s[0] + "/VaultService/";
+		TrackerUrl = "http://127.0.0.1:" + s[0] + "/VaultPro/";
 		AdminPassword = s[1];
 		_strDbConn = s[2];
 		SmtpPort = s[3];
@@ -40,6 +43,20 @@ public class ServerFixture
 	}
 
 	/// <summary>
+	/// A client of the tracker's DragnetWebService.asmx, on a session of the version control
+	/// server (the admin's unless a login is given).
+	/// </summary>
+	public DragnetServiceClient TrackerClient(string strLogin = "admin", string strPassword = null)
+	{
+		VaultServiceClient vs = new VaultServiceClient(BaseUrl + "VaultService.asmx");
+		string strToken = null;
+		vs.Login("testhost", false, strLogin, strPassword ?? AdminPassword, null, ref strToken);
+		DragnetServiceClient c = new DragnetServiceClient(TrackerUrl + "DragnetWebService.asmx");
+		c.Auth.VaultSessionID = strToken;
+		return c;
+	}
+
+	/// <summary>
 	/// A client of VaultAdminService.asmx, logged in as the admin.
 	/// </summary>
 	public VaultAdminServiceClient AdminServiceClient()
@@ -49,6 +66,16 @@ public class ServerFixture
 		c.Login("testhost", false, "admin", AdminPassword, null, ref strToken);
 		c.VaultAuthValue.Token = strToken;
 		return c;
+	}
+
+	/// <summary>
+	/// Adds a user of a new login with the password "pw".
+	/// </summary>
+	public VaultUser AddUser(string strPrefix)
+	{
+		VaultUser u = new VaultUser { Login = strPrefix + Guid.NewGuid().ToString("N").Substring(0, 12), Name = "User", Email = "u@example.org", Password = "pw" };
+		Assert.Equal(0, AdminServiceClient().AddUser(ref u));
+		return u;
 	}
 
 	/// <summary>

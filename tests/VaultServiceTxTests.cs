@@ -76,9 +76,7 @@ public partial class VaultServiceTxTests
 
 	private VaultUser AddUser()
 	{
-		VaultUser u = new VaultUser { Login = "tx" + Guid.NewGuid().ToString("N").Substring(0, 12), Name = "User", Email = "u@example.org", Password = "pw" };
-		Assert.Equal(0, _server.AdminServiceClient().AddUser(ref u));
-		return u;
+		return _server.AddUser("tx");
 	}
 
 	[Fact]

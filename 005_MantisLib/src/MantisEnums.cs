@@ -31,6 +31,7 @@ namespace MantisLib
 	{
 		ForcedInformation			= 0,
 		Error						= 1,
+		Misc						= 2,
 		Information					= 3,
 		Warning						= 5,
 		Debug						= 10

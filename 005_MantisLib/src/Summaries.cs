@@ -10,6 +10,10 @@ namespace MantisLib
 	public class SummaryItem
 	{
 		public SummaryItem() {}
+
+		public int ID { get; set; }
+		public string Label { get; set; }
+		public int Count { get; set; }
 	}
 
 	/// <summary>
@@ -58,6 +62,15 @@ namespace MantisLib
 
 		public MilestoneAaG() {}
 
+		public DateTime GoalDate { get; set; }
+		/// <summary>
+		/// How many of the milestone's items are open, resolved, completed, and in all.
+		/// </summary>
+		public int Open { get; set; }
+		public int Resolved { get; set; }
+		public int Completed { get; set; }
+		public int Total { get; set; }
+
 		public int MilestoneID
 		{
 			get { return _nMilestoneID; }
@@ -81,6 +94,14 @@ namespace MantisLib
 	public class AuditTrail
 	{
 		public AuditTrail() {}
+
+		public int ItemID { get; set; }
+		public int UserID { get; set; }
+		public string UserLogin { get; set; }
+		public DateTime WhenChanged { get; set; }
+		public string FieldName { get; set; }
+		public string OldValue { get; set; }
+		public string NewValue { get; set; }
 	}
 
 	/// <summary>

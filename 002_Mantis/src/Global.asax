@@ -1,0 +1,1 @@
+<%@ Application Inherits="Mantis.Global" Language="C#" %>
