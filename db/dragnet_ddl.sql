@@ -28,7 +28,8 @@ CREATE TABLE categories (
 );
 
 -- The lists an item's fields choose from; the ids match MantisLib's enums. statusmeaning is
--- ItemStatusType: 2 open, 3 completed, 4 resolution. minutes: the length of a time unit.
+-- ItemStatusType: 2 open, 3 completed (resolved, to be verified), 4 resolution (closed).
+-- minutes: the length of a time unit.
 CREATE TABLE itemtypes (id int PRIMARY KEY, label varchar(64) NOT NULL);
 INSERT INTO itemtypes VALUES (1, 'Unknown'), (2, 'Bug'), (3, 'Feature'), (4, 'Task'), (5, 'Discussion');
 CREATE TABLE priorities (id int PRIMARY KEY, label varchar(64) NOT NULL);
@@ -36,8 +37,8 @@ INSERT INTO priorities VALUES (1, 'Unknown'), (2, 'Low'), (3, 'Medium'), (4, 'Hi
 CREATE TABLE platforms (id int PRIMARY KEY, label varchar(64) NOT NULL);
 INSERT INTO platforms VALUES (1, 'Unknown'), (2, 'Windows'), (3, 'Unix'), (4, 'Mac');
 CREATE TABLE statuses (id int PRIMARY KEY, label varchar(64) NOT NULL, statusmeaning int NOT NULL);
-INSERT INTO statuses VALUES (1, 'Unconfirmed', 2), (2, 'Open', 2), (3, 'Resolved', 4), (4, 'Verified Resolved', 3),
-	(5, 'Invalid', 3), (6, 'Disregard', 3), (7, 'Duplicate', 3);
+INSERT INTO statuses VALUES (1, 'Unconfirmed', 2), (2, 'Open', 2), (3, 'Resolved', 3), (4, 'Verified Resolved', 4),
+	(5, 'Invalid', 4), (6, 'Disregard', 4), (7, 'Duplicate', 4);
 CREATE TABLE timeunits (id int PRIMARY KEY, label varchar(64) NOT NULL, minutes int NOT NULL);
 INSERT INTO timeunits VALUES (1, 'Minutes', 1), (2, 'Hours', 60), (3, 'Days', 480), (4, 'Weeks', 2400);
 CREATE TABLE timelogtypes (id int PRIMARY KEY, label varchar(64) NOT NULL);
@@ -50,9 +51,13 @@ CREATE TABLE customlabels (
 	usewithexternalsubmission boolean NOT NULL DEFAULT false
 );
 
+-- An item's text and each comment are messages, whose attachments hang on their msgid.
+CREATE SEQUENCE msgids;
+
 -- Users are sgmaster's userids; 0 is nobody.
 CREATE TABLE items (
 	itemid serial PRIMARY KEY,
+	msgid int NOT NULL DEFAULT nextval('msgids'),
 	projectid int NOT NULL REFERENCES projects ON DELETE CASCADE,
 	typeid int NOT NULL,
 	statusid int NOT NULL,
@@ -82,7 +87,7 @@ CREATE TABLE items (
 );
 
 CREATE TABLE comments (
-	msgid serial PRIMARY KEY,
+	msgid int PRIMARY KEY DEFAULT nextval('msgids'),
 	itemid int NOT NULL REFERENCES items ON DELETE CASCADE,
 	userid int NOT NULL,
 	posted timestamp NOT NULL DEFAULT now(),
@@ -91,11 +96,11 @@ CREATE TABLE comments (
 	content text NOT NULL DEFAULT ''
 );
 
--- msgid 0: attached to the item itself rather than a comment.
+-- msgid: the item's message or a comment's.
 CREATE TABLE attachments (
 	attid serial PRIMARY KEY,
 	itemid int NOT NULL REFERENCES items ON DELETE CASCADE,
-	msgid int NOT NULL DEFAULT 0,
+	msgid int NOT NULL,
 	filename varchar(1024) NOT NULL,
 	description text NOT NULL DEFAULT '',
 	contenttype varchar(256) NOT NULL DEFAULT '',
@@ -133,4 +138,12 @@ CREATE TABLE savedqueries (
 	projectid int NOT NULL DEFAULT 0,
 	name varchar(256) NOT NULL,
 	filter text NOT NULL
+);
+
+-- A user's preferences (name: value), e.g. start_page, recent_rows, query_cols.
+CREATE TABLE userprefs (
+	userid int NOT NULL,
+	name varchar(64) NOT NULL,
+	value text NOT NULL,
+	PRIMARY KEY (userid, name)
 );

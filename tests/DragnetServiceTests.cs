@@ -206,7 +206,7 @@ public class DragnetServiceTests
 		Assert.Equal("admin", fd.LastCommentedUser);
 		Assert.Equal(120, fd.TimeLogEntries.Single().TimeLogDurationTotalMinutes);
 		MantisItemAttachmentFullDetail att;
-		Assert.Equal(0, c.ListAttachmentInfo(0, fd.AllAttachments[0].AttID, out att));
+		Assert.Equal(0, c.ListAttachmentInfo(fd.MsgID, fd.AllAttachments[0].AttID, out att));
 		Assert.Equal("log.txt", att.FileName);
 		Assert.Equal(MantisStatusCode.FailAttIDNotFound, c.ListAttachmentInfo(comments[0].MsgID, att.AttID, out att));
 
@@ -285,7 +285,7 @@ public class DragnetServiceTests
 		Assert.Equal(MantisStatusCode.FailInvalidSummaryColumn, c.ListSummaries(nPID, "Nothing", out summaries));
 		MilestoneAaG[] aag;
 		Assert.Equal(0, c.ListAtAGlance(nPID, out aag));
-		Assert.Equal(new[] { 2, 1, 0, 3 }, new[] { aag[0].Open, aag[0].Resolved, aag[0].Completed, aag[0].Total });
+		Assert.Equal(new[] { 2, 1, 2, 0, 0, 0 }, new[] { aag[0].Open, aag[0].Unresolved, aag[0].MyOpen, aag[0].MyUnresolved, aag[0].Urgent, aag[0].Unassigned });
 		CloudItem[][] tags;
 		Assert.Equal(0, c.GetOpenItemTags(nPID, true, 10, out tags));
 		Assert.Equal(new[] { "crash:1", "ui:2" }, tags.SelectMany(p => p).Select(t => t.Name + ":" + t.Size));

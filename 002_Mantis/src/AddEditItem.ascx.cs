@@ -164,7 +164,7 @@ namespace Mantis
 
 			// Tags of open items in this project feed the tag cloud; a nonzero result, null cloud
 			// or zero tags hides the tag button instead.
-			Int32 result = MantisServiceAPI.MantisServiceAPI.GetOpenItemTags( Helpers.GetCurrUIDAndUpdateSession(Session),
+			Int32 result = MantisServiceAPI.GetOpenItemTags( Helpers.GetCurrUIDAndUpdateSession(Session),
 																				Int32.Parse( Request.QueryString["pid"] ),
 																				true,
 																				out cloud );

@@ -152,8 +152,8 @@ namespace Mantis
 
 				case "geturgent":
 					
-					queryFilter.Priorities = new int[1] { (Int32)PriorityVal.PR_URGENT };
-					queryFilter.PriorityStrings = new string[1] { PriorityVal.PR_URGENT.ToString() };
+					queryFilter.Priorities = new int[1] { (Int32)PriorityVal.Urgent };
+					queryFilter.PriorityStrings = new string[1] { PriorityVal.Urgent.ToString() };
 					break;
 
 				case "getunassigned":

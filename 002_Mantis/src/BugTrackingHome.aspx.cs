@@ -54,9 +54,9 @@ namespace Mantis
         /// </summary>
         void Page_Load(object sender, System.EventArgs e)
         {
-            CaptionAdded.ShowButtons = MantisControlsLib.ItemListButtons.Customize;
-            CaptionUpdated.ShowButtons = MantisControlsLib.ItemListButtons.None;
-            CaptionCommented.ShowButtons = MantisControlsLib.ItemListButtons.None;
+            CaptionAdded.ShowButtons = ItemListButtons.Customize;
+            CaptionUpdated.ShowButtons = ItemListButtons.None;
+            CaptionCommented.ShowButtons = ItemListButtons.None;
 
             CaptionAdded.CollapsePanel = Panel1.UniqueID;
             CaptionUpdated.CollapsePanel = Panel2.UniqueID;

@@ -3,7 +3,7 @@ using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Mantis.MantisLib;
+using MantisLib;
 
 
 namespace Mantis

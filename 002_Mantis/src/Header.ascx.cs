@@ -7,7 +7,7 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using MantisLib;
 using MantisServiceLib;
-using DragnetServiceAPI;
+using MantisServiceAPI;
 using VaultLib;
 
 namespace Mantis

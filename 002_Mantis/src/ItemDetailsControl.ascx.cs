@@ -11,6 +11,7 @@ namespace Mantis
 	using MantisLib;
 	using MantisServiceLib;
 	using VaultWebLib;
+	using Helpers = MantisServiceLib.Helpers;
 
 	/// <summary>
 	///		Displays and edits the details of an item.

@@ -28,6 +28,32 @@ namespace Mantis
 	}
 
 	/// <summary>
+	/// Where a list's query comes from: a filter kept in the session, a saved query, or one of
+	/// the open items' lists.
+	/// </summary>
+	public enum ReportTypes
+	{
+		ReportingService = 0,
+		SavedQuery = 1,
+		OpenItems = 2,
+		OpenItemsByUser = 3,
+		OpenItemsByUserAllProjects = 4,
+		OpenItemsAllProjects = 5,
+	}
+
+	/// <summary>
+	/// The statuses that can't be deleted or renamed.
+	/// </summary>
+	public sealed class Enum
+	{
+		public enum ItemStatusFixedID
+		{
+			OPEN = 2,
+			CLOSED = 4,
+		}
+	}
+
+	/// <summary>
 	/// The two arrays are presumably kept index-aligned.
 	/// </summary>
 	public struct QueryListItems

@@ -3,8 +3,8 @@ using System.Collections;
 using System.Text;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using Mantis.MantisServiceLib;
-using Mantis.MantisLib;
+using MantisServiceLib;
+using MantisLib;
 
 
 namespace Mantis
@@ -48,7 +48,7 @@ namespace Mantis
             // so a row index in an event matches the list the grid was bound to.
             if (!Page.IsPostBack)
             { 
-                Mantis.MantisServiceLib.Helpers.ListSavedQueriesWithDetails(Session, _nPID, ref _sqs);
+                MantisServiceLib.Helpers.ListSavedQueriesWithDetails(Session, _nPID, ref _sqs);
                 this.ViewState["sqs"] = _sqs;
                 BindGrid();
             }
@@ -162,7 +162,7 @@ namespace Mantis
             sq.Name = s; 
             try
             {
-                n = Mantis.MantisServiceLib.Helpers.RenameQuery(Session, _sqs[e.RowIndex].QueryID, s);
+                n = MantisServiceLib.Helpers.RenameQuery(Session, _sqs[e.RowIndex].QueryID, s);
                 if (n != 0)
                 {
                     string errMsg = "Unknown Error";
@@ -181,7 +181,7 @@ namespace Mantis
             }
 
             ((ArrayList)_sqs).Clear();
-            Mantis.MantisServiceLib.Helpers.ListSavedQueriesWithDetails(Session, _nPID, ref _sqs);
+            MantisServiceLib.Helpers.ListSavedQueriesWithDetails(Session, _nPID, ref _sqs);
 
 
             // Leaves edit mode and saves the reloaded list to ViewState before rebinding, so the

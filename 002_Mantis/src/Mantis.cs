@@ -12,6 +12,7 @@ namespace Mantis
 	using MantisServiceLib;
 	using MantisLib;
 	using VaultWebLib;
+	using Helpers = MantisServiceLib.Helpers;
 
 	public class MilestoneChangedEventArg : System.EventArgs
 	{

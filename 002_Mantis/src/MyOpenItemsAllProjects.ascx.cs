@@ -1,5 +1,5 @@
-using Mantis.MantisLib;
-using Mantis.MantisServiceLib;
+using MantisLib;
+using MantisServiceLib;
 using System;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
@@ -8,7 +8,7 @@ using System.Web.UI.WebControls;
 namespace Mantis
 {
 
-    public partial class MyOpenItemsAllProjects : Mantis.MantisServiceLib.DragnetPage
+    public partial class MyOpenItemsAllProjects : MantisServiceLib.DragnetPage
     {
         protected MantisControlsLib.BugTrackingTabs BugTrackingTabs1;
         protected LinkButton ButtonCustomize;

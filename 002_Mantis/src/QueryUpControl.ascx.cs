@@ -57,6 +57,18 @@ namespace Mantis
         {
         }
 
+        /// <summary>
+        /// Shows the filter's criteria, one row each, to be changed part by part.
+        /// </summary>
+        public void Reload(MantisItemQueryFilter qf)
+        {
+            _qf = qf;
+            MantisCustomLabel custom1 = (MantisCustomLabel)Application["custom1"], custom2 = (MantisCustomLabel)Application["custom2"];
+            qf.GetQueryDescriptionHtml(custom1.Label, custom2.Label, ref items);
+            Repeater1.DataSource = items;
+            Repeater1.DataBind();
+        }
+
         protected void CheckList1_ItemDatabound(object sender, System.EventArgs e)
         {
         }
@@ -140,8 +152,8 @@ namespace Mantis
             switch (qup.DisplayType)
             {
                 // text
-                case QueryUpDisplayType.SimpleTextBox:
-                case QueryUpDisplayType.DateTimeTextBox:
+                case QueryUpDisplayType.text:
+                case QueryUpDisplayType.date:
                     TextBox textBox1 =
                         (TextBox)e.Item.FindControl("TextBox1");
                     // Text controls are made unique by Label while the hidden field is keyed by
@@ -154,7 +166,7 @@ namespace Mantis
                     break;
 
                 // checkbox
-                case QueryUpDisplayType.ItemMultiCheckBoxList:
+                case QueryUpDisplayType.select_multi:
 
                     // make the OK and Close link IDs unique for each item
                     Panel CheckBoxPanel =
@@ -222,20 +234,20 @@ namespace Mantis
 
                         // Plain text values are stored exactly as entered. Only the two tag kinds
                         // are normalised by the parser.
-                        if (qup.DisplayType == QueryUpDisplayType.SimpleTextBox)
+                        if (qup.DisplayType == QueryUpDisplayType.text)
                         {
                             switch (qup.RepeaterType)
                             {
-                                case RepeaterType.Notes:
+                                case RepeaterType.Keyword:
                                     _qf.Keywords = strNcSelectedIDs;
                                     break;
                                 case RepeaterType.Version:
                                     _qf.Version = strNcSelectedIDs;
                                     break;
-                                case RepeaterType.CustomLabel1:
+                                case RepeaterType.Custom1:
                                     _qf.CustomLabel1 = strNcSelectedIDs;
                                     break;
-                                case RepeaterType.CustomLabel2:
+                                case RepeaterType.Custom2:
                                     _qf.CustomLabel2 = strNcSelectedIDs;
                                     break;
                                 case RepeaterType.AllTags:
@@ -246,7 +258,7 @@ namespace Mantis
                                     break;
                             }
                         }
-                        else if (qup.DisplayType == QueryUpDisplayType.DateTimeTextBox)
+                        else if (qup.DisplayType == QueryUpDisplayType.date)
                         {
                             // A date that does not parse leaves the filter's existing date
                             // unchanged, and the text is not cleared.
@@ -359,7 +371,7 @@ namespace Mantis
                                         break;
                                     // The milestone tree type fills the Categories fields, while
                                     // Target fills Milestones.
-                                    case RepeaterType.TreeViewMilestones:
+                                    case RepeaterType.Category:
                                         _qf.Categories = ids;
 
                                         string[] cateogriesStr = new string[ids.Length];
@@ -385,7 +397,7 @@ namespace Mantis
 
                                         _qf.CategoryStrings = cateogriesStr;
                                         break;
-                                    case RepeaterType.Target:
+                                    case RepeaterType.Milestone:
                                         _qf.Milestones = ids;
 
                                         string[] milestonesStr = new string[ids.Length];
@@ -452,7 +464,7 @@ namespace Mantis
 
                                         _qf.PriorityStrings = prioritiesStr;
                                         break;
-                                    case RepeaterType.Projects:
+                                    case RepeaterType.Project:
                                         _qf.Projects = ids;
 
                                         string[] projectsStr = new string[ids.Length];
@@ -472,7 +484,7 @@ namespace Mantis
 
                                         _qf.ProjectStrings = projectsStr;
                                         break;
-                                    case RepeaterType.BugType:
+                                    case RepeaterType.Type:
                                         _qf.Types = ids;
 
                                         string[] typesStr = new string[ids.Length];

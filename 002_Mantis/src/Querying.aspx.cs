@@ -878,10 +878,10 @@ namespace Mantis
                     FortressTreeNode btn = null;
                     // Access type children carry the enum's integer as their value.
                     // FillInFilterSelectedNodes casts it back to AccessType.
-                    btn = new FortressTreeNode(((AccessType)(int)AccessType.PUBLIC).ToString(), ((int)AccessType.PUBLIC).ToString());
+                    btn = new FortressTreeNode(((AccessType)(int)AccessType.Public).ToString(), ((int)AccessType.Public).ToString());
                     btn.SelectAction = TreeNodeSelectAction.Expand;
                     tn.ChildNodes.Add(btn);
-                    btn = new FortressTreeNode(((AccessType)(int)AccessType.PRIVATE).ToString(), ((int)AccessType.PRIVATE).ToString());
+                    btn = new FortressTreeNode(((AccessType)(int)AccessType.Private).ToString(), ((int)AccessType.Private).ToString());
                     btn.SelectAction = TreeNodeSelectAction.Expand;
                     tn.ChildNodes.Add(btn);
 

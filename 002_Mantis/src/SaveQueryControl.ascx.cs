@@ -3,7 +3,7 @@ using System.Text;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Resources;
-using Mantis.MantisLib;
+using MantisLib;
 
 namespace Mantis
 {

@@ -31,16 +31,20 @@ namespace MantisLib
 	{
 		ForcedInformation			= 0,
 		Error						= 1,
+		Err							= 1,
 		Misc						= 2,
 		Information					= 3,
+		Sys							= 4,
 		Warning						= 5,
+		DataAccess					= 7,
 		Debug						= 10
 	}
 	public enum DbStatus
 	{
 		Inactive					= 0,
 		System						= 1,
-		User						= 2
+		User						= 2,
+		Deleted						= 3
 	}
 	/// <summary>
 	/// Email Action has nothing to do with email generation.<para/>

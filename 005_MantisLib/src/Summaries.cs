@@ -64,12 +64,15 @@ namespace MantisLib
 
 		public DateTime GoalDate { get; set; }
 		/// <summary>
-		/// How many of the milestone's items are open, resolved, completed, and in all.
+		/// How many of the milestone's items are open, resolved but not verified, open and the
+		/// user's, resolved by the user, urgent and open, and open with no assignee.
 		/// </summary>
 		public int Open { get; set; }
-		public int Resolved { get; set; }
-		public int Completed { get; set; }
-		public int Total { get; set; }
+		public int Unresolved { get; set; }
+		public int MyOpen { get; set; }
+		public int MyUnresolved { get; set; }
+		public int Urgent { get; set; }
+		public int Unassigned { get; set; }
 
 		public int MilestoneID
 		{

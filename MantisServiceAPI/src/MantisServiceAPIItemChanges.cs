@@ -83,9 +83,14 @@ namespace MantisServiceAPI
 					{ "TAGS", new object[] { old.Tags, MantisTagParser.ConvertToString(MantisTagParser.ParseAndNormalize(item.Tags)) } }
 				})
 				{
-					if (!object.Equals(f.Value[0], f.Value[1]))
-						conn.ExecuteNonQuery("INSERT INTO audittrail (itemid, userid, fieldname, oldvalue, newvalue) VALUES (@p0, @p1, @p2, @p3, @p4)",
-							item.ID, nUID, f.Key, f.Value[0].ToString(), f.Value[1].ToString());
+					if (object.Equals(f.Value[0], f.Value[1]))
+						continue;
+					object auditID = conn.ExecuteScalar("INSERT INTO audittrail (itemid, userid, fieldname, oldvalue, newvalue) VALUES (@p0, @p1, @p2, @p3, @p4) RETURNING auditid",
+						item.ID, nUID, f.Key, f.Value[0].ToString(), f.Value[1].ToString());
+					// The details' change is shown as a diff, found by the DETAILS row's ID.
+					if (f.Key == MantisDefines.AUDIT_DETAILS)
+						conn.ExecuteNonQuery("INSERT INTO audittrail (itemid, userid, fieldname, newvalue) VALUES (@p0, @p1, @p2, @p3)",
+							item.ID, nUID, MantisDefines.AUDIT_DETAIL_DIFFERENCES, auditID.ToString());
 				}
 				WriteItemParts(conn, nUID, item);
 				if (!conn.CommitTransaction())
@@ -102,25 +107,41 @@ namespace MantisServiceAPI
 				item.ChangeComment.UID = nUID;
 				WriteComment(conn, item.ChangeComment);
 			}
-			WriteAttachments(conn, item.ID, 0, item.AddedAttachments, item.DeletedAttachments);
-			if (item.AddedTimeLogEntries != null)
-			{
-				foreach (MantisItemTimeLogEntryFullDetail e in item.AddedTimeLogEntries)
-					conn.ExecuteNonQuery("INSERT INTO timelogentries (itemid, userid, logdate, durationvalue, durationunitid, typeid, comment) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6)",
-						item.ID, e.TimeLogUID != 0 ? e.TimeLogUID : nUID, MantisDate.IsEmptyDate(e.TimeLogDate) ? DateTime.Now : e.TimeLogDate,
-						e.TimeLogDurationValue, e.TimeLogDurationUnitID, e.TimeLogTypeID, e.TimeLogComment ?? string.Empty);
-			}
-			if (item.ModifiedTimeLogEntries != null)
-			{
-				foreach (MantisItemTimeLogEntryFullDetail e in item.ModifiedTimeLogEntries)
-					conn.ExecuteNonQuery("UPDATE timelogentries SET logdate = @p2, durationvalue = @p3, durationunitid = @p4, typeid = @p5, comment = @p6 WHERE entryid = @p0 AND itemid = @p1",
-						e.TimeLogEntryID, item.ID, e.TimeLogDate, e.TimeLogDurationValue, e.TimeLogDurationUnitID, e.TimeLogTypeID, e.TimeLogComment ?? string.Empty);
-			}
-			if (item.DeletedTimeLogEntries != null)
-			{
-				foreach (MantisItemTimeLogEntryFullDetail e in item.DeletedTimeLogEntries)
-					conn.ExecuteNonQuery("DELETE FROM timelogentries WHERE entryid = @p0 AND itemid = @p1", e.TimeLogEntryID, item.ID);
-			}
+			WriteAttachments(conn, item.ID, Convert.ToInt32(conn.ExecuteScalar("SELECT msgid FROM items WHERE itemid = @p0", item.ID)),
+				item.AddedAttachments, item.DeletedAttachments);
+			WriteTimeLog(conn, nUID, item.ID, item.AddedTimeLogEntries, item.ModifiedTimeLogEntries, item.DeletedTimeLogEntries);
+		}
+
+		private static void WriteTimeLog(VaultSqlConn conn, int nUID, int nItemID, IEnumerable<MantisItemTimeLogEntryFullDetail> added,
+			IEnumerable<MantisItemTimeLogEntryFullDetail> modified, IEnumerable<MantisItemTimeLogEntryFullDetail> deleted)
+		{
+			foreach (MantisItemTimeLogEntryFullDetail e in added ?? Enumerable.Empty<MantisItemTimeLogEntryFullDetail>())
+				e.TimeLogEntryID = Convert.ToInt32(conn.ExecuteScalar("INSERT INTO timelogentries (itemid, userid, logdate, durationvalue, durationunitid, typeid, comment) " +
+					"VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6) RETURNING entryid", nItemID, e.TimeLogUID != 0 ? e.TimeLogUID : nUID,
+					MantisDate.IsEmptyDate(e.TimeLogDate) ? DateTime.Now : e.TimeLogDate, e.TimeLogDurationValue, e.TimeLogDurationUnitID, e.TimeLogTypeID, e.TimeLogComment ?? string.Empty));
+			foreach (MantisItemTimeLogEntryFullDetail e in modified ?? Enumerable.Empty<MantisItemTimeLogEntryFullDetail>())
+				conn.ExecuteNonQuery("UPDATE timelogentries SET logdate = @p2, durationvalue = @p3, durationunitid = @p4, typeid = @p5, comment = @p6 WHERE entryid = @p0 AND itemid = @p1",
+					e.TimeLogEntryID, nItemID, e.TimeLogDate, e.TimeLogDurationValue, e.TimeLogDurationUnitID, e.TimeLogTypeID, e.TimeLogComment ?? string.Empty);
+			foreach (MantisItemTimeLogEntryFullDetail e in deleted ?? Enumerable.Empty<MantisItemTimeLogEntryFullDetail>())
+				conn.ExecuteNonQuery("DELETE FROM timelogentries WHERE entryid = @p0 AND itemid = @p1", e.TimeLogEntryID, nItemID);
+		}
+
+		/// <summary>
+		/// Adds, changes or deletes (the one given non-null) an item's time log entries.
+		/// </summary>
+		public static int ChangeTimeLog(int nUID, int nItemID, MantisItemTimeLogEntryFullDetailColl added,
+			MantisItemTimeLogEntryFullDetailColl modified, MantisItemTimeLogEntryFullDetailColl deleted)
+		{
+			if (!ValidateItemID(nItemID))
+				return MantisStatusCode.FailItemIDNotFound;
+			using (VaultSqlConn conn = Dragnet())
+				WriteTimeLog(conn, nUID, nItemID, added, modified, deleted);
+			return MantisStatusCode.Success;
+		}
+
+		public static int DeleteItem(int nItemID)
+		{
+			return Changed(Execute("DELETE FROM items WHERE itemid = @p0", nItemID), MantisStatusCode.FailItemIDNotFound);
 		}
 
 		/// <summary>
@@ -207,7 +228,44 @@ namespace MantisServiceAPI
 		}
 
 		/// <summary>
-		/// An attachment of a comment (msgID) or of the item (0), without its content.
+		/// Adds attachments to a message: an item's or a comment's.
+		/// </summary>
+		public static int AddAttachments(int nMsgID, MantisItemAttachmentFullDetailColl atts)
+		{
+			using (VaultSqlConn conn = Dragnet())
+			{
+				object o = conn.ExecuteScalar("SELECT itemid FROM items WHERE msgid = @p0 UNION SELECT itemid FROM comments WHERE msgid = @p0", nMsgID);
+				if (o == null)
+					return MantisStatusCode.FailMsgIDNotFound;
+				WriteAttachments(conn, Convert.ToInt32(o), nMsgID, atts, null);
+			}
+			return MantisStatusCode.Success;
+		}
+
+		public static int DeleteAttachment(int nMsgID, int nAttID)
+		{
+			return Changed(Execute("DELETE FROM attachments WHERE msgid = @p0 AND attid = @p1", nMsgID, nAttID), MantisStatusCode.FailAttIDNotFound);
+		}
+
+		/// <summary>
+		/// An attachment of a message (an item's or a comment's) with its content.
+		/// </summary>
+		public static int GetAttachment(int nMsgID, int nAttID, out MantisItemAttachmentFullDetail att)
+		{
+			att = null;
+			using (VaultSqlConn conn = Dragnet())
+			{
+				List<MantisItemAttachmentFullDetail> l = ReadList(conn, AttachmentColumns + "WHERE attid = @p0 AND msgid = @p1", ReadAttachment, nAttID, nMsgID);
+				if (l.Count == 0)
+					return MantisStatusCode.FailAttIDNotFound;
+				att = l[0];
+				att.AttStream = new MemoryStream((byte[])conn.ExecuteScalar("SELECT content FROM attachments WHERE attid = @p0", nAttID));
+			}
+			return MantisStatusCode.Success;
+		}
+
+		/// <summary>
+		/// An attachment of a comment (msgID) or of the item (its msgid), without its content.
 		/// </summary>
 		public static int ListAttachmentInfo(int nMsgID, int nAttID, out MantisItemAttachmentFullDetail att)
 		{
@@ -218,6 +276,30 @@ namespace MantisServiceAPI
 		#endregion
 
 		#region Audit trail
+		/// <summary>
+		/// The old and new values of a field's change by a user at a time.
+		/// </summary>
+		public static int ListItemAuditField(int nItemID, int nUID, DateTime dtWhen, string strField, out string[] pair)
+		{
+			List<string[]> l = Query("SELECT oldvalue, newvalue FROM audittrail WHERE itemid = @p0 AND userid = @p1 AND whenchanged = @p2 AND fieldname = @p3",
+				r => new string[] { r.GetString(0), r.GetString(1) }, nItemID, nUID, dtWhen, strField);
+			pair = l.Count > 0 ? l[0] : null;
+			return pair != null ? MantisStatusCode.Success : MantisStatusCode.FailIDNotFound;
+		}
+
+		/// <summary>
+		/// The lines that a change of the item's details (its DETAILS row's ID) changed.
+		/// </summary>
+		public static int ListAuditTrailDiffItem(int nItemID, long nAuditID, out ItemDetailsDiffList diffs)
+		{
+			string[] pair;
+			List<string[]> l = Query("SELECT oldvalue, newvalue FROM audittrail WHERE itemid = @p0 AND auditid = @p1 AND fieldname = @p2",
+				r => new string[] { r.GetString(0), r.GetString(1) }, nItemID, (int)nAuditID, MantisDefines.AUDIT_DETAILS);
+			pair = l.Count > 0 ? l[0] : null;
+			diffs = pair != null ? new ItemDetailsDiffList(pair[0], pair[1]) : null;
+			return pair != null ? MantisStatusCode.Success : MantisStatusCode.FailIDNotFound;
+		}
+
 		public static int ListItemAudit(int nItemID, out AuditTrailColl coll)
 		{
 			coll = new AuditTrailColl();

@@ -22,7 +22,7 @@ namespace MantisServiceAPI
 			"i.subject AS msubject, i.details, i.html, i.version AS iversion, i.custom1 AS icustom1, i.custom2 AS icustom2, i.duedate, " +
 			"i.timeestimatevalue, i.timeestimateunitid, i.accesstype AS iaccesstype, i.tags AS rawitemtags, i.created AS icreated, " +
 			"i.lastmodified AS ilastmodified, i.lastmodifieduid, i.lastcommented, i.lastcommenteduid, p.name AS iprojectname, t.label, s.label, " +
-			"pr.label, pl.label, c.label AS icategory, m.name, m.goaldate AS imilestonegoaldate, tu.label " +
+			"pr.label, pl.label, c.label AS icategory, m.name, m.goaldate AS imilestonegoaldate, tu.label, i.msgid, i.timeestimatevalue * COALESCE(tu.minutes, 0) " +
 			"FROM items i JOIN projects p ON p.projectid = i.projectid LEFT JOIN itemtypes t ON t.id = i.typeid " +
 			"LEFT JOIN statuses s ON s.id = i.statusid LEFT JOIN priorities pr ON pr.id = i.priorityid LEFT JOIN platforms pl ON pl.id = i.platformid " +
 			"LEFT JOIN categories c ON c.categoryid = i.categoryid LEFT JOIN milestones m ON m.milestoneid = i.milestoneid " +
@@ -82,6 +82,7 @@ namespace MantisServiceAPI
 			m.Reporter = Login(logins, m.ReporterID);
 			m.LastModifiedUser = Login(logins, m.LastModifiedUID);
 			m.LastCommentedUser = Login(logins, m.LastCommentedUID);
+			m.MsgID = r.GetInt32(36);
 			MantisItemFullDetail fd = m as MantisItemFullDetail;
 			if (fd != null)
 				fd.TimeEstimateUnitLabel = GetStr(r, 35);
@@ -112,7 +113,7 @@ namespace MantisServiceAPI
 				foreach (MantisItemAttachmentFullDetail a in ReadList(conn, AttachmentColumns + "WHERE itemid = @p0 ORDER BY attid", ReadAttachment, nItemID))
 				{
 					item.AllAttachments.Add(a);
-					if (a.MsgID == 0)
+					if (a.MsgID == item.MsgID)
 						item.Attachments.Add(a);
 					else
 					{
@@ -171,6 +172,10 @@ namespace MantisServiceAPI
 				where.Add("lower(i.custom1) = lower(" + Param(values, qf.CustomLabel1) + ")");
 			if (!string.IsNullOrEmpty(qf.CustomLabel2))
 				where.Add("lower(i.custom2) = lower(" + Param(values, qf.CustomLabel2) + ")");
+			if (qf.TimeEstimateMinFrom >= 0)
+				where.Add("i.timeestimatevalue * COALESCE(tu.minutes, 0) >= " + Param(values, qf.TimeEstimateMinFrom));
+			if (qf.TimeEstimateMinTo >= 0)
+				where.Add("i.timeestimatevalue * COALESCE(tu.minutes, 0) <= " + Param(values, qf.TimeEstimateMinTo));
 			if (qf.ItemAccessType != AccessType.Undefined)
 				where.Add("i.accesstype = " + Param(values, (int)qf.ItemAccessType));
 			if (!string.IsNullOrWhiteSpace(qf.Keywords))
@@ -401,19 +406,22 @@ namespace MantisServiceAPI
 		}
 
 		/// <summary>
-		/// For each milestone of the project, how many of its items are open, resolved and
-		/// completed.
+		/// For each milestone of the project, how many of its items are open, resolved (to be
+		/// verified), the user's, urgent or unassigned (see MilestoneAaG).
 		/// </summary>
-		public static int ListAtAGlance(int nPID, out MilestoneAaGColl coll)
+		public static int ListAtAGlance(int nPID, int nUID, out MilestoneAaGColl coll)
 		{
 			coll = new MilestoneAaGColl();
 			MantisStatusColl statuses;
 			ListItemStatusValues(out statuses);
+			Func<MantisItemExpanded, ItemStatusType> meaning = m => statuses.Find(m.StatusID) != null ? statuses.Find(m.StatusID).StatusMeaning : ItemStatusType.Undefined;
 			foreach (IGrouping<int, MantisItemExpanded> milestone in ItemsByMilestone(nPID))
 			{
-				Func<ItemStatusType, int> count = t => milestone.Count(m => statuses.Find(m.StatusID) != null && statuses.Find(m.StatusID).StatusMeaning == t);
+				List<MantisItemExpanded> open = milestone.Where(m => meaning(m) == ItemStatusType.Open).ToList();
+				List<MantisItemExpanded> resolved = milestone.Where(m => meaning(m) == ItemStatusType.Completed).ToList();
 				coll.Add(new MilestoneAaG { MilestoneID = milestone.Key, Milestone = milestone.First().Milestone, GoalDate = milestone.First().MilestoneDate,
-					Open = count(ItemStatusType.Open), Resolved = count(ItemStatusType.Resolution), Completed = count(ItemStatusType.Completed), Total = milestone.Count() });
+					Open = open.Count, Unresolved = resolved.Count, MyOpen = open.Count(m => m.AssigneeID == nUID), MyUnresolved = resolved.Count(m => m.ResolverID == nUID),
+					Urgent = open.Count(m => m.PriorityID == (int)PriorityVal.Urgent), Unassigned = open.Count(m => m.AssigneeID == 0) });
 			}
 			return MantisStatusCode.Success;
 		}

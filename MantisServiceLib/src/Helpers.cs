@@ -15,10 +15,25 @@ namespace MantisServiceLib
 	public static partial class Helpers
 	{
 		#region Session
+		/// <summary>
+		/// The session's user; a session without one takes the user of the version control
+		/// server's session in the "login_cookie" cookie, if that is open.
+		/// </summary>
 		public static int GetCurrUIDAndUpdateSession(HttpSessionState session)
 		{
 			object o = session["curr_uid"];
-			return o is int ? (int)o : 0;
+			if (o is int)
+				return (int)o;
+			HttpCookie cookie = HttpContext.Current != null ? HttpContext.Current.Request.Cookies["login_cookie"] : null;
+			string strLogin = null;
+			int nUID = cookie != null ? API.CheckAuth(cookie.Value, out strLogin) : 0;
+			if (nUID != 0)
+			{
+				session["Login"] = strLogin;
+				session["SGM_AUTHTICKET"] = cookie.Value;
+				session["curr_uid"] = nUID;
+			}
+			return nUID;
 		}
 
 		public static string GetCurrLogin(HttpSessionState session)
@@ -49,7 +64,7 @@ namespace MantisServiceLib
 
 		public static string GetErrorString(string strCode)
 		{
-			return API.GetResourceString("Err" + strCode) ?? API.GetResourceString("ErrUnknown");
+			return MantisLib.Resources.DragnetErrorStrings.GetString(strCode) ?? MantisLib.Resources.DragnetErrorStrings.GetString("Unknown");
 		}
 
 		public static void LogMessage(DNLogEntryType type, string strMessage)
@@ -105,9 +120,17 @@ namespace MantisServiceLib
 		#endregion
 
 		#region Projects, users, milestones and categories
+		/// <summary>
+		/// The projects; the session keeps them by ID (as text) in "Proj_ID_Hash".
+		/// </summary>
 		public static int ListProjects(HttpSessionState session, out MantisProjectColl projects)
 		{
-			return API.ListProjects(GetCurrUIDAndUpdateSession(session), out projects);
+			int nRet = API.ListProjects(GetCurrUIDAndUpdateSession(session), out projects);
+			System.Collections.Hashtable ht = new System.Collections.Hashtable();
+			foreach (MantisProject p in projects)
+				ht[p.ID.ToString()] = p;
+			session["Proj_ID_Hash"] = ht;
+			return nRet;
 		}
 
 		public static int ListProject(HttpSessionState session, int nPID, out MantisProject project)
@@ -312,6 +335,12 @@ namespace MantisServiceLib
 			return API.QueryItems(qf, bSendDetails, out items, out clouds);
 		}
 
+		public static int QueryItems(MantisItemQueryFilter qf, bool bSendDetails, out MantisItemExpandedColl items)
+		{
+			CloudColl clouds;
+			return QueryItems(qf, bSendDetails, out items, out clouds);
+		}
+
 		public static int AddQuery(HttpSessionState session, string strName, MantisItemQueryFilter qf, ref SavedQuery sq)
 		{
 			int nPID = qf.Projects != null && qf.Projects.Length == 1 ? qf.Projects[0] : 0;
@@ -357,7 +386,7 @@ namespace MantisServiceLib
 
 		public static int ListAtAGlance(HttpSessionState session, int nPID, out MilestoneAaGColl coll)
 		{
-			return API.ListAtAGlance(nPID, out coll);
+			return API.ListAtAGlance(nPID, GetCurrUIDAndUpdateSession(session), out coll);
 		}
 
 		public static int GetOpenItemTags(HttpSessionState session, int nPID, bool bOrderFlatAlpha, out Cloud cloud)

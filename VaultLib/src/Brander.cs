@@ -6,6 +6,13 @@ namespace VaultLib
 	public sealed class Brander
 	{
 		public const string ShortProductName = "Vault";
+		public const string ProductName = "Vault";
+		public const string FavIconName = "favicon.ico";
+		public const string BrandingCSS = "branding.css";
+		/// <summary>
+		/// The work item tracker's site, beside the server's.
+		/// </summary>
+		public const string VirtualWorkItemDirName = "VaultPro";
 
 		private Brander() {}
 
@@ -16,6 +23,11 @@ namespace VaultLib
 		public static bool IsVaultPro()
 		{
 			return false;
+		}
+
+		public static bool IsVaultStd()
+		{
+			return !IsVaultPro();
 		}
 	}
 }
