@@ -17,6 +17,7 @@ public class WebPageClient
 	private readonly CookieContainer _cookies;
 	public int Status;
 	public string Html;
+	public string Location;
 
 	public WebPageClient(string strBaseUrl, CookieContainer cookies)
 	{
@@ -42,7 +43,38 @@ public class WebPageClient
 		StringBuilder body = new StringBuilder();
 		foreach (KeyValuePair<string, string> f in fields.Where(f => f.Value != null))
 			body.Append(HttpUtility.UrlEncode(f.Key)).Append('=').Append(HttpUtility.UrlEncode(f.Value)).Append('&');
-		return Send(strPath, body.ToString());
+		return Send(strPath, Encoding.UTF8.GetBytes(body.ToString()), "application/x-www-form-urlencoded");
+	}
+
+	/// <summary>
+	/// Opens the page that the last response redirected to, while there is one.
+	/// </summary>
+	public string Follow()
+	{
+		while (Location != null)
+			Send(new Uri(new Uri(_strBaseUrl), Location).AbsoluteUri, null);
+		return Html;
+	}
+
+	/// <summary>
+	/// Posts the form of the page last opened as multipart data, with a file in a file field.
+	/// </summary>
+	public string PostFile(string strPath, string strButton, string strFileField, string strFileName, byte[] content, params string[] nameValues)
+	{
+		Dictionary<string, string> fields = Fields(Html);
+		for (int i = 0; i < nameValues.Length; i += 2)
+			fields[nameValues[i]] = nameValues[i + 1];
+		fields[strButton] = "x";
+		string strBoundary = Guid.NewGuid().ToString("N");
+		MemoryStream body = new MemoryStream();
+		Action<string> write = t => { byte[] b = Encoding.UTF8.GetBytes(t); body.Write(b, 0, b.Length); };
+		foreach (KeyValuePair<string, string> f in fields.Where(f => f.Value != null))
+			write("--" + strBoundary + "\r\nContent-Disposition: form-data; name=\"" + f.Key + "\"\r\n\r\n" + f.Value + "\r\n");
+		write("--" + strBoundary + "\r\nContent-Disposition: form-data; name=\"" + strFileField + "\"; filename=\"" + strFileName +
+			"\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+		body.Write(content, 0, content.Length);
+		write("\r\n--" + strBoundary + "--\r\n");
+		return Send(strPath, body.ToArray(), "multipart/form-data; boundary=" + strBoundary);
 	}
 
 	/// <summary>
@@ -81,17 +113,17 @@ public class WebPageClient
 		return m.Success ? m.Groups[1].Value : null;
 	}
 
-	private string Send(string strPath, string strBody)
+	private string Send(string strPath, byte[] body, string strContentType = null)
 	{
-		HttpWebRequest r = (HttpWebRequest)WebRequest.Create(_strBaseUrl + strPath);
+		HttpWebRequest r = (HttpWebRequest)WebRequest.Create(strPath.StartsWith("http") ? strPath : _strBaseUrl + strPath);
 		r.CookieContainer = _cookies;
 		r.AllowAutoRedirect = false;
-		if (strBody != null)
+		if (body != null)
 		{
 			r.Method = "POST";
-			r.ContentType = "application/x-www-form-urlencoded";
-			using (StreamWriter w = new StreamWriter(r.GetRequestStream()))
-				w.Write(strBody);
+			r.ContentType = strContentType;
+			using (Stream w = r.GetRequestStream())
+				w.Write(body, 0, body.Length);
 		}
 		HttpWebResponse response;
 		try
@@ -106,6 +138,7 @@ public class WebPageClient
 		using (StreamReader reader = new StreamReader(response.GetResponseStream()))
 		{
 			Status = (int)response.StatusCode;
+			Location = response.Headers["Location"];
 			Html = reader.ReadToEnd();
 		}
 		return Html;

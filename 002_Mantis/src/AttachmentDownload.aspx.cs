@@ -157,6 +157,7 @@ namespace Mantis
 				if (status != System.Net.HttpStatusCode.OK)
 				{
 					Response.Clear();
+					Response.StatusCode = (int)status;
 				} // end if
 
 				Response.End();

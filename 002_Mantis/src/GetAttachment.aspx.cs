@@ -104,6 +104,7 @@ namespace Mantis {
 			// For now just clear buffer
 			if(status != System.Net.HttpStatusCode.OK) {
 					Response.Clear();
+					Response.StatusCode = (int)status;
 			} // end if
 
 			Response.End();

@@ -112,6 +112,8 @@ namespace Mantis
 
             set
             {
+                if (value == null)
+                    return;
                 foreach(int v in value)
                 {
                     bool found = false;
@@ -139,6 +141,10 @@ namespace Mantis
         public string TextValue = string.Empty;
 
         public TextBox TB = new TextBox();
+
+        public FortressTreeNode() : base()
+        {
+        }
 
         public FortressTreeNode(MyQueryTreeView owner, bool isroot) : base(owner, isroot)
         {

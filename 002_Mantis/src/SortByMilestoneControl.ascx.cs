@@ -64,6 +64,15 @@ namespace Mantis
         private MantisItemQueryFilter _qf = new MantisItemQueryFilter();
         private MantisItemExpandedColl _mItems = new MantisItemExpandedColl();
         private int _queryType = (int)ReportTypes.ReportingService;
+
+        /// <summary>
+        /// The list's ReportTypes; the page sets it (the open items' pages), else the query string.
+        /// </summary>
+        public int QueryType
+        {
+            get { return _queryType; }
+            set { _queryType = value; }
+        }
     #endregion
 
         public event System.EventHandler NotifySavedQueryChanged;
@@ -577,10 +586,9 @@ namespace Mantis
 
 		private void Repeater1_ItemDataBound(object sender, RepeaterItemEventArgs e)
 		{
-			if(Repeater1.Items != null && Repeater1.Items.Count >0)
+			if(Repeater1.Items != null && e.Item.ItemIndex > 0)
 			{
-				// This reads the row before the one being bound. It runs only once at least one
-				// row exists, so ItemIndex-1 is never below 0.
+				// This reads the row before the one being bound, so only from the second row on.
 				Caption c = Repeater1.Items[e.Item.ItemIndex-1].FindControl("Caption2") as Caption;
 				if(c != null)
 				{

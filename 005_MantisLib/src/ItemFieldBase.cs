@@ -7,8 +7,11 @@ namespace MantisLib
 	/// A value an item field can take (a type, status, priority, user, project ...): its ID, the
 	/// label shown for it and, where it has one, a longer name.
 	/// </summary>
+	/// <summary>
+	/// Sorts by label.
+	/// </summary>
 	[Serializable]
-	public class ItemFieldBase
+	public class ItemFieldBase : IComparable
 	{
 		protected int _nID = 0;
 		protected string _strLabel = string.Empty;
@@ -44,6 +47,11 @@ namespace MantisLib
 		public string NameHtml
 		{
 			get { return HttpUtility.HtmlEncode(_strName); }
+		}
+
+		public int CompareTo(object o)
+		{
+			return string.Compare(_strLabel, ((ItemFieldBase)o)._strLabel, StringComparison.OrdinalIgnoreCase);
 		}
 	}
 

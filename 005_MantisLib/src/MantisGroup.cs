@@ -6,7 +6,7 @@ namespace MantisLib
 	/// A group of users, global or of one project.
 	/// </summary>
 	[Serializable]
-	public class MantisGroup
+	public class MantisGroup : IComparable
 	{
 		private int _nID = 0;
 		private string _strName = string.Empty;
@@ -16,6 +16,15 @@ namespace MantisLib
 		private MantisUserColl _members = new MantisUserColl();
 
 		public MantisGroup() {}
+
+		/// <summary>
+		/// Sorts by name.
+		/// </summary>
+		public int CompareTo(object o)
+		{
+			return string.Compare(_strName, ((MantisGroup)o)._strName, StringComparison.OrdinalIgnoreCase);
+		}
+
 
 		public int ID
 		{

@@ -13,6 +13,9 @@ namespace MantisLib
 		/// </summary>
 		public static bool ParseDate(string strDate, out DateTime dt)
 		{
+			dt = MantisDate.EmptyDate();
+			if (string.IsNullOrWhiteSpace(strDate))
+				return true;
 			if (strDate != null)
 			{
 				strDate = strDate.Trim();

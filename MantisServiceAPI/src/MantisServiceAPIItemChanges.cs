@@ -36,6 +36,8 @@ namespace MantisServiceAPI
 				return MantisStatusCode.InvalidData;
 			if (item.ReporterID == 0)
 				item.ReporterID = nUID;
+			if (item.StatusID == 0)
+				item.StatusID = (int)StatusVal.Open;
 			using (VaultSqlConn conn = Dragnet())
 			{
 				conn.BeginTransaction();

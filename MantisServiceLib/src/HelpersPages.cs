@@ -44,12 +44,22 @@ namespace MantisServiceLib
 		}
 
 		/// <summary>
-		/// Forgets a cached list (e.g. "Project_List", or a project's "catlist"), so it is read again.
+		/// Reads a cached list again: "User_List" keeps the users by login in the cache's "uhash";
+		/// another (e.g. "Project_List") is forgotten, to be read when next needed.
 		/// </summary>
 		public static void UpdateAdminCache(Page page, string strName)
 		{
 			page.Cache.Remove(strName);
 			page.Session.Remove(strName);
+			if (strName == "User_List")
+			{
+				MantisUserColl users;
+				ListUsers(page.Session, 0, out users);
+				System.Collections.Hashtable ht = new System.Collections.Hashtable();
+				foreach (MantisUser u in users)
+					ht[u.Label] = u;
+				page.Cache["uhash"] = ht;
+			}
 		}
 
 		public static void UpdateSessionCache(Page page, int nPID, string strName)
@@ -119,11 +129,11 @@ namespace MantisServiceLib
 		}
 
 		/// <summary>
-		/// The page the tracker opens on (a page of the site, BugTrackingHome.aspx by default).
+		/// The page the tracker opens on (a page of the site, DefaultPrefs.START_PAGE by default).
 		/// </summary>
 		public static string ListTrackingStartPage(Page page)
 		{
-			return GetUserPref(page, "start_page") ?? "BugTrackingHome.aspx";
+			return GetUserPref(page, "start_page") ?? DefaultPrefs.START_PAGE;
 		}
 
 		public static void ListTrackingStartPage(Page page, out string strPage)
@@ -149,12 +159,12 @@ namespace MantisServiceLib
 
 		public static void ListQueryColumnPrefs(Page page, out string[] columns)
 		{
-			columns = Columns(GetUserPref(page, "query_cols"), "Item ID", "Description", "Status", "Priority", "Assignee", "Milestone");
+			columns = Columns(GetUserPref(page, "query_cols"), "Description", "Status", "Priority", "Assignee", "Milestone");
 		}
 
 		public static void ListRecentPrefs(Page page, out string[] columns, out int nRows)
 		{
-			columns = Columns(GetUserPref(page, "recent_cols"), "Item ID", "Description", "Status", "Assignee");
+			columns = Columns(GetUserPref(page, "recent_cols"), "Description", "Status", "Assignee");
 			nRows = ListRecentRows(page);
 		}
 
@@ -276,9 +286,15 @@ namespace MantisServiceLib
 			return API.ListAttachmentInfo(nMsgID, nAttID, out att);
 		}
 
+		/// <summary>
+		/// Adds the item and shows it; a failure goes to the error page.
+		/// </summary>
 		public static int AddItem(Page page, MantisItem item)
 		{
-			return AddItem(page.Session, ref item);
+			int nRet = AddItem(page.Session, ref item);
+			HandleReturnCode(nRet);
+			page.Response.Redirect(GenerateProjURL("ShowItem.aspx", item.ProjectID.ToString(), "itemid=" + item.ID));
+			return nRet;
 		}
 
 		public static int AddItemExternal(Page page, MantisItem item)

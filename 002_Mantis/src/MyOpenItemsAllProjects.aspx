@@ -1,0 +1,7 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="Mantis.MyOpenItemsAllProjects" MasterPageFile="FortressServerHome.master" %>
+<%@ Register TagPrefix="mc" Namespace="MantisControlsLib" Assembly="MantisControlsLib" %>
+<%@ Register TagPrefix="uc" TagName="SortByMilestoneControl" Src="SortByMilestoneControl.ascx" %>
+<asp:Content ContentPlaceHolderID="ContentPlaceHolderBodyInProject" runat="server">
+  <mc:ProjectTitle ID="ProjectTitle1" runat="server" />
+  <uc:SortByMilestoneControl ID="SortByMilestoneControl1" runat="server" QueryType="4" />
+</asp:Content>

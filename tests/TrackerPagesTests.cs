@@ -1,0 +1,211 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using MantisLib;
+using Xunit;
+
+/// <summary>
+/// The work item tracker's pages, opened and posted through the started site after a login on
+/// its login page.
+/// </summary>
+[Collection("server")]
+public class TrackerPagesTests
+{
+	private readonly ServerFixture _server;
+
+	public TrackerPagesTests(ServerFixture server)
+	{
+		_server = server;
+	}
+
+	private WebPageClient LoggedIn(string strLogin = "admin", string strPassword = null)
+	{
+		WebPageClient web = new WebPageClient(_server.TrackerUrl, new CookieContainer());
+		web.Get("Login.aspx");
+		web.Post("Login.aspx", "ButtonLogin", "TextBoxUser", strLogin, "TextBoxPassword", strPassword ?? _server.AdminPassword);
+		web.Follow();
+		return web;
+	}
+
+	/// <summary>
+	/// The form field whose name ends with the control's ID (the pages sit in masters).
+	/// </summary>
+	private static string Field(WebPageClient web, string strID)
+	{
+		return Regex.Matches(web.Html, "name=\"([^\"]*\\$" + Regex.Escape(strID) + ")\"").Cast<Match>().First().Groups[1].Value;
+	}
+
+	private static string Text(WebPageClient web)
+	{
+		return WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(web.Html, "<[^>]+>", " "), "\\s+", " "));
+	}
+
+	/// <summary>
+	/// A project with a milestone and two open items: one the admin's, one nobody's.
+	/// </summary>
+	private int AddProject(out MantisItem mine, out MantisItem nobodys)
+	{
+		DragnetServiceClient c = _server.TrackerClient();
+		string strName = "pg" + Guid.NewGuid().ToString("N").Substring(0, 10);
+		Assert.Equal(0, c.AddProject(new MantisProject { Name = strName, Description = "pages" }));
+		MantisProject[] projects;
+		c.ListProjects(out projects);
+		int nPID = projects.Single(p => p.Name == strName).ID;
+		Assert.Equal(0, c.AddMilestone(nPID, new MantisMilestone(0, "1.0", "", new DateTime(2027, 1, 31), nPID)));
+		MantisMilestone[] milestones;
+		c.ListMilestones(nPID, out milestones);
+		Func<string, int, MantisItem> add = (d, a) =>
+		{
+			MantisItem i = new MantisItem { ProjectID = nPID, MilestoneID = milestones[0].ID, Description = d, Details = "details of " + d,
+				TypeID = 2, StatusID = 2, PriorityID = 3, PlatformID = 1, AssigneeID = a, Tags = "pages" };
+			Assert.Equal(0, c.AddItem2(ref i));
+			return i;
+		};
+		mine = add("mine " + strName, 1);
+		nobodys = add("nobodys " + strName, 0);
+		return nPID;
+	}
+
+	[Fact]
+	public void LoginRefusesAWrongPasswordAndLogoutEndsTheSession()
+	{
+		WebPageClient web = new WebPageClient(_server.TrackerUrl, new CookieContainer());
+		web.Get("Default.aspx");
+		Assert.StartsWith("/VaultPro/Login.aspx?ReturnUrl=", web.Location);
+		web.Follow();
+		web.Post("Login.aspx", "ButtonLogin", "TextBoxUser", "admin", "TextBoxPassword", "wrong");
+		Assert.Contains("The password is not correct.", Text(web));
+
+		web = LoggedIn();
+		Assert.Contains("Projects At-A-Glance", web.Html);
+		web.Post("Default.aspx", "__x", "__EVENTTARGET", Regex.Match(web.Html, "__doPostBack\\(&#39;([^&]*LinkButtonLogout)").Groups[1].Value);
+		Assert.Equal("/VaultPro/Login.aspx", web.Location);
+		web.Get("Default.aspx");
+		Assert.StartsWith("/VaultPro/Login.aspx", web.Location);
+	}
+
+	[Fact]
+	public void HomePagesShowTheProjectsMilestonesAndRecentItems()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		WebPageClient web = LoggedIn();
+		web.Get("Default.aspx");
+		Assert.Matches("Milestone.*Open.*My open.*Unassigned", Text(web));
+		Assert.Equal(new[] { "2", "0", "1", "0", "0", "1" }, Regex.Matches(Regex.Match(web.Html, "pid=" + nPID + "'.*?</table>", RegexOptions.Singleline).Value,
+			">(\\d+)</a>").Cast<Match>().Select(m => m.Groups[1].Value).ToArray());
+
+		web.Get("Recent.aspx?pid=" + nPID);
+		Assert.Equal(200, web.Status);
+		Assert.Contains(mine.Description, web.Html);
+		Assert.Contains(nobodys.Description, web.Html);
+		web.Get("MyRecent.aspx?pid=" + nPID);
+		Assert.Contains(mine.Description, web.Html);
+
+		// The go-to box: a number opens the item, one that doesn't exist is reported, a word
+		// lists the items that have it.
+		web.Post("Recent.aspx?pid=" + nPID, Field(web, "btnGoto"), Field(web, "txtGoto"), mine.ID.ToString());
+		web.Follow();
+		Assert.Contains("value=\"" + mine.Description + "\"", web.Html);
+		web.Post("ShowItem.aspx?pid=0&itemid=" + mine.ID, Field(web, "btnGoto"), Field(web, "txtGoto"), "999999");
+		web.Follow();
+		Assert.Contains("Item: 999999 either does not exist", Text(web));
+		web.Get("Recent.aspx?pid=" + nPID);
+		web.Post("Recent.aspx?pid=" + nPID, Field(web, "btnGoto"), Field(web, "txtGoto"), "nobodys");
+		web.Follow();
+		Assert.Contains(nobodys.Description, web.Html);
+		Assert.DoesNotContain(mine.Description, web.Html);
+		web.Get("Default.aspx");
+		web.Post("Default.aspx", Field(web, "btnGoto"), Field(web, "txtGoto"), "nobodys");
+		Assert.StartsWith("/VaultPro/ListItemsAllProjects.aspx?qg=", web.Location);
+		web.Follow();
+		Assert.Contains(nobodys.Description, web.Html);
+	}
+
+	[Fact]
+	public void OpenItemsPagesListTheOpenAndTheUsersItems()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		WebPageClient web = LoggedIn();
+		web.Get("OpenItems.aspx?pid=" + nPID);
+		Assert.Contains(mine.Description, web.Html);
+		Assert.Contains(nobodys.Description, web.Html);
+		web.Get("MyOpenItems.aspx?pid=" + nPID);
+		Assert.Contains(mine.Description, web.Html);
+		Assert.DoesNotContain(nobodys.Description, web.Html);
+		web.Get("OpenItemsAllProjects.aspx");
+		Assert.Contains(nobodys.Description, web.Html);
+		web.Get("MyOpenItemsAllProjects.aspx");
+		Assert.Contains(mine.Description, web.Html);
+		Assert.DoesNotContain(nobodys.Description, web.Html);
+	}
+
+	[Fact]
+	public void AddItemPagesAddAnItemAndRefuseAnEmptyTitle()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		WebPageClient web = LoggedIn();
+		string strPage = "AddItem.aspx?pid=" + nPID;
+		web.Get(strPage);
+		web.Post(strPage, Field(web, "btnSubmit"), Field(web, "txtDesc"), "", Field(web, "txtDetails"), "no title");
+		Assert.Contains("A title is required.", web.Html);
+		web.Post(strPage, Field(web, "btnSubmit"), Field(web, "txtDesc"), "added on the page", Field(web, "txtDetails"), "from the form");
+		Assert.StartsWith("/VaultPro/ShowItem.aspx?pid=" + nPID + "&itemid=", web.Location);
+		web.Follow();
+		Assert.Contains("value=\"added on the page\"", web.Html);
+
+		WebPageClient outsider = new WebPageClient(_server.TrackerUrl, new CookieContainer());
+		outsider.Get("AddItemExternal.aspx?pid=" + nPID);
+		outsider.Post("AddItemExternal.aspx?pid=" + nPID, Field(outsider, "btnSubmit"), Field(outsider, "txtDesc"), "from outside", Field(outsider, "txtDetails"), "x");
+		int nItemID = int.Parse(Regex.Match(Text(outsider), "The new Item ID is (\\d+)").Groups[1].Value);
+		MantisItemFullDetail fd;
+		Assert.Equal(0, _server.TrackerClient().ListItemFullDetails(nItemID, out fd));
+		Assert.Equal("from outside", fd.Description);
+		Assert.Equal(0, fd.ReporterID);
+	}
+
+	[Fact]
+	public void ShowItemEditsTheItemAndTakesCommentsAndAttachments()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		WebPageClient web = LoggedIn();
+		string strPage = "ShowItem.aspx?pid=" + nPID + "&itemid=" + mine.ID;
+		web.Get(strPage);
+		web.Post(strPage, Field(web, "ButtonSave"), Field(web, "TextBoxDescription"), "renamed on the page", Field(web, "StatusListBox1"), "3",
+			Field(web, "TextBoxChangeComment"), "resolved it");
+		web.Get(strPage);
+		web.Post(strPage, Field(web, "AddEditCommentControl1$ButtonUpdate"), Field(web, "AddEditCommentControl1$TextBoxSubject"), "a page comment",
+			Field(web, "AddEditCommentControl1$TextBoxDetails"), "its body");
+		web.Get(strPage);
+		web.PostFile(strPage, Field(web, "ButtonAddAttachment"), Regex.Match(web.Html, "name=\"([^\"]*\\$FileUpload1)\"").Groups[1].Value, "note.txt",
+			Encoding.UTF8.GetBytes("attached text"), Field(web, "TextBoxAttDetails"), "a note");
+		string strAttachments = web.Html;
+
+		MantisItemFullDetail fd;
+		Assert.Equal(0, _server.TrackerClient().ListItemFullDetails(mine.ID, out fd));
+		Assert.Equal("renamed on the page", fd.Description);
+		Assert.Equal("Resolved", fd.Status);
+		Assert.Equal(new[] { "resolved it", "its body" }, fd.Comments.Cast<MantisItemComment>().Select(x => x.Content));
+		MantisItemAttachment att = fd.Attachments.Cast<MantisItemAttachment>().Single();
+		Assert.Contains("GetAttachment.aspx?msgid=" + att.MsgID + "&amp;attid=" + att.AttID, strAttachments);
+		web.Get("GetAttachment.aspx?msgid=" + att.MsgID + "&attid=" + att.AttID);
+		Assert.Equal("attached text", web.Html);
+		web.Get("GetAttachment.aspx?msgid=" + att.MsgID + "&attid=" + (att.AttID + 1000));
+		Assert.Equal(401, web.Status);
+	}
+
+	[Fact]
+	public void ErrorAndHelpPagesAnswer()
+	{
+		WebPageClient web = LoggedIn();
+		web.Get("error.aspx");
+		Assert.Contains("An unknown error has occurred.", Text(web));
+		web.Get("Help.aspx?hid=home");
+		Assert.Equal("/VaultPro/help/itemtrackingwebhelp.html?turl=Overview.html", web.Location);
+	}
+}
