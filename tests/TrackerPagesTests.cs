@@ -200,6 +200,23 @@ public class TrackerPagesTests
 	}
 
 	[Fact]
+	public void GroupsGridListsTheProjectsGroupsAndModifiesOne()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		string strName = "grp" + Guid.NewGuid().ToString("N").Substring(0, 10);
+		int nGID = Convert.ToInt32(_server.Sql("sgmaster", "INSERT INTO groups (name, ownertype, ownerid) VALUES (@p0, 'P', @p1) RETURNING groupid", strName, nPID));
+		WebPageClient web = LoggedIn();
+		web.Get("ProjectGroups.aspx?pid=" + nPID);
+		Assert.Contains("<td>" + strName + "</td>", web.Html);
+		web.Get("ModifyGroup.aspx?pid=" + nPID + "&gid=" + nGID);
+		Assert.Contains("value=\"" + strName + "\"", web.Html);
+		web.Post("ModifyGroup.aspx?pid=" + nPID + "&gid=" + nGID, Field(web, "ButtonSubmit"), Field(web, "txtGroupName"), strName + "x");
+		web.Get("ProjectGroups.aspx?pid=" + nPID);
+		Assert.Contains("<td>" + strName + "x</td>", web.Html);
+	}
+
+	[Fact]
 	public void ErrorAndHelpPagesAnswer()
 	{
 		WebPageClient web = LoggedIn();
