@@ -11,7 +11,7 @@ using Xunit;
 /// its login page.
 /// </summary>
 [Collection("server")]
-public class TrackerPagesTests
+public partial class TrackerPagesTests
 {
 	private readonly ServerFixture _server;
 

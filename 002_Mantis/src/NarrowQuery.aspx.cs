@@ -250,20 +250,25 @@ namespace Mantis
                 return null;
             }
 
-            // These four names are built-in queries rebuilt for the current project; any other
+            // These four names (and their "All" forms of the all-projects lists, where the project
+            // is 0) are built-in queries rebuilt for the current project; any other
             // value is looked up as a session key. A CurrentUserId argument limits the query to
             // the signed-in user, and 0 leaves it unrestricted.
             switch (guid)
             {
+                case "OpenItemsAll":
                 case "OpenItems":
                     return MantisServiceLib.Helpers.OpenItemsQuery(Pid, 0);
 
+                case "MyOpenItemsAll":
                 case "MyOpenItems":
                     return MantisServiceLib.Helpers.OpenItemsQuery(Pid, MantisServiceLib.Helpers.CurrentUserId);
 
+                case "UnresolvedItemsAll":
                 case "UnresolvedItems":
                     return MantisServiceLib.Helpers.UnresolvedItemsQuery(Pid, 0);
 
+                case "MyUnresolvedItemsAll":
                 case "MyUnresolvedItems":
                     return MantisServiceLib.Helpers.UnresolvedItemsQuery(Pid, MantisServiceLib.Helpers.CurrentUserId);
             }

@@ -22,7 +22,7 @@ namespace MantisServiceAPI
 			"i.subject AS msubject, i.details, i.html, i.version AS iversion, i.custom1 AS icustom1, i.custom2 AS icustom2, i.duedate, " +
 			"i.timeestimatevalue, i.timeestimateunitid, i.accesstype AS iaccesstype, i.tags AS rawitemtags, i.created AS icreated, " +
 			"i.lastmodified AS ilastmodified, i.lastmodifieduid, i.lastcommented, i.lastcommenteduid, p.name AS iprojectname, t.label, s.label, " +
-			"pr.label, pl.label, c.label AS icategory, m.name, m.goaldate AS imilestonegoaldate, tu.label, i.msgid, i.timeestimatevalue * COALESCE(tu.minutes, 0) " +
+			"pr.label, pl.label, c.label AS icategory, m.name, m.goaldate AS imilestonegoaldate, tu.label, i.msgid " +
 			"FROM items i JOIN projects p ON p.projectid = i.projectid LEFT JOIN itemtypes t ON t.id = i.typeid " +
 			"LEFT JOIN statuses s ON s.id = i.statusid LEFT JOIN priorities pr ON pr.id = i.priorityid LEFT JOIN platforms pl ON pl.id = i.platformid " +
 			"LEFT JOIN categories c ON c.categoryid = i.categoryid LEFT JOIN milestones m ON m.milestoneid = i.milestoneid " +
@@ -156,7 +156,7 @@ namespace MantisServiceAPI
 		{
 			List<string> where = new List<string>();
 			List<object> values = new List<object>();
-			AddIn(where, values, qf.Projects, "i.projectid");
+			AddIn(where, values, qf.Projects != null && qf.Projects.Length > 0 ? qf.Projects : qf.ProjectLevelFilterID > 0 ? new int[] { qf.ProjectLevelFilterID } : null, "i.projectid");
 			AddIn(where, values, qf.Types, "i.typeid");
 			AddIn(where, values, qf.Statuses, "i.statusid");
 			AddIn(where, values, qf.Priorities, "i.priorityid");
@@ -370,7 +370,6 @@ namespace MantisServiceAPI
 			{ "resolver", m => new KeyValuePair<int, string>(m.ResolverID, m.Resolver) },
 			{ "category", m => new KeyValuePair<int, string>(m.CategoryID, m.Category) },
 			{ "priority", m => new KeyValuePair<int, string>(m.PriorityID, m.Priority) },
-			{ "time-estimate", m => new KeyValuePair<int, string>(m.TimeEstimateValue, m.TimeEstimateValue.ToString()) },
 			{ "reporter", m => new KeyValuePair<int, string>(m.ReporterID, m.Reporter) },
 		};
 
@@ -387,18 +386,27 @@ namespace MantisServiceAPI
 
 		/// <summary>
 		/// For each milestone of the project, how many of its items have each value of a field
-		/// (one of MantisItem.GetSummaryColumns()).
+		/// (one of MantisItem.GetSummaryColumns()): the resolvers of the resolved items, the time
+		/// estimates by their minutes.
 		/// </summary>
 		public static int ListSummary(int nPID, string strSummaryColumn, out MilestoneSummaryColl summaries)
 		{
 			summaries = new MilestoneSummaryColl();
 			Func<MantisItemExpanded, KeyValuePair<int, string>> field;
-			if (strSummaryColumn == null || !_summaryFields.TryGetValue(strSummaryColumn.ToLower(), out field))
+			if (string.Compare(strSummaryColumn, "time-estimate", true) == 0)
+			{
+				Dictionary<int, KeyValuePair<string, int>> units = GetTimeUnits();
+				KeyValuePair<string, int> none = new KeyValuePair<string, int>(string.Empty, 0);
+				field = m => { KeyValuePair<string, int> u = units.ContainsKey(m.TimeEstimateUnitID) ? units[m.TimeEstimateUnitID] : none;
+					return new KeyValuePair<int, string>(m.TimeEstimateValue * u.Value, (m.TimeEstimateValue + " " + u.Key).Trim()); };
+			}
+			else if (strSummaryColumn == null || !_summaryFields.TryGetValue(strSummaryColumn.ToLower(), out field))
 				return MantisStatusCode.FailInvalidSummaryColumn;
+			bool bResolved = string.Compare(strSummaryColumn, "resolver", true) == 0;
 			foreach (IGrouping<int, MantisItemExpanded> milestone in ItemsByMilestone(nPID))
 			{
 				MilestoneSummary ms = new MilestoneSummary { MilestoneID = milestone.Key, MilestoneName = milestone.First().Milestone, GoalDate = milestone.First().MilestoneDate };
-				foreach (var g in milestone.GroupBy(field).OrderBy(g => g.Key.Key))
+				foreach (var g in milestone.Where(m => !bResolved || m.StatusID == (int)StatusVal.Resolved).GroupBy(field).OrderBy(g => g.Key.Key))
 					ms.SummaryItems.Add(new SummaryItem { ID = g.Key.Key, Label = g.Key.Value, Count = g.Count() });
 				summaries.Add(ms);
 			}

@@ -343,7 +343,7 @@ namespace MantisServiceLib
 
 		public static int AddQuery(HttpSessionState session, string strName, MantisItemQueryFilter qf, ref SavedQuery sq)
 		{
-			int nPID = qf.Projects != null && qf.Projects.Length == 1 ? qf.Projects[0] : 0;
+			int nPID = qf.ProjectLevelFilterID > 0 ? qf.ProjectLevelFilterID : qf.Projects != null && qf.Projects.Length == 1 ? qf.Projects[0] : 0;
 			return API.AddQuery(GetCurrUIDAndUpdateSession(session), nPID, strName, qf, out sq);
 		}
 
