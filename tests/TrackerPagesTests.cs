@@ -214,6 +214,21 @@ public partial class TrackerPagesTests
 		web.Post("ModifyGroup.aspx?pid=" + nPID + "&gid=" + nGID, Field(web, "ButtonSubmit"), Field(web, "txtGroupName"), strName + "x");
 		web.Get("ProjectGroups.aspx?pid=" + nPID);
 		Assert.Contains("<td>" + strName + "x</td>", web.Html);
+
+		// Members are picked from the users, and the user's and the project's public groups from
+		// the groups.
+		VaultLib.VaultUser u = _server.AddUser("grp");
+		web.Get("ModifyGroup.aspx?pid=" + nPID + "&gid=" + nGID);
+		web.Post("ModifyGroup.aspx?pid=" + nPID + "&gid=" + nGID, Field(web, "ctrlEditUsers$btnRight"), Field(web, "ctrlEditUsers$lbUnAssigned"), u.UserID.ToString());
+		web.Post("ModifyGroup.aspx?pid=" + nPID + "&gid=" + nGID, Field(web, "ButtonSubmit"));
+		Assert.Equal(1L, _server.Sql("sgmaster", "SELECT count(*) FROM groupmembers WHERE groupid = @p0 AND userid = @p1", nGID, u.UserID));
+		foreach (string strPage in new[] { "UserGroups.aspx?uid=" + u.UserID, "ProjectGroups.aspx?pid=" + nPID })
+		{
+			web.Get(strPage);
+			Match list = Regex.Match(web.Html, "name=\"([^\"]*\\$lbUnAssigned)\"[^>]*>\\s*<option value=\"(\\d+)\"");
+			web.Post(strPage, list.Groups[1].Value.Replace("lbUnAssigned", "btnRight"), list.Groups[1].Value, list.Groups[2].Value);
+			Assert.Matches("<select[^>]*lbAssigned\"[^>]*>\\s*<option value=\"" + list.Groups[2].Value + "\"", web.Html);
+		}
 	}
 
 	[Fact]

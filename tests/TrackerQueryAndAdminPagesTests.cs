@@ -18,7 +18,11 @@ public partial class TrackerPagesTests
 		int nPID = AddProject(out mine, out nobodys);
 		WebPageClient web = LoggedIn();
 		web.Get("QueryItems.aspx?pid=" + nPID);
-		Assert.Equal(200, web.Status);
+		web.Post("QueryItems.aspx?pid=" + nPID, Field(web, "buttonSubmit"), Field(web, "textBoxKeyword"), "nobodys");
+		Assert.StartsWith("/VaultPro/ListItems.aspx?pid=" + nPID, web.Location);
+		web.Follow();
+		Assert.Contains(nobodys.Description, web.Html);
+		Assert.DoesNotContain(mine.Description, web.Html);
 
 		// A keyword query lists its items, and is saved and run again with the same items.
 		web.Get("Recent.aspx?pid=" + nPID);
@@ -87,6 +91,15 @@ public partial class TrackerPagesTests
 		Assert.Equal("OpenItems.aspx", WebPageClient.Fields(web.Html)[Field(web, "DropDownListPages")]);
 		Assert.Equal("7", WebPageClient.Fields(web.Html)[Field(web, "TextBoxNumRecentRows")]);
 
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		web.Get("EmailPrefs.aspx?pid=" + nPID);
+		web.Post("EmailPrefs.aspx?pid=" + nPID, Field(web, "ButtonSubmit"), Field(web, "CheckBoxHTML"), "on", Field(web, "CheckBoxGlobal"), "on",
+			Field(web, "DropDownListGlobal"), ((int)EmailAction.NotifyForAssignee).ToString());
+		web.Get("EmailPrefs.aspx?pid=" + nPID);
+		Assert.Equal("on", WebPageClient.Fields(web.Html)[Field(web, "CheckBoxHTML")]);
+		Assert.Equal(((int)EmailAction.NotifyForAssignee).ToString(), WebPageClient.Fields(web.Html)[Field(web, "DropDownListGlobal")]);
+
 		web.Get("Password.aspx");
 		web.Post("Password.aspx", Field(web, "buttonSubmit"), Field(web, "TextBoxOld"), "pw", Field(web, "TextBoxNew"), "pw2", Field(web, "TextboxRetype"), "pw3");
 		Assert.Contains("do not match", web.Html);
@@ -115,6 +128,13 @@ public partial class TrackerPagesTests
 		web.Post("ListDatabaseOpts.aspx", Field(web, "AddEditTypeControl1$confirmDelete$btnDelete"));
 		_server.TrackerClient().ListTypes(out types);
 		Assert.DoesNotContain(types, t => t.ID == added.ID);
+
+		web.Get("ListDatabaseOpts.aspx");
+		web.Post("ListDatabaseOpts.aspx", "__x", "__EVENTTARGET", Regex.Match(web.Html, "__doPostBack\\(&#39;([^&]*btnAddStatus)").Groups[1].Value,
+			Field(web, "AddEditStatusControl1$txtStatusName"), strName, Field(web, "AddEditStatusControl1$DropDownList1"), ((int)ItemStatusType.Completed).ToString());
+		MantisStatus[] statuses;
+		_server.TrackerClient().ListStatusValues(out statuses);
+		Assert.Equal(ItemStatusType.Completed, statuses.Single(x => x.Label == strName).StatusMeaning);
 	}
 
 	[Fact]
