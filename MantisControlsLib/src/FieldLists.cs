@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Web.UI.WebControls;
 using MantisLib;
 using API = MantisServiceAPI.MantisServiceAPI;
@@ -70,16 +71,18 @@ namespace MantisControlsLib
 	}
 
 	/// <summary>
-	/// The categories of a project, after "(none)" (0).
+	/// A project's values, after "(none)" (0): the categories or the milestones.
 	/// </summary>
-	public class CategoriesListBox : DropDownList
+	public abstract class ProjectValuesListBox : DropDownList
 	{
 		private int _nPID;
 		private bool _bSelectDefault;
 
+		protected abstract IEnumerable Values(int nPID);
+
 		/// <summary>
-		/// The project whose categories are listed, the request's unless set; the selected one
-		/// stays selected if the project has it.
+		/// The project whose values are listed, the request's unless set; the selected one stays
+		/// selected if the project has it.
 		/// </summary>
 		public int ProjectID
 		{
@@ -89,7 +92,7 @@ namespace MantisControlsLib
 				if (value == _nPID)
 					return;
 				_nPID = value;
-				FieldValues.Fill(this, FieldValues.Categories(_nPID), true);
+				FieldValues.Fill(this, Values(_nPID), true);
 			}
 		}
 
@@ -111,53 +114,23 @@ namespace MantisControlsLib
 		{
 			base.OnInit(e);
 			_nPID = FieldValues.RequestPID();
-			FieldValues.Fill(this, FieldValues.Categories(_nPID), true);
+			FieldValues.Fill(this, Values(_nPID), true);
 		}
 	}
 
-	/// <summary>
-	/// The milestones of a project, after "(none)" (0).
-	/// </summary>
-	public class MilestonesListBox : DropDownList
+	public class CategoriesListBox : ProjectValuesListBox
 	{
-		private int _nPID;
-		private bool _bSelectDefault;
-
-		/// <summary>
-		/// The project whose milestones are listed, the request's unless set; the selected one
-		/// stays selected if the project has it.
-		/// </summary>
-		public int ProjectID
+		protected override IEnumerable Values(int nPID)
 		{
-			get { return _nPID; }
-			set
-			{
-				if (value == _nPID)
-					return;
-				_nPID = value;
-				FieldValues.Fill(this, FieldValues.Milestones(_nPID), true);
-			}
+			return FieldValues.Categories(nPID);
 		}
+	}
 
-		/// <summary>
-		/// Set, selects "(none)".
-		/// </summary>
-		public bool SelectDefault
+	public class MilestonesListBox : ProjectValuesListBox
+	{
+		protected override IEnumerable Values(int nPID)
 		{
-			get { return _bSelectDefault; }
-			set
-			{
-				_bSelectDefault = value;
-				if (value)
-					SelectedValue = "0";
-			}
-		}
-
-		protected override void OnInit(EventArgs e)
-		{
-			base.OnInit(e);
-			_nPID = FieldValues.RequestPID();
-			FieldValues.Fill(this, FieldValues.Milestones(_nPID), true);
+			return FieldValues.Milestones(nPID);
 		}
 	}
 
