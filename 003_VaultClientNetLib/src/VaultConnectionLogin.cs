@@ -43,7 +43,7 @@ namespace VaultClientNetLib
 				}
 				else
 				{
-					_vaultService = new ClientService.VaultService { Url = strBase + "VaultService.asmx", CookieContainer = new CookieContainer(), Timeout = _servicerequestTimeout };
+					_vaultService = new ClientService.VaultService { Url = strBase + "VaultService.asmx", Timeout = _servicerequestTimeout };
 					nRet = _vaultService.Login(Dns.GetHostName(), false, strUser, strPassword, string.Empty, ref strToken);
 					_vaultService.VaultAuthValue = new VaultAuth(strToken);
 				}
