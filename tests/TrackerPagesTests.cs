@@ -43,6 +43,21 @@ public partial class TrackerPagesTests
 	}
 
 	/// <summary>
+	/// Whether the item list on the page, or on one of its further pages (50 items a page), holds the text.
+	/// </summary>
+	private static bool ListsOnSomePage(WebPageClient web, string strPage, string strText)
+	{
+		web.Get(strPage);
+		foreach (Match m in Regex.Matches(web.Html, "__doPostBack\\(&#39;([^&]+GridViewWorkItems)&#39;,&#39;(Page\\$\\d+)&#39;").Cast<Match>().ToList())
+		{
+			if (web.Html.Contains(strText))
+				return true;
+			web.Post(strPage, "pager", "__EVENTTARGET", m.Groups[1].Value, "__EVENTARGUMENT", m.Groups[2].Value);
+		}
+		return web.Html.Contains(strText);
+	}
+
+	/// <summary>
 	/// A project with a milestone and two open items: one the admin's, one nobody's.
 	/// </summary>
 	private int AddProject(out MantisItem mine, out MantisItem nobodys)
@@ -136,11 +151,9 @@ public partial class TrackerPagesTests
 		web.Get("MyOpenItems.aspx?pid=" + nPID);
 		Assert.Contains(mine.Description, web.Html);
 		Assert.DoesNotContain(nobodys.Description, web.Html);
-		web.Get("OpenItemsAllProjects.aspx");
-		Assert.Contains(nobodys.Description, web.Html);
-		web.Get("MyOpenItemsAllProjects.aspx");
-		Assert.Contains(mine.Description, web.Html);
-		Assert.DoesNotContain(nobodys.Description, web.Html);
+		Assert.True(ListsOnSomePage(web, "OpenItemsAllProjects.aspx", nobodys.Description));
+		Assert.True(ListsOnSomePage(web, "MyOpenItemsAllProjects.aspx", mine.Description));
+		Assert.False(ListsOnSomePage(web, "MyOpenItemsAllProjects.aspx", nobodys.Description));
 	}
 
 	[Fact]
