@@ -36,6 +36,7 @@ SITE="$ROOT/007_VaultService/src"
 CONN="Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD"
 INDEX="$ROOT/stubs/VaultIndexService"
 TRACKER="$ROOT/002_Mantis/src"
+DAV="$ROOT/006_telrara/src"
 for dir in "$SITE" "$INDEX" "$TRACKER"; do
 	cat > "$dir/connections.config" <<XML
 <connectionStrings>
@@ -57,11 +58,22 @@ cat > "$TRACKER/log.config" <<XML
 </appSettings>
 XML
 
+mkdir -p "$RUN/dav"
+cat > "$DAV/telrara.config" <<XML
+<appSettings>
+  <add key="telraraVaultServer" value="127.0.0.1:$VAULT_HTTP_PORT" />
+  <add key="telraraRepository" value="$VAULT_DAV_REPOSITORY" />
+  <add key="telraraWorkingDirectory" value="$RUN/dav" />
+  <add key="vaultLogPath" value="$RUN/telrara.log" />
+  <add key="telraraLogEnabled" value="true" />
+</appSettings>
+XML
+
 # fastcgi-mono-server4 and nginx, and the stand-in mail server (stubs/SmtpSink)
 "$ROOT/scripts/stop.sh" >/dev/null 2>&1 || true
 nohup python3 "$ROOT/stubs/SmtpSink/smtp_sink.py" "$VAULT_SMTP_PORT" "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
 echo $! > "$RUN/smtp.pid"
-nohup fastcgi-mono-server4 /applications=/VaultService:"$SITE",/VaultIndexService:"$INDEX",/VaultPro:"$TRACKER" /socket=tcp:127.0.0.1:$VAULT_FCGI_PORT \
+nohup fastcgi-mono-server4 /applications=/VaultService:"$SITE",/VaultIndexService:"$INDEX",/VaultPro:"$TRACKER",/telrara:"$DAV" /socket=tcp:127.0.0.1:$VAULT_FCGI_PORT \
 	> "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 cat > "$RUN/nginx.conf" <<CONF
@@ -74,7 +86,7 @@ http {
 	server {
 		listen 127.0.0.1:$VAULT_HTTP_PORT;
 		root $RUN/www;
-		location ~ ^/(VaultService|VaultIndexService|VaultPro)/ {
+		location ~ ^/(VaultService|VaultIndexService|VaultPro|telrara)(/|$) {
 			include /etc/nginx/fastcgi_params;
 			fastcgi_param PATH_INFO "";
 			fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
@@ -83,7 +95,7 @@ http {
 	}
 }
 CONF
-mkdir -p "$RUN/www" && ln -sfn "$SITE" "$RUN/www/VaultService" && ln -sfn "$INDEX" "$RUN/www/VaultIndexService" && ln -sfn "$TRACKER" "$RUN/www/VaultPro"
+mkdir -p "$RUN/www" && ln -sfn "$SITE" "$RUN/www/VaultService" && ln -sfn "$INDEX" "$RUN/www/VaultIndexService" && ln -sfn "$TRACKER" "$RUN/www/VaultPro" && ln -sfn "$DAV" "$RUN/www/telrara"
 nginx -c "$RUN/nginx.conf"
 
 # Wait for the services to answer (the first request compiles a site).

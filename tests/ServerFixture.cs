@@ -16,18 +16,22 @@ public class ServerFixture
 	public readonly string TrackerUrl;
 	public readonly string AdminPassword;
 	public readonly string SmtpPort;
+	public readonly string DavUrl;
+	public readonly string DavRepository;
 	private readonly string _strDbConn;
 
 	public ServerFixture()
 	{
 		Run("scripts/start.sh --no-build");
 		string[] s = Run(". scripts/settings.env; echo $VAULT_HTTP_PORT; echo $VAULT_ADMIN_PASSWORD; " +
-			"echo \"Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD\"; echo $VAULT_SMTP_PORT").Split('\n');
+			"echo \"Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD\"; echo $VAULT_SMTP_PORT; echo $VAULT_DAV_REPOSITORY").Split('\n');
 		BaseUrl = "http://127.0.0.1:" + s[0] + "/VaultService/";
 		TrackerUrl = "http://127.0.0.1:" + s[0] + "/VaultPro/";
 		AdminPassword = s[1];
 		_strDbConn = s[2];
 		SmtpPort = s[3];
+		DavUrl = "http://127.0.0.1:" + s[0] + "/telrara/";
+		DavRepository = s[4];
 	}
 
 	/// <summary>
@@ -94,6 +98,18 @@ public class ServerFixture
 	{
 		using (VaultSqlConn conn = new VaultSqlConn(_strDbConn + ";Database=sgvault"))
 			return VaultSqlSCC.AddRepository(conn, strPrefix + Guid.NewGuid().ToString("N"), false, 1, "admin");
+	}
+
+	/// <summary>
+	/// The repository that the WebDAV site shows, created when missing.
+	/// </summary>
+	public int DavRepositoryID()
+	{
+		using (VaultSqlConn conn = new VaultSqlConn(_strDbConn + ";Database=sgvault"))
+		{
+			object id = conn.ExecuteScalar("SELECT repid FROM repositories WHERE name = @p0", DavRepository);
+			return id != null ? Convert.ToInt32(id) : VaultSqlSCC.AddRepository(conn, DavRepository, false, 1, "admin");
+		}
 	}
 
 	private static string Run(string strCommand)

@@ -99,7 +99,8 @@ namespace telrara {
       VaultClientTreeObject o = getVaultObject(srcpath);
 
       // When source and destination share a parent folder, the source is fetched into the working
-      // folder; otherwise it is fetched into the destination's local parent folder.
+      // folder; otherwise it is fetched into its own local parent folder, where the copy below
+      // reads it.
       if (workingRoot.ToLower().Equals(overlayRoot.ToLower())) {
         if (isFolder) {
           client.Get((VaultClientFolder)o, true, true,
@@ -119,13 +120,13 @@ namespace telrara {
           client.GetToNonWorkingFolder((VaultClientFolder)o, true, true, true,
               MakeWritableType.All,
               SetFileTimeType.CheckInTime,
-              workingRoot, null);
+              overlayRoot, null);
         } else {
           client.GetToNonWorkingFolder((VaultClientFile)o, true, true,
               MakeWritableType.All,
               SetFileTimeType.CheckInTime,
               normalizeVaultPath(getParent(dstdecl)),
-              workingRoot, null);
+              overlayRoot, null);
         }
       }
 
