@@ -1,3 +1,7 @@
+CREATE DATABASE sgdragnet
+GO
+USE sgdragnet
+GO
 -- sgdragnet: the work item tracker (PostgreSQL). Its users and sessions are sgmaster's.
 
 CREATE TABLE projects (
@@ -147,3 +151,4 @@ CREATE TABLE userprefs (
 	value text NOT NULL,
 	PRIMARY KEY (userid, name)
 );
+GO

@@ -1,3 +1,7 @@
+CREATE DATABASE sgmaster
+GO
+USE sgmaster
+GO
 -- sgmaster: the users of the server and their sessions (PostgreSQL).
 
 CREATE TABLE users (
@@ -107,3 +111,4 @@ CREATE TABLE pluginnotifications (
 	triggerevents text NOT NULL DEFAULT '',
 	PRIMARY KEY (callbackurl, name)
 );
+GO

@@ -1,3 +1,7 @@
+CREATE DATABASE sgvault
+GO
+USE sgvault
+GO
 -- sgvault: repositories, their transactions and trees (PostgreSQL).
 
 CREATE TABLE repositories (
@@ -212,3 +216,15 @@ CREATE TABLE externalsources (
 	sourceid serial PRIMARY KEY,
 	name varchar(256) NOT NULL
 );
+
+-- The schema's version, which the setup program reads before it upgrades the databases.
+CREATE TABLE tblschemaversions (schemaversion varchar(32) NOT NULL);
+INSERT INTO tblschemaversions VALUES ('6.0.0');
+
+-- The setup program's upgrades, one row each.
+CREATE TABLE tblupgradehistory (
+	upgradestart timestamp NOT NULL,
+	upgradeend timestamp NOT NULL,
+	schemaversion varchar(32) NOT NULL
+);
+GO

@@ -25,11 +25,15 @@ for db in master:sgmaster vault:sgvault dragnet:sgdragnet; do
 	name=${db#*:}
 	if [ -z "$(asadmin -c "SELECT 1 FROM pg_database WHERE datname = '$name'")" ]; then
 		echo "CREATE DATABASE :\"db\" OWNER :\"user\"" | asadmin -v db="$name" -v user="$VAULT_DB_USER"
-		asuser -d "$name" -f "$ROOT/db/${db%%:*}_ddl.sql" >/dev/null
+		# The scripts' batch lines (GO, and the database's CREATE and USE) are for the setup program.
+		sed -e '/^GO\r\?$/d' -e '/^CREATE DATABASE /d' -e '/^USE /d' "$ROOT/db/${db%%:*}_ddl.sql" | asuser -d "$name" >/dev/null
+		# A new sgmaster's admin gets the password of the settings; an installed one keeps its own.
+		if [ "$name" = sgmaster ]; then
+			HASH=$(VAULT_ADMIN_PASSWORD="$VAULT_ADMIN_PASSWORD" python3 -c 'import os,hashlib,base64;print(base64.b64encode(hashlib.sha256(os.environ["VAULT_ADMIN_PASSWORD"].encode("utf-16-le")).digest()).decode())')
+			echo "UPDATE users SET password = :'hash' WHERE userid = 1" | asuser -d sgmaster -v hash="$HASH"
+		fi
 	fi
 done
-HASH=$(VAULT_ADMIN_PASSWORD="$VAULT_ADMIN_PASSWORD" python3 -c 'import os,hashlib,base64;print(base64.b64encode(hashlib.sha256(os.environ["VAULT_ADMIN_PASSWORD"].encode("utf-16-le")).digest()).decode())')
-echo "UPDATE users SET password = :'hash' WHERE userid = 1" | asuser -d sgmaster -v hash="$HASH"
 
 # The sites' settings
 SITE="$ROOT/007_VaultService/src"

@@ -1,0 +1,3 @@
+USE sgdragnet
+GO
+-- The data a new sgdragnet starts with: its lookup values come with its schema.

@@ -1,0 +1,3 @@
+USE sgdragnet
+GO
+-- The stored procedures of sgdragnet: none, the servers' data layer holds the queries.

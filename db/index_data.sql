@@ -1,0 +1,3 @@
+USE sgvaultindex
+GO
+-- The data a new sgvaultindex starts with: its lookup values come with its schema.

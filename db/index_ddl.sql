@@ -1,0 +1,5 @@
+CREATE DATABASE sgvaultindex
+GO
+USE sgvaultindex
+GO
+-- sgvaultindex: the index service's database (its tables are its own).

@@ -1,0 +1,3 @@
+USE sgvaultindex
+GO
+-- The stored procedures of sgvaultindex: none, the servers' data layer holds the queries.

@@ -1,0 +1,3 @@
+USE sgvaultindex
+GO
+-- The setup program's upgrade of sgvaultindex to this schema.

@@ -1,0 +1,3 @@
+USE sgnotify
+GO
+-- The data a new sgnotify starts with: its lookup values come with its schema.

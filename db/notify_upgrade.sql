@@ -1,0 +1,3 @@
+USE sgnotify
+GO
+-- The setup program's upgrade of sgnotify to this schema.

@@ -1,0 +1,3 @@
+USE sgvault
+GO
+-- The stored procedures of sgvault: none, the servers' data layer holds the queries.
