@@ -1,3 +1,3 @@
+-- The stored procedures of sgdragnet: none, the servers' data layer holds the queries.
 USE sgdragnet
 GO
--- The stored procedures of sgdragnet: none, the servers' data layer holds the queries.

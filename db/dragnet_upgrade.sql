@@ -1,3 +1,3 @@
+-- The setup program's upgrade of sgdragnet to this schema.
 USE sgdragnet
 GO
--- The setup program's upgrade of sgdragnet to this schema.

@@ -1,3 +1,3 @@
+-- The data a new sgvaultindex starts with: its lookup values come with its schema.
 USE sgvaultindex
 GO
--- The data a new sgvaultindex starts with: its lookup values come with its schema.

@@ -1,5 +1,5 @@
+-- sgvaultindex: the index service's database (its tables are its own).
 CREATE DATABASE sgvaultindex
 GO
 USE sgvaultindex
 GO
--- sgvaultindex: the index service's database (its tables are its own).

@@ -1,3 +1,3 @@
+-- The stored procedures of sgvaultindex: none, the servers' data layer holds the queries.
 USE sgvaultindex
 GO
--- The stored procedures of sgvaultindex: none, the servers' data layer holds the queries.

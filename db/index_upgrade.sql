@@ -1,3 +1,3 @@
+-- The setup program's upgrade of sgvaultindex to this schema.
 USE sgvaultindex
 GO
--- The setup program's upgrade of sgvaultindex to this schema.

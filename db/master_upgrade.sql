@@ -1,3 +1,3 @@
+-- The setup program's upgrade of sgmaster to this schema.
 USE sgmaster
 GO
--- The setup program's upgrade of sgmaster to this schema.

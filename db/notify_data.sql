@@ -1,3 +1,3 @@
+-- The data a new sgnotify starts with: its lookup values come with its schema.
 USE sgnotify
 GO
--- The data a new sgnotify starts with: its lookup values come with its schema.

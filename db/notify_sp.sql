@@ -1,3 +1,3 @@
+-- The stored procedures of sgnotify: none, the servers' data layer holds the queries.
 USE sgnotify
 GO
--- The stored procedures of sgnotify: none, the servers' data layer holds the queries.

@@ -1,3 +1,3 @@
+-- The setup program's upgrade of sgnotify to this schema.
 USE sgnotify
 GO
--- The setup program's upgrade of sgnotify to this schema.

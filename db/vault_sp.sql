@@ -1,3 +1,3 @@
+-- The stored procedures of sgvault: none, the servers' data layer holds the queries.
 USE sgvault
 GO
--- The stored procedures of sgvault: none, the servers' data layer holds the queries.

@@ -29,8 +29,9 @@ echo "ALTER ROLE :\"user\" CREATEDB" | runuser -u postgres -- psql -q -v user="$
 
 if ! (exec 3<>"/dev/tcp/127.0.0.1/$VAULT_SQL_PORT") 2>/dev/null; then
 	nohup mono "$ROOT/stubs/SqlServer/bin/Debug/net48/SqlServer.exe" > "$RUN/sqlserver-$VAULT_SQL_PORT.log" 2>&1 &
-	echo $! > "$RUN/sqlserver-$VAULT_SQL_PORT.pid"
-	until (exec 3<>"/dev/tcp/127.0.0.1/$VAULT_SQL_PORT") 2>/dev/null; do sleep 1; done
+	SQLPID=$!
+	echo $SQLPID > "$RUN/sqlserver-$VAULT_SQL_PORT.pid"
+	until (exec 3<>"/dev/tcp/127.0.0.1/$VAULT_SQL_PORT") 2>/dev/null; do kill -0 $SQLPID || exit 1; sleep 1; done
 fi
 
 if [ ! -f "$IIS_APPLICATIONHOST_CONFIG" ]; then

@@ -10,5 +10,3 @@ if [ -f "$RUN/fastcgi.pid" ]; then
 fi
 [ -f "$RUN/smtp.pid" ] && kill "$(cat "$RUN/smtp.pid")" 2>/dev/null
 rm -f "$RUN/fastcgi.pid" "$RUN/nginx.pid" "$RUN/smtp.pid"
-# The stand-in SQL Servers that setup.sh started.
-for f in "$RUN"/sqlserver-*.pid; do [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null; rm -f "$f"; done

@@ -10,8 +10,10 @@ using Xunit;
 /// <summary>
 /// The setup program's jobs, each run as its user runs it (scripts/setup.sh, under Xvfb), on an
 /// own instance of the stand-in SQL Server whose databases have an own prefix in PostgreSQL, an
-/// own registry, IIS configuration and copies of the sites' folders.
+/// own registry, IIS configuration and copies of the sites' folders. They run after the servers'
+/// start, which creates the database role that they share.
 /// </summary>
+[Collection("server")]
 public class SetupFormTests : IDisposable
 {
 	private static int _nextPort = 14340;

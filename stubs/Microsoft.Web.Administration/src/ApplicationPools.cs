@@ -21,7 +21,6 @@ namespace Microsoft.Web.Administration
 	{
 		private readonly XmlElement m_element;
 		internal ApplicationPoolCollection(XmlElement element) => m_element = element;
-		public int Count => Enumerable.Count(this);
 		public ApplicationPool this[string name] => this.FirstOrDefault(p => p.Name == name);
 
 		public ApplicationPool Add(string name)

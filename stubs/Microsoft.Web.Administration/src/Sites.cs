@@ -20,15 +20,6 @@ namespace Microsoft.Web.Administration
 		public Site this[int index] => this.ElementAt(index);
 		public Site this[string name] => this.FirstOrDefault(s => s.Name == name);
 
-		public Site Add(string name, string physicalPath, int port)
-		{
-			long id = this.Select(s => s.Id).DefaultIfEmpty(0).Max() + 1;
-			Site site = new Site(Xml.Add(m_element, "site", "name", name, "id", id.ToString(CultureInfo.InvariantCulture)));
-			site.Applications.Add("/", physicalPath);
-			site.Bindings.Add("*:" + port.ToString(CultureInfo.InvariantCulture) + ":", "http");
-			return site;
-		}
-
 		public IEnumerator<Site> GetEnumerator() => Xml.Children(m_element, "site").Select(e => new Site(e)).GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
@@ -38,7 +29,6 @@ namespace Microsoft.Web.Administration
 		private readonly XmlElement m_element;
 		internal Site(XmlElement element) => m_element = element;
 		public string Name => m_element.GetAttribute("name");
-		public long Id => long.Parse(m_element.GetAttribute("id"), CultureInfo.InvariantCulture);
 		public BindingCollection Bindings => new BindingCollection(Xml.Child(m_element, "bindings"));
 		public ApplicationCollection Applications => new ApplicationCollection(m_element);
 	}
@@ -47,7 +37,6 @@ namespace Microsoft.Web.Administration
 	{
 		private readonly XmlElement m_element;
 		internal BindingCollection(XmlElement element) => m_element = element;
-		public int Count => Enumerable.Count(this);
 		public Binding Add(string bindingInformation, string bindingProtocol) => new Binding(Xml.Add(m_element, "binding", "protocol", bindingProtocol, "bindingInformation", bindingInformation));
 		public IEnumerator<Binding> GetEnumerator() => Xml.Children(m_element, "binding").Select(e => new Binding(e)).GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -79,7 +68,6 @@ namespace Microsoft.Web.Administration
 	{
 		private readonly XmlElement m_site;
 		internal ApplicationCollection(XmlElement site) => m_site = site;
-		public int Count => Enumerable.Count(this);
 		public Application this[string path] => this.FirstOrDefault(a => string.Equals(a.Path, path, StringComparison.OrdinalIgnoreCase));
 
 		public Application Add(string path, string physicalPath)

@@ -20,9 +20,15 @@ static class Program
 	// A connection to the PostgreSQL database that keeps SQL Server database db (no prefix when raw).
 	public static NpgsqlConnection Open(string db, bool raw = false)
 	{
-		var b = new NpgsqlConnectionStringBuilder {
-			Host = Host, Port = Port, Username = User, Password = Password,
-			Database = raw ? db : Prefix + db, Pooling = false, CommandTimeout = 0
+		var b = new NpgsqlConnectionStringBuilder
+		{
+			Host = Host,
+			Port = Port,
+			Username = User,
+			Password = Password,
+			Database = raw ? db : Prefix + db,
+			Pooling = false,
+			CommandTimeout = 0
 		};
 		var c = new NpgsqlConnection(b.ConnectionString);
 		c.Open();
@@ -31,7 +37,8 @@ static class Program
 
 	static void Run(NpgsqlConnection c, string sql, object p = null)
 	{
-		using (var cmd = new NpgsqlCommand(sql, c)) {
+		using (var cmd = new NpgsqlCommand(sql, c))
+		{
 			if (p != null) cmd.Parameters.AddWithValue("p0", p);
 			cmd.ExecuteNonQuery();
 		}
@@ -40,14 +47,16 @@ static class Program
 	static void Catalogue()
 	{
 		using (var c = Open("postgres", true))
-		using (var cmd = new NpgsqlCommand("SELECT count(*) FROM pg_database WHERE datname = @p0", c)) {
+		using (var cmd = new NpgsqlCommand("SELECT count(*) FROM pg_database WHERE datname = @p0", c))
+		{
 			cmd.Parameters.AddWithValue("p0", Prefix + "master");
 			if ((long)cmd.ExecuteScalar() == 0)
 				try { Run(c, "CREATE DATABASE \"" + Prefix + "master\""); }
 				catch (PostgresException e) when (e.SqlState == "42P04") { }
 		}
 		string pre = Prefix.Replace("'", "''");
-		using (var c = Open("master")) {
+		using (var c = Open("master"))
+		{
 			Run(c, @"CREATE TABLE IF NOT EXISTS syslogins (sid serial PRIMARY KEY, name varchar(128) NOT NULL, password text, dbname varchar(128));
 CREATE UNIQUE INDEX IF NOT EXISTS syslogins_name ON syslogins ((lower(name)));
 CREATE TABLE IF NOT EXISTS sysdbusers (dbname varchar(128) NOT NULL, name varchar(128) NOT NULL, rolename varchar(128));
@@ -76,7 +85,8 @@ ON CONFLICT ((lower(name))) DO UPDATE SET password = EXCLUDED.password", SaPassw
 		listener.Start();
 		Console.WriteLine("SQL Server stand-in listening on 127.0.0.1:" + SqlPort + " (PostgreSQL " + Host + ":" + Port
 			+ (Prefix != "" ? ", database prefix " + Prefix : "") + ")");
-		while (true) {
+		while (true)
+		{
 			var client = listener.AcceptTcpClient();
 			new Thread(() => new Session(client).Run()) { IsBackground = true }.Start();
 		}

@@ -36,25 +36,34 @@ partial class Session
 	{
 		var mk = new bool[s.Length];
 		char At(int k) => k < s.Length ? s[k] : '\0';
-		for (int i = 0; i < s.Length;) {
+		for (int i = 0; i < s.Length;)
+		{
 			char c = s[i];
 			int e = -1;
-			if (c == '\'' || c == '"') {
+			if (c == '\'' || c == '"')
+			{
 				e = i + 1;
 				while (e < s.Length) { if (s[e] != c) e++; else if (At(e + 1) == c) e += 2; else break; }
 				e++;
-			} else if (c == '-' && At(i + 1) == '-') {
+			}
+			else if (c == '-' && At(i + 1) == '-')
+			{
 				e = s.IndexOf('\n', i);
 				if (e < 0) e = s.Length;
-			} else if (c == '/' && At(i + 1) == '*') {
+			}
+			else if (c == '/' && At(i + 1) == '*')
+			{
 				int depth = 0;
 				e = i;
-				do {
+				do
+				{
 					if (s[e] == '/' && At(e + 1) == '*') { depth++; e += 2; }
 					else if (s[e] == '*' && At(e + 1) == '/') { depth--; e += 2; }
 					else e++;
 				} while (depth > 0 && e < s.Length);
-			} else if (c == '$' && (i == 0 || !IsW(s[i - 1]))) {
+			}
+			else if (c == '$' && (i == 0 || !IsW(s[i - 1])))
+			{
 				var m = Dollar.Match(s, i);
 				if (m.Success) { int k = s.IndexOf(m.Value, i + m.Length, StringComparison.Ordinal); e = k < 0 ? s.Length : k + m.Length; }
 			}
@@ -69,7 +78,8 @@ partial class Session
 	// The first code position from 'from' on, outside parentheses opened after 'from', where hit holds.
 	static int Find(string s, bool[] mk, int from, Func<int, bool> hit)
 	{
-		for (int i = from, d = 0; i < s.Length; i++) {
+		for (int i = from, d = 0; i < s.Length; i++)
+		{
 			if (!mk[i]) continue;
 			if (d == 0 && hit(i)) return i;
 			if (s[i] == '(') d++;
@@ -82,7 +92,8 @@ partial class Session
 	{
 		var mk = Mask(s);
 		var r = new List<string>();
-		for (int at = 0; ;) {
+		for (int at = 0; ;)
+		{
 			int i = Find(s, mk, at, k => s[k] == sep && !(sep == ';' && ElseNext.IsMatch(s, k)));
 			r.Add(s.Substring(at, (i < 0 ? s.Length : i) - at));
 			if (i < 0) return r;
@@ -105,20 +116,27 @@ partial class Session
 		var pend = new StringBuilder();
 		string pendDb = null;
 		void RunPending() { if (pend.Length > 0) { var t = pend.ToString(); pend.Clear(); Pg(pendDb, t); } }
-		try {
+		try
+		{
 			var q = Split(sql, ';');
-			for (int i = 0; i < q.Count; i++) {
+			for (int i = 0; i < q.Count; i++)
+			{
 				string s = Head(q[i]);
 				if (s == "") continue;
 				var m = R(s, @"^USE\s+" + Name + @"\s*(.*)$");
-				if (m.Success) {
+				if (m.Success)
+				{
 					RunPending();
 					Use(m.Groups[1].Value);
 					if (m.Groups[2].Value.Trim() != "") q.Insert(i + 1, m.Groups[2].Value);
-				} else if (Special.IsMatch(s)) {
+				}
+				else if (Special.IsMatch(s))
+				{
 					RunPending();
 					Exec(s);
-				} else {
+				}
+				else
+				{
 					var (db, t) = Translate(s);
 					if (pend.Length > 0 && db != pendDb) RunPending();
 					pend.Append(t).Append("\n;\n");
@@ -126,11 +144,17 @@ partial class Session
 				}
 			}
 			RunPending();
-		} catch (SqlError e) {
+		}
+		catch (SqlError e)
+		{
 			Error(e.Number, e.Message, e.Class); Done(2, 0, 0);
-		} catch (PostgresException e) {
+		}
+		catch (PostgresException e)
+		{
 			Error(50000, e.MessageText); Done(2, 0, 0);
-		} catch (Exception e) {
+		}
+		catch (Exception e)
+		{
 			Error(50000, e.Message); Done(2, 0, 0);
 		}
 		w.Flush();
@@ -140,7 +164,8 @@ partial class Session
 	static NpgsqlConnection OpenDb(string db)
 	{
 		try { return Program.Open(db); }
-		catch (PostgresException e) when (e.SqlState == "53300") {
+		catch (PostgresException e) when (e.SqlState == "53300")
+		{
 			throw new SqlError(924, "Database '" + db + "' is already open and can only have one user at a time.", 14);
 		}
 	}
@@ -161,11 +186,13 @@ partial class Session
 
 	static List<object[]> Rows(NpgsqlConnection c, string sql, params object[] a)
 	{
-		using (var cmd = new NpgsqlCommand(sql, c)) {
+		using (var cmd = new NpgsqlCommand(sql, c))
+		{
 			for (int i = 0; i < a.Length; i++) cmd.Parameters.AddWithValue("p" + i, a[i] ?? DBNull.Value);
 			var l = new List<object[]>();
 			using (var r = cmd.ExecuteReader())
-				while (r.Read()) {
+				while (r.Read())
+				{
 					var v = new object[r.FieldCount];
 					r.GetValues(v);
 					l.Add(v.Select(x => x is DBNull ? null : x).ToArray());
@@ -186,8 +213,10 @@ partial class Session
 	}
 
 	// Runs SQL on PostgreSQL and sends its result sets and row counts.
-	void Pg(string db, string sql) => On(db, c => {
-		using (var cmd = Cmd(c, sql)) {
+	void Pg(string db, string sql) => On(db, c =>
+	{
+		using (var cmd = Cmd(c, sql))
+		{
 			using (var r = cmd.ExecuteReader())
 				do { if (r.FieldCount > 0) Result(r); } while (r.NextResult());
 			foreach (var st in cmd.Statements)
@@ -209,10 +238,12 @@ partial class Session
 		var mk = Mask(s);
 		var sb = new StringBuilder();
 		string db = null;
-		for (int i = 0, j; i < s.Length; i = j) {
+		for (int i = 0, j; i < s.Length; i = j)
+		{
 			for (j = i; j < s.Length && mk[j] == mk[i]; j++) { }
 			string seg = s.Substring(i, j - i);
-			if (mk[i]) {
+			if (mk[i])
+			{
 				if (j < s.Length && s[j] == '\'') seg = Regex.Replace(seg, @"(?<![\w$])[Nn]$", "");
 				seg = ThreePart.Replace(seg, m => { db = db ?? Db(m.Groups[1].Value); return ""; });
 				seg = TwoPart.Replace(seg, "");
@@ -244,10 +275,12 @@ partial class Session
 		else if ((m = R(s, @"^ALTER\s+DATABASE\s+" + Name + @"\s+SET\s+(SINGLE_USER|MULTI_USER|TRUSTWORTHY\s+(ON|OFF))\b")).Success)
 			AlterDb(m.Groups[1].Value, m.Groups[2].Value.Split(' ', '\t')[0].ToUpperInvariant(), m.Groups[3].Value.ToUpperInvariant() == "ON");
 		else if ((m = R(s, @"^CREATE\s+LOGIN\s+" + Name + @"\s+(.*)$")).Success) CreateLogin(Nm(m.Groups[1].Value), m.Groups[2].Value);
-		else if ((m = R(s, @"^ALTER\s+LOGIN\s+" + Name + @"\s+WITH\s+PASSWORD\s*=\s*(" + Str1 + @"|@\w+)")).Success) {
+		else if ((m = R(s, @"^ALTER\s+LOGIN\s+" + Name + @"\s+WITH\s+PASSWORD\s*=\s*(" + Str1 + @"|@\w+)")).Success)
+		{
 			if (M("UPDATE syslogins SET password = @p1 WHERE lower(name) = lower(@p0) RETURNING sid", Nm(m.Groups[1].Value), Str(m.Groups[2].Value)).Count == 0)
 				throw new SqlError(15151, "Cannot alter the login '" + Nm(m.Groups[1].Value) + "', because it does not exist or you do not have permission.");
-		} else if ((m = R(s, @"^DROP\s+LOGIN\s+" + Name + @"\s*$")).Success) DropLogin(Nm(m.Groups[1].Value));
+		}
+		else if ((m = R(s, @"^DROP\s+LOGIN\s+" + Name + @"\s*$")).Success) DropLogin(Nm(m.Groups[1].Value));
 		else if ((m = R(s, @"^EXEC(?:UTE)?\s+(?:(" + Id + @")\s*\.\s*" + Id + @"?\s*\.\s*|" + Id + @"\s*\.\s*)?(" + Id + @")(.*)$")).Success)
 			Proc(m.Groups[1].Success ? Db(m.Groups[1].Value) : null, Nm(m.Groups[2].Value), Args(m.Groups[3].Value));
 		else { var (db, t) = Translate(s); Pg(db, t); }
@@ -283,7 +316,8 @@ partial class Session
 		string db = Db(x);
 		if (db == "master") throw new SqlError(3708, "Cannot drop the database 'master' because it is a system database.");
 		if (db == curDb) throw new SqlError(3702, "Cannot drop database \"" + Nm(x) + "\" because it is currently in use.");
-		if (!DbExists(db)) {
+		if (!DbExists(db))
+		{
 			if (ifExists) return;
 			throw new SqlError(3701, "Cannot drop the database '" + Nm(x) + "', because it does not exist or you do not have permission.");
 		}
@@ -297,11 +331,13 @@ partial class Session
 		string db = Db(x);
 		if (!DbExists(db))
 			throw new SqlError(5011, "User does not have permission to alter database '" + Nm(x) + "', the database does not exist, or the database is not in a state that allows access checks.");
-		if (opt == "TRUSTWORTHY") {
+		if (opt == "TRUSTWORTHY")
+		{
 			M("INSERT INTO sysdboptions (dbname, trustworthy) VALUES (@p0, @p1) ON CONFLICT (dbname) DO UPDATE SET trustworthy = EXCLUDED.trustworthy", db, on);
 			return;
 		}
-		On("master", c => {
+		On("master", c =>
+		{
 			if (opt == "SINGLE_USER")
 				Rows(c, "SELECT pg_terminate_backend(pid) FROM pg_stat_activity WHERE datname = @p0 AND usename = current_user AND pid <> pg_backend_pid() AND pid <> @p1",
 					Program.Prefix + db, conn.ProcessID);
@@ -314,7 +350,8 @@ partial class Session
 	void CreateLogin(string n, string opts)
 	{
 		string pw = null, dbn = "master";
-		if (!R(opts, @"^FROM\s+WINDOWS\b").Success) {
+		if (!R(opts, @"^FROM\s+WINDOWS\b").Success)
+		{
 			var m = R(opts, @"PASSWORD\s*=\s*(" + Str1 + @"|@\w+)");
 			if (!m.Success) throw new SqlError(102, "Incorrect syntax near '" + n + "'.");
 			pw = Str(m.Groups[1].Value);
@@ -336,7 +373,8 @@ partial class Session
 	{
 		var r = new List<(string, string)>();
 		if (t.Trim() == "") return r;
-		foreach (var a0 in Split(t, ',')) {
+		foreach (var a0 in Split(t, ','))
+		{
 			string a = Regex.Replace(a0.Trim(), @"\s+OUT(PUT)?$", "", RO);
 			var m = R(a, @"^@(\w+)\s*=\s*(.*)$");
 			r.Add(m.Success ? (m.Groups[1].Value, m.Groups[2].Value.Trim()) : (null, a));
@@ -352,7 +390,8 @@ partial class Session
 	{
 		if (t == null) return null;
 		t = t.Trim();
-		if (t.StartsWith("@")) {
+		if (t.StartsWith("@"))
+		{
 			var p = prm.FirstOrDefault(x => x.Name.Equals(t.Substring(1), StringComparison.OrdinalIgnoreCase));
 			if (p == null) throw new SqlError(137, "Must declare the scalar variable \"" + t + "\".");
 			return p.Value;
@@ -374,7 +413,8 @@ partial class Session
 	void Proc(string db, string proc, List<(string name, string val)> a)
 	{
 		string udb = db ?? curDb, user;
-		switch (proc.ToLowerInvariant()) {
+		switch (proc.ToLowerInvariant())
+		{
 			case "sp_droplogin": DropLogin(Str(Arg(a, 0, "loginame"))); return;
 			case "sp_grantlogin":
 				M("INSERT INTO syslogins (name, password, dbname) VALUES (@p0, NULL, 'master') ON CONFLICT ((lower(name))) DO NOTHING", Str(Arg(a, 0, "loginame")));
@@ -393,7 +433,8 @@ partial class Session
 						udb, user ?? "", Str(Arg(a, 0, "rolename"))).Count == 0)
 					throw new SqlError(15410, "User or role '" + user + "' does not exist in this database.");
 				return;
-			case "sp_revokedbaccess": case "sp_dropuser":
+			case "sp_revokedbaccess":
+			case "sp_dropuser":
 				user = Str(Arg(a, 0, "name_in_db"));
 				if (M("DELETE FROM sysdbusers WHERE lower(dbname) = lower(@p0) AND lower(name) = lower(@p1) RETURNING 1", udb, user ?? "").Count == 0)
 					throw new SqlError(15008, "User '" + user + "' does not exist in the current database.");

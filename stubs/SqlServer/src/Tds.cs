@@ -47,7 +47,8 @@ partial class Session
 	{
 		var msg = new MemoryStream();
 		type = 0;
-		while (true) {
+		while (true)
+		{
 			var h = ReadFull(8);
 			if (h == null) return null;
 			type = h[0];
@@ -62,7 +63,8 @@ partial class Session
 	{
 		int max = packetSize - 8, off = 0;
 		byte id = 1;
-		do {
+		do
+		{
 			int n = Math.Min(max, data.Length - off);
 			var p = new byte[n + 8];
 			p[0] = type; p[1] = (byte)(off + n >= data.Length ? 1 : 0);
@@ -109,7 +111,8 @@ partial class Session
 		var opts = new[] { new byte[] { 11, 0, 0x0C, 0x38, 0, 0 }, new byte[] { 2 }, new byte[] { 0 }, new byte[4], new byte[] { 0 } };
 		var m = new MemoryStream();
 		int off = opts.Length * 5 + 1;
-		for (int i = 0; i < opts.Length; i++) {
+		for (int i = 0; i < opts.Length; i++)
+		{
 			m.Write(new[] { (byte)i, (byte)(off >> 8), (byte)off, (byte)0, (byte)opts[i].Length }, 0, 5);
 			off += opts[i].Length;
 		}
@@ -120,11 +123,14 @@ partial class Session
 
 	public void Run()
 	{
-		try {
-			while (true) {
+		try
+		{
+			while (true)
+			{
 				var m = ReadMessage(out byte type);
 				if (m == null) break;
-				switch (type) {
+				switch (type)
+				{
 					case 0x12: Send(4, Prelogin()); continue;
 					case 0x10:
 						bool ok = Login(m);
@@ -141,10 +147,16 @@ partial class Session
 				}
 				Flush();
 			}
-		} catch (IOException) {
-		} catch (Exception e) {
+		}
+		catch (IOException)
+		{
+		}
+		catch (Exception e)
+		{
 			Console.Error.WriteLine("session: " + e);
-		} finally {
+		}
+		finally
+		{
 			conn?.Dispose();
 			client.Close();
 		}
@@ -155,13 +167,16 @@ partial class Session
 		string Str(int at) => Encoding.Unicode.GetString(m, U16(m, at), U16(m, at + 2) * 2);
 		string user = Str(40), db = Str(68);
 		var pw = new byte[U16(m, 46) * 2];
-		for (int i = 0; i < pw.Length; i++) {
+		for (int i = 0; i < pw.Length; i++)
+		{
 			int b = m[U16(m, 44) + i] ^ 0xA5;
 			pw[i] = (byte)((b << 4 | b >> 4) & 0xFF);
 		}
 		int size = BitConverter.ToInt32(m, 8);
-		try {
-			using (var c = Program.Open("master")) {
+		try
+		{
+			using (var c = Program.Open("master"))
+			{
 				var row = Rows(c, "SELECT password, dbname FROM syslogins WHERE lower(name) = lower(@p0)", user).FirstOrDefault();
 				if (row == null || row[0] == null || (string)row[0] != Encoding.Unicode.GetString(pw))
 					throw new SqlError(18456, "Login failed for user '" + user + "'.", 14);
@@ -171,7 +186,9 @@ partial class Session
 					throw new SqlError(4060, "Cannot open database \"" + want + "\" requested by the login. The login failed.", 11);
 			}
 			conn = OpenDb(db); curDb = db;
-		} catch (Exception e) {
+		}
+		catch (Exception e)
+		{
 			var se = e as SqlError ?? new SqlError(4060, e.Message, 20);
 			Error(se.Number, se.Message, se.Class); Done(2, 0, 0);
 			return false;
@@ -196,8 +213,10 @@ partial class Session
 		else { proc = Encoding.Unicode.GetString(m, p, nl * 2); p += nl * 2; }
 		p += 2;
 		var ps = new List<Prm>();
-		try {
-			while (p < m.Length && m[p] < 0x80) {
+		try
+		{
+			while (p < m.Length && m[p] < 0x80)
+			{
 				int l = m[p++];
 				string name = Encoding.Unicode.GetString(m, p, l * 2).TrimStart('@');
 				p += l * 2 + 1;
@@ -205,78 +224,61 @@ partial class Session
 				prm.Name = name;
 				ps.Add(prm);
 			}
-		} catch (SqlError e) { Error(e.Number, e.Message); Done(2, 0, 0); return; }
+		}
+		catch (SqlError e) { Error(e.Number, e.Message); Done(2, 0, 0); return; }
 		if (proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) && ps.Count > 0)
 			Batch((string)ps[0].Value, ps.Skip(2).ToList());
 		else
 			Batch("EXEC " + proc + " " + string.Join(", ", ps.Select(x => "@" + x.Name + " = @" + x.Name)), ps);
 	}
 
+	// A parameter of the types the client sends for the installer's values: integers, bits and
+	// Unicode strings.
 	static Prm ReadParam(byte[] m, ref int pp)
 	{
 		int p = pp;
 		byte t = m[p++];
-		int fixedLen = t == 0x30 || t == 0x32 ? 1 : t == 0x34 ? 2 : t == 0x38 || t == 0x3B ? 4 : t == 0x7F || t == 0x3E || t == 0x3D ? 8 : 0;
-		if (fixedLen > 0) { t = (byte)(t == 0x32 ? 0x68 : t == 0x3B || t == 0x3E ? 0x6D : t == 0x3D ? 0x6F : 0x26); }
-		else if (t == 0x26 || t == 0x68 || t == 0x6D || t == 0x24 || t == 0x6F) fixedLen = -m[p++];
+		int fixedLen = t == 0x30 || t == 0x32 ? 1 : t == 0x34 ? 2 : t == 0x38 ? 4 : t == 0x7F ? 8 : 0;
+		if (fixedLen > 0) { t = (byte)(t == 0x32 ? 0x68 : 0x26); }
+		else if (t == 0x26 || t == 0x68) fixedLen = -m[p++];
 		byte[] Bytes(int n) { if (n < 0) return null; var b = new byte[n]; Array.Copy(m, p, b, 0, n); p += n; return b; }
-		byte[] Var(bool plp)
-		{
-			if (!plp) { int n = U16(m, p); p += 2; return Bytes(n == 0xFFFF ? -1 : n); }
-			if (BitConverter.ToInt64(m, p) == -1) { p += 8; return null; }
-			p += 8;
-			var s = new MemoryStream();
-			for (int n; (n = BitConverter.ToInt32(m, p)) != 0; p += n) { p += 4; s.Write(m, p, n); }
-			p += 4;
-			return s.ToArray();
-		}
-		int prec = 0, scale = 0;
 		byte[] v;
-		switch (t) {
-			case 0x26: case 0x68: case 0x6D: case 0x24: case 0x6F:
+		switch (t)
+		{
+			case 0x26:
+			case 0x68:
 				v = fixedLen > 0 ? Bytes(fixedLen) : Bytes(m[p++]);
 				fixedLen = Math.Abs(fixedLen);
 				break;
-			case 0x6A: case 0x6C:
-				p++; prec = m[p++]; scale = m[p++]; v = Bytes(m[p++]);
-				break;
-			case 0xE7: case 0xA7: case 0xEF: case 0xAF: case 0xA5: case 0xAD: {
-				bool plp = U16(m, p) == 0xFFFF;
-				p += t == 0xA5 || t == 0xAD ? 2 : 7;
-				v = Var(plp);
-				break;
-			}
-			case 0x63: case 0x23:
-				p += 13; v = Bytes(BitConverter.ToInt32(m, p - 4));
-				break;
+			case 0xE7:
+			case 0xEF:
+				{
+					bool plp = U16(m, p) == 0xFFFF;
+					p += 7;
+					if (!plp) { int n = U16(m, p); p += 2; v = Bytes(n == 0xFFFF ? -1 : n); break; }
+					if (BitConverter.ToInt64(m, p) == -1) { p += 8; v = null; break; }
+					p += 8;
+					var s = new MemoryStream();
+					for (int n; (n = BitConverter.ToInt32(m, p)) != 0; p += n) { p += 4; s.Write(m, p, n); }
+					p += 4;
+					v = s.ToArray();
+					break;
+				}
 			default: throw new SqlError(50000, "Unsupported parameter type 0x" + t.ToString("X2") + ".");
 		}
 		pp = p;
-		var r = new Prm { Type = t == 0x26 ? (fixedLen == 8 ? NpgsqlDbType.Bigint : fixedLen == 4 ? NpgsqlDbType.Integer : NpgsqlDbType.Smallint)
-			: t == 0x68 ? NpgsqlDbType.Boolean : t == 0x6D ? NpgsqlDbType.Double : t == 0x24 ? NpgsqlDbType.Uuid : t == 0x6F ? NpgsqlDbType.Timestamp
-			: t == 0x6A || t == 0x6C ? NpgsqlDbType.Numeric : t == 0xA5 || t == 0xAD ? NpgsqlDbType.Bytea : NpgsqlDbType.Unknown };
+		var r = new Prm
+		{
+			Type = t == 0x26 ? (fixedLen == 8 ? NpgsqlDbType.Bigint : fixedLen == 4 ? NpgsqlDbType.Integer : NpgsqlDbType.Smallint)
+			: t == 0x68 ? NpgsqlDbType.Boolean : NpgsqlDbType.Unknown
+		};
 		if (v == null || v.Length == 0 && t < 0x80) return r;
-		switch (t) {
-			case 0x26:
-				r.Value = v.Length == 8 ? BitConverter.ToInt64(v, 0) : v.Length == 4 ? BitConverter.ToInt32(v, 0) : v.Length == 2 ? BitConverter.ToInt16(v, 0) : (object)(short)v[0];
-				break;
-			case 0x68: r.Value = v[0] != 0; break;
-			case 0x6D: r.Value = v.Length == 8 ? BitConverter.ToDouble(v, 0) : (double)BitConverter.ToSingle(v, 0); break;
-			case 0x24: r.Value = new Guid(v); break;
-			case 0x6F:
-				r.Value = v.Length == 4 ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(v, 0)).AddMinutes(BitConverter.ToUInt16(v, 2))
-					: new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(v, 0)).AddMilliseconds(BitConverter.ToUInt32(v, 4) * 10 / 3.0);
-				break;
-			case 0x6A: case 0x6C: {
-				decimal d = 0;
-				for (int i = v.Length - 1; i >= 1; i--) d = d * 256 + v[i];
-				r.Value = (v[0] == 1 ? d : -d) / (decimal)Math.Pow(10, scale);
-				break;
-			}
-			case 0xA5: case 0xAD: r.Value = v; break;
-			case 0xA7: case 0xAF: case 0x23: r.Value = Encoding.GetEncoding(1252).GetString(v); break;
-			default: r.Value = Encoding.Unicode.GetString(v); break;
-		}
+		if (t == 0x26)
+			r.Value = v.Length == 8 ? BitConverter.ToInt64(v, 0) : v.Length == 4 ? BitConverter.ToInt32(v, 0) : v.Length == 2 ? BitConverter.ToInt16(v, 0) : (object)(short)v[0];
+		else if (t == 0x68)
+			r.Value = v[0] != 0;
+		else
+			r.Value = Encoding.Unicode.GetString(v);
 		return r;
 	}
 
@@ -286,7 +288,8 @@ partial class Session
 		int n = r.FieldCount;
 		var kind = new int[n]; // INTN size, -1 bit, 0 nvarchar(max)
 		w.Write((byte)0x81); w.Write((ushort)n);
-		for (int i = 0; i < n; i++) {
+		for (int i = 0; i < n; i++)
+		{
 			var ft = r.GetFieldType(i);
 			kind[i] = ft == typeof(int) ? 4 : ft == typeof(long) ? 8 : ft == typeof(short) ? 2 : ft == typeof(bool) ? -1 : 0;
 			w.Write(0); w.Write((ushort)1);
@@ -296,12 +299,15 @@ partial class Session
 			BVar(r.GetName(i));
 		}
 		long rows = 0;
-		while (r.Read()) {
+		while (r.Read())
+		{
 			rows++;
 			w.Write((byte)0xD1);
-			for (int i = 0; i < n; i++) {
+			for (int i = 0; i < n; i++)
+			{
 				object v = r.IsDBNull(i) ? null : r.GetValue(i);
-				if (kind[i] != 0) {
+				if (kind[i] != 0)
+				{
 					if (v == null) { w.Write((byte)0); continue; }
 					w.Write((byte)Math.Abs(kind[i]));
 					if (kind[i] == 8) w.Write(Convert.ToInt64(v));
@@ -311,20 +317,12 @@ partial class Session
 					continue;
 				}
 				if (v == null) { w.Write(-1L); continue; }
-				var b = Encoding.Unicode.GetBytes(Text(v));
+				var b = Encoding.Unicode.GetBytes(Convert.ToString(v, CultureInfo.InvariantCulture));
 				w.Write((long)b.Length);
 				if (b.Length > 0) { w.Write(b.Length); w.Write(b); }
 				w.Write(0);
 			}
 		}
 		Done(0x10, 0xC1, rows);
-	}
-
-	static string Text(object v)
-	{
-		if (v is DateTime d) return d.ToString("yyyy-MM-dd HH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture).TrimEnd('.');
-		if (v is byte[] b) return "\\x" + BitConverter.ToString(b).Replace("-", "").ToLowerInvariant();
-		if (v is Array a && !(v is string)) return "{" + string.Join(",", a.Cast<object>().Select(Text)) + "}";
-		return Convert.ToString(v, CultureInfo.InvariantCulture);
 	}
 }
