@@ -194,15 +194,16 @@ namespace CustomActionExe
 					CreateDatabase();
 				}
 				GrantPermissions();
+				string sitePath = null;
 				if (Helpers.UseIIS7Config())
 				{
 					ConfigureIIS7(null);
 				}
 				else
 				{
-					ConfigureIISForUpgrade(null, out string sitePath);
+					ConfigureIISForUpgrade(null, out sitePath);
 				}
-				SetInstallationSettings((string)null);
+				SetInstallationSettings(sitePath);
 				ModifyWebDotConfig();
 				ModifyDragnetWebConfig();
 				ProgressText(true, "Your Server configuration has been successfully installed.");
