@@ -46,6 +46,9 @@ namespace CustomActionExe
 		}
 	}
 
+	/// <summary>
+	/// The machine's accounts.
+	/// </summary>
 	public static class Permissions
 	{
 		public static bool UserAccountExistsOnLocalMachine(string user)

@@ -271,7 +271,7 @@ partial class Session
 		Match m;
 		if ((m = R(s, @"^IF\s*(\(\s*)?(NOT\s+)?EXISTS\s*\(")).Success) If(s, m);
 		else if ((m = R(s, @"^CREATE\s+DATABASE\s+" + Name)).Success) CreateDb(m.Groups[1].Value);
-		else if ((m = R(s, @"^DROP\s+DATABASE\s+(IF\s+EXISTS\s+)?" + Name + @"\s*$")).Success) DropDb(m.Groups[2].Value, m.Groups[1].Success);
+		else if ((m = R(s, @"^DROP\s+DATABASE\s+" + Name + @"\s*$")).Success) DropDb(m.Groups[1].Value);
 		else if ((m = R(s, @"^ALTER\s+DATABASE\s+" + Name + @"\s+SET\s+(SINGLE_USER|MULTI_USER|TRUSTWORTHY\s+(ON|OFF))\b")).Success)
 			AlterDb(m.Groups[1].Value, m.Groups[2].Value.Split(' ', '\t')[0].ToUpperInvariant(), m.Groups[3].Value.ToUpperInvariant() == "ON");
 		else if ((m = R(s, @"^CREATE\s+LOGIN\s+" + Name + @"\s+(.*)$")).Success) CreateLogin(Nm(m.Groups[1].Value), m.Groups[2].Value);
@@ -280,7 +280,6 @@ partial class Session
 			if (M("UPDATE syslogins SET password = @p1 WHERE lower(name) = lower(@p0) RETURNING sid", Nm(m.Groups[1].Value), Str(m.Groups[2].Value)).Count == 0)
 				throw new SqlError(15151, "Cannot alter the login '" + Nm(m.Groups[1].Value) + "', because it does not exist or you do not have permission.");
 		}
-		else if ((m = R(s, @"^DROP\s+LOGIN\s+" + Name + @"\s*$")).Success) DropLogin(Nm(m.Groups[1].Value));
 		else if ((m = R(s, @"^EXEC(?:UTE)?\s+(?:(" + Id + @")\s*\.\s*" + Id + @"?\s*\.\s*|" + Id + @"\s*\.\s*)?(" + Id + @")(.*)$")).Success)
 			Proc(m.Groups[1].Success ? Db(m.Groups[1].Value) : null, Nm(m.Groups[2].Value), Args(m.Groups[3].Value));
 		else { var (db, t) = Translate(s); Pg(db, t); }
@@ -311,16 +310,13 @@ partial class Session
 		M("DELETE FROM sysdboptions WHERE dbname = @p0", db);
 	}
 
-	void DropDb(string x, bool ifExists)
+	void DropDb(string x)
 	{
 		string db = Db(x);
 		if (db == "master") throw new SqlError(3708, "Cannot drop the database 'master' because it is a system database.");
 		if (db == curDb) throw new SqlError(3702, "Cannot drop database \"" + Nm(x) + "\" because it is currently in use.");
 		if (!DbExists(db))
-		{
-			if (ifExists) return;
 			throw new SqlError(3701, "Cannot drop the database '" + Nm(x) + "', because it does not exist or you do not have permission.");
-		}
 		On("master", c => Rows(c, "DROP DATABASE " + Quoted(db) + " WITH (FORCE)"));
 		M("DELETE FROM sysdbusers WHERE lower(dbname) = @p0", db);
 		M("DELETE FROM sysdboptions WHERE dbname = @p0", db);
@@ -349,13 +345,10 @@ partial class Session
 
 	void CreateLogin(string n, string opts)
 	{
-		string pw = null, dbn = "master";
-		if (!R(opts, @"^FROM\s+WINDOWS\b").Success)
-		{
-			var m = R(opts, @"PASSWORD\s*=\s*(" + Str1 + @"|@\w+)");
-			if (!m.Success) throw new SqlError(102, "Incorrect syntax near '" + n + "'.");
-			pw = Str(m.Groups[1].Value);
-		}
+		string dbn = "master";
+		var m = R(opts, @"PASSWORD\s*=\s*(" + Str1 + @"|@\w+)");
+		if (!m.Success) throw new SqlError(102, "Incorrect syntax near '" + n + "'.");
+		string pw = Str(m.Groups[1].Value);
 		var d = R(opts, @"DEFAULT_DATABASE\s*=\s*" + Name);
 		if (d.Success) dbn = Db(d.Groups[1].Value);
 		if (LoginExists(n)) throw new SqlError(15025, "The server principal '" + n + "' already exists.");
@@ -434,7 +427,6 @@ partial class Session
 					throw new SqlError(15410, "User or role '" + user + "' does not exist in this database.");
 				return;
 			case "sp_revokedbaccess":
-			case "sp_dropuser":
 				user = Str(Arg(a, 0, "name_in_db"));
 				if (M("DELETE FROM sysdbusers WHERE lower(dbname) = lower(@p0) AND lower(name) = lower(@p1) RETURNING 1", udb, user ?? "").Count == 0)
 					throw new SqlError(15008, "User '" + user + "' does not exist in the current database.");

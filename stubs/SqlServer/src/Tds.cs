@@ -229,7 +229,9 @@ partial class Session
 		if (proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase) && ps.Count > 0)
 			Batch((string)ps[0].Value, ps.Skip(2).ToList());
 		else
-			Batch("EXEC " + proc + " " + string.Join(", ", ps.Select(x => "@" + x.Name + " = @" + x.Name)), ps);
+		{
+			Error(50000, "Unsupported procedure " + proc + "."); Done(2, 0, 0);
+		}
 	}
 
 	// A parameter of the types the client sends for the installer's values: integers, bits and
