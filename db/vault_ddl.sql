@@ -58,6 +58,23 @@ CREATE TABLE branchpoints (
 	txid bigint NOT NULL REFERENCES transactions ON DELETE CASCADE
 );
 
+-- Objects held at a version (pinned) from fromrevision until torevision (NULL: still pinned).
+CREATE TABLE pins (
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	version bigint NOT NULL,
+	fromrevision bigint NOT NULL,
+	torevision bigint NULL
+);
+
+-- Extended properties of objects, each standing from the object's version fromversion on.
+CREATE TABLE extproperties (
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	fromversion bigint NOT NULL,
+	name varchar(256) NOT NULL,
+	value text NOT NULL,
+	PRIMARY KEY (objid, fromversion, name)
+);
+
 -- The content of each file version.
 CREATE TABLE filecontents (
 	objverid bigint PRIMARY KEY REFERENCES fsobjectversions ON DELETE CASCADE,

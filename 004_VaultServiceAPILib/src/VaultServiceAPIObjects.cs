@@ -56,14 +56,21 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
-		/// The extended properties of an object version. Check-ins that change them are refused,
-		/// so every version has none.
+		/// The extended properties of an object version: those set at it or an earlier version.
 		/// </summary>
 		public static int GetExtObjectProperties(int nUserID, int nRepID, string strItemPath, long nObjVerID, ref VaultNameValueCollection coll)
 		{
-			int nStatus = WithSqlConn(conn => { VaultFSObject o; return FindVersion(conn, nRepID, strItemPath, nObjVerID, out o); });
-			if (nStatus == VaultClientException.Success)
-				coll = new VaultNameValueCollection();
+			VaultNameValueCollection found = null;
+			int nStatus = WithSqlConn(conn =>
+			{
+				VaultFSObject o;
+				int nFound = FindVersion(conn, nRepID, strItemPath, nObjVerID, out o);
+				if (o != null)
+					found = VaultSqlSCC.GetExtProperties(conn, o.ID, o.Version);
+				return nFound;
+			});
+			if (found != null)
+				coll = found;
 			return nStatus;
 		}
 

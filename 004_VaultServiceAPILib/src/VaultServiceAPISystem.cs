@@ -46,6 +46,7 @@ namespace VaultServiceAPILib
 			{ VaultClientException.TransactionOpenFailed, "The transaction could not be opened" },
 			{ VaultClientException.InvalidRequest, "The request is not valid or not supported" },
 			{ VaultClientException.CheckedOutByAnotherUser, "Another user has the file checked out" },
+			{ VaultClientException.ItemPinned, "The item is pinned" },
 			{ VaultClientException.TransactionNotFound, "No such transaction on this session" },
 			{ VaultClientException.DownloadInProgress, "A download is already open on this session" },
 			{ VaultResponseCode.DBL_EXEC_TX_BEGIN_FAILED, "The database transaction could not begin" },

@@ -50,12 +50,14 @@ namespace VaultServiceAPILib
 				foreach (VaultRequestItem item in items)
 				{
 					string strPath = item.ItemPath ?? "";
-					if ((item.Type == VaultRequestType.AddFile || item.Type == VaultRequestType.AddFolder) && strPath.LastIndexOf('/') > 0)
+					// An add, undelete or obliterate names an item that is not in the tree: its folder is.
+					if ((item.Type == VaultRequestType.AddFile || item.Type == VaultRequestType.AddFolder || item.Type == VaultRequestType.Undelete
+						|| item.Type == VaultRequestType.Obliterate) && strPath.LastIndexOf('/') > 0)
 						strPath = strPath.Substring(0, strPath.LastIndexOf('/'));
 					item.Response = new VaultResponseItem();
 					item.Response.Status = (rep.Find(strPath) != null || made.Exists(m => string.Compare(strPath, m, true) == 0 || strPath.StartsWith(m + "/", StringComparison.OrdinalIgnoreCase)))
 						? VaultClientException.Success : VaultClientException.ObjectNotFound;
-					if (item is VaultRequestAddFolder || item is VaultRequestAddFile)
+					if (item is VaultRequestAddFolder || item is VaultRequestAddFile || item is VaultRequestUndelete)
 						made.Add(item.ItemPath);
 					else if (item is VaultRequestRename)
 						made.Add(RepositoryPath.GetFolder(item.ItemPath) + "/" + ((VaultRequestRename)item).NewName);
@@ -134,9 +136,9 @@ namespace VaultServiceAPILib
 
 		/// <summary>
 		/// Writes the changes of the new tree against the current one: a new version of each
-		/// object added, renamed, moved or given new content, from the new revision on, and the
-		/// end of each object's version that left the tree. The new tree's objects get the IDs and
-		/// numbers of their new versions.
+		/// object added (or undeleted), renamed, moved or given new content, from the new revision
+		/// on, the end of each object's version that left the tree, and the extended properties
+		/// set. The new tree's objects get the IDs and numbers of their new versions.
 		/// </summary>
 		private static int SaveRepository(VaultTransactionContainer vtc, VaultRepository repCurrent, VaultRepository repNew)
 		{
@@ -152,20 +154,24 @@ namespace VaultServiceAPILib
 				bool bNewContent = vtc.Contents.TryGetValue(o.ID, out content);
 				if (old != null && !bNewContent && old.Name == o.Name && old.ParentID == o.ParentID)
 					continue;
+				// The object's version until now (a new object's is 0, an undeleted one's its last).
+				long nPrevObjVerID = o.ObjVerID;
 				if (old != null)
-					VaultSqlSCC.CloseObjectVersion(vtc.SQLConn, old.ObjVerID, repNew.RevID);
-				o.Version = old == null ? 1 : old.Version + 1;
+					VaultSqlSCC.CloseObjectVersion(vtc.SQLConn, o.ID, repNew.RevID);
+				o.Version++;
 				o.ObjVerID = VaultSqlSCC.AddObjectVersion(vtc.SQLConn, o, vtc.TxID, repNew.RevID);
 				if (bNewContent)
 					VaultSqlSCC.SetContent(vtc.SQLConn, o.ObjVerID, content);
 				else if (!o.IsFolder)
-					VaultSqlSCC.CopyContent(vtc.SQLConn, old.ObjVerID, o.ObjVerID);
+					VaultSqlSCC.CopyContent(vtc.SQLConn, nPrevObjVerID, o.ObjVerID);
 			}
 			foreach (VaultFSObject old in repCurrent.Objects)
 			{
 				if (repNew.FindByID(old.ID) == null)
-					VaultSqlSCC.CloseObjectVersion(vtc.SQLConn, old.ObjVerID, repNew.RevID);
+					VaultSqlSCC.CloseObjectVersion(vtc.SQLConn, old.ID, repNew.RevID);
 			}
+			foreach (KeyValuePair<VaultFSObject, VaultRequestChangeExtProperty> p in vtc.ExtProperties)
+				VaultSqlSCC.SetExtProperties(vtc.SQLConn, p.Key.ID, p.Key.Version, p.Value.Names, p.Value.Values);
 			return VaultResponseCode.S_OK;
 		}
 

@@ -40,6 +40,11 @@ namespace Vault
 		/// The new content of files, by object ID.
 		/// </summary>
 		public readonly Dictionary<long, byte[]> Contents = new Dictionary<long, byte[]>();
+		/// <summary>
+		/// The extended properties set (VaultRequestChangeExtProperty), by the object they are set
+		/// on, written with the version that the transaction leaves it at.
+		/// </summary>
+		public readonly List<KeyValuePair<VaultFSObject, VaultRequestChangeExtProperty>> ExtProperties = new List<KeyValuePair<VaultFSObject, VaultRequestChangeExtProperty>>();
 
 		public VaultTransactionContainer()
 		{
@@ -57,6 +62,14 @@ namespace Vault
 				if (!IntermediateTx.Uploads.TryGetValue(TxItem - 1, out content))
 					content = new byte[0];
 			}
+			SetContent(file, content);
+		}
+
+		/// <summary>
+		/// Gives a file a content.
+		/// </summary>
+		public void SetContent(VaultFSObject file, byte[] content)
+		{
 			Contents[file.ID] = content;
 			file.FileLength = content.Length;
 			file.MD5 = BitConverter.ToString(new VaultMD5CryptoServiceProvider().ComputeHash(content)).Replace("-", "");
@@ -160,9 +173,9 @@ namespace Vault
 
 	/// <summary>
 	/// The changes of a transaction's requests, made on vtc.Rep. Each takes the status of the
-	/// requests before it and changes nothing unless that is S_OK. Pins, shares, branches,
-	/// snapshots, rollbacks, undeletes, obliterations and property changes are not kept by this
-	/// server: they are refused with InvalidRequest.
+	/// requests before it and changes nothing unless that is S_OK. Shares, branches, snapshots
+	/// and changes of an object's own properties are not kept by this server: they are refused
+	/// with InvalidRequest.
 	/// </summary>
 	public sealed class VaultTransaction
 	{
@@ -190,6 +203,64 @@ namespace Vault
 		{
 			VaultFSObject o = vtc.Rep.Find(strPath);
 			return (o == null || o.Parent == null) ? null : o;
+		}
+
+		/// <summary>
+		/// Whether the object (with bUnder: or one under it) is pinned.
+		/// </summary>
+		private static bool Pinned(VaultTransactionContainer vtc, VaultFSObject o, bool bUnder)
+		{
+			List<long> ids = new List<long>();
+			Stack<VaultFSObject> todo = new Stack<VaultFSObject>();
+			todo.Push(o);
+			while (todo.Count > 0)
+			{
+				VaultFSObject f = todo.Pop();
+				ids.Add(f.ID);
+				if (bUnder)
+					f.Children.ForEach(todo.Push);
+			}
+			return VaultSqlSCC.IsPinned(vtc.SQLConn, ids.ToArray());
+		}
+
+		/// <summary>
+		/// The object last deleted from the folder of a path under the path's name (of those
+		/// deleted with it, when a deleted folder's ID is given), or null.
+		/// </summary>
+		private static VaultDeletedObject Deleted(VaultTransactionContainer vtc, long nFolderID, string strName, long nTxID)
+		{
+			List<long> parentIDs;
+			VaultDeletedObject found = null;
+			foreach (VaultDeletedObject d in VaultSqlSCC.GetDeletedObjects(vtc.SQLConn, new long[] { nFolderID }, out parentIDs))
+			{
+				if ((strName == null || string.Compare(d.FullPath, strName, StringComparison.OrdinalIgnoreCase) == 0) && (nTxID == 0 || d.TxID == nTxID)
+					&& vtc.Rep.FindByID(d.ObjID) == null && (found == null || d.TxID > found.TxID))
+					found = d;
+			}
+			return found;
+		}
+
+		/// <summary>
+		/// Puts a deleted object back into a folder as its last version stood, and the objects
+		/// deleted with it under it.
+		/// </summary>
+		private static void Restore(VaultTransactionContainer vtc, VaultDeletedObject d, VaultFSObject folder)
+		{
+			VaultFSObject last = VaultSqlSCC.GetObjectVersion(vtc.SQLConn, d.ObjID, 0);
+			VaultFSObject o = last.IsFolder ? new VaultFolder() : new VaultFSObject();
+			o.ID = last.ID;
+			o.Name = last.Name;
+			o.IsFolder = last.IsFolder;
+			o.StandAs(last);
+			vtc.Rep.Add(o, folder);
+			if (!o.IsFolder)
+				vtc.SetContent(o, VaultSqlSCC.GetContent(vtc.SQLConn, vtc.Rep.RepID, last.ObjVerID));
+			List<long> parentIDs;
+			foreach (VaultDeletedObject child in VaultSqlSCC.GetDeletedObjects(vtc.SQLConn, new long[] { o.ID }, out parentIDs))
+			{
+				if (child.TxID == d.TxID)
+					Restore(vtc, child, o);
+			}
 		}
 
 		private static int Add(VaultTransactionContainer vtc, string strPath, bool bFolder)
@@ -231,6 +302,8 @@ namespace Vault
 				VaultFSObject o = Item(vtc, req.ItemPath);
 				if (o == null || o.IsFolder)
 					return VaultClientException.ObjectNotFound;
+				if (Pinned(vtc, o, false))
+					return VaultClientException.ItemPinned;
 				vtc.SetContent(o);
 				vtc.UndoCheckouts.Add(new VaultRequestUndoCheckOut { ItemPath = req.ItemPath, Hostname = vtc.Hostname, ID = o.ID });
 				return VaultResponseCode.S_OK;
@@ -244,6 +317,8 @@ namespace Vault
 				VaultFSObject o = Item(vtc, req.ItemPath);
 				if (o == null || req.Type == VaultRequestType.DestroyBranch)
 					return o == null ? VaultClientException.ObjectNotFound : VaultClientException.InvalidRequest;
+				if (Pinned(vtc, o, true))
+					return VaultClientException.ItemPinned;
 				vtc.NamespaceChangeList.Add(o.FullPath);
 				vtc.Rep.Remove(o);
 				return VaultResponseCode.S_OK;
@@ -261,6 +336,8 @@ namespace Vault
 					return VaultClientException.InvalidRequest;
 				if (NameTaken(o.Parent, req.NewName, o))
 					return VaultClientException.DuplicateName;
+				if (Pinned(vtc, o, false))
+					return VaultClientException.ItemPinned;
 				vtc.NamespaceChangeList.Add(o.FullPath);
 				o.Name = req.NewName;
 				return VaultResponseCode.S_OK;
@@ -282,6 +359,8 @@ namespace Vault
 				}
 				if (NameTaken(dest, o.Name, o))
 					return VaultClientException.DuplicateName;
+				if (Pinned(vtc, o, false))
+					return VaultClientException.ItemPinned;
 				vtc.NamespaceChangeList.Add(o.FullPath);
 				vtc.Rep.Move(o, dest);
 				return VaultResponseCode.S_OK;
@@ -295,17 +374,56 @@ namespace Vault
 
 		public static int PreCheckProcessSetExtProperties(int nStatus, VaultRequestChangeExtProperty req, bool bApply, VaultTransactionContainer vtc)
 		{
-			return Refuse(nStatus);
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject o = vtc.Rep.Find(req.ItemPath);
+				if (o == null)
+					return VaultClientException.ObjectNotFound;
+				if (req.Names == null || req.Values == null || req.Names.Length != req.Values.Length)
+					return VaultClientException.InvalidRequest;
+				vtc.ExtProperties.Add(new KeyValuePair<VaultFSObject, VaultRequestChangeExtProperty>(o, req));
+				return VaultResponseCode.S_OK;
+			});
 		}
 
+		/// <summary>
+		/// Pins an item at a version it has had (0: its current one), and has the tree hold it at
+		/// that version.
+		/// </summary>
 		public static int PreCheckProcessPin(int nStatus, VaultRequestPin req, bool bApply, VaultTransactionContainer vtc)
 		{
-			return Refuse(nStatus);
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject o = Item(vtc, req.ItemPath);
+				if (o == null)
+					return VaultClientException.ObjectNotFound;
+				if (Pinned(vtc, o, false))
+					return VaultClientException.ItemPinned;
+				VaultFSObject version = VaultSqlSCC.GetObjectVersion(vtc.SQLConn, o.ID, req.Version);
+				if (version == null || req.Version < 0)
+					return VaultClientException.InvalidRequest;
+				VaultSqlSCC.Pin(vtc.SQLConn, o.ID, version.Version, vtc.TxID);
+				o.StandAs(version);
+				return VaultResponseCode.S_OK;
+			});
 		}
 
+		/// <summary>
+		/// Ends an item's pin; the tree holds its latest version again.
+		/// </summary>
 		public static int PreCheckProcessUnpin(int nStatus, VaultRequestUnpin req, bool bApply, VaultTransactionContainer vtc)
 		{
-			return Refuse(nStatus);
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject o = Item(vtc, req.ItemPath);
+				if (o == null)
+					return VaultClientException.ObjectNotFound;
+				if (!Pinned(vtc, o, false))
+					return VaultClientException.InvalidRequest;
+				VaultSqlSCC.Unpin(vtc.SQLConn, o.ID, vtc.TxID);
+				o.StandAs(VaultSqlSCC.GetObjectVersion(vtc.SQLConn, o.ID, 0));
+				return VaultResponseCode.S_OK;
+			});
 		}
 
 		public static int PreCheckProcessShare(int nStatus, VaultRequestShare req, bool bApply, VaultTransactionContainer vtc)
@@ -318,20 +436,86 @@ namespace Vault
 			return Refuse(nStatus);
 		}
 
+		/// <summary>
+		/// Gives a file the content of an earlier version, as its new version.
+		/// </summary>
 		public static int PreCheckProcessRollback(int nStatus, VaultRequestRollback req, bool bApply, VaultTransactionContainer vtc)
 		{
-			return Refuse(nStatus);
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject o = Item(vtc, req.ItemPath);
+				if (o == null || o.IsFolder)
+					return VaultClientException.ObjectNotFound;
+				if (Pinned(vtc, o, false))
+					return VaultClientException.ItemPinned;
+				VaultFSObject version = req.Version > 0 && req.Version < o.Version ? VaultSqlSCC.GetObjectVersion(vtc.SQLConn, o.ID, req.Version) : null;
+				if (version == null)
+					return VaultClientException.InvalidRequest;
+				vtc.SetContent(o, VaultSqlSCC.GetContent(vtc.SQLConn, vtc.Rep.RepID, version.ObjVerID));
+				return VaultResponseCode.S_OK;
+			});
 		}
 
+		/// <summary>
+		/// Brings the object last deleted from a path back into its folder, with its history and
+		/// the objects deleted with it.
+		/// </summary>
 		public static int PreCheckProcessUndelete(int nStatus, VaultRequestUndelete req, bool bApply, VaultTransactionContainer vtc)
 		{
-			return Refuse(nStatus);
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject folder = vtc.Rep.Find(RepositoryPath.GetFolder(req.ItemPath));
+				VaultDeletedObject d = folder == null ? null : Deleted(vtc, folder.ID, RepositoryPath.GetLeafName(req.ItemPath), 0);
+				if (d == null)
+					return VaultClientException.ObjectNotFound;
+				if (NameTaken(folder, d.FullPath, null))
+					return VaultClientException.DuplicateName;
+				Restore(vtc, d, folder);
+				return VaultResponseCode.S_OK;
+			});
 		}
 
+		/// <summary>
+		/// Removes the object last deleted from a path, the objects under it and all their
+		/// versions from the database; obliteratedFolders gets their paths. An object that
+		/// another was branched from stays: the branches go into branchedFolders.
+		/// </summary>
 		public static int PreCheckProcessObliterate(int nStatus, VaultRequestObliterate req, ref VaultStringColl obliteratedFolders, ref VaultStringColl branchedFolders,
 			bool bApply, VaultTransactionContainer vtc)
 		{
-			return Refuse(nStatus);
+			VaultStringColl obliterated = obliteratedFolders, branched = branchedFolders;
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject folder = vtc.Rep.Find(RepositoryPath.GetFolder(req.ItemPath));
+				VaultDeletedObject d = folder == null ? null : Deleted(vtc, folder.ID, RepositoryPath.GetLeafName(req.ItemPath), 0);
+				if (d == null)
+					return vtc.Rep.Find(req.ItemPath) != null ? VaultClientException.InvalidRequest : VaultClientException.ObjectNotFound;
+				List<long> ids = new List<long>();
+				Stack<KeyValuePair<VaultDeletedObject, string>> todo = new Stack<KeyValuePair<VaultDeletedObject, string>>();
+				todo.Push(new KeyValuePair<VaultDeletedObject, string>(d, folder.FullPath + "/" + d.FullPath));
+				while (todo.Count > 0)
+				{
+					KeyValuePair<VaultDeletedObject, string> o = todo.Pop();
+					ids.Add(o.Key.ObjID);
+					obliterated.Add(o.Value);
+					List<long> parentIDs;
+					foreach (VaultDeletedObject child in VaultSqlSCC.GetDeletedObjects(vtc.SQLConn, new long[] { o.Key.ObjID }, out parentIDs))
+						todo.Push(new KeyValuePair<VaultDeletedObject, string>(child, o.Value + "/" + child.FullPath));
+				}
+				foreach (long nBranchID in VaultSqlSCC.GetBranchedObjects(vtc.SQLConn, ids.ToArray()))
+				{
+					VaultFSObject b = vtc.Rep.FindByID(nBranchID);
+					if (b != null && !ids.Contains(nBranchID))
+						branched.Add(b.FullPath);
+				}
+				if (branched.Count > 0)
+				{
+					obliterated.Clear();
+					return VaultClientException.InvalidRequest;
+				}
+				VaultSqlSCC.ObliterateObjects(vtc.SQLConn, ids.ToArray());
+				return VaultResponseCode.S_OK;
+			});
 		}
 	}
 }

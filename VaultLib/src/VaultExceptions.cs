@@ -82,6 +82,7 @@ namespace VaultLib
 		public const int ServerError = 1108;
 		public const int RepositoryLockFailed = 1202;
 		public const int CheckedOutByAnotherUser = 1203;
+		public const int ItemPinned = 1204;
 		public const int TransactionInProgress = 1300;
 		public const int TransactionNotFound = 1301;
 		public const int TransactionOpenFailed = 1302;

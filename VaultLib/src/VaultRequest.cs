@@ -194,9 +194,13 @@ namespace VaultLib
 		public VaultRequestBranch() { Type = VaultRequestType.BranchFolder; }
 	}
 
+	/// <summary>
+	/// Holds the item at ItemPath at a version (0: its current one) until it is unpinned.
+	/// </summary>
 	[Serializable]
 	public class VaultRequestPin : VaultRequestItem
 	{
+		public long Version;
 		public VaultRequestPin() { Type = VaultRequestType.Pin; }
 	}
 
@@ -206,18 +210,28 @@ namespace VaultLib
 		public VaultRequestUnpin() { Type = VaultRequestType.Unpin; }
 	}
 
+	/// <summary>
+	/// Brings back the object last deleted from ItemPath, with what it held.
+	/// </summary>
 	[Serializable]
 	public class VaultRequestUndelete : VaultRequestItem
 	{
 		public VaultRequestUndelete() { Type = VaultRequestType.Undelete; }
 	}
 
+	/// <summary>
+	/// Gives the file at ItemPath the content of its earlier version Version, as a new version.
+	/// </summary>
 	[Serializable]
 	public class VaultRequestRollback : VaultRequestItem
 	{
+		public long Version;
 		public VaultRequestRollback() { Type = VaultRequestType.Rollback; }
 	}
 
+	/// <summary>
+	/// Removes the object last deleted from ItemPath, and all its versions, for good.
+	/// </summary>
 	[Serializable]
 	public class VaultRequestObliterate : VaultRequestItem
 	{
@@ -230,9 +244,15 @@ namespace VaultLib
 		public VaultRequestChangeProperty() { Type = VaultRequestType.ChangeProperty; }
 	}
 
+	/// <summary>
+	/// Sets extended properties of the item at ItemPath (Names[i] to Values[i]), from the version
+	/// the transaction leaves it at on.
+	/// </summary>
 	[Serializable]
 	public class VaultRequestChangeExtProperty : VaultRequestItem
 	{
+		public string[] Names;
+		public string[] Values;
 		public VaultRequestChangeExtProperty() { Type = VaultRequestType.ChangeExtProperty; }
 	}
 

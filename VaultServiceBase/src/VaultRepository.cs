@@ -33,6 +33,18 @@ namespace VaultServiceBase
 		}
 
 		/// <summary>
+		/// Stands in the tree as another version of the object, where it stands.
+		/// </summary>
+		public void StandAs(VaultFSObject version)
+		{
+			ObjVerID = version.ObjVerID;
+			Version = version.Version;
+			FileLength = version.FileLength;
+			MD5 = version.MD5;
+			ModDate = version.ModDate;
+		}
+
+		/// <summary>
 		/// The path from the root, as "$/folder/file".
 		/// </summary>
 		public string FullPath

@@ -97,12 +97,21 @@ namespace VaultServiceSQL
 		}
 
 		/// <summary>
-		/// The files and folders of a repository's tree at a revision.
+		/// The files and folders of a repository's tree at a revision; an object pinned then
+		/// stands as its pinned version, where it stands.
 		/// </summary>
 		public static List<VaultFSObject> GetTreeObjects(VaultSqlConn conn, int nRepID, long nRevision)
 		{
-			return ReadTreeObjects(conn.ExecuteReader(TreeObjectColumns +
+			List<VaultFSObject> objects = ReadTreeObjects(conn.ExecuteReader(TreeObjectColumns +
 				"WHERE o.repid = @p0 AND v.fromrevision <= @p1 AND (v.torevision IS NULL OR v.torevision > @p1)", nRepID, nRevision));
+			foreach (VaultFSObject pinned in ReadTreeObjects(conn.ExecuteReader(TreeObjectColumns + "JOIN pins p ON p.objid = v.objid AND p.version = v.version " +
+				"WHERE o.repid = @p0 AND p.fromrevision <= @p1 AND (p.torevision IS NULL OR p.torevision > @p1)", nRepID, nRevision)))
+			{
+				VaultFSObject o = objects.Find(x => x.ID == pinned.ID);
+				if (o != null)
+					o.StandAs(pinned);
+			}
+			return objects;
 		}
 
 		/// <summary>

@@ -120,9 +120,94 @@ namespace VaultServiceSQL
 			return Convert.ToInt64(conn.ExecuteScalar("SELECT nextval(pg_get_serial_sequence('fsobjects', 'objid'))"));
 		}
 
+		/// <summary>
+		/// Adds the object, unless it is there already (an undeleted one).
+		/// </summary>
 		public static void AddObject(VaultSqlConn conn, long nObjID, int nRepID, bool bIsFolder)
 		{
-			conn.ExecuteNonQuery("INSERT INTO fsobjects (objid, repid, isfolder) VALUES (@p0, @p1, @p2)", nObjID, nRepID, bIsFolder);
+			conn.ExecuteNonQuery("INSERT INTO fsobjects (objid, repid, isfolder) VALUES (@p0, @p1, @p2) ON CONFLICT (objid) DO NOTHING", nObjID, nRepID, bIsFolder);
+		}
+
+		/// <summary>
+		/// Removes objects and all their versions for good.
+		/// </summary>
+		public static void ObliterateObjects(VaultSqlConn conn, long[] objIDs)
+		{
+			conn.ExecuteNonQuery("DELETE FROM fsobjects WHERE objid = ANY(@p0)", objIDs);
+		}
+
+		/// <summary>
+		/// The objects branched from any of the objects.
+		/// </summary>
+		public static List<long> GetBranchedObjects(VaultSqlConn conn, long[] fromObjIDs)
+		{
+			List<long> ids = new List<long>();
+			using (DbDataReader r = conn.ExecuteReader("SELECT DISTINCT objid FROM branchpoints WHERE fromobjid = ANY(@p0)", fromObjIDs))
+			{
+				while (r.Read())
+					ids.Add(r.GetInt64(0));
+			}
+			return ids;
+		}
+
+		/// <summary>
+		/// Version nVersion of an object (0: its latest), as a tree holds it, or null.
+		/// </summary>
+		public static VaultFSObject GetObjectVersion(VaultSqlConn conn, long nObjID, long nVersion)
+		{
+			return ReadTreeObjects(conn.ExecuteReader(TreeObjectColumns + "WHERE v.objid = @p0 AND (@p1 = 0 OR v.version = @p1) ORDER BY v.version DESC LIMIT 1",
+				nObjID, nVersion)).Find(o => true);
+		}
+
+		/// <summary>
+		/// Whether any of the objects is pinned.
+		/// </summary>
+		public static bool IsPinned(VaultSqlConn conn, long[] objIDs)
+		{
+			return conn.ExecuteScalar("SELECT 1 FROM pins WHERE objid = ANY(@p0) AND torevision IS NULL", objIDs) != null;
+		}
+
+		/// <summary>
+		/// Pins an object at a version from nRevision on.
+		/// </summary>
+		public static void Pin(VaultSqlConn conn, long nObjID, long nVersion, long nRevision)
+		{
+			conn.ExecuteNonQuery("INSERT INTO pins (objid, version, fromrevision) VALUES (@p0, @p1, @p2)", nObjID, nVersion, nRevision);
+		}
+
+		/// <summary>
+		/// Ends an object's pin at nRevision.
+		/// </summary>
+		public static void Unpin(VaultSqlConn conn, long nObjID, long nRevision)
+		{
+			conn.ExecuteNonQuery("UPDATE pins SET torevision = @p1 WHERE objid = @p0 AND torevision IS NULL", nObjID, nRevision);
+		}
+
+		/// <summary>
+		/// Sets extended properties of an object from its version nVersion on.
+		/// </summary>
+		public static void SetExtProperties(VaultSqlConn conn, long nObjID, long nVersion, string[] names, string[] values)
+		{
+			for (int i = 0; i < names.Length; i++)
+			{
+				conn.ExecuteNonQuery("INSERT INTO extproperties (objid, fromversion, name, value) VALUES (@p0, @p1, @p2, @p3) " +
+					"ON CONFLICT (objid, fromversion, name) DO UPDATE SET value = @p3", nObjID, nVersion, names[i], values[i] ?? "");
+			}
+		}
+
+		/// <summary>
+		/// The extended properties of an object at its version nVersion.
+		/// </summary>
+		public static VaultNameValueCollection GetExtProperties(VaultSqlConn conn, long nObjID, long nVersion)
+		{
+			VaultNameValueCollection coll = new VaultNameValueCollection();
+			using (DbDataReader r = conn.ExecuteReader("SELECT DISTINCT ON (name) name, value FROM extproperties WHERE objid = @p0 AND fromversion <= @p1 " +
+				"ORDER BY name, fromversion DESC", nObjID, nVersion))
+			{
+				while (r.Read())
+					coll.Add(r.GetString(0), r.GetString(1));
+			}
+			return coll;
 		}
 
 		/// <summary>
@@ -136,11 +221,11 @@ namespace VaultServiceSQL
 		}
 
 		/// <summary>
-		/// Ends a version's standing in the tree at nRevision.
+		/// Ends the standing in the tree of an object's latest version at nRevision.
 		/// </summary>
-		public static void CloseObjectVersion(VaultSqlConn conn, long nObjVerID, long nRevision)
+		public static void CloseObjectVersion(VaultSqlConn conn, long nObjID, long nRevision)
 		{
-			conn.ExecuteNonQuery("UPDATE fsobjectversions SET torevision = @p1 WHERE objverid = @p0", nObjVerID, nRevision);
+			conn.ExecuteNonQuery("UPDATE fsobjectversions SET torevision = @p1 WHERE objid = @p0 AND torevision IS NULL", nObjID, nRevision);
 		}
 
 		/// <summary>
