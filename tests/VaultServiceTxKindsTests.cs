@@ -111,20 +111,23 @@ public partial class VaultServiceTxTests
 	{
 		VaultServiceClient c = _server.AdminClient();
 		int nRepID = _server.AddRepository("TxObliterate");
-		Commit(c, nRepID, new[] { Add("$/old", true), Add("$/old/a.txt"), Add("$/b.txt") }, null, "a", "b");
-		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestDelete { ItemPath = "$/old" } });
+		Commit(c, nRepID, new[] { Add("$/old", true), Add("$/old/a.txt"), Add("$/b.txt"), Add("$/was", true), Add("$/was/m.txt") }, null, "a", "b", null, "m");
+		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestMove { ItemPath = "$/was/m.txt", DestFolderPath = "$" } });
+		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestDelete { ItemPath = "$/old" }, new VaultRequestDelete { ItemPath = "$/was" } });
 
-		// Only a deleted object is obliterated.
+		// Only a deleted object is obliterated, and not a folder that a live object's history
+		// stands in.
 		VaultResponseItem[] responses;
 		Assert.Equal(1007, TryCommit(c, nRepID, out responses, new VaultRequestObliterate { ItemPath = "$/b.txt" }));
+		Assert.Equal(1007, TryCommit(c, nRepID, out responses, new VaultRequestObliterate { ItemPath = "$/was" }));
 		Assert.Equal(0, TryCommit(c, nRepID, out responses, new VaultRequestObliterate { ItemPath = "$/old" }));
 		Assert.Equal(new[] { "$/old", "$/old/a.txt" }, ((VaultResponseObliterate)responses[0]).ObliteratedObjects);
 
 		VaultDeletedObject[] deleted = null;
 		Assert.Equal(0, c.ListDeletedObjects(nRepID, "$", true, ref deleted));
-		Assert.Empty(deleted);
-		Assert.Equal(1L, Convert.ToInt64(_server.Sql("sgvault", "SELECT count(*) FROM fsobjectversions v JOIN fsobjects o ON o.objid = v.objid WHERE o.repid = @p0 AND v.name <> '$'", nRepID)));
-		Assert.Equal(new Dictionary<string, string> { { "b.txt", "b" } }, Download(nRepID, "$", 0));
+		Assert.Equal(new[] { "$/was" }, deleted.Select(d => d.FullPath));
+		Assert.Equal(0L, Convert.ToInt64(_server.Sql("sgvault", "SELECT count(*) FROM fsobjectversions v JOIN fsobjects o ON o.objid = v.objid WHERE o.repid = @p0 AND v.name IN ('old', 'a.txt')", nRepID)));
+		Assert.Equal(new Dictionary<string, string> { { "b.txt", "b" }, { "m.txt", "m" } }, Download(nRepID, "$", 0));
 	}
 
 	[Fact]

@@ -478,7 +478,8 @@ namespace Vault
 		/// <summary>
 		/// Removes the object last deleted from a path, the objects under it and all their
 		/// versions from the database; obliteratedFolders gets their paths. An object that
-		/// another was branched from stays: the branches go into branchedFolders.
+		/// another was branched from stays (the branches go into branchedFolders), and so does a
+		/// folder that a version of a live object stood in.
 		/// </summary>
 		public static int PreCheckProcessObliterate(int nStatus, VaultRequestObliterate req, ref VaultStringColl obliteratedFolders, ref VaultStringColl branchedFolders,
 			bool bApply, VaultTransactionContainer vtc)
@@ -508,12 +509,11 @@ namespace Vault
 					if (b != null && !ids.Contains(nBranchID))
 						branched.Add(b.FullPath);
 				}
-				if (branched.Count > 0)
+				if (branched.Count > 0 || !VaultSqlSCC.ObliterateObjects(vtc.SQLConn, ids.ToArray()))
 				{
 					obliterated.Clear();
 					return VaultClientException.InvalidRequest;
 				}
-				VaultSqlSCC.ObliterateObjects(vtc.SQLConn, ids.ToArray());
 				return VaultResponseCode.S_OK;
 			});
 		}

@@ -129,11 +129,15 @@ namespace VaultServiceSQL
 		}
 
 		/// <summary>
-		/// Removes objects and all their versions for good.
+		/// Removes objects and all their versions for good; false, removing nothing, when a version
+		/// of another object stood in one of them.
 		/// </summary>
-		public static void ObliterateObjects(VaultSqlConn conn, long[] objIDs)
+		public static bool ObliterateObjects(VaultSqlConn conn, long[] objIDs)
 		{
+			if (conn.ExecuteScalar("SELECT 1 FROM fsobjectversions WHERE parentobjid = ANY(@p0) AND NOT objid = ANY(@p0)", objIDs) != null)
+				return false;
 			conn.ExecuteNonQuery("DELETE FROM fsobjects WHERE objid = ANY(@p0)", objIDs);
+			return true;
 		}
 
 		/// <summary>
