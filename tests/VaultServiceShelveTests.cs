@@ -68,12 +68,16 @@ public partial class VaultServiceTxTests
 		VaultUser u = AddUser();
 		int nRepID = _server.AddRepository("TxBlameUsers");
 		Commit(_server.AdminClient(), nRepID, new[] { Add("$/a.txt") }, "one\ntwo\nthree");
-		Commit(Login(u.Login, "pw"), nRepID, new VaultRequestItem[] { new VaultRequestCheckIn { ItemPath = "$/a.txt" } }, "one\nTWO\nthree\nfour");
+		Commit(Login(u.Login, "pw"), nRepID, new VaultRequestItem[] { new VaultRequestCheckIn { ItemPath = "$/a.txt" } }, "one\nTWO\nthree\nfour\n");
 
 		VaultServiceClient c = _server.AdminClient();
 		VaultBlameNode[] blames = null;
 		Assert.Equal(0, c.Blame(nRepID, "$/a.txt", 0, 0, ref blames));
 		Assert.Equal(new[] { "one:1:admin", "TWO:2:" + u.Login, "three:1:admin", "four:2:" + u.Login }, blames.Select(b => b.Line + ":" + b.Version + ":" + b.UserLogin));
+		VaultBlameRegionResponse regions = null;
+		Assert.Equal(0, c.BlameRegion(nRepID, "$/a.txt", 0, 1, 0, ref regions));
+		Assert.Equal(new[] { "1-1:1", "2-2:2", "3-3:1", "4-4:2" }, regions.Regions.Select(r => r.StartLine + "-" + r.EndLine + ":" + r.Version));
+		Assert.Equal(1007, c.BlameRegion(nRepID, "$/a.txt", 0, 5, 0, ref regions));
 		Assert.Equal(0, c.Blame(nRepID, "$/a.txt", 2, 0, ref blames));
 		Assert.All(blames, b => Assert.Equal(2, b.Version));
 		Assert.Equal(0, c.Blame(nRepID, "$/a.txt", 0, 1, ref blames));

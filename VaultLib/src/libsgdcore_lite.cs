@@ -43,13 +43,17 @@ namespace VaultLib
 		private libsgdcore_lite() {}
 
 		/// <summary>
-		/// Splits a text at "\r\n" or "\n"; a null text has no lines.
+		/// Splits a text at "\r\n" or "\n"; a final line break ends the last line, and a null
+		/// text has no lines.
 		/// </summary>
 		public static string[] GetLinesFromString(string s)
 		{
 			if (s == null)
 				return new string[0];
-			return s.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+			string[] lines = s.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
+			if (s.EndsWith("\n"))
+				Array.Resize(ref lines, lines.Length - 1);
+			return lines;
 		}
 
 		/// <summary>
