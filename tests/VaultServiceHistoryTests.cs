@@ -99,5 +99,13 @@ public partial class VaultServiceTxTests
 		Assert.Equal(0, c.ListDeletedObjects(nRepID, "$", true, ref deleted));
 		Assert.Equal(new[] { "$/d/f.txt", "$/g.txt" }, deleted.Select(d => d.FullPath).OrderBy(p => p, StringComparer.Ordinal));
 		AssertFault("1013", () => c.ListDeletedObjects(nRepID, "$/m.txt", false, ref deleted));
+
+		// The history of a folder names a deleted item by the path it had where it was deleted.
+		int nRows = 0;
+		string strToken = null;
+		Assert.Equal(0, c.BeginHistoryQuery(new VaultHistoryQueryRequest { RepID = nRepID, TopName = "$/d", BeginDate = VaultDate.EmptyDate(), EndDate = VaultDate.EmptyDate() }, 0, ref nRows, ref strToken));
+		VaultHistoryItem[] items = null;
+		Assert.Equal(0, c.GetHistoryQueryItems(strToken, 0, nRows - 1, ref items));
+		Assert.Equal(new[] { "$/d/f.txt", "$/d" }, items.Select(i => i.Name));
 	}
 }

@@ -92,6 +92,12 @@ namespace VaultServiceAPILib
 					if (o != null)
 						i.Name = o.FullPath;
 				}
+				List<long> parentIDs;
+				foreach (VaultDeletedObject d in VaultSqlSCC.GetDeletedObjects(conn, objIDs, out parentIDs))
+				{
+					VaultFSObject o = TreeManager.GetRepository(conn, reqHQ.RepID, VaultSqlSCC.GetTxRevision(conn, reqHQ.RepID, d.TxID) - 1).FindByID(d.ObjID);
+					items.FindAll(i => i.ObjID == d.ObjID).ForEach(i => i.Name = o.FullPath);
+				}
 				return VaultClientException.Success;
 			});
 			if (nStatus != VaultClientException.Success)
