@@ -124,5 +124,25 @@ public partial class VaultServiceTxTests
 		web.Post("Group.aspx?gid=" + nGroupID, "ButtonArrowLeft", "ListBoxUsersInGroup", strUserID);
 		web.Post("Group.aspx?gid=" + nGroupID, "ButtonSubmit");
 		Assert.Equal(0L, _server.Sql("sgmaster", "SELECT count(*) FROM groupmembers WHERE groupid = @p0", nGroupID));
+
+		web.Get("Group.aspx?gid=" + int.MaxValue);
+		Assert.Equal(200, web.Status);
+		Assert.StartsWith("An error occurred loading the group details: ", Assert.Single(web.Messages("error")));
+	}
+
+	[Fact]
+	public void ANewRepositoryGroupIsSharedWithNoOtherRepository()
+	{
+		int nRepID = _server.AddRepository("PageGroupOwner"), nOtherID = _server.AddRepository("PageGroupOther");
+		string strPage = "Group.aspx?gid=new&repid=" + nRepID, strName = "g" + Guid.NewGuid().ToString("N").Substring(0, 10);
+		WebPageClient web = AdminPages();
+		web.Get(strPage);
+		var fields = WebPageClient.Fields(web.Html);
+		string strRow = fields.Single(f => f.Key.EndsWith("$HiddenFieldRepID") && f.Value == nOtherID.ToString()).Key;
+		Assert.Equal("No access", fields[strRow.Replace("HiddenFieldRepID", "DropDownListAccessLevel")]);
+
+		web.Post(strPage, "ButtonSubmit", "TextBoxName", strName);
+		Assert.Equal(302, web.Status);
+		Assert.Equal(0, Convert.ToInt32(_server.Sql("sgmaster", "SELECT s.permission FROM groupshares s JOIN groups g ON g.groupid = s.groupid WHERE g.name = @p0 AND s.shareid = @p1", strName, nOtherID)));
 	}
 }

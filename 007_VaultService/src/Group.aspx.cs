@@ -196,6 +196,7 @@ namespace VaultService
                     if (ret != 0)
                     {
                         ShowErrorMessage("An error occurred loading the group details: " + Helpers.ErrorMessage(ret));
+                        MultiViewGroup.Visible = false;
                         return;
                     }
 

@@ -20,12 +20,12 @@ namespace VaultWebLib
 			VaultGroupDetails gd = null;
 			if (int.TryParse(strGroupID, out nGroupID))
 				VaultAdminServiceAPI.GetGroupDetails(nGroupID, out gd);
-			return gd ?? new VaultGroupDetails();
+			return gd ?? new VaultGroupDetails { OwnerID = -1 };
 		}
 
 		/// <summary>
-		/// Every repository, with the permission the group (gid; "new": none yet) is shared
-		/// with, or that of its owner.
+		/// Every repository, with the permission the group (gid; "new": owned by none and shared
+		/// with none yet) is shared with, or that of its owner.
 		/// </summary>
 		public static List<GroupShareData> GetRepositoryShares(string gid)
 		{
