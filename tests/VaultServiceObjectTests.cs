@@ -37,6 +37,7 @@ public partial class VaultServiceTxTests
 		VaultUser u = AddUser();
 		VaultServiceClient c = Login(u.Login, "pw"), admin = _server.AdminClient();
 		int nRepID = _server.AddRepository("TxComment");
+		Allow(nRepID, u);
 		long nTx1 = Commit(admin, nRepID, new[] { Add("$/d", true), Add("$/d/a.txt") }, null, "a");
 		long nTx2 = Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestCheckIn { ItemPath = "$/d/a.txt" } }, "b");
 
@@ -85,6 +86,7 @@ public partial class VaultServiceTxTests
 		VaultUser u = AddUser();
 		VaultServiceClient c = Login(u.Login, "pw");
 		int nRepID = _server.AddRepository("TxCloak");
+		Allow(nRepID, u);
 		Commit(c, nRepID, new[] { Add("$/d", true), Add("$/d/sub", true) });
 
 		Assert.Equal(0, c.CloakObject(nRepID, "$/d/sub"));
@@ -145,6 +147,7 @@ public partial class VaultServiceTxTests
 		VaultUser u = AddUser();
 		VaultServiceClient c = Login(u.Login, "pw");
 		int nRepID = _server.AddRepository("TxShelveGet");
+		Allow(nRepID, u);
 		Commit(c, nRepID, new[] { Add("$/a.txt") }, "a");
 		string strShelveID;
 		Assert.Equal(0, c.BeginSaveShelveSet(new ShelvesetDetails { Name = "wip", RepositoryId = nRepID,
@@ -214,6 +217,7 @@ public partial class VaultServiceTxTests
 		VaultUser u = AddUser();
 		VaultServiceClient c = Login(u.Login, "pw");
 		int nRepID = _server.AddRepository("TxNotify");
+		Allow(nRepID, u);
 		Commit(c, nRepID, new[] { Add("$/a.txt") }, "a");
 
 		string strPlugin = "Indexer" + Guid.NewGuid().ToString("N"), strURL;

@@ -23,6 +23,7 @@ public partial class VaultServiceTxTests
 		VaultUser u = AddUser();
 		VaultServiceClient c = Login(u.Login, "pw");
 		int nRepID = _server.AddRepository("TxShelve");
+		Allow(nRepID, u);
 		Commit(c, nRepID, new[] { Add("$/d", true), Add("$/d/a.txt") }, null, "a");
 
 		ShelvesetDetails ss = new ShelvesetDetails { Name = "wip", RepositoryId = nRepID,
@@ -67,6 +68,7 @@ public partial class VaultServiceTxTests
 	{
 		VaultUser u = AddUser();
 		int nRepID = _server.AddRepository("TxBlameUsers");
+		Allow(nRepID, u);
 		Commit(_server.AdminClient(), nRepID, new[] { Add("$/a.txt") }, "one\ntwo\nthree");
 		Commit(Login(u.Login, "pw"), nRepID, new VaultRequestItem[] { new VaultRequestCheckIn { ItemPath = "$/a.txt" } }, "one\nTWO\nthree\nfour");
 
@@ -105,6 +107,7 @@ public partial class VaultServiceTxTests
 		VaultUser u = AddUser();
 		VaultServiceClient c = Login(u.Login, "pw");
 		int nRepID = _server.AddRepository("TxWatch");
+		Allow(nRepID, u);
 		Commit(c, nRepID, new[] { Add("$/d", true), Add("$/d/a.txt") }, null, "a");
 
 		Assert.Equal(0, c.SubscribeWatcher(nRepID, "$/d/a.txt", VaultWatcherType.CheckIns));

@@ -48,11 +48,12 @@ public partial class VaultServiceTxTests
 	}
 
 	/// <summary>
-	/// The files under a path at a revision, downloaded on a new session: their text by path.
+	/// The files under a path at a revision, downloaded on a new session (the admin's unless a
+	/// user is given): their text by path.
 	/// </summary>
-	private Dictionary<string, string> Download(int nRepID, string strPath, long nRevision)
+	private Dictionary<string, string> Download(int nRepID, string strPath, long nRevision, VaultUser u = null)
 	{
-		VaultServiceClient c = _server.AdminClient();
+		VaultServiceClient c = u == null ? _server.AdminClient() : Login(u.Login, "pw");
 		VaultRequestGetFile[] requests = { new VaultRequestGetFile { ItemPath = strPath, Revision = nRevision } };
 		string strDownloadID = null;
 		Assert.Equal(0, c.BeginDownloadFiles(nRepID, ref requests, ref strDownloadID));
@@ -77,6 +78,14 @@ public partial class VaultServiceTxTests
 	private VaultUser AddUser()
 	{
 		return _server.AddUser("tx");
+	}
+
+	/// <summary>
+	/// Gives a user read/write access to a repository.
+	/// </summary>
+	private void Allow(int nRepID, VaultUser u)
+	{
+		Assert.Equal(0, _server.AdminServiceClient().AddRepositoryAccess(nRepID, u.UserID, false, VaultRepositoryAccess.ReadWrite));
 	}
 
 	[Fact]

@@ -41,7 +41,8 @@ namespace VaultServiceAPILib
 		/// folder, at the request's revision; bShelved: the files uploaded for items of
 		/// shelvesets); each request gets its status. The download is fetched by its ID from the
 		/// site's download handler. No file here was imported with what its external source
-		/// holds, so external files (bExternal) are not found.
+		/// holds, so external files (bExternal) are not found. A user who may not reach the
+		/// repository is refused, and the files he may not view are left out.
 		/// </summary>
 		public static int PrepareGetFiles(int nUserID, int nRepID, VaultRequestGetFile[] requests, bool bShelved, bool bExternal,
 			ref string strDownloadID, ref VaultIntDnld dnld)
@@ -52,14 +53,21 @@ namespace VaultServiceAPILib
 			prepared.RepID = nRepID;
 			int nStatus = WithSqlConn(conn =>
 			{
-				int nResult = VaultClientException.Success;
+				VaultRepository latest;
+				VaultUserSecurityRights vsr;
+				int nResult = LoadUserRights(conn, nRepID, nUserID, false, out latest, out vsr);
+				if (nResult != VaultClientException.Success)
+				{
+					Array.ForEach(requests, req => req.Response = new VaultResponseItem(nResult));
+					return nResult;
+				}
 				foreach (VaultRequestGetFile req in requests)
 				{
 					int nFound = VaultClientException.ObjectNotFound;
 					if (bShelved)
 					{
 						byte[] content = VaultSqlSCC.GetShelvedContent(conn, nRepID, ((VaultRequestGetShelvedFile)req).ShelveSetID, req.ItemPath);
-						if (content != null)
+						if (content != null && CheckPermissions(latest, req.ItemPath, SecurityConfig.VIEW_RIGHT, vsr))
 						{
 							prepared.Contents[req.ItemPath] = content;
 							nFound = VaultClientException.Success;
@@ -71,9 +79,9 @@ namespace VaultServiceAPILib
 						if (tree == null)
 							return VaultClientException.InvalidRepository;
 						VaultFSObject o = tree.Find(req.ItemPath);
-						if (o != null)
+						if (o != null && CanView(latest, o, vsr))
 						{
-							AddFiles(o, prepared.Files);
+							AddFiles(o, prepared.Files, c => CanView(latest, c, vsr));
 							nFound = VaultClientException.Success;
 						}
 					}
@@ -91,12 +99,12 @@ namespace VaultServiceAPILib
 			return nStatus;
 		}
 
-		private static void AddFiles(VaultFSObject o, Dictionary<string, long> files)
+		private static void AddFiles(VaultFSObject o, Dictionary<string, long> files, Predicate<VaultFSObject> visible)
 		{
 			if (!o.IsFolder)
 				files[o.FullPath] = o.ObjVerID;
-			foreach (VaultFSObject c in o.Children)
-				AddFiles(c, files);
+			foreach (VaultFSObject c in o.Children.FindAll(visible))
+				AddFiles(c, files, visible);
 		}
 
 		/// <summary>
@@ -135,7 +143,7 @@ namespace VaultServiceAPILib
 						return VaultClientException.ObjectNotFound;
 					folder = TreeManager.GetRepository(conn, nRepID, nRevision).FindByID(folder.ID);
 				}
-				delta = FolderDelta(folder, null);
+				delta = FolderDelta(folder, null, o => true);
 				if (bWithCurrentName)
 					delta.Name = strCurrentName;
 				return VaultClientException.Success;

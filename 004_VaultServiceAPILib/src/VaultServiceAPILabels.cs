@@ -179,7 +179,8 @@ namespace VaultServiceAPILib
 		/// strItemPath of the latest tree or of a folder holding it, and gives what the label
 		/// holds at strLabelSubPath (its path in the label; empty: the labeled item): a folder as
 		/// rd, a file as fd. nRootID is the root of the repository, dtLastModified when the label
-		/// was made or last promoted. Label paths and downloads come with none.
+		/// was made or last promoted. Label paths and downloads come with none. The items the user
+		/// may not view are left out; a user who may not reach the repository is refused.
 		/// </summary>
 		public static int GetLabelStructureDelta(int nUserID, int nRepID, string strItemPath, ref long nLabelID, ref string strLabel, string strLabelSubPath,
 			out long nRootID, out VaultDateTime dtLastModified, out StringCollection labelPaths,
@@ -192,11 +193,13 @@ namespace VaultServiceAPILib
 			VaultFileDelta fileDelta = null;
 			int nStatus = WithSqlConn(conn =>
 			{
-				VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
-				if (tree == null)
-					return VaultClientException.InvalidRepository;
+				VaultRepository tree;
+				VaultUserSecurityRights vsr;
+				int nAccess = LoadUserRights(conn, nRepID, nUserID, false, out tree, out vsr);
+				if (nAccess != VaultClientException.Success)
+					return nAccess;
 				VaultFSObject item = tree.Find(strItemPath);
-				if (item == null)
+				if (item == null || !CanView(tree, item, vsr))
 					return VaultClientException.ObjectNotFound;
 				VaultLabelItemX label = VaultSqlSCC.GetLabels(conn, VaultSqlSCC.GetLabelIDs(conn, new long[] { item.ID }, true).ToArray())
 					.Find(l => nID > 0 ? l.LabelID == nID : string.Compare(l.Name, strName, StringComparison.OrdinalIgnoreCase) == 0);
@@ -204,10 +207,10 @@ namespace VaultServiceAPILib
 					return StatusNotInLabel;
 				VaultRepository labelTree = VaultSqlSCC.GetLabelTree(conn, nRepID, label.LabelID);
 				VaultFSObject top = string.IsNullOrEmpty(strLabelSubPath) ? labelTree.FindByID(label.ObjID) : labelTree.Find(strLabelSubPath);
-				if (top == null)
+				if (top == null || !CanView(tree, top, vsr))
 					return VaultClientException.ObjectNotFound;
 				if (top.IsFolder)
-					repDelta = new VaultRepositoryDelta { RepID = nRepID, TargetRevision = labelTree.RevID, Root = FolderDelta(top, null) };
+					repDelta = new VaultRepositoryDelta { RepID = nRepID, TargetRevision = labelTree.RevID, Root = FolderDelta(top, null, o => CanView(tree, o, vsr)) };
 				else
 					fileDelta = FileDelta(top);
 				nID = label.LabelID;

@@ -59,20 +59,29 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
-		/// Success when the repository exists; every user may reach every repository.
+		/// Success when the repository exists and the user may reach it: the admin always,
+		/// another user when an access above NoAccess is set for him or one of his groups;
+		/// NoPermissionForOperation otherwise.
 		/// </summary>
 		public static int CheckUserRepositoryAccess(VaultSqlConn sc, int nRepID, int nUserID, bool bIsAdmin)
 		{
-			return VaultSqlSCC.GetRepository(sc, nRepID) == null ? VaultClientException.InvalidRepository : VaultClientException.Success;
+			if (VaultSqlSCC.GetRepository(sc, nRepID) == null)
+				return VaultClientException.InvalidRepository;
+			if (bIsAdmin || VaultServiceAPISystem.IsAdmin(nUserID))
+				return VaultClientException.Success;
+			int? level = null;
+			int nStatus = WithSqlConn(master => { level = VaultSqlAdmin.GetRepositoryAccessLevel(master, nRepID, nUserID); return VaultClientException.Success; }, true);
+			return (nStatus == VaultClientException.Success && level.GetValueOrDefault() <= (int)VaultRepositoryAccess.NoAccess)
+				? VaultClientException.NoPermissionForOperation : nStatus;
 		}
 
 		/// <summary>
-		/// Whether the user whose rights vsr holds has a right on the item at a path; rights
-		/// on folders are not applied to what users read, so every user has them.
+		/// Whether the user whose rights vsr holds (null: any user) has a right on the item at a
+		/// path of the tree vr.
 		/// </summary>
 		public static bool CheckPermissions(VaultRepository vr, string strPath, int nRight, VaultUserSecurityRights vsr)
 		{
-			return true;
+			return vsr == null || (vsr.GetRights(strPath) & nRight) == nRight;
 		}
 
 		public static int GetRepositories(int nUserID, ref VaultRepositoryInfoColl reps)
@@ -138,9 +147,35 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
+		/// Refuses a user who may not reach a repository (CheckUserRepositoryAccess); else gives
+		/// its latest tree and the user's rights in it.
+		/// </summary>
+		private static int LoadUserRights(VaultSqlConn conn, int nRepID, int nUserID, bool bIsAdmin, out VaultRepository latest, out VaultUserSecurityRights vsr)
+		{
+			latest = null;
+			vsr = new VaultUserSecurityRights(nUserID, bIsAdmin);
+			int nStatus = CheckUserRepositoryAccess(conn, nRepID, nUserID, bIsAdmin);
+			if (nStatus != VaultClientException.Success)
+				return nStatus;
+			latest = TreeManager.GetRepository(conn, nRepID, 0);
+			return vsr.LoadPermissions(conn, latest);
+		}
+
+		/// <summary>
+		/// Whether the user whose rights vsr holds may view an object of a tree of the
+		/// repository, by the path it has in the latest tree (its own when it is no longer there).
+		/// </summary>
+		private static bool CanView(VaultRepository latest, VaultFSObject o, VaultUserSecurityRights vsr)
+		{
+			VaultFSObject current = latest.FindByID(o.ID);
+			return CheckPermissions(latest, (current ?? o).FullPath, SecurityConfig.VIEW_RIGHT, vsr);
+		}
+
+		/// <summary>
 		/// What changed in a repository's tree from nBaseRevision (0: nothing) to
 		/// nTargetRevision (0 or less, or past the latest: the latest, which nTargetRevision is
-		/// then set to).
+		/// then set to), without the items the user may not view; a user who may not reach the
+		/// repository is refused.
 		/// </summary>
 		public static int GetRepositoryTreeDelta(VaultTreeManager treeManager, bool bAdmin, int nUserID, int nRepID, long nBaseRevision,
 			VaultDateTime dtLastClientSecurityCheck, bool bUseDBDeltaOnCacheMiss, bool bCompress,
@@ -151,16 +186,19 @@ namespace VaultServiceAPILib
 			dnld = null;
 			int nStatus = WithSqlConn(conn =>
 			{
+				VaultRepository latest;
+				VaultUserSecurityRights vsr;
+				int nAccess = LoadUserRights(conn, nRepID, nUserID, bAdmin, out latest, out vsr);
+				if (nAccess != VaultClientException.Success)
+					return nAccess;
 				VaultRepository target = treeManager.GetRepository(conn, nRepID, nTarget);
-				if (target == null)
-					return VaultClientException.InvalidRepository;
 				VaultRepository baseTree = (nBaseRevision > 0 && nBaseRevision < target.RevID) ? treeManager.GetRepository(conn, nRepID, nBaseRevision) : null;
 				delta = new VaultRepositoryDelta();
 				delta.RepID = nRepID;
 				delta.BaseRevision = nBaseRevision > target.RevID ? target.RevID : Math.Max(nBaseRevision, 0);
 				delta.TargetRevision = target.RevID;
 				if (delta.BaseRevision < target.RevID)
-					delta.Root = FolderDelta(target.Root, baseTree);
+					delta.Root = FolderDelta(target.Root, baseTree, o => CanView(latest, o, vsr));
 				nTarget = target.RevID;
 				return VaultClientException.Success;
 			});
@@ -195,20 +233,21 @@ namespace VaultServiceAPILib
 
 		/// <summary>
 		/// The delta of a folder of the target tree against the base tree (null: the empty
-		/// tree), or null when nothing in it changed.
+		/// tree), or null when nothing in it changed; items not visible (and all under them)
+		/// are left out.
 		/// </summary>
-		private static VaultFolderDelta FolderDelta(VaultFSObject folder, VaultRepository baseTree)
+		private static VaultFolderDelta FolderDelta(VaultFSObject folder, VaultRepository baseTree, Predicate<VaultFSObject> visible)
 		{
 			VaultFSObject before = baseTree == null ? null : baseTree.FindByID(folder.ID);
 			bool bChanged = before == null || before.ObjVerID != folder.ObjVerID || before.FullPath != folder.FullPath;
 			List<VaultFolderDelta> folders = new List<VaultFolderDelta>();
 			List<VaultFileDelta> files = new List<VaultFileDelta>();
 			List<long> removed = new List<long>();
-			foreach (VaultFSObject child in folder.Children)
+			foreach (VaultFSObject child in folder.Children.FindAll(visible))
 			{
 				if (child.IsFolder)
 				{
-					VaultFolderDelta fd = FolderDelta(child, baseTree);
+					VaultFolderDelta fd = FolderDelta(child, baseTree, visible);
 					if (fd != null)
 						folders.Add(fd);
 				}

@@ -18,8 +18,8 @@ namespace VaultServiceAPILib
 		/// the tree or as an earlier request adds, renames or moves it. Only
 		/// when every request is accepted does the transaction begin: strTxID and vit are then
 		/// set, for EndTx to apply it. A transaction with a begin date is imported as made by
-		/// nTxUserID. A user whose access to the repository is set below ReadWrite (himself or
-		/// through his groups) gets a VaultSecurityException; the admin may always.
+		/// nTxUserID. A user whose access to the repository is below ReadWrite or not set (himself
+		/// or through his groups) gets a VaultSecurityException; the admin may always.
 		/// </summary>
 		public static int BeginTx(int nTxUserID, int nRepID, VaultDateTime dtBeginTx, string strComment, ref VaultRequestItem[] requests,
 			out string strTxID, out VaultIntTx vit)
@@ -36,7 +36,7 @@ namespace VaultServiceAPILib
 				using (master)
 				{
 					int? level = VaultSqlAdmin.GetRepositoryAccessLevel(master, nRepID, nLoginUserID);
-					if (level.HasValue && level.Value < (int)VaultRepositoryAccess.ReadWrite)
+					if (level.GetValueOrDefault() < (int)VaultRepositoryAccess.ReadWrite)
 						throw new VaultSecurityException(VaultClientException.NoPermissionForOperation);
 				}
 			}

@@ -262,6 +262,7 @@ namespace Vault
 				if (NameTaken(o.Parent, req.NewName, o))
 					return VaultClientException.DuplicateName;
 				vtc.NamespaceChangeList.Add(o.FullPath);
+				vtc.RefreshSecurityAssignments |= o.IsFolder;
 				o.Name = req.NewName;
 				return VaultResponseCode.S_OK;
 			});
@@ -283,6 +284,7 @@ namespace Vault
 				if (NameTaken(dest, o.Name, o))
 					return VaultClientException.DuplicateName;
 				vtc.NamespaceChangeList.Add(o.FullPath);
+				vtc.RefreshSecurityAssignments |= o.IsFolder;
 				vtc.Rep.Move(o, dest);
 				return VaultResponseCode.S_OK;
 			});

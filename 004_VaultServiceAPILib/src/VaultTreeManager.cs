@@ -8,7 +8,8 @@ namespace VaultServiceAPILib
 {
 	/// <summary>
 	/// Keeps the latest tree of each repository, so that it is read from the database only when
-	/// the repository has moved on; trees of older revisions are read each time.
+	/// the repository has moved on or its security setting changed; trees of older revisions are
+	/// read each time.
 	/// </summary>
 	public class VaultTreeManager
 	{
@@ -30,7 +31,7 @@ namespace VaultServiceAPILib
 				lock (_latest)
 				{
 					VaultRepository cached;
-					if (_latest.TryGetValue(nRepID, out cached) && cached.RevID == ri.RevID)
+					if (_latest.TryGetValue(nRepID, out cached) && cached.RevID == ri.RevID && cached.SecurityEnabled == ri.SecurityEnabled)
 						return cached;
 				}
 				VaultRepository latest = new VaultRepository(nRepID, ri.RevID, ri.SecurityEnabled, VaultSqlSCC.GetTreeObjects(conn, nRepID, ri.RevID));

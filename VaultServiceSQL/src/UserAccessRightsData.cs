@@ -30,7 +30,7 @@ namespace VaultServiceSQLLib
 
 		/// <summary>
 		/// Each repository with the user's access to it (himself or through a group; a user
-		/// with none set is not limited), in the order of the sort expression ("Name" or
+		/// with none set has NoAccess), in the order of the sort expression ("Name" or
 		/// "Access", with " DESC" from the last).
 		/// </summary>
 		public static List<UserAccessRightsData> GetRepositories(int uid, string sort)
@@ -42,7 +42,7 @@ namespace VaultServiceSQLLib
 				foreach (KeyValuePair<int, string> rep in names)
 				{
 					int? level = VaultSqlAdmin.GetRepositoryAccessLevel(conn, rep.Key, uid);
-					rows.Add(new UserAccessRightsData { Name = rep.Value, Path = "$", Access = level.HasValue ? ((VaultRepositoryAccess)level.Value).ToString() : "Not limited" });
+					rows.Add(new UserAccessRightsData { Name = rep.Value, Path = "$", Access = ((VaultRepositoryAccess)level.GetValueOrDefault()).ToString() });
 				}
 			}
 			string[] order = (sort ?? "").Split(' ');

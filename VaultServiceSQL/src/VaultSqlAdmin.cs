@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.Common;
 using VaultLib;
 
@@ -12,6 +13,14 @@ namespace VaultServiceSQL
 	public sealed class VaultSqlAdmin
 	{
 		private VaultSqlAdmin() {}
+
+		/// <summary>
+		/// Opens a connection to the master database, for work of the data layer on it.
+		/// </summary>
+		internal static VaultSqlConn OpenMaster()
+		{
+			return new VaultSqlConn(ConfigurationManager.ConnectionStrings["sgmaster"].ConnectionString);
+		}
 
 		private static bool Exists(VaultSqlConn conn, string strSql, params object[] values)
 		{
@@ -284,6 +293,30 @@ namespace VaultServiceSQL
 				: ReadRights(conn, "WHERE f.repid = @p0 AND lower(f.path) = lower(@p1)", nRepID, strPath.TrimEnd('/'));
 			items.ForEach(i => i.Inherited = bInherited);
 			return items;
+		}
+
+		/// <summary>
+		/// The rights set on a repository's folders for a user and for the groups he is in.
+		/// </summary>
+		public static List<VaultFolderRightsItem> GetRightsOfUser(VaultSqlConn conn, int nRepID, int nUserID)
+		{
+			return ReadRights(conn, "WHERE f.repid = @p0 AND (NOT f.isgroup AND f.id = @p1 OR f.isgroup AND f.id IN (SELECT groupid FROM groupmembers WHERE userid = @p1))", nRepID, nUserID);
+		}
+
+		/// <summary>
+		/// The rights set on the folders of a repository.
+		/// </summary>
+		public static List<VaultFolderRightsItem> GetRightsOfRepository(VaultSqlConn conn, int nRepID)
+		{
+			return ReadRights(conn, "WHERE f.repid = @p0", nRepID);
+		}
+
+		/// <summary>
+		/// Gives the rights set on a path of a repository to another path.
+		/// </summary>
+		public static void MoveRights(VaultSqlConn conn, int nRepID, string strOldPath, string strNewPath)
+		{
+			conn.ExecuteNonQuery("UPDATE folderrights SET path = @p2 WHERE repid = @p0 AND lower(path) = lower(@p1)", nRepID, strOldPath, strNewPath);
 		}
 
 		public static List<VaultFolderRightsItem> GetRightsByOwner(VaultSqlConn conn, int nID, bool bIsGroup)

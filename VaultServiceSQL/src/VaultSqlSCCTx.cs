@@ -106,11 +106,32 @@ namespace VaultServiceSQL
 		}
 
 		/// <summary>
-		/// Folder rights are kept by path in the master database, where VaultSqlAdmin keeps them;
-		/// nothing here follows a transaction.
+		/// Folder rights are kept by path in the master database, where VaultSqlAdmin keeps them:
+		/// the rights on a folder that the transaction nTxID renamed or moved (from the tree of
+		/// revision nRevID) go to its new path.
 		/// </summary>
 		public static int RefreshSecurityAssignments(VaultSqlConn conn, int nRepID, long nTxID, long nRevID)
 		{
+			VaultRepository before = new VaultRepository(nRepID, nRevID, false, GetTreeObjects(conn, nRepID, nRevID));
+			VaultRepository after = new VaultRepository(nRepID, nTxID, false, GetTreeObjects(conn, nRepID, nTxID));
+			try
+			{
+				using (VaultSqlConn master = VaultSqlAdmin.OpenMaster())
+				{
+					foreach (VaultFolderRightsItem i in VaultSqlAdmin.GetRightsOfRepository(master, nRepID))
+					{
+						VaultFSObject o = before.Find(i.Path);
+						VaultFSObject moved = o == null ? null : after.FindByID(o.ID);
+						if (moved != null && string.Compare(moved.FullPath, o.FullPath, StringComparison.OrdinalIgnoreCase) != 0)
+							VaultSqlAdmin.MoveRights(master, nRepID, i.Path, moved.FullPath);
+					}
+				}
+			}
+			catch (VaultDbException e)
+			{
+				conn.LogException(e);
+				return e.StatusCode;
+			}
 			return VaultResponseCode.S_OK;
 		}
 
