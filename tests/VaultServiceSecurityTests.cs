@@ -123,6 +123,10 @@ public partial class VaultServiceTxTests
 		Commit(admin, nRepID, new VaultRequestItem[] { new VaultRequestMove { ItemPath = "$/hidden", DestFolderPath = "$/open" } });
 		Assert.Equal(new[] { "$/open/a.txt", "$/open/hidden/s.txt" }, Tree(admin, nRepID));
 		Assert.Equal(new[] { "$/open/a.txt" }, Tree(c, nRepID));
+		VaultFolderDelta folder = null;
+		Assert.Equal(0, c.GetFolderStructure(nRepID, "$/open", 0, 0, false, ref folder));
+		Assert.Equal(new[] { "$/open/a.txt" }, FilePaths(folder));
+		AssertFault("1013", () => c.GetFolderStructure(nRepID, "$/open/hidden", 0, 0, false, ref folder));
 		VaultFolderRightsItem[] rights = null;
 		Assert.Equal(0, _server.AdminServiceClient().ListRightsByFolder(nRepID, "$/open/hidden", ref rights));
 		Assert.Equal(u.UserID, Assert.Single(rights, r => !r.Inherited).ID);

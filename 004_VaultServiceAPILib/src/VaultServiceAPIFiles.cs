@@ -122,6 +122,8 @@ namespace VaultServiceAPILib
 		/// <summary>
 		/// A folder (by path, or by ID when the path is empty) and all under it, at its version
 		/// nObjVersion (0 or less: the current one); with bWithCurrentName under its current name.
+		/// The items the user may not view are left out; a user who may not reach the repository
+		/// is refused.
 		/// </summary>
 		public static int GetRepositoryFolderDelta(int nUserID, int nRepID, string strItemPath, long nObjID, long nObjVersion, bool bWithCurrentName,
 			out VaultFolderDelta vfDelta)
@@ -129,11 +131,13 @@ namespace VaultServiceAPILib
 			VaultFolderDelta delta = null;
 			int nStatus = WithSqlConn(conn =>
 			{
-				VaultRepository tree = TreeManager.GetRepository(conn, nRepID, 0);
-				if (tree == null)
-					return VaultClientException.InvalidRepository;
+				VaultRepository tree;
+				VaultUserSecurityRights vsr;
+				int nAccess = LoadUserRights(conn, nRepID, nUserID, false, out tree, out vsr);
+				if (nAccess != VaultClientException.Success)
+					return nAccess;
 				VaultFSObject folder = string.IsNullOrEmpty(strItemPath) ? tree.FindByID(nObjID) : tree.Find(strItemPath);
-				if (folder == null || !folder.IsFolder)
+				if (folder == null || !folder.IsFolder || !CanView(tree, folder, vsr))
 					return VaultClientException.ObjectNotFound;
 				string strCurrentName = folder.Name;
 				if (nObjVersion > 0 && nObjVersion != folder.Version)
@@ -143,7 +147,7 @@ namespace VaultServiceAPILib
 						return VaultClientException.ObjectNotFound;
 					folder = TreeManager.GetRepository(conn, nRepID, nRevision).FindByID(folder.ID);
 				}
-				delta = FolderDelta(folder, null, o => true);
+				delta = FolderDelta(folder, null, o => CanView(tree, o, vsr));
 				if (bWithCurrentName)
 					delta.Name = strCurrentName;
 				return VaultClientException.Success;

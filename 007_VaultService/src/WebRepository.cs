@@ -32,7 +32,7 @@ namespace VaultService
 			_ddlFolders = new DropDownList { ID = "Folders" };
 			Controls.Add(_ddlFolders);
 			VaultFolderDelta root;
-			if (!Page.IsPostBack && VaultServiceAPI.GetRepositoryFolderDelta(0, GetRepID(), "$", 0, 0, false, out root) == VaultClientException.Success)
+			if (!Page.IsPostBack && VaultServiceAPI.GetRepositoryFolderDelta(VaultServiceAPISystem.GetSessionUserID(), GetRepID(), "$", 0, 0, false, out root) == VaultClientException.Success)
 			{
 				Stack<VaultFolderDelta> todo = new Stack<VaultFolderDelta>(new[] { root });
 				while (todo.Count > 0)

@@ -30,7 +30,7 @@ namespace VaultService.Admin
 		{
 			List<RebindSolutions> rows = new List<RebindSolutions>();
 			VaultFolderDelta folder;
-			if (string.IsNullOrEmpty(selection) || VaultServiceAPI.GetRepositoryFolderDelta(0, repid, selection, 0, 0, false, out folder) != VaultClientException.Success)
+			if (string.IsNullOrEmpty(selection) || VaultServiceAPI.GetRepositoryFolderDelta(VaultServiceAPISystem.GetSessionUserID(), repid, selection, 0, 0, false, out folder) != VaultClientException.Success)
 				return rows;
 			List<string> exts = new List<string>((extensions ?? "").Split(new[] { ',', ' ', ';' }, StringSplitOptions.RemoveEmptyEntries));
 			string strDir = Path.Combine(Path.GetTempPath(), "rebind", Guid.NewGuid().ToString("N"));
