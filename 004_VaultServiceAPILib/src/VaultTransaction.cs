@@ -339,6 +339,7 @@ namespace Vault
 				if (Pinned(vtc, o, false))
 					return VaultClientException.ItemPinned;
 				vtc.NamespaceChangeList.Add(o.FullPath);
+				vtc.RefreshSecurityAssignments |= o.IsFolder;
 				o.Name = req.NewName;
 				return VaultResponseCode.S_OK;
 			});
@@ -362,6 +363,7 @@ namespace Vault
 				if (Pinned(vtc, o, false))
 					return VaultClientException.ItemPinned;
 				vtc.NamespaceChangeList.Add(o.FullPath);
+				vtc.RefreshSecurityAssignments |= o.IsFolder;
 				vtc.Rep.Move(o, dest);
 				return VaultResponseCode.S_OK;
 			});
