@@ -94,7 +94,7 @@ public class WebPageClient
 		foreach (Match m in Regex.Matches(strHtml, "<input[^>]*>"))
 		{
 			string strName = Attribute(m.Value, "name"), strType = Attribute(m.Value, "type") ?? "text";
-			if (strName == null || strType == "submit" || ((strType == "checkbox" || strType == "radio") && !m.Value.Contains("checked=")))
+			if (strName == null || strType == "submit" || strType == "button" || ((strType == "checkbox" || strType == "radio") && !m.Value.Contains("checked=")))
 				continue;
 			fields[strName] = HttpUtility.HtmlDecode(Attribute(m.Value, "value") ?? (strType == "checkbox" ? "on" : ""));
 		}

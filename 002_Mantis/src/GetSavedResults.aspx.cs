@@ -156,9 +156,6 @@ namespace Mantis
                     Response.ContentType = "application/x-unknown";
 
                     Response.AddHeader("content-disposition", String.Format("{0}={1}", "filename", strName));
-                    // The framing is written by hand below, so every write to the stream must go
-                    // through WriteToResponseAsChunk or the body stops parsing as chunked data.
-                    Response.AddHeader("Transfer-Encoding", "chunked");
 
                     if (!String.IsNullOrEmpty(strTitle))
                     {
@@ -212,39 +209,15 @@ namespace Mantis
             // the file body.
             Response.End();
         }
-        byte[] chCRLF = Encoding.UTF8.GetBytes("\r\n");
         /// <summary>
-        /// The chunk size is written as bare hex with no prefix; a 26-byte chunk gets the header
-        /// "1a".
-        /// </summary>
-        void WriteChunkedHeader(HttpResponse response, int nLen)
-        {
-            byte[] chLen = Encoding.UTF8.GetBytes( String.Format( "{0:x}", nLen ) );
-            response.OutputStream.Write(chLen, 0, chLen.Length);
-        }
-        /// <summary>
-        /// Each chunk is laid out as the hex size, CRLF, the data, then CRLF. A null buffer writes
-        /// the terminating chunk "0" followed by two CRLFs.
+        /// Writes a piece of the file as it is; the web server in front frames the body. A null
+        /// buffer (the end of the file) writes nothing.
         /// </summary>
         void WriteToResponseAsChunk(HttpResponse response, byte []b, int nOffset, int nLen)
         {
             if( b != null )
             {
-                //write the header
-                WriteChunkedHeader(response, nLen);
-                //now write the chunk
-                response.OutputStream.Write(chCRLF, 0, chCRLF.Length);
                 response.OutputStream.Write( b, nOffset, nLen );
-                response.OutputStream.Write(chCRLF, 0, chCRLF.Length);
-            }
-            else
-            {
-                //this has to always be the last chunk
-                //write the header
-                WriteChunkedHeader(response, 0);
-                //now write the chunk
-                response.OutputStream.Write(chCRLF, 0, chCRLF.Length);
-                response.OutputStream.Write(chCRLF, 0, chCRLF.Length);
             }
         }
 #endregion event handlers

@@ -66,7 +66,7 @@
 <iee:InlineEditExtenderForModifyExtender ID="ieeAssignee" runat="server" />
 <iee:InlineEditExtenderForModifyExtender ID="ieeResolver" runat="server" />
 <iee:InlineEditExtenderForModifyExtender ID="ieeTags" runat="server" />
-<ajax:TabContainer ID="TabContainer2" runat="server">
+<ajax:TabContainer ID="TabContainer2" runat="server" OnActiveTabChanged="TabContainer2_ActiveTabChanged">
   <ajax:TabPanel ID="tabCommentList" runat="server" HeaderText="Comments">
     <asp:Panel ID="PanelCommentList" runat="server">
       <asp:DataList ID="DataList1" runat="server" OnEditCommand="DataList1_EditCommand" OnUpdateCommand="DataList1_UpdateCommand"
@@ -90,10 +90,10 @@
       </asp:DataList>
     </asp:Panel>
   </ajax:TabPanel>
-  <ajax:TabPanel ID="tabAddComment" runat="server" HeaderText="Add Comment">
+  <ajax:TabPanel ID="tabAddComment" runat="server" TabIndex="1" HeaderText="Add Comment">
     <uc:AddEditComment ID="AddEditCommentControl1" runat="server" />
   </ajax:TabPanel>
-  <ajax:TabPanel ID="tabAttachments" runat="server" HeaderText="Attachments">
+  <ajax:TabPanel ID="tabAttachments" runat="server" TabIndex="2" HeaderText="Attachments">
     <asp:DataGrid ID="DataGridAttachments" runat="server" AutoGenerateColumns="false" OnItemCommand="DataGridAttachmentsCommand">
       <Columns>
         <asp:TemplateColumn HeaderText="File">
@@ -109,7 +109,7 @@
     <p>File: <asp:FileUpload ID="FileUpload1" runat="server" /> Description: <asp:TextBox ID="TextBoxAttDetails" runat="server" />
       <asp:Button ID="ButtonAddAttachment" runat="server" Text="Add Attachment" /></p>
   </ajax:TabPanel>
-  <ajax:TabPanel ID="tabTimeTracking" runat="server" HeaderText="Time Tracking">
+  <ajax:TabPanel ID="tabTimeTracking" runat="server" TabIndex="3" HeaderText="Time Tracking">
     <asp:DataGrid ID="DataGridTimeLogEntries" runat="server" AutoGenerateColumns="false" OnItemCommand="DataGridTimeLogEntriesCommand">
       <Columns>
         <asp:BoundColumn DataField="TimeLogDateDisplay" HeaderText="Date" />

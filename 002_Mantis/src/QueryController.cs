@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Web.UI;
 using System.Web.UI.WebControls;
@@ -20,6 +21,18 @@ namespace Mantis
         protected override TreeNode CreateNode()
         {
             return new FortressTreeNode(this,false);
+        }
+
+        /// <summary>
+        /// A field's node counts as ticked when one of its values is, as the page's script would
+        /// tick it (that script does not fit the tree as this server renders it).
+        /// </summary>
+        protected override bool LoadPostData(string postDataKey, NameValueCollection postCollection)
+        {
+            bool bChanged = base.LoadPostData(postDataKey, postCollection);
+            foreach (FortressTreeNode tn in Nodes)
+                tn.Checked |= tn.SelectedValues.Length > 0;
+            return bChanged;
         }
 
     }

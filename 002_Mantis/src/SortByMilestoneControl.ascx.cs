@@ -318,6 +318,7 @@ namespace Mantis
 					Caption c = ri.FindControl("Caption2") as Caption;
 					c.Cid = ((MilestoneItemGroup)MileGroup[ri.ItemIndex]).Milestone.ID.ToString();
 					c.Text = string.Format("{0} <small>({1})"  , ((MilestoneItemGroup)MileGroup[ri.ItemIndex]).Milestone.NameHtml, ((MilestoneItemGroup)MileGroup[ri.ItemIndex]).Items.Count);
+					((ListItemsControl)ri.FindControl("ListItemsControlMultiple")).MantisItems = ((MilestoneItemGroup)MileGroup[ri.ItemIndex]).Items;
 				}
 			}
 			else // not grouped

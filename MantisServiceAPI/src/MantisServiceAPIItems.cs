@@ -75,7 +75,8 @@ namespace MantisServiceAPI
 			m.Priority = GetStr(r, 30);
 			m.Platform = GetStr(r, 31);
 			m.Category = GetStr(r, 32);
-			m.Milestone = GetStr(r, 33);
+			// An item without a milestone (ID 0) is in the pages' group "(None)", with the empty goal date.
+			m.Milestone = m.MilestoneID == 0 ? "(None)" : GetStr(r, 33);
 			m.MilestoneDate = GetDate(r, 34);
 			m.Assignee = Login(logins, m.AssigneeID);
 			m.Resolver = Login(logins, m.ResolverID);
