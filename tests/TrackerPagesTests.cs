@@ -157,6 +157,47 @@ public partial class TrackerPagesTests
 	}
 
 	[Fact]
+	public void OpenItemsListTheItemsOfEveryMilestone()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		DragnetServiceClient c = _server.TrackerClient();
+		string[] descriptions = new string[2];
+		for (int i = 0; i < 2; i++)
+		{
+			Assert.Equal(0, c.AddMilestone(nPID, new MantisMilestone(0, "later" + i, "", new DateTime(2028 + i, 1, 31), nPID)));
+			MantisMilestone[] milestones;
+			c.ListMilestones(nPID, out milestones);
+			MantisItem item = new MantisItem { ProjectID = nPID, MilestoneID = milestones.Single(m => m.Name == "later" + i).ID, Description = "later item " + i + " " + nPID,
+				TypeID = 2, StatusID = 2, PriorityID = 3, PlatformID = 1, AssigneeID = 1 };
+			Assert.Equal(0, c.AddItem2(ref item));
+			descriptions[i] = item.Description;
+		}
+		WebPageClient web = LoggedIn();
+		foreach (string strPage in new[] { "OpenItems.aspx?pid=", "MyOpenItems.aspx?pid=" })
+		{
+			web.Get(strPage + nPID);
+			Assert.Contains(mine.Description, web.Html);
+			Assert.Contains(descriptions[0], web.Html);
+			Assert.Contains(descriptions[1], web.Html);
+		}
+	}
+
+	[Fact]
+	public void OpenItemsListTheItemsWithoutAMilestone()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		WebPageClient outsider = new WebPageClient(_server.TrackerUrl, new CookieContainer());
+		outsider.Get("AddItemExternal.aspx?pid=" + nPID);
+		outsider.Post("AddItemExternal.aspx?pid=" + nPID, Field(outsider, "btnSubmit"), Field(outsider, "txtDesc"), "no milestone " + nPID, Field(outsider, "txtDetails"), "x");
+		WebPageClient web = LoggedIn();
+		web.Get("OpenItems.aspx?pid=" + nPID);
+		Assert.Contains("(None) (1)", Text(web));
+		Assert.Contains("no milestone " + nPID, web.Html);
+	}
+
+	[Fact]
 	public void AddItemPagesAddAnItemAndRefuseAnEmptyTitle()
 	{
 		MantisItem mine, nobodys;
@@ -210,6 +251,53 @@ public partial class TrackerPagesTests
 		Assert.Equal("attached text", web.Html);
 		web.Get("GetAttachment.aspx?msgid=" + att.MsgID + "&attid=" + (att.AttID + 1000));
 		Assert.Equal(401, web.Status);
+	}
+
+	[Fact]
+	public void ShowItemsTabsListTheAttachmentsAndTimeEntries()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		WebPageClient web = LoggedIn();
+		string strPage = "ShowItem.aspx?pid=" + nPID + "&itemid=" + mine.ID;
+		web.Get(strPage);
+		web.PostFile(strPage, Field(web, "ButtonAddAttachment"), Regex.Match(web.Html, "name=\"([^\"]*\\$FileUpload1)\"").Groups[1].Value, "note.txt",
+			Encoding.UTF8.GetBytes("attached text"), Field(web, "TextBoxAttDetails"), "a note");
+		web.Get(strPage);
+		web.Post(strPage, Field(web, "ButtonAddEditTimeLogEntry"), Field(web, "TimeLogEntryDuration"), "3", Field(web, "TimeLogEntryComment"), "logged on the page");
+
+		// Opened again, a click on a tab's header lists what the item holds.
+		Func<string, string> click = strTab =>
+		{
+			web.Get(strPage);
+			Match header = Regex.Match(web.Html, "__doPostBack\\(&#39;([^&]+TabContainer2)&#39;,&#39;(\\d)&#39;\\)\">" + strTab);
+			return web.Post(strPage, "__x", "__EVENTTARGET", header.Groups[1].Value, "__EVENTARGUMENT", header.Groups[2].Value);
+		};
+		Assert.Matches("GetAttachment\\.aspx\\?msgid=\\d+&amp;attid=\\d+\">note.txt<", click("Attachments"));
+		Assert.Contains("<td>logged on the page</td>", click("Time Tracking"));
+	}
+
+	[Fact]
+	public void UserGroupsPickerStartsWithTheUsersGroupsAndSavesThem()
+	{
+		VaultLib.VaultUser u = _server.AddUser("ug");
+		string strName = "ug" + Guid.NewGuid().ToString("N").Substring(0, 10);
+		int nOld = Convert.ToInt32(_server.Sql("sgmaster", "INSERT INTO groups (name) VALUES (@p0) RETURNING groupid", strName + "old"));
+		int nNew = Convert.ToInt32(_server.Sql("sgmaster", "INSERT INTO groups (name) VALUES (@p0) RETURNING groupid", strName + "new"));
+		_server.Sql("sgmaster", "INSERT INTO groupmembers (groupid, userid) VALUES (@p0, @p1)", nOld, u.UserID);
+		WebPageClient web = LoggedIn();
+		string strPage = "UserGroups.aspx?uid=" + u.UserID;
+		Func<string> assigned = () => Regex.Match(web.Html, "<select[^>]*lbAssigned\"[^>]*>(.*?)</select>", RegexOptions.Singleline).Groups[1].Value;
+		web.Get(strPage);
+		Assert.Contains("value=\"" + nOld + "\"", assigned());
+		web.Post(strPage, Field(web, "btnLeft"), Field(web, "lbAssigned"), nOld.ToString());
+		web.Post(strPage, Field(web, "btnRight"), Field(web, "lbUnAssigned"), nNew.ToString());
+		web.Post(strPage, Field(web, "ButtonSave"));
+		web.Get(strPage);
+		Assert.Contains("value=\"" + nNew + "\"", assigned());
+		Assert.DoesNotContain("value=\"" + nOld + "\"", assigned());
+		Assert.Equal(new[] { nNew }, new[] { nOld, nNew }.Where(g => (long)_server.Sql("sgmaster",
+			"SELECT count(*) FROM groupmembers WHERE groupid = @p0 AND userid = @p1", g, u.UserID) == 1));
 	}
 
 	[Fact]

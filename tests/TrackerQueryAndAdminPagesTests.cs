@@ -54,6 +54,38 @@ public partial class TrackerPagesTests
 	}
 
 	[Fact]
+	public void QueryTakesTheValuesTickedInTheTree()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		nobodys.PriorityID = 2;
+		Assert.Equal(0, _server.TrackerClient().ModifyItem(nobodys));
+		WebPageClient web = LoggedIn();
+		web.Get("QueryItems.aspx?pid=" + nPID);
+		// Only the value's box is ticked, not its field's (no script runs here).
+		string strLow = Regex.Match(web.Html, "name=\"([^\"]+)\" type=\"checkbox\" /><a name=\"Low\"").Groups[1].Value;
+		web.Post("QueryItems.aspx?pid=" + nPID, Field(web, "buttonSubmit"), Field(web, "textBoxKeyword"), mine.Description.Split(' ')[1], strLow, "on");
+		web.Follow();
+		Assert.Contains(nobodys.Description, web.Html);
+		Assert.DoesNotContain(mine.Description, web.Html);
+	}
+
+	[Fact]
+	public void SavedResultsAreAPlainTabSeparatedFile()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		WebPageClient web = LoggedIn();
+		web.Get("OpenItems.aspx?pid=" + nPID);
+		web.Post("OpenItems.aspx?pid=" + nPID, "__x", "__EVENTTARGET", Regex.Match(web.Html, "__doPostBack\\(&#39;([^&]*LinkButtonSaveAll)&#39;").Groups[1].Value);
+		web.Get(WebUtility.HtmlDecode(Regex.Match(web.Html, "value=\"(GetSavedResults\\.aspx[^\"]*)\"").Groups[1].Value));
+		Assert.StartsWith("ID\tDescription\tStatus\tAssignee\tMilestone\tPriority\n", web.Html);
+		Assert.Contains("\n" + mine.ID + "\t" + mine.Description + "\tOpen\tadmin\t1.0\tMedium\n", web.Html);
+		Assert.Contains("\n" + nobodys.ID + "\t" + nobodys.Description + "\tOpen\t\t1.0\tMedium\n", web.Html);
+		Assert.EndsWith("\tMedium\n", web.Html);
+	}
+
+	[Fact]
 	public void SummariesCountTheProjectsItems()
 	{
 		MantisItem mine, nobodys;
