@@ -58,6 +58,15 @@ CREATE TABLE branchpoints (
 	txid bigint NOT NULL REFERENCES transactions ON DELETE CASCADE
 );
 
+-- The other folders an object is shared into (its first folder is the parentobjid of its
+-- versions), from fromrevision until torevision (NULL: still shared there).
+CREATE TABLE sharelinks (
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	parentobjid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	fromrevision bigint NOT NULL,
+	torevision bigint NULL
+);
+
 -- The content of each file version.
 CREATE TABLE filecontents (
 	objverid bigint PRIMARY KEY REFERENCES fsobjectversions ON DELETE CASCADE,

@@ -158,7 +158,7 @@ namespace VaultServiceAPILib
                                                     sb.Append(entry.FSObject.ID.ToString() + ",");
                                                 }
                                             }
-                                            else if( req.Type == VaultRequestType.BranchFolder || req.Type == VaultRequestType.Snapshot || req.Type == VaultRequestType.AddFileByReference )
+                                            else if( req.Type == VaultRequestType.BranchFolder || req.Type == VaultRequestType.CopyBranch || req.Type == VaultRequestType.Snapshot || req.Type == VaultRequestType.AddFileByReference )
                                             {
                                                 needsObliteration = true;
                                             }
@@ -316,6 +316,7 @@ namespace VaultServiceAPILib
                                                         break;
 
                                                     case VaultRequestType.BranchFolder:
+                                                    case VaultRequestType.CopyBranch:
                                                     case VaultRequestType.Snapshot:
                                                     case VaultRequestType.AddFileByReference:
                                                         VaultResponseItem tmpBranchOrSnapResponse = new VaultResponseItem();

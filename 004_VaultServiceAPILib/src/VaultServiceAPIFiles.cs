@@ -73,7 +73,7 @@ namespace VaultServiceAPILib
 						VaultFSObject o = tree.Find(req.ItemPath);
 						if (o != null)
 						{
-							AddFiles(o, prepared.Files);
+							AddFiles(o, o.FullPath, prepared.Files);
 							nFound = VaultClientException.Success;
 						}
 					}
@@ -91,12 +91,16 @@ namespace VaultServiceAPILib
 			return nStatus;
 		}
 
-		private static void AddFiles(VaultFSObject o, Dictionary<string, long> files)
+		/// <summary>
+		/// The files of an object at strPath by their paths under it, which of a shared folder
+		/// follow the place it was found at.
+		/// </summary>
+		private static void AddFiles(VaultFSObject o, string strPath, Dictionary<string, long> files)
 		{
 			if (!o.IsFolder)
-				files[o.FullPath] = o.ObjVerID;
+				files[strPath] = o.ObjVerID;
 			foreach (VaultFSObject c in o.Children)
-				AddFiles(c, files);
+				AddFiles(c, strPath + "/" + c.Name, files);
 		}
 
 		/// <summary>

@@ -50,7 +50,7 @@ namespace VaultServiceAPILib
 				foreach (VaultRequestItem item in items)
 				{
 					string strPath = item.ItemPath ?? "";
-					if ((item.Type == VaultRequestType.AddFile || item.Type == VaultRequestType.AddFolder) && strPath.LastIndexOf('/') > 0)
+					if ((item.Type == VaultRequestType.AddFile || item.Type == VaultRequestType.AddFolder || item.Type == VaultRequestType.AddFileByReference) && strPath.LastIndexOf('/') > 0)
 						strPath = strPath.Substring(0, strPath.LastIndexOf('/'));
 					item.Response = new VaultResponseItem();
 					item.Response.Status = (rep.Find(strPath) != null || made.Exists(m => string.Compare(strPath, m, true) == 0 || strPath.StartsWith(m + "/", StringComparison.OrdinalIgnoreCase)))
@@ -135,8 +135,9 @@ namespace VaultServiceAPILib
 		/// <summary>
 		/// Writes the changes of the new tree against the current one: a new version of each
 		/// object added, renamed, moved or given new content, from the new revision on, and the
-		/// end of each object's version that left the tree. The new tree's objects get the IDs and
-		/// numbers of their new versions.
+		/// end of each object's version that left the tree; the folders items were shared into or
+		/// left, and the branch points made. The new tree's objects get the IDs and numbers of
+		/// their new versions.
 		/// </summary>
 		private static int SaveRepository(VaultTransactionContainer vtc, VaultRepository repCurrent, VaultRepository repNew)
 		{
@@ -166,6 +167,18 @@ namespace VaultServiceAPILib
 				if (repNew.FindByID(old.ID) == null)
 					VaultSqlSCC.CloseObjectVersion(vtc.SQLConn, old.ObjVerID, repNew.RevID);
 			}
+			foreach (VaultFSObject s in repNew.SharedItems)
+			{
+				if (repNew.ShareStands(s) && !repCurrent.SharedItems.Exists(c => c.ID == s.ID && c.ParentID == s.ParentID))
+					VaultSqlSCC.AddShareLink(vtc.SQLConn, s.ID, s.ParentID, repNew.RevID);
+			}
+			foreach (VaultFSObject c in repCurrent.SharedItems)
+			{
+				if (!repNew.SharedItems.Exists(s => s.ID == c.ID && s.ParentID == c.ParentID && repNew.ShareStands(s)))
+					VaultSqlSCC.CloseShareLink(vtc.SQLConn, c.ID, c.ParentID, repNew.RevID);
+			}
+			foreach (VaultBranchPointInfo bp in vtc.BranchPoints)
+				VaultSqlSCC.AddBranchPoint(vtc.SQLConn, bp.ObjID, bp.FromObjID, bp.FromObjVersion, vtc.TxID);
 			return VaultResponseCode.S_OK;
 		}
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using VaultLib;
 using VaultServiceBase;
 using VaultServiceSQL;
+using VaultServiceAPILib;
 
 namespace Vault
 {
@@ -40,6 +41,11 @@ namespace Vault
 		/// The new content of files, by object ID.
 		/// </summary>
 		public readonly Dictionary<long, byte[]> Contents = new Dictionary<long, byte[]>();
+		/// <summary>
+		/// The objects that branches, snapshots and adds by reference made, each with the version
+		/// it was made from.
+		/// </summary>
+		public readonly List<VaultBranchPointInfo> BranchPoints = new List<VaultBranchPointInfo>();
 
 		public VaultTransactionContainer()
 		{
@@ -160,9 +166,9 @@ namespace Vault
 
 	/// <summary>
 	/// The changes of a transaction's requests, made on vtc.Rep. Each takes the status of the
-	/// requests before it and changes nothing unless that is S_OK. Pins, shares, branches,
-	/// snapshots, rollbacks, undeletes, obliterations and property changes are not kept by this
-	/// server: they are refused with InvalidRequest.
+	/// requests before it and changes nothing unless that is S_OK. Pins, rollbacks, undeletes,
+	/// obliterations and property changes are not kept by this server: they are refused with
+	/// InvalidRequest.
 	/// </summary>
 	public sealed class VaultTransaction
 	{
@@ -184,12 +190,30 @@ namespace Vault
 		}
 
 		/// <summary>
-		/// The item at a path other than the root, or null.
+		/// What stands at a path other than the root (of a shared item: its place there), or null.
 		/// </summary>
-		private static VaultFSObject Item(VaultTransactionContainer vtc, string strPath)
+		private static VaultFSObject Place(VaultTransactionContainer vtc, string strPath)
 		{
 			VaultFSObject o = vtc.Rep.Find(strPath);
 			return (o == null || o.Parent == null) ? null : o;
+		}
+
+		/// <summary>
+		/// The item at a path other than the root (of a shared item: at its first place), or null.
+		/// </summary>
+		private static VaultFSObject Item(VaultTransactionContainer vtc, string strPath)
+		{
+			VaultFSObject o = Place(vtc, strPath);
+			return o == null ? null : vtc.Rep.FindByID(o.ID);
+		}
+
+		/// <summary>
+		/// Has the places of a changed item take its new version after the commit.
+		/// </summary>
+		private static void CloseOut(VaultTransactionContainer vtc, VaultFSObject o)
+		{
+			if (!vtc.ClosedOutRootFolders.Contains((VaultFolder)o.Parent))
+				vtc.ClosedOutRootFolders.Add((VaultFolder)o.Parent);
 		}
 
 		private static int Add(VaultTransactionContainer vtc, string strPath, bool bFolder)
@@ -232,6 +256,7 @@ namespace Vault
 				if (o == null || o.IsFolder)
 					return VaultClientException.ObjectNotFound;
 				vtc.SetContent(o);
+				CloseOut(vtc, o);
 				vtc.UndoCheckouts.Add(new VaultRequestUndoCheckOut { ItemPath = req.ItemPath, Hostname = vtc.Hostname, ID = o.ID });
 				return VaultResponseCode.S_OK;
 			});
@@ -241,9 +266,25 @@ namespace Vault
 		{
 			return Apply(nStatus, () =>
 			{
-				VaultFSObject o = Item(vtc, req.ItemPath);
-				if (o == null || req.Type == VaultRequestType.DestroyBranch)
-					return o == null ? VaultClientException.ObjectNotFound : VaultClientException.InvalidRequest;
+				VaultFSObject o = Place(vtc, req.ItemPath);
+				if (o == null)
+					return VaultClientException.ObjectNotFound;
+				if (req.Type == VaultRequestType.DestroyBranch)
+				{
+					if (!o.IsFolder || vtc.Rep.SharedItems.Contains(o) || VaultSqlSCC.GetObjectBranchPoints(vtc.SQLConn, new long[] { o.ID }, vtc.TxID).Count == 0)
+						return VaultClientException.InvalidRequest;
+					List<long> ids = new List<long>();
+					Stack<VaultFSObject> todo = new Stack<VaultFSObject>(new[] { o });
+					while (todo.Count > 0)
+					{
+						VaultFSObject c = todo.Pop();
+						if (c != o && vtc.Rep.SharedItems.Contains(c))
+							continue;
+						ids.Add(c.ID);
+						c.Children.ForEach(todo.Push);
+					}
+					VaultSqlSCC.DeleteBranchPoints(vtc.SQLConn, ids.ToArray());
+				}
 				vtc.NamespaceChangeList.Add(o.FullPath);
 				vtc.Rep.Remove(o);
 				return VaultResponseCode.S_OK;
@@ -263,6 +304,7 @@ namespace Vault
 					return VaultClientException.DuplicateName;
 				vtc.NamespaceChangeList.Add(o.FullPath);
 				o.Name = req.NewName;
+				CloseOut(vtc, o);
 				return VaultResponseCode.S_OK;
 			});
 		}
@@ -271,10 +313,11 @@ namespace Vault
 		{
 			return Apply(nStatus, () =>
 			{
-				VaultFSObject o = Item(vtc, req.ItemPath);
+				VaultFSObject o = Place(vtc, req.ItemPath);
 				VaultFSObject dest = vtc.Rep.Find(req.DestFolderPath);
 				if (o == null || dest == null || !dest.IsFolder)
 					return VaultClientException.ObjectNotFound;
+				dest = vtc.Rep.FindByID(dest.ID);
 				for (VaultFSObject f = dest; f != null; f = f.Parent)
 				{
 					if (f == o)
@@ -308,14 +351,108 @@ namespace Vault
 			return Refuse(nStatus);
 		}
 
+		/// <summary>
+		/// Shares an item into a folder as the same object; a folder into one under itself is
+		/// refused.
+		/// </summary>
 		public static int PreCheckProcessShare(int nStatus, VaultRequestShare req, bool bApply, VaultTransactionContainer vtc)
 		{
-			return Refuse(nStatus);
+			return Apply(nStatus, () =>
+			{
+				VaultFSObject o = Item(vtc, req.ItemPath);
+				VaultFSObject dest = vtc.Rep.Find(req.DestFolderPath);
+				if (o == null || dest == null || !dest.IsFolder)
+					return VaultClientException.ObjectNotFound;
+				if (NameTaken(dest, o.Name, null))
+					return VaultClientException.DuplicateName;
+				VaultFSObject s = vtc.Rep.AddShare(o, vtc.Rep.FindByID(dest.ID));
+				if (vtc.Rep.ShareStands(s))
+					return VaultResponseCode.S_OK;
+				vtc.Rep.Remove(s);
+				return VaultClientException.InvalidRequest;
+			});
 		}
 
+		/// <summary>
+		/// Makes a branch: of a folder at DestBranchPath (VaultRequestCopyBranch) or, as it stood
+		/// in a label or at a revision, at SnapshotPath (VaultRequestSnapshot); of a file version
+		/// at ItemPath (VaultRequestAddFileByReference); of a shared item in its place
+		/// (VaultRequestBranch), which it then leaves.
+		/// </summary>
 		public static int PreCheckProcessBranchOrSnapshot(int nStatus, Guid sessionID, VaultRequestBranch req, bool bApply, VaultTransactionContainer vtc)
 		{
-			return Refuse(nStatus);
+			return Apply(nStatus, () =>
+			{
+				VaultRequestAddFileByReference byRef = req as VaultRequestAddFileByReference;
+				VaultRequestSnapshot snapshot = req as VaultRequestSnapshot;
+				VaultRequestCopyBranch copy = req as VaultRequestCopyBranch;
+				VaultFSObject source;
+				string strDest = req.ItemPath;
+				if (byRef != null)
+				{
+					source = VaultSqlSCC.GetObjectVersion(vtc.SQLConn, vtc.Rep.RepID, byRef.ObjID, byRef.ObjVersion);
+					if (source == null || source.IsFolder)
+						return VaultClientException.ObjectNotFound;
+				}
+				else
+				{
+					VaultFSObject place = Place(vtc, req.ItemPath);
+					source = place == null ? null : vtc.Rep.FindByID(place.ID);
+					if (source == null)
+						return VaultClientException.ObjectNotFound;
+					if (copy != null)
+						strDest = copy.DestBranchPath;
+					else if (snapshot != null)
+					{
+						strDest = snapshot.SnapshotPath;
+						VaultRepository then = snapshot.LabelID != 0 ? VaultSqlSCC.GetLabelTree(vtc.SQLConn, vtc.Rep.RepID, snapshot.LabelID)
+							: ((VaultTreeManager)ApplicationState.Instance["TreeManager"]).GetRepository(vtc.SQLConn, vtc.Rep.RepID, snapshot.Revision);
+						source = then == null ? null : then.FindByID(source.ID);
+						if (source == null)
+							return VaultClientException.ObjectNotFound;
+					}
+					else if (vtc.Rep.SharedItems.Exists(e => e.ID == place.ID))
+						vtc.Rep.Remove(place);
+					else
+						return VaultClientException.InvalidRequest;
+				}
+				VaultFSObject parent = vtc.Rep.Find(RepositoryPath.GetFolder(strDest ?? ""));
+				string strName = RepositoryPath.GetLeafName(strDest);
+				if (parent == null || !parent.IsFolder)
+					return VaultClientException.ObjectNotFound;
+				if (string.IsNullOrEmpty(strName) || NameTaken(parent, strName, null))
+					return VaultClientException.DuplicateName;
+				parent = vtc.Rep.FindByID(parent.ID);
+				for (VaultFSObject f = parent; f != null; f = f.Parent)
+				{
+					if (f.ID == source.ID)
+						return VaultClientException.InvalidRequest;
+				}
+				Branch(vtc, source, parent, strName);
+				return VaultResponseCode.S_OK;
+			});
+		}
+
+		/// <summary>
+		/// Adds to a folder a new object made from a version of another, and to it one made from
+		/// each object under that, with their content; each is noted as a branch point.
+		/// </summary>
+		private static void Branch(VaultTransactionContainer vtc, VaultFSObject source, VaultFSObject parent, string strName)
+		{
+			VaultFSObject o = source.IsFolder ? new VaultFolder() : new VaultFSObject();
+			o.ID = VaultSqlSCC.NextObjectID(vtc.SQLConn);
+			o.Name = strName;
+			o.IsFolder = source.IsFolder;
+			o.FileLength = source.FileLength;
+			o.MD5 = source.MD5;
+			o.ModDate = source.ModDate;
+			vtc.Rep.Add(o, parent);
+			byte[] content;
+			if (!o.IsFolder)
+				vtc.Contents[o.ID] = vtc.Contents.TryGetValue(source.ID, out content) ? content : VaultSqlSCC.GetContent(vtc.SQLConn, vtc.Rep.RepID, source.ObjVerID);
+			vtc.BranchPoints.Add(new VaultBranchPointInfo { ObjID = o.ID, FromObjID = source.ID, FromObjVersion = source.Version });
+			foreach (VaultFSObject c in source.Children.ToArray())
+				Branch(vtc, c, o, c.Name);
 		}
 
 		public static int PreCheckProcessRollback(int nStatus, VaultRequestRollback req, bool bApply, VaultTransactionContainer vtc)

@@ -33,15 +33,24 @@ namespace VaultServiceAPILib
 					if (_latest.TryGetValue(nRepID, out cached) && cached.RevID == ri.RevID)
 						return cached;
 				}
-				VaultRepository latest = new VaultRepository(nRepID, ri.RevID, ri.SecurityEnabled, VaultSqlSCC.GetTreeObjects(conn, nRepID, ri.RevID));
-				latest.RepName = ri.RepName;
+				VaultRepository latest = Load(conn, ri, ri.RevID);
 				lock (_latest)
 					_latest[nRepID] = latest;
 				return latest;
 			}
-			VaultRepository old = new VaultRepository(nRepID, nRevision, ri.SecurityEnabled, VaultSqlSCC.GetTreeObjects(conn, nRepID, nRevision));
-			old.RepName = ri.RepName;
-			return old;
+			return Load(conn, ri, nRevision);
+		}
+
+		/// <summary>
+		/// Reads the tree of a repository at a revision, with the items shared into other folders.
+		/// </summary>
+		private static VaultRepository Load(VaultSqlConn conn, VaultRepositoryInfo ri, long nRevision)
+		{
+			VaultRepository rep = new VaultRepository(ri.RepID, nRevision, ri.SecurityEnabled, VaultSqlSCC.GetTreeObjects(conn, ri.RepID, nRevision));
+			rep.RepName = ri.RepName;
+			foreach (KeyValuePair<long, long> link in VaultSqlSCC.GetShareLinks(conn, ri.RepID, nRevision))
+				rep.AddShare(rep.FindByID(link.Key), rep.FindByID(link.Value));
+			return rep;
 		}
 
 		/// <summary>

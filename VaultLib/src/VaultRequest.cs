@@ -80,6 +80,7 @@ namespace VaultLib
 	[XmlInclude(typeof(VaultRequestShare))]
 	[XmlInclude(typeof(VaultRequestCopyBranch))]
 	[XmlInclude(typeof(VaultRequestSnapshot))]
+	[XmlInclude(typeof(VaultRequestAddFileByReference))]
 	[XmlInclude(typeof(VaultRequestUndoCheckOut))]
 	[XmlInclude(typeof(VaultRequestAddFile))]
 	[XmlInclude(typeof(VaultRequestAddFolder))]
@@ -115,6 +116,9 @@ namespace VaultLib
 		public VaultRequestRename() { Type = VaultRequestType.Rename; }
 	}
 
+	/// <summary>
+	/// Shares the item at ItemPath into the folder DestFolderPath, as the same object.
+	/// </summary>
 	[Serializable]
 	public class VaultRequestShare : VaultRequestItem
 	{
@@ -122,18 +126,39 @@ namespace VaultLib
 		public VaultRequestShare() { Type = VaultRequestType.Share; }
 	}
 
+	/// <summary>
+	/// Branches the folder at ItemPath to DestBranchPath, as new objects.
+	/// </summary>
 	[Serializable]
-	public class VaultRequestCopyBranch : VaultRequestItem
+	public class VaultRequestCopyBranch : VaultRequestBranch
 	{
 		public string DestBranchPath;
 		public VaultRequestCopyBranch() { Type = VaultRequestType.CopyBranch; }
 	}
 
+	/// <summary>
+	/// Branches the folder at ItemPath to SnapshotPath as it stood in the label LabelID, or else
+	/// at the revision Revision.
+	/// </summary>
 	[Serializable]
 	public class VaultRequestSnapshot : VaultRequestBranch
 	{
 		public string SnapshotPath;
+		public long LabelID;
+		public long Revision;
 		public VaultRequestSnapshot() { Type = VaultRequestType.Snapshot; }
+	}
+
+	/// <summary>
+	/// Adds a file at ItemPath with the content and history of version ObjVersion of the file
+	/// ObjID.
+	/// </summary>
+	[Serializable]
+	public class VaultRequestAddFileByReference : VaultRequestBranch
+	{
+		public long ObjID;
+		public long ObjVersion;
+		public VaultRequestAddFileByReference() { Type = VaultRequestType.AddFileByReference; }
 	}
 
 	/// <summary>
@@ -188,6 +213,10 @@ namespace VaultLib
 		public VaultRequestDelete() { Type = VaultRequestType.Delete; }
 	}
 
+	/// <summary>
+	/// Of the item at ItemPath that is shared: branches it in its place, which then holds a new
+	/// object.
+	/// </summary>
 	[Serializable]
 	public class VaultRequestBranch : VaultRequestItem
 	{

@@ -42,13 +42,28 @@ namespace VaultServiceBase
 	}
 
 	/// <summary>
-	/// A folder of a tree. Folders keep no share links here: there is no parent folder of a
-	/// share to close out.
+	/// A folder of a tree.
 	/// </summary>
 	public class VaultFolder : VaultFSObject
 	{
+		/// <summary>
+		/// Brings the other places (sharedItems) of the items that a transaction changed in this
+		/// folder to what the items are at nNewRevision: their name, version and content.
+		/// </summary>
 		public void CloseOutParentFolder(long nOldRevision, long nNewRevision, List<VaultFSObject> sharedItems)
 		{
+			foreach (VaultFSObject s in sharedItems)
+			{
+				VaultFSObject o = Children.Find(c => c.ID == s.ID && !sharedItems.Contains(c));
+				if (o == null || o.Version == s.Version && o.Name == s.Name)
+					continue;
+				s.Name = o.Name;
+				s.Version = o.Version;
+				s.ObjVerID = o.ObjVerID;
+				s.FileLength = o.FileLength;
+				s.MD5 = o.MD5;
+				s.ModDate = o.ModDate;
+			}
 		}
 	}
 
@@ -123,9 +138,39 @@ namespace VaultServiceBase
 		}
 
 		/// <summary>
-		/// The items shared into more than one folder; trees here hold none.
+		/// The other places of items shared into more than one folder: each stands in its own
+		/// folder with the ID, name and version of the item (a folder's with the same children),
+		/// while FindByID gives the item at its first place.
 		/// </summary>
 		public readonly List<VaultFSObject> SharedItems = new List<VaultFSObject>();
+
+		/// <summary>
+		/// Shares an item of the tree into a folder; returns its place there.
+		/// </summary>
+		public VaultFSObject AddShare(VaultFSObject o, VaultFSObject folder)
+		{
+			VaultFSObject s = o.Copy();
+			s.Children = o.Children;
+			s.Parent = folder;
+			s.ParentID = folder.ID;
+			folder.Children.Add(s);
+			SharedItems.Add(s);
+			return s;
+		}
+
+		/// <summary>
+		/// Whether a place of a shared item still stands: the item is in the tree and the folder
+		/// is reached from the root, not through the item itself.
+		/// </summary>
+		public bool ShareStands(VaultFSObject s)
+		{
+			for (VaultFSObject f = s.Parent; f != Root; f = f.Parent)
+			{
+				if (f == null || f.ID == s.ID)
+					return false;
+			}
+			return FindByID(s.ID) != null;
+		}
 
 		public IEnumerable<VaultFSObject> Objects
 		{
@@ -146,16 +191,24 @@ namespace VaultServiceBase
 				copies.Add(o.Copy());
 			}
 			VaultRepository copy = new VaultRepository(RepID, nRevID, SecurityEnabled, copies);
+			foreach (VaultFSObject s in SharedItems)
+				copy.AddShare(copy.FindByID(s.ID), copy.FindByID(s.ParentID));
 			copy.RepName = RepName;
 			copy._formerPaths = paths;
 			return copy;
 		}
 
 		/// <summary>
-		/// Drops share folders that lie under their own share; trees here hold no shares.
+		/// Drops the places of shared items that no longer stand (ShareStands): their item or
+		/// folder left the tree, or the folder lies under its own share.
 		/// </summary>
 		public void CleanShareFolderEntries()
 		{
+			foreach (VaultFSObject s in SharedItems.FindAll(e => !ShareStands(e)))
+			{
+				s.Parent.Children.Remove(s);
+				SharedItems.Remove(s);
+			}
 		}
 
 		public void Add(VaultFSObject o, VaultFSObject parent)
@@ -167,25 +220,48 @@ namespace VaultServiceBase
 		}
 
 		/// <summary>
-		/// Takes an object and all under it out of the tree.
+		/// Takes an object and all under it out of the tree. An item shared elsewhere leaves
+		/// only this place: when it is its first place, the item stays at another.
 		/// </summary>
 		public void Remove(VaultFSObject o)
 		{
 			o.Parent.Children.Remove(o);
+			if (SharedItems.Remove(o))
+				return;
+			o.Parent = null;
 			Forget(o);
 		}
 
 		private void Forget(VaultFSObject o)
 		{
+			VaultFSObject s = SharedItems.Find(e => e.ID == o.ID && ShareStands(e));
+			if (s != null)
+			{
+				SharedItems.Remove(s);
+				_byID[o.ID] = s;
+				foreach (VaultFSObject c in s.Children)
+					c.Parent = s;
+				return;
+			}
 			_byID.Remove(o.ID);
 			foreach (VaultFSObject c in o.Children)
 				Forget(c);
 		}
 
+		/// <summary>
+		/// Moves an object, or the place of a shared item, to another folder.
+		/// </summary>
 		public void Move(VaultFSObject o, VaultFSObject newParent)
 		{
 			o.Parent.Children.Remove(o);
-			Add(o, newParent);
+			if (!SharedItems.Contains(o))
+			{
+				Add(o, newParent);
+				return;
+			}
+			o.Parent = newParent;
+			o.ParentID = newParent.ID;
+			newParent.Children.Add(o);
 		}
 
 		public VaultFindFolderEntry GetFFEObjectByPath(string strPath)

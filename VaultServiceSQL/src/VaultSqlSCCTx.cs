@@ -98,11 +98,19 @@ namespace VaultServiceSQL
 		}
 
 		/// <summary>
-		/// Sessions keep no branch sandbox here (branch requests are refused), so there is nothing
-		/// to obliterate.
+		/// The objects that branch points record as made from any of objIDs: the branches that an
+		/// obliteration of those objects would leave without their source, for which it is
+		/// refused. Called with none, as EndTx does before a transaction's branches, it finds none.
 		/// </summary>
-		public static void CheckSessionBranchSandboxForObliteration(VaultSqlConn conn, Guid sessionID)
+		public static List<long> CheckSessionBranchSandboxForObliteration(VaultSqlConn conn, Guid sessionID, params long[] objIDs)
 		{
+			List<long> branches = new List<long>();
+			using (DbDataReader r = conn.ExecuteReader("SELECT DISTINCT objid FROM branchpoints WHERE fromobjid = ANY(@p0) ORDER BY objid", objIDs))
+			{
+				while (r.Read())
+					branches.Add(r.GetInt64(0));
+			}
+			return branches;
 		}
 
 		/// <summary>
@@ -150,6 +158,63 @@ namespace VaultServiceSQL
 		{
 			object o = conn.ExecuteScalar("SELECT fromrevision FROM fsobjectversions WHERE objid = @p0 AND version = @p1", nObjID, nVersion);
 			return o == null ? -1 : Convert.ToInt64(o);
+		}
+
+		/// <summary>
+		/// The other folders that objects of a repository are shared into at a revision, as pairs
+		/// of the object and the folder.
+		/// </summary>
+		public static List<KeyValuePair<long, long>> GetShareLinks(VaultSqlConn conn, int nRepID, long nRevision)
+		{
+			List<KeyValuePair<long, long>> links = new List<KeyValuePair<long, long>>();
+			using (DbDataReader r = conn.ExecuteReader("SELECT s.objid, s.parentobjid FROM sharelinks s JOIN fsobjects o ON o.objid = s.objid " +
+				"WHERE o.repid = @p0 AND s.fromrevision <= @p1 AND (s.torevision IS NULL OR s.torevision > @p1) ORDER BY s.fromrevision", nRepID, nRevision))
+			{
+				while (r.Read())
+					links.Add(new KeyValuePair<long, long>(r.GetInt64(0), r.GetInt64(1)));
+			}
+			return links;
+		}
+
+		/// <summary>
+		/// Shares an object into a folder from nRevision on.
+		/// </summary>
+		public static void AddShareLink(VaultSqlConn conn, long nObjID, long nFolderID, long nRevision)
+		{
+			conn.ExecuteNonQuery("INSERT INTO sharelinks (objid, parentobjid, fromrevision) VALUES (@p0, @p1, @p2)", nObjID, nFolderID, nRevision);
+		}
+
+		/// <summary>
+		/// Ends an object's share into a folder at nRevision.
+		/// </summary>
+		public static void CloseShareLink(VaultSqlConn conn, long nObjID, long nFolderID, long nRevision)
+		{
+			conn.ExecuteNonQuery("UPDATE sharelinks SET torevision = @p2 WHERE objid = @p0 AND parentobjid = @p1 AND torevision IS NULL", nObjID, nFolderID, nRevision);
+		}
+
+		/// <summary>
+		/// A version of an object of the repository, outside any tree, or null.
+		/// </summary>
+		public static VaultFSObject GetObjectVersion(VaultSqlConn conn, int nRepID, long nObjID, long nVersion)
+		{
+			List<VaultFSObject> found = ReadTreeObjects(conn.ExecuteReader(TreeObjectColumns + "WHERE o.repid = @p0 AND v.objid = @p1 AND v.version = @p2", nRepID, nObjID, nVersion));
+			return found.Count == 0 ? null : found[0];
+		}
+
+		/// <summary>
+		/// Records that an object was branched from a version of another by a transaction.
+		/// </summary>
+		public static void AddBranchPoint(VaultSqlConn conn, long nObjID, long nFromObjID, long nFromObjVersion, long nTxID)
+		{
+			conn.ExecuteNonQuery("INSERT INTO branchpoints (objid, fromobjid, fromobjversion, txid) VALUES (@p0, @p1, @p2, @p3)", nObjID, nFromObjID, nFromObjVersion, nTxID);
+		}
+
+		/// <summary>
+		/// Deletes the branch points of the objects; returns how many there were.
+		/// </summary>
+		public static int DeleteBranchPoints(VaultSqlConn conn, long[] objIDs)
+		{
+			return conn.ExecuteNonQuery("DELETE FROM branchpoints WHERE objid = ANY(@p0)", objIDs);
 		}
 
 		public static void SetContent(VaultSqlConn conn, long nObjVerID, byte[] content)
