@@ -320,7 +320,7 @@ namespace Vault
 				dest = vtc.Rep.FindByID(dest.ID);
 				for (VaultFSObject f = dest; f != null; f = f.Parent)
 				{
-					if (f == o)
+					if (f.ID == o.ID)
 						return VaultClientException.InvalidRequest;
 				}
 				if (NameTaken(dest, o.Name, o))
