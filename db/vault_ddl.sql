@@ -66,6 +66,15 @@ CREATE TABLE pins (
 	torevision bigint NULL
 );
 
+-- The other folders an object is shared into (its first folder is the parentobjid of its
+-- versions), from fromrevision until torevision (NULL: still shared there).
+CREATE TABLE sharelinks (
+	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	parentobjid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,
+	fromrevision bigint NOT NULL,
+	torevision bigint NULL
+);
+
 -- Extended properties of objects, each standing from the object's version fromversion on.
 CREATE TABLE extproperties (
 	objid bigint NOT NULL REFERENCES fsobjects ON DELETE CASCADE,

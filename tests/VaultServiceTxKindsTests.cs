@@ -111,21 +111,25 @@ public partial class VaultServiceTxTests
 	{
 		VaultServiceClient c = _server.AdminClient();
 		int nRepID = _server.AddRepository("TxObliterate");
-		Commit(c, nRepID, new[] { Add("$/old", true), Add("$/old/a.txt"), Add("$/b.txt"), Add("$/was", true), Add("$/was/m.txt") }, null, "a", "b", null, "m");
-		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestMove { ItemPath = "$/was/m.txt", DestFolderPath = "$" } });
-		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestDelete { ItemPath = "$/old" }, new VaultRequestDelete { ItemPath = "$/was" } });
+		Commit(c, nRepID, new[] { Add("$/old", true), Add("$/old/a.txt"), Add("$/b.txt"), Add("$/was", true), Add("$/was/m.txt"), Add("$/lib", true) }, null, "a", "b", null, "m");
+		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestMove { ItemPath = "$/was/m.txt", DestFolderPath = "$" },
+			new VaultRequestCopyBranch { ItemPath = "$/lib", DestBranchPath = "$/lib2" } });
+		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestDelete { ItemPath = "$/old" }, new VaultRequestDelete { ItemPath = "$/was" },
+			new VaultRequestDelete { ItemPath = "$/lib" } });
 
 		// Only a deleted object is obliterated, and not a folder that a live object's history
-		// stands in.
+		// stands in, nor the source of a branch.
 		VaultResponseItem[] responses;
 		Assert.Equal(1007, TryCommit(c, nRepID, out responses, new VaultRequestObliterate { ItemPath = "$/b.txt" }));
 		Assert.Equal(1007, TryCommit(c, nRepID, out responses, new VaultRequestObliterate { ItemPath = "$/was" }));
+		Assert.Equal(1007, TryCommit(c, nRepID, out responses, new VaultRequestObliterate { ItemPath = "$/lib" }));
+		Assert.Equal(new[] { "$/lib2" }, ((VaultResponseObliterate)responses[0]).BranchedConflicts);
 		Assert.Equal(0, TryCommit(c, nRepID, out responses, new VaultRequestObliterate { ItemPath = "$/old" }));
 		Assert.Equal(new[] { "$/old", "$/old/a.txt" }, ((VaultResponseObliterate)responses[0]).ObliteratedObjects);
 
 		VaultDeletedObject[] deleted = null;
 		Assert.Equal(0, c.ListDeletedObjects(nRepID, "$", true, ref deleted));
-		Assert.Equal(new[] { "$/was" }, deleted.Select(d => d.FullPath));
+		Assert.Equal(new[] { "$/lib", "$/was" }, deleted.Select(d => d.FullPath).OrderBy(d => d));
 		Assert.Equal(0L, Convert.ToInt64(_server.Sql("sgvault", "SELECT count(*) FROM fsobjectversions v JOIN fsobjects o ON o.objid = v.objid WHERE o.repid = @p0 AND v.name IN ('old', 'a.txt')", nRepID)));
 		Assert.Equal(new Dictionary<string, string> { { "b.txt", "b" }, { "m.txt", "m" } }, Download(nRepID, "$", 0));
 	}

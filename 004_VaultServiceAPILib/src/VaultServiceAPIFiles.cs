@@ -81,7 +81,7 @@ namespace VaultServiceAPILib
 						VaultFSObject o = tree.Find(req.ItemPath);
 						if (o != null && CanView(latest, o, vsr))
 						{
-							AddFiles(o, prepared.Files, c => CanView(latest, c, vsr));
+							AddFiles(o, o.FullPath, prepared.Files, c => CanView(latest, c, vsr));
 							nFound = VaultClientException.Success;
 						}
 					}
@@ -99,12 +99,16 @@ namespace VaultServiceAPILib
 			return nStatus;
 		}
 
-		private static void AddFiles(VaultFSObject o, Dictionary<string, long> files, Predicate<VaultFSObject> visible)
+		/// <summary>
+		/// The files of an object at strPath by their paths under it, which of a shared folder
+		/// follow the place it was found at; those not visible are left out.
+		/// </summary>
+		private static void AddFiles(VaultFSObject o, string strPath, Dictionary<string, long> files, Predicate<VaultFSObject> visible)
 		{
 			if (!o.IsFolder)
-				files[o.FullPath] = o.ObjVerID;
+				files[strPath] = o.ObjVerID;
 			foreach (VaultFSObject c in o.Children.FindAll(visible))
-				AddFiles(c, files, visible);
+				AddFiles(c, strPath + "/" + c.Name, files, visible);
 		}
 
 		/// <summary>
@@ -147,7 +151,7 @@ namespace VaultServiceAPILib
 						return VaultClientException.ObjectNotFound;
 					folder = TreeManager.GetRepository(conn, nRepID, nRevision).FindByID(folder.ID);
 				}
-				delta = FolderDelta(folder, null, o => CanView(tree, o, vsr));
+				delta = FolderDelta(folder, folder.FullPath, null, null, o => CanView(tree, o, vsr));
 				if (bWithCurrentName)
 					delta.Name = strCurrentName;
 				return VaultClientException.Success;

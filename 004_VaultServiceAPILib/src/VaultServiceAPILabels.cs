@@ -210,7 +210,7 @@ namespace VaultServiceAPILib
 				if (top == null || !CanView(tree, top, vsr))
 					return VaultClientException.ObjectNotFound;
 				if (top.IsFolder)
-					repDelta = new VaultRepositoryDelta { RepID = nRepID, TargetRevision = labelTree.RevID, Root = FolderDelta(top, null, o => CanView(tree, o, vsr)) };
+					repDelta = new VaultRepositoryDelta { RepID = nRepID, TargetRevision = labelTree.RevID, Root = FolderDelta(top, top.FullPath, null, null, o => CanView(tree, o, vsr)) };
 				else
 					fileDelta = FileDelta(top);
 				nID = label.LabelID;

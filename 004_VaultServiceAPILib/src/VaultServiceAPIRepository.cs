@@ -198,7 +198,7 @@ namespace VaultServiceAPILib
 				delta.BaseRevision = nBaseRevision > target.RevID ? target.RevID : Math.Max(nBaseRevision, 0);
 				delta.TargetRevision = target.RevID;
 				if (delta.BaseRevision < target.RevID)
-					delta.Root = FolderDelta(target.Root, baseTree, o => CanView(latest, o, vsr));
+					delta.Root = FolderDelta(target.Root, target.Root.FullPath, baseTree, target.SharedItems, o => CanView(latest, o, vsr));
 				nTarget = target.RevID;
 				return VaultClientException.Success;
 			});
@@ -232,14 +232,19 @@ namespace VaultServiceAPILib
 		}
 
 		/// <summary>
-		/// The delta of a folder of the target tree against the base tree (null: the empty
-		/// tree), or null when nothing in it changed; items not visible (and all under them)
-		/// are left out.
+		/// The delta of a folder of the target tree at strPath (of a shared folder: the place it
+		/// is reached through) against the same folder of the base tree (null: the empty tree),
+		/// or null when nothing in it changed; items not visible (and all under them) are left
+		/// out. A folder that left the path is compared with where it was, unless it is shared
+		/// (shared: the target's SharedItems).
 		/// </summary>
-		private static VaultFolderDelta FolderDelta(VaultFSObject folder, VaultRepository baseTree, Predicate<VaultFSObject> visible)
+		private static VaultFolderDelta FolderDelta(VaultFSObject folder, string strPath, VaultRepository baseTree, List<VaultFSObject> shared, Predicate<VaultFSObject> visible)
 		{
-			VaultFSObject before = baseTree == null ? null : baseTree.FindByID(folder.ID);
-			bool bChanged = before == null || before.ObjVerID != folder.ObjVerID || before.FullPath != folder.FullPath;
+			VaultFSObject before = baseTree == null ? null : baseTree.Find(strPath);
+			bool bChanged = before == null || before.ID != folder.ID;
+			if (bChanged)
+				before = (baseTree == null || shared.Exists(e => e.ID == folder.ID)) ? null : baseTree.FindByID(folder.ID);
+			bChanged = bChanged || before.ObjVerID != folder.ObjVerID;
 			List<VaultFolderDelta> folders = new List<VaultFolderDelta>();
 			List<VaultFileDelta> files = new List<VaultFileDelta>();
 			List<long> removed = new List<long>();
@@ -247,14 +252,14 @@ namespace VaultServiceAPILib
 			{
 				if (child.IsFolder)
 				{
-					VaultFolderDelta fd = FolderDelta(child, baseTree, visible);
+					VaultFolderDelta fd = FolderDelta(child, strPath + "/" + child.Name, baseTree, shared, visible);
 					if (fd != null)
 						folders.Add(fd);
 				}
 				else
 				{
-					VaultFSObject old = baseTree == null ? null : baseTree.FindByID(child.ID);
-					if (old == null || old.ObjVerID != child.ObjVerID || old.Parent == null || old.Parent.ID != folder.ID)
+					VaultFSObject old = before == null ? null : before.Children.Find(c => c.ID == child.ID);
+					if (old == null || old.ObjVerID != child.ObjVerID)
 						files.Add(FileDelta(child));
 				}
 			}
@@ -274,7 +279,7 @@ namespace VaultServiceAPILib
 			d.ObjVerID = folder.ObjVerID;
 			d.Version = folder.Version;
 			d.Name = folder.Name;
-			d.FullPath = folder.FullPath;
+			d.FullPath = strPath;
 			d.Folders = folders.ToArray();
 			d.Files = files.ToArray();
 			d.RemovedObjIDs = removed.ToArray();

@@ -51,8 +51,8 @@ namespace VaultServiceAPILib
 				{
 					string strPath = item.ItemPath ?? "";
 					// An add, undelete or obliterate names an item that is not in the tree: its folder is.
-					if ((item.Type == VaultRequestType.AddFile || item.Type == VaultRequestType.AddFolder || item.Type == VaultRequestType.Undelete
-						|| item.Type == VaultRequestType.Obliterate) && strPath.LastIndexOf('/') > 0)
+					if ((item.Type == VaultRequestType.AddFile || item.Type == VaultRequestType.AddFolder || item.Type == VaultRequestType.AddFileByReference
+						|| item.Type == VaultRequestType.Undelete || item.Type == VaultRequestType.Obliterate) && strPath.LastIndexOf('/') > 0)
 						strPath = strPath.Substring(0, strPath.LastIndexOf('/'));
 					item.Response = new VaultResponseItem();
 					item.Response.Status = (rep.Find(strPath) != null || made.Exists(m => string.Compare(strPath, m, true) == 0 || strPath.StartsWith(m + "/", StringComparison.OrdinalIgnoreCase)))
@@ -137,8 +137,9 @@ namespace VaultServiceAPILib
 		/// <summary>
 		/// Writes the changes of the new tree against the current one: a new version of each
 		/// object added (or undeleted), renamed, moved or given new content, from the new revision
-		/// on, the end of each object's version that left the tree, and the extended properties
-		/// set. The new tree's objects get the IDs and numbers of their new versions.
+		/// on, and the end of each object's version that left the tree; the folders items were
+		/// shared into or left, the branch points made and the extended properties set. The new
+		/// tree's objects get the IDs and numbers of their new versions.
 		/// </summary>
 		private static int SaveRepository(VaultTransactionContainer vtc, VaultRepository repCurrent, VaultRepository repNew)
 		{
@@ -170,6 +171,18 @@ namespace VaultServiceAPILib
 				if (repNew.FindByID(old.ID) == null)
 					VaultSqlSCC.CloseObjectVersion(vtc.SQLConn, old.ID, repNew.RevID);
 			}
+			foreach (VaultFSObject s in repNew.SharedItems)
+			{
+				if (repNew.ShareStands(s) && !repCurrent.SharedItems.Exists(c => c.ID == s.ID && c.ParentID == s.ParentID))
+					VaultSqlSCC.AddShareLink(vtc.SQLConn, s.ID, s.ParentID, repNew.RevID);
+			}
+			foreach (VaultFSObject c in repCurrent.SharedItems)
+			{
+				if (!repNew.SharedItems.Exists(s => s.ID == c.ID && s.ParentID == c.ParentID && repNew.ShareStands(s)))
+					VaultSqlSCC.CloseShareLink(vtc.SQLConn, c.ID, c.ParentID, repNew.RevID);
+			}
+			foreach (VaultBranchPointInfo bp in vtc.BranchPoints)
+				VaultSqlSCC.AddBranchPoint(vtc.SQLConn, bp.ObjID, bp.FromObjID, bp.FromObjVersion, vtc.TxID);
 			foreach (KeyValuePair<VaultFSObject, VaultRequestChangeExtProperty> p in vtc.ExtProperties)
 				VaultSqlSCC.SetExtProperties(vtc.SQLConn, p.Key.ID, p.Key.Version, p.Value.Names, p.Value.Values);
 			return VaultResponseCode.S_OK;
