@@ -133,7 +133,7 @@ public partial class TrackerPagesTests
 		Assert.Contains(nobodys.Description, web.Html);
 		Assert.DoesNotContain(mine.Description, web.Html);
 		web.Get("Default.aspx");
-		web.Post("Default.aspx", Field(web, "btnGoto"), Field(web, "txtGoto"), "nobodys");
+		web.Post("Default.aspx", Field(web, "btnGoto"), Field(web, "txtGoto"), nobodys.Description.Split(' ')[1]);
 		Assert.StartsWith("/VaultPro/ListItemsAllProjects.aspx?qg=", web.Location);
 		web.Follow();
 		Assert.Contains(nobodys.Description, web.Html);
