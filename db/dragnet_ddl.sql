@@ -13,6 +13,13 @@ CREATE TABLE projects (
 );
 CREATE UNIQUE INDEX projects_name ON projects (lower(name));
 
+-- A project's public groups (sgmaster's groups): their members have public access only.
+CREATE TABLE publicgroups (
+	projectid int NOT NULL REFERENCES projects ON DELETE CASCADE,
+	groupid int NOT NULL,
+	PRIMARY KEY (projectid, groupid)
+);
+
 CREATE TABLE milestones (
 	milestoneid serial PRIMARY KEY,
 	projectid int NOT NULL REFERENCES projects ON DELETE CASCADE,

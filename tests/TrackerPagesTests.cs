@@ -333,6 +333,36 @@ public partial class TrackerPagesTests
 	}
 
 	[Fact]
+	public void ProjectGroupsKeepsThePublicGroupsWhoseMembersFileOnlyPublicItems()
+	{
+		MantisItem mine, nobodys;
+		int nPID = AddProject(out mine, out nobodys);
+		_server.Sql("sgdragnet", "UPDATE projects SET allowpublicitems = true WHERE projectid = @p0", nPID);
+		VaultLib.VaultUser u = _server.AddUser("pub");
+		int nGID = Convert.ToInt32(_server.Sql("sgmaster", "INSERT INTO groups (name, ownertype, ownerid) VALUES (@p0, 'P', @p1) RETURNING groupid", "pub" + nPID, nPID));
+		_server.Sql("sgmaster", "INSERT INTO groupmembers (groupid, userid) VALUES (@p0, @p1)", nGID, u.UserID);
+		Func<WebPageClient, AccessType> add = web =>
+		{
+			web.Get("AddItem.aspx?pid=" + nPID);
+			web.Post("AddItem.aspx?pid=" + nPID, Field(web, "btnSubmit"), Field(web, "txtDesc"), "filed", Field(web, "txtDetails"), "x");
+			MantisItemFullDetail fd;
+			_server.TrackerClient().ListItemFullDetails(int.Parse(Regex.Match(web.Location, "itemid=(\\d+)").Groups[1].Value), out fd);
+			return fd.ItemAccessType;
+		};
+		Assert.Equal(AccessType.Private, add(LoggedIn(u.Login, "pw")));
+
+		WebPageClient admin = LoggedIn();
+		string strPage = "ProjectGroups.aspx?pid=" + nPID;
+		admin.Get(strPage);
+		admin.Post(strPage, Field(admin, "btnRight"), Field(admin, "lbUnAssigned"), nGID.ToString());
+		admin.Post(strPage, Field(admin, "ButtonSave"));
+		admin.Get(strPage);
+		Assert.Matches("<select[^>]*lbAssigned\"[^>]*>\\s*<option value=\"" + nGID + "\"", admin.Html);
+		Assert.Equal(AccessType.Public, add(LoggedIn(u.Login, "pw")));
+		Assert.Equal(AccessType.Private, add(admin));
+	}
+
+	[Fact]
 	public void ErrorAndHelpPagesAnswer()
 	{
 		WebPageClient web = LoggedIn();

@@ -1,6 +1,6 @@
 <%@ Control Language="C#" AutoEventWireup="false" Inherits="Mantis.EditPublicGroups" %>
 <p><asp:Label ID="lblHeader" runat="server" Text="Public access groups" /></p>
-<p><asp:Label ID="lblMessage" runat="server" Text="Members of the assigned groups see only the project's public items." /></p>
+<p><asp:Label ID="lblMessage" runat="server" Text="Members of the assigned groups have public access only: the items they file are public." /></p>
 <table>
   <tr>
     <td><asp:Label ID="lblUnassigned" runat="server" Text="Groups" /><br />

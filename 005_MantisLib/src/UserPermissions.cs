@@ -4,16 +4,18 @@ namespace MantisLib
 {
 	/// <summary>
 	/// What a user may do in the projects: every user adds and modifies items; the admin
-	/// administers.
+	/// administers; a member of a project's public groups has public access only there.
 	/// </summary>
 	[Serializable]
 	public class UserPermissions
 	{
 		private bool _bAdmin;
+		private int[] _publicOnly;
 
-		public UserPermissions(bool bAdmin)
+		public UserPermissions(bool bAdmin, int[] publicOnly)
 		{
 			_bAdmin = bAdmin;
+			_publicOnly = publicOnly;
 		}
 
 		public bool HasAdminRights
@@ -33,7 +35,7 @@ namespace MantisLib
 
 		public bool HasPublicAccessOnly(int nPID)
 		{
-			return false;
+			return !_bAdmin && Array.IndexOf(_publicOnly, nPID) >= 0;
 		}
 	}
 }

@@ -218,6 +218,39 @@ namespace MantisServiceAPI
 			}
 			return MantisStatusCode.Success;
 		}
+
+		public static int ListPublicGroups(int nPID, out MantisGroupColl groups)
+		{
+			MantisGroupColl all;
+			ListGroups(nPID, out all);
+			List<int> ids = Query("SELECT groupid FROM publicgroups WHERE projectid = @p0", r => r.GetInt32(0), nPID);
+			groups = new MantisGroupColl();
+			foreach (MantisGroup g in all)
+			{
+				if (ids.Contains(g.ID))
+					groups.Add(g);
+			}
+			return MantisStatusCode.Success;
+		}
+
+		public static int ModifyPublicGroups(int nPID, MantisGroupColl groups)
+		{
+			Execute("DELETE FROM publicgroups WHERE projectid = @p0", nPID);
+			foreach (MantisGroup g in groups)
+				Execute("INSERT INTO publicgroups (projectid, groupid) VALUES (@p0, @p1)", nPID, g.ID);
+			return MantisStatusCode.Success;
+		}
+
+		/// <summary>
+		/// The projects in one of whose public groups the user is.
+		/// </summary>
+		public static List<int> ListPublicAccessProjects(int nUID)
+		{
+			List<int> groups;
+			using (VaultSqlConn conn = OpenConn("sgmaster"))
+				groups = ReadList(conn, "SELECT groupid FROM groupmembers WHERE userid = @p0", r => r.GetInt32(0), nUID);
+			return Query("SELECT projectid, groupid FROM publicgroups", r => groups.Contains(r.GetInt32(1)) ? r.GetInt32(0) : 0).FindAll(p => p != 0);
+		}
 		#endregion
 
 		#region Projects

@@ -104,7 +104,8 @@ namespace MantisServiceLib
 
 		public static void ListUserPermissions(Page page, out UserPermissions up)
 		{
-			up = new UserPermissions(GetCurrUIDAndUpdateSession(page.Session) == MantisDefines.ADMIN_USER_ID);
+			int nUID = GetCurrUIDAndUpdateSession(page.Session);
+			up = new UserPermissions(nUID == MantisDefines.ADMIN_USER_ID, API.ListPublicAccessProjects(nUID).ToArray());
 		}
 		#endregion
 
@@ -491,6 +492,8 @@ namespace MantisServiceLib
 		public static int AddGroup(Page page, MantisGroup group) { return API.AddGroup(group); }
 		public static int ModifyGroup(Page page, MantisGroup group) { return API.ModifyGroup(group); }
 		public static int DeleteGroup(Page page, int nGID) { return API.DeleteGroup(nGID); }
+		public static int ListPublicGroups(Page page, int nPID, out MantisGroupColl groups) { return API.ListPublicGroups(nPID, out groups); }
+		public static int ModifyPublicGroups(Page page, int nPID, MantisGroupColl groups) { return API.ModifyPublicGroups(nPID, groups); }
 		public static int AddType(Page page, MantisItemType t) { return API.AddFieldValue(t); }
 		public static int ModifyType(Page page, MantisItemType t) { return API.ModifyFieldValue(t); }
 		public static int DeleteType(Page page, int nID) { return API.DeleteFieldValue(typeof(MantisItemType), nID); }
