@@ -31,9 +31,9 @@ public partial class VaultServiceTxTests
 	}
 
 	/// <summary>
-	/// A repository with security on, made by the admin, holding $/open/a.txt and
-	/// $/secret/s.txt, labeled "Rel" at its root; a user with read/write access to it who may
-	/// not view $/secret.
+	/// A repository with security on, made by the admin, holding $/open/a.txt, $/secret/s.txt
+	/// and $/secret/open/h.txt, labeled "Rel" at its root; a user with read/write access to it
+	/// who may not view $/secret.
 	/// </summary>
 	private int SecuredRepository(out VaultUser u, out long nLabelID)
 	{
@@ -44,7 +44,7 @@ public partial class VaultServiceTxTests
 		adm.GetRepositories(ref reps);
 		int nRepID = Array.Find(reps, r => r.RepName == strName).RepID;
 		VaultServiceClient c = _server.AdminClient();
-		Commit(c, nRepID, new[] { Add("$/open", true), Add("$/open/a.txt"), Add("$/secret", true), Add("$/secret/s.txt") }, null, "a", null, "s");
+		Commit(c, nRepID, new[] { Add("$/open", true), Add("$/open/a.txt"), Add("$/secret", true), Add("$/secret/s.txt"), Add("$/secret/open", true), Add("$/secret/open/h.txt") }, null, "a", null, "s", null, "h");
 		VaultDateTime dt = VaultDate.EmptyDate();
 		long nRevision = 0;
 		VaultRepositoryDelta rd = null;
@@ -101,7 +101,7 @@ public partial class VaultServiceTxTests
 		int nRepID = SecuredRepository(out u, out nLabelID);
 		VaultServiceClient c = Login(u.Login, "pw"), admin = _server.AdminClient();
 
-		Assert.Equal(new[] { "$/open/a.txt", "$/secret/s.txt" }, Tree(admin, nRepID));
+		Assert.Equal(new[] { "$/open/a.txt", "$/secret/s.txt", "$/secret/open/h.txt" }, Tree(admin, nRepID));
 		Assert.Equal(new[] { "$/open/a.txt" }, Tree(c, nRepID));
 		Assert.Equal(new Dictionary<string, string> { { "open/a.txt", "a" } }, Download(nRepID, "$", 0, u));
 		VaultRequestGetFile[] downloads = { new VaultRequestGetFile { ItemPath = "$/secret/s.txt" } };
@@ -121,7 +121,7 @@ public partial class VaultServiceTxTests
 		Commit(admin, nRepID, new VaultRequestItem[] { new VaultRequestRename { ItemPath = "$/secret", NewName = "hidden" } });
 		Assert.Equal(new[] { "$/open/a.txt" }, Tree(c, nRepID));
 		Commit(admin, nRepID, new VaultRequestItem[] { new VaultRequestMove { ItemPath = "$/hidden", DestFolderPath = "$/open" } });
-		Assert.Equal(new[] { "$/open/a.txt", "$/open/hidden/s.txt" }, Tree(admin, nRepID));
+		Assert.Equal(new[] { "$/open/a.txt", "$/open/hidden/s.txt", "$/open/hidden/open/h.txt" }, Tree(admin, nRepID));
 		Assert.Equal(new[] { "$/open/a.txt" }, Tree(c, nRepID));
 		VaultFolderDelta folder = null;
 		Assert.Equal(0, c.GetFolderStructure(nRepID, "$/open", 0, 0, false, ref folder));
@@ -130,6 +130,17 @@ public partial class VaultServiceTxTests
 		VaultFolderRightsItem[] rights = null;
 		Assert.Equal(0, _server.AdminServiceClient().ListRightsByFolder(nRepID, "$/open/hidden", ref rights));
 		Assert.Equal(u.UserID, Assert.Single(rights, r => !r.Inherited).ID);
+
+		// Each item is decided by its own path: a folder he may view under one he may not is
+		// reached through it, without its other files.
+		Assert.Equal(0, _server.AdminServiceClient().AddRights(new[] { new VaultFolderRightsItem { RepID = nRepID, Path = "$/open/hidden/open", ID = u.UserID, Rights = 1 } }));
+		Assert.Equal(new[] { "$/open/a.txt", "$/open/hidden/open/h.txt" }, Tree(c, nRepID));
+		Assert.Equal(new Dictionary<string, string> { { "open/a.txt", "a" }, { "open/hidden/open/h.txt", "h" } }, Download(nRepID, "$", 0, u));
+		Assert.Equal("h", Download(nRepID, "$/open/hidden/open/h.txt", 0, u)["open/hidden/open/h.txt"]);
+		Assert.Equal(0, c.GetLabelStructure(nRepID, "$", ref nLabelID, ref strLabel, "", out paths, out objPaths, out nRootID, out dt, out rd, out fd));
+		Assert.Equal(new[] { "$/open/a.txt", "$/secret/open/h.txt" }, FilePaths(rd.Root));
+		Assert.Equal(0, c.GetFolderStructure(nRepID, "$/open/hidden", 0, 0, false, ref folder));
+		Assert.Equal(new[] { "$/open/hidden/open/h.txt" }, FilePaths(folder));
 
 		Assert.Equal(0, _server.AdminServiceClient().RemoveRepositoryAccess(nRepID, u.UserID, false));
 		AssertFault("1012", () => Tree(c, nRepID));
@@ -153,7 +164,7 @@ public partial class VaultServiceTxTests
 		Assert.Equal(new[] { "$/open/a.txt", "$/open/sub/b.txt" }, Tree(c, nRepID));
 
 		Assert.Equal(0, adm.SetRepositoryOptions(new VaultRepositoryOptions { RepID = nRepID, SecurityEnabled = false }));
-		Assert.Equal(new[] { "$/c.txt", "$/open/a.txt", "$/open/sub/b.txt", "$/secret/s.txt" }, Tree(c, nRepID));
+		Assert.Equal(new[] { "$/c.txt", "$/open/a.txt", "$/open/sub/b.txt", "$/secret/s.txt", "$/secret/open/h.txt" }, Tree(c, nRepID));
 	}
 
 	[Fact]

@@ -35,11 +35,11 @@ public partial class VaultServiceTxTests
 	{
 		VaultServiceClient c = _server.AdminClient();
 		int nRepID = _server.AddRepository("TxPin");
-		Commit(c, nRepID, new[] { Add("$/d", true), Add("$/d/a.txt"), Add("$/d/b.txt") }, null, "a1", "b1");
-		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestCheckIn { ItemPath = "$/d/a.txt" } }, "a2");
+		Commit(c, nRepID, new[] { Add("$/d", true), Add("$/d/a.txt"), Add("$/d/b.txt"), Add("$/e", true) }, null, "a1", "b1");
+		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestCheckIn { ItemPath = "$/d/a.txt" }, new VaultRequestShare { ItemPath = "$/d/a.txt", DestFolderPath = "$/e" } }, "a2");
 		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestPin { ItemPath = "$/d/a.txt", Version = 1 }, new VaultRequestPin { ItemPath = "$/d/b.txt" } });
-		Assert.Equal(new Dictionary<string, string> { { "d/a.txt", "a1" }, { "d/b.txt", "b1" } }, Download(nRepID, "$/d", 0));
-		Assert.Equal(1, Version(c, nRepID, "$/d/a.txt"));
+		Assert.Equal(new Dictionary<string, string> { { "d/a.txt", "a1" }, { "d/b.txt", "b1" }, { "e/a.txt", "a1" } }, Download(nRepID, "$", 0));
+		Assert.Equal(1, Version(c, nRepID, "$/e/a.txt"));
 
 		// A pinned item (or a folder holding one) is neither changed nor removed, and the whole
 		// transaction is refused.
@@ -52,8 +52,12 @@ public partial class VaultServiceTxTests
 			Assert.Equal(new[] { 0, 1204 }, responses.Select(r => r.Status));
 		}
 		Assert.Equal(1007, TryCommit(c, nRepID, out responses, new VaultRequestPin { ItemPath = "$/d", Version = 9 }));
-		Assert.Equal(new[] { "d" }, Download(nRepID, "$", 0).Keys.Select(k => k.Split('/')[0]).Distinct());
+		Assert.Equal(new[] { "d", "e" }, Download(nRepID, "$", 0).Keys.Select(k => k.Split('/')[0]).Distinct());
 
+		// An unpin through either place brings both back to the latest version.
+		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestUnpin { ItemPath = "$/e/a.txt" } });
+		Assert.Equal("a2", Download(nRepID, "$", 0)["e/a.txt"]);
+		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestPin { ItemPath = "$/d/a.txt", Version = 1 } });
 		Commit(c, nRepID, new VaultRequestItem[] { new VaultRequestUnpin { ItemPath = "$/d/a.txt" }, new VaultRequestUnpin { ItemPath = "$/d/b.txt" },
 			new VaultRequestCheckIn { ItemPath = "$/d/a.txt" } }, null, null, "a3");
 		Assert.Equal(new Dictionary<string, string> { { "d/a.txt", "a3" }, { "d/b.txt", "b1" } }, Download(nRepID, "$/d", 0));

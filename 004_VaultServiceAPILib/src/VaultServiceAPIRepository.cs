@@ -163,12 +163,14 @@ namespace VaultServiceAPILib
 
 		/// <summary>
 		/// Whether the user whose rights vsr holds may view an object of a tree of the
-		/// repository, by the path it has in the latest tree (its own when it is no longer there).
+		/// repository, by the path it has in the latest tree (its own when it is no longer there);
+		/// a folder also when he may view something under it, as the way to it.
 		/// </summary>
 		private static bool CanView(VaultRepository latest, VaultFSObject o, VaultUserSecurityRights vsr)
 		{
 			VaultFSObject current = latest.FindByID(o.ID);
-			return CheckPermissions(latest, (current ?? o).FullPath, SecurityConfig.VIEW_RIGHT, vsr);
+			return CheckPermissions(latest, (current ?? o).FullPath, SecurityConfig.VIEW_RIGHT, vsr)
+				|| o.Children.Exists(c => CanView(latest, c, vsr));
 		}
 
 		/// <summary>
@@ -234,8 +236,7 @@ namespace VaultServiceAPILib
 		/// <summary>
 		/// The delta of a folder of the target tree at strPath (of a shared folder: the place it
 		/// is reached through) against the same folder of the base tree (null: the empty tree),
-		/// or null when nothing in it changed; items not visible (and all under them) are left
-		/// out. A folder that left the path is compared with where it was, unless it is shared
+		/// or null when nothing in it changed; items not visible are left out. A folder that left the path is compared with where it was, unless it is shared
 		/// (shared: the target's SharedItems).
 		/// </summary>
 		private static VaultFolderDelta FolderDelta(VaultFSObject folder, string strPath, VaultRepository baseTree, List<VaultFSObject> shared, Predicate<VaultFSObject> visible)

@@ -431,8 +431,8 @@ namespace Vault
 		}
 
 		/// <summary>
-		/// Pins an item at a version it has had (0: its current one), and has the tree hold it at
-		/// that version.
+		/// Pins an item at a version it has had (0: its current one), and has the tree hold it (in
+		/// all its places) at that version.
 		/// </summary>
 		public static int PreCheckProcessPin(int nStatus, VaultRequestPin req, bool bApply, VaultTransactionContainer vtc)
 		{
@@ -448,12 +448,13 @@ namespace Vault
 					return VaultClientException.InvalidRequest;
 				VaultSqlSCC.Pin(vtc.SQLConn, o.ID, version.Version, vtc.TxID);
 				o.StandAs(version);
+				CloseOut(vtc, o);
 				return VaultResponseCode.S_OK;
 			});
 		}
 
 		/// <summary>
-		/// Ends an item's pin; the tree holds its latest version again.
+		/// Ends an item's pin; the tree holds its latest version again, in all its places.
 		/// </summary>
 		public static int PreCheckProcessUnpin(int nStatus, VaultRequestUnpin req, bool bApply, VaultTransactionContainer vtc)
 		{
@@ -466,6 +467,7 @@ namespace Vault
 					return VaultClientException.InvalidRequest;
 				VaultSqlSCC.Unpin(vtc.SQLConn, o.ID, vtc.TxID);
 				o.StandAs(VaultSqlSCC.GetObjectVersion(vtc.SQLConn, vtc.Rep.RepID, o.ID, 0));
+				CloseOut(vtc, o);
 				return VaultResponseCode.S_OK;
 			});
 		}
