@@ -236,8 +236,9 @@ namespace VaultServiceAPILib
 		/// <summary>
 		/// The delta of a folder of the target tree at strPath (of a shared folder: the place it
 		/// is reached through) against the same folder of the base tree (null: the empty tree),
-		/// or null when nothing in it changed; items not visible are left out. A folder that left the path is compared with where it was, unless it is shared
-		/// (shared: the target's SharedItems).
+		/// or null when nothing in it changed; items not visible are left out. A folder that left
+		/// the path is compared with where it was, unless it is shared (shared: the target's
+		/// SharedItems).
 		/// </summary>
 		private static VaultFolderDelta FolderDelta(VaultFSObject folder, string strPath, VaultRepository baseTree, List<VaultFSObject> shared, Predicate<VaultFSObject> visible)
 		{
