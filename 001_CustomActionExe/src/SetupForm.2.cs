@@ -950,7 +950,9 @@ namespace CustomActionExe
 
 				// The returned path is also written back into the entry, so the entry now points
 				// at Root.
-				return site.Path = site.Path + "/Root";
+				if (!site.Path.EndsWith("/Root", StringComparison.OrdinalIgnoreCase))
+					site.Path = site.Path + "/Root";
+				return site.Path;
 			}
 
 			FormWebsite			formWeb = new FormWebsite();
