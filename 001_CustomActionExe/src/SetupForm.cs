@@ -205,6 +205,8 @@ namespace CustomActionExe
                 // sgvault; every later failure path that rethrows must set MULTI_USER again, or
                 // the database stays locked.
                 ExecuteSqlCommand("ALTER DATABASE sgvault SET SINGLE_USER WITH ROLLBACK IMMEDIATE");
+                try
+                {
 
                 // Collations are read only once and reused for all create scripts; if sgvaultindex
                 // has none yet, the case-sensitive name is built from the vault collation, for
@@ -589,6 +591,20 @@ namespace CustomActionExe
                 DateTime dateEnd = System.DateTime.UtcNow;
                 // The history row is written before sgvault leaves single-user mode.
                 UpdateUpgradeHistoryTable(dateStart, dateEnd);
+                }
+                catch
+                {
+                    Console.WriteLine("Putting sgvault database in back in multi-user mode.");
+                    try
+                    {
+                        ExecuteSqlCommand("ALTER DATABASE sgvault SET MULTI_USER");
+                        TouchWebConfig();
+                    }
+                    catch
+                    {
+                    }
+                    throw;
+                }
 
                 // 
                 // 5.  Put database in Multi User Mode.
@@ -611,7 +627,7 @@ namespace CustomActionExe
 
                 // we need to restore the databases that we made "trustworthy" earlier back to their current state.
 
-                if (_nSQLServerMajorVer > 9)
+                if (_nSQLServerMajorVer >= 9)
                 {
                     ResetSQLOptionsAfterInstall(_SGMASTER_DB_NAME, newTrustworthyOption[0], previousTrustworthyOption[0], previousDbOwner[0]);
                     ResetSQLOptionsAfterInstall(_SGVAULT_DB_NAME, newTrustworthyOption[1], previousTrustworthyOption[1], previousDbOwner[1]);
