@@ -90,9 +90,13 @@ namespace Mantis
                 if( !_bIsAdd )
                 {
                     // On postback, edit mode takes the group from session (stored by
-                    // LoadGroupInfo) instead of reloading it, so fields not on the form keep their
-                    // loaded values.
-                    _mGroup = (MantisGroup)Session["curGroup"];
+                    // LoadGroupInfo), so fields not on the form keep their loaded values. It is
+                    // reloaded only when the session holds no group or another one.
+                    _mGroup = Session["curGroup"] as MantisGroup;
+                    if( _mGroup == null || _mGroup.ID != _nGID )
+                    {
+                        MantisServiceLib.Helpers.ListGroup(this.Page, _nGID, out _mGroup);
+                    }
                 }
             }
 		}
@@ -164,6 +168,8 @@ namespace Mantis
                 {
                     // The ID comes from the query string and not from the session copy, so the gid
                     // in the URL decides which group is modified.
+                    if (_mGroup == null)
+                        return;
                     _mGroup.ID = _nGID;
                     _mGroup.Name = this.txtGroupName.Text;
                     _mGroup.Description = this.txtDesc.Text;
