@@ -164,6 +164,7 @@ public partial class TrackerPagesTests
 		web.Get("ListDatabaseOpts.aspx");
 		web.Post("ListDatabaseOpts.aspx", "__x", "__EVENTTARGET", Regex.Match(web.Html, "__doPostBack\\(&#39;([^&]*btnAddStatus)").Groups[1].Value,
 			Field(web, "AddEditStatusControl1$txtStatusName"), strName, Field(web, "AddEditStatusControl1$DropDownList1"), ((int)ItemStatusType.Completed).ToString());
+		Assert.Contains(">" + strName + "<", web.Html);
 		MantisStatus[] statuses;
 		_server.TrackerClient().ListStatusValues(out statuses);
 		Assert.Equal(ItemStatusType.Completed, statuses.Single(x => x.Label == strName).StatusMeaning);

@@ -167,7 +167,8 @@ namespace Mantis
                 MantisStatus stat = new MantisStatus(txtStatusName.Text);
                 stat.StatusMeaning = (ItemStatusType)int.Parse(DropDownList1.SelectedValue);
                 Helpers.AddItemStatus(Page, stat);
-
+                Helpers.ListItemStatusValues(Page, out _mStatusVals);
+                BindGrid();
             }
         }
 
