@@ -116,6 +116,8 @@ public partial class TrackerPagesTests
 		Assert.Equal(200, web.Status);
 		Assert.Contains(mine.Description, web.Html);
 		Assert.Contains(nobodys.Description, web.Html);
+		web.Get("Recent.aspx");
+		Assert.Contains(mine.Description, web.Html);
 		web.Get("MyRecent.aspx?pid=" + nPID);
 		Assert.Contains(mine.Description, web.Html);
 

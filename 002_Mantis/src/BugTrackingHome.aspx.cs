@@ -83,9 +83,11 @@ namespace Mantis
 
             // cast to page-specific master
             FortressItemTracking fMaster = (FortressItemTracking)this.Master;
-            // int.Parse throws if "pid" is missing or not a number. The comment above says -1
+            // A missing or non-numeric "pid" falls back to -1. The comment above says -1
             // means all projects.
-            int pidInt = int.Parse(this._strPID);
+            int pidInt;
+            if (!int.TryParse(this._strPID, out pidInt))
+                pidInt = -1;
             this.Page.Title = "Recent Items";
             fMaster.SelectedTab = "Recent Items";
 

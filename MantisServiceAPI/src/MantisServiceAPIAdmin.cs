@@ -187,13 +187,13 @@ namespace MantisServiceAPI
 
 		#region Recent items
 		/// <summary>
-		/// The project's (0: all projects') items last added, modified or commented, latest first;
+		/// The project's (0 or -1: all projects') items last added, modified or commented, latest first;
 		/// with a user, only those that user added, modified or commented.
 		/// </summary>
 		public static MantisItemExpandedColl ListRecentItems(int nPID, string strWhenColumn, string strUserColumn, int nUID, int nCount)
 		{
 			Dictionary<int, string> logins = GetUserLogins();
-			return new MantisItemExpandedColl(Query(ItemColumns + "WHERE (@p0 = 0 OR i.projectid = @p0) AND i." + strWhenColumn + " IS NOT NULL " +
+			return new MantisItemExpandedColl(Query(ItemColumns + "WHERE (@p0 <= 0 OR i.projectid = @p0) AND i." + strWhenColumn + " IS NOT NULL " +
 				"AND (@p1 = 0 OR i." + strUserColumn + " = @p1) ORDER BY i." + strWhenColumn + " DESC, iid DESC LIMIT @p2",
 				r => ReadItem<MantisItemExpanded>(r, logins), nPID, nUID, nCount).ToArray());
 		}
