@@ -301,6 +301,8 @@ public class DragnetServiceTests
 		MantisItem b = AddItem(c, nPID, nMID, "note me");
 		MantisItemComment comment = new MantisItemComment { Subject = "check-in", Content = "fixed in 12" };
 		Assert.Equal(new[] { 0 }, c.UpdateItemsFromSCC(new[] { a.ID }, comment, true));
+		// Each result stands at the place of its ID; an ID of 0 finds no item.
+		Assert.Equal(new[] { 1, 0 }, c.UpdateItemsFromSCC(new[] { 0, a.ID }, null, true));
 		Assert.Equal(new[] { 0 }, c.UpdateItemsFromSCC(new[] { b.ID }, comment, false));
 		Assert.Equal(new[] { 0 }, c.AddCheckinComments(new[] { new MantisItem { ID = b.ID } }, new MantisItemComment { Subject = "again", Content = "more" }));
 		MantisItemFullDetail fa, fb;

@@ -318,6 +318,7 @@ namespace Mantis
 			catch (Exception e)
 			{
 				string strMessage = e.Message;
+				nRetVal = Errors.ET_OPERATION_FAILED;
 			}
 			return nRetVal;
 		}
@@ -1208,9 +1209,9 @@ namespace Mantis
 					int i = 0;
 					foreach (int nID in itemIDs)
 					{
+						nRets[i] = 1;
 						if (nID != 0)
 						{
-							nRets[i] = 1;
 							MantisLib.MantisItem mi = null;
 							try
 							{
@@ -1224,18 +1225,28 @@ namespace Mantis
 							if (nRets[i] == Errors.ET_OK)
 							{
 								mItems[i] = mi;
-								i++;
 							}
 						}
+						i++;
 					}
 
+					int[] nItemRets = null;
 					if (bResolve)
 					{
-						nRets = MarkBugsFixed(this.Session, mItems, comment);
+						nItemRets = MarkBugsFixed(this.Session, mItems, comment);
 					}
 					else if (comment != null)
 					{
-						nRets = AddCommentsReal(this.Session, mItems, comment);
+						nItemRets = AddCommentsReal(this.Session, mItems, comment);
+					}
+					if (nItemRets != null)
+					{
+						int j = 0;
+						for (int k = 0; k < mItems.Length; k++)
+						{
+							if (mItems[k] != null)
+								nRets[k] = nItemRets[j++];
+						}
 					}
 				}
 			}
