@@ -90,10 +90,16 @@ namespace Mantis
 
 				if(_bIsAdd)
 				{
-					// For user 1 in add mode, the unassigned list stays empty; this Remove call
-					// runs on an empty collection.
+					// For user 1 in add mode, the unassigned list holds all groups except the
+					// default admin group.
 					if(_nUID == 1)
-						this._uGroups.Remove(1); //default admin group
+					{
+						foreach (MantisGroup g in this._allGroups)
+						{
+							if (g.ID != 1) //default admin group
+								this._uGroups.Add(g);
+						}
+					}
 					else
 						this._uGroups = this._allGroups; //all the groups
 				}
