@@ -577,7 +577,7 @@ namespace Mantis
 
 		private string OnTagClick(CloudItem tag)
 		{
-			return "fAddTag('" + tag.Name + "','" + this.TextBoxTags.ClientID + "');";
+			return "fAddTag('" + HttpUtility.JavaScriptStringEncode(tag.Name) + "','" + this.TextBoxTags.ClientID + "');";
 		}
 
 		#endregion
@@ -1519,7 +1519,11 @@ namespace Mantis
 			DateTime ddate; 
 			if (this.TextBoxDueDate.Text.Length > 0)
 			{
-				MantisLibUtils.ParseDate(this.TextBoxDueDate.Text, out ddate);
+				if (!MantisLibUtils.ParseDate(this.TextBoxDueDate.Text, out ddate))
+				{
+					this.LabelError.Text = "Please enter a valid Due Date.";
+					return;
+				}
 				mi.DueDate = ddate;
 			}
 		
