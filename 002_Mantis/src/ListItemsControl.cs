@@ -1074,6 +1074,7 @@ namespace Mantis
     MantisLib.MantisItemExpandedColl _selectedItems = new MantisLib.MantisItemExpandedColl();
 
     MantisLib.UserPermissions _up;
+    bool _lastModifySucceeded = false;
 
     protected MantisControlsLib.DropDownRepeater StatusValues;
     protected MantisControlsLib.DropDownRepeater PriorityValues;
@@ -1103,7 +1104,7 @@ namespace Mantis
         ModifyItemsInList(itemsToUpdate, e);
 
         // If all updated succesfully and the grouped by milestone, fire refresh milestone
-        if (IsGrouped() && (RefreshMilestoneNeeded != null))
+        if (_lastModifySucceeded && (itemsToUpdate.Count > 0) && IsGrouped() && (RefreshMilestoneNeeded != null))
         {
             // Reuse MilestoneChangedEventArg, because we do need so much
             RefreshMilestoneNeeded(this, new MilestoneChangedEventArg(itemsToUpdate[0].MilestoneID));
@@ -1332,6 +1333,7 @@ namespace Mantis
 
         // A result of 0 means success. Only then are the items queried again and shown.
         int batchResult = Helpers.BatchModifyItems(Session, items, null);
+        _lastModifySucceeded = (batchResult == 0);
         if (batchResult == 0)
         {
             if (_qf != null)
@@ -1635,7 +1637,7 @@ namespace Mantis
         // Paging is switched off and the page size matched to the item count, so every item
         // appears on one page.
         this.GridViewWorkItems.AllowPaging = false;
-        this.GridViewWorkItems.PageSize = (this.MantisItems).Count;
+        this.GridViewWorkItems.PageSize = Math.Max(1, (this.MantisItems).Count);
         this.GridViewWorkItems.DataSource = this.MantisItems;
         this.GridViewWorkItems.DataBind();
     }
