@@ -140,6 +140,8 @@ namespace Mantis
 			{
 				MantisPlatform	pt = new MantisPlatform( txtTypeName.Text );
 				Helpers.AddPlatform( this.Page, pt );
+				Helpers.ListPlatforms( this.Page, out _mPlatforms );
+				BindGrid();
 			}
 		}
 
