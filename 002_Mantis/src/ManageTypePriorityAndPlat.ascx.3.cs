@@ -140,6 +140,9 @@ namespace Mantis
 				MantisPriority	mp = new MantisPriority( txtPriorityName.Text );
 
 				Helpers.AddItemPriority( this.Page, mp );
+
+				Helpers.ListItemPriorities( Page, out _mPriorities );
+				BindGrid();
 			}
 		}
 
