@@ -147,6 +147,8 @@ namespace Mantis
 				MantisItemType	itt = new MantisItemType( txtTypeName.Text );
 
 				Helpers.AddType( this.Page, itt );
+				Helpers.ListTypes( this.Page, out _mTypeVals );
+				BindGrid();
 			}
 		}
 
