@@ -130,6 +130,8 @@ namespace Mantis
             // DataItem is set only while the repeater is being data-bound, so qup is null when
             // rows are re-created from view state on postback.
             QueryUpItem qup = (QueryUpItem)e.Item.DataItem;
+            if (qup == null)
+                return;
 
             // keep around this local copy of qup for later use
             currentItem = qup;
@@ -284,9 +286,9 @@ namespace Mantis
                         else
                         {
                             // The hidden field holds comma-separated integer IDs, e.g. "3,7" gives
-                            // {3, 7}. int.Parse throws on an empty value or a stray space, so an
-                            // empty selection fails here.
-                            string[] idsStr = strNcSelectedIDs.Split(',');
+                            // {3, 7}. Empty entries are dropped, so an empty selection gives no
+                            // IDs; int.Parse still throws on a stray space.
+                            string[] idsStr = strNcSelectedIDs.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                             int[] ids = new int[idsStr.Length];
 
                             // convert string Ids to integers.
