@@ -86,7 +86,7 @@ namespace Mantis
             if (output2.Length >= 8000)
             {
                 output2 = output2.Substring(0, 8000);
-                string itemUrl = MantisServiceLib.Helpers.GenerateProjURL("ShowItem.aspx", item.PriorityID.ToString(), new string[] { "itemid=" + item.ID });
+                string itemUrl = MantisServiceLib.Helpers.GenerateProjURL("ShowItem.aspx", item.ProjectID.ToString(), new string[] { "itemid=" + item.ID });
 
                 output2 += string.Format("<a href='{0}'> more... </a>", itemUrl);
             }
