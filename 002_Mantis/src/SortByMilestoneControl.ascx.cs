@@ -267,14 +267,24 @@ namespace Mantis
             // retrieve items from session state only!
             // we don't need to collect them from the service on every postback!
             {
-                // On a postback the items come only from Session. The cast assumes the session
-                // still holds the list saved on the first load, so an expired session fails here.
-                ArrayList list = (ArrayList)Session[KEY_QITEMS];
-                foreach (MantisItemExpanded item in list)
+                // On a postback the items come from Session. When the session no longer holds
+                // the list saved on the first load, the items are fetched again and saved.
+                ArrayList list = Session[KEY_QITEMS] as ArrayList;
+                if (list == null)
                 {
-                    _mItems.Add(item);
+                    GetItems();
+                    Session[KEY_QITEMS] = _mItems;
+                    Session[KEY_QTYPE] = _queryType;
+                    this.ViewState[KEY_CLOUDSTATE] = _clouds;
                 }
-                _clouds = (CloudColl)this.ViewState[KEY_CLOUDSTATE];
+                else
+                {
+                    foreach (MantisItemExpanded item in list)
+                    {
+                        _mItems.Add(item);
+                    }
+                    _clouds = (CloudColl)this.ViewState[KEY_CLOUDSTATE];
+                }
                 // Clouds are shown only when there are items and the restored clouds carry a query
                 // guid.
                 if (_mItems != null && _mItems.Count > 0 && _clouds != null && _clouds.QueryGuid != null)
@@ -627,8 +637,8 @@ namespace Mantis
 		// for the user controls:  Caption and ListItemsControl.
         protected void Repeater1_ItemCreated(object sender, RepeaterItemEventArgs e)
         {
-            // Only ListItemType.Item rows are handled here, so AlternatingItem rows are skipped.
-            if (e.Item.ItemType == ListItemType.Item)
+            // Only ListItemType.Item and ListItemType.AlternatingItem rows are handled here.
+            if (e.Item.ItemType == ListItemType.Item || e.Item.ItemType == ListItemType.AlternatingItem)
             {
                 Caption caption = e.Item.FindControl("Caption2") as Caption;
 
