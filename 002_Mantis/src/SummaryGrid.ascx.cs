@@ -51,9 +51,8 @@ namespace Mantis
 		
 		private void Page_Load(object sender, System.EventArgs e)
 		{
-			// Null when the query string has no pid, which makes the int.Parse in the row command
-			// throw.
-			_strPID = Request.QueryString["pid"];
+			// Keeps the default "0" when the query string has no pid.
+			_strPID = Request.QueryString["pid"] ?? _strPID;
 			BindGrid();
 			Caption1.ShowButtons = Mantis.ItemListButtons.None;
 			Caption1.CollapsePanel = Panel1.UniqueID;
