@@ -182,6 +182,8 @@ namespace VaultServiceAPILib
                                             currStatus = VaultServiceAPISystem.GetOpenSqlConn(out pendingObjectConn);
                                             if(currStatus == VaultResponseCode.S_OK)
                                             {
+                                                try
+                                                {
                                                 if (pendingObjectConn.BeginTransaction() == true)
                                                 {
                                                     try
@@ -210,8 +212,11 @@ namespace VaultServiceAPILib
                                                     } 
                                                 }
                                                 else { currStatus = VaultResponseCode.DBL_EXEC_TX_BEGIN_FAILED; }
-
-                                                pendingObjectConn.CloseConn();
+                                                }
+                                                finally
+                                                {
+                                                    pendingObjectConn.CloseConn();
+                                                }
                                             }
                                             else
                                             {
@@ -694,11 +699,9 @@ namespace VaultServiceAPILib
                                     if (txResult == false)
                                     {
                                         // If the commit fails, a rollback is attempted. txResult
-                                        // stays false only when the rollback succeeds, so the
-                                        // error message below can say the work was rolled back. If
-                                        // the rollback also fails, txResult becomes true and the
-                                        // success path runs.
-                                        txResult = !conn.RollbackTransaction();
+                                        // stays false whether or not the rollback succeeds, so
+                                        // the success path never runs after a failed commit.
+                                        conn.RollbackTransaction();
                                     }
                                     if (txResult == true)
                                     {
