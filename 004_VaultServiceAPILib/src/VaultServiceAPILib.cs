@@ -186,8 +186,15 @@ public partial class VaultServiceAPI
 											// end of converted items batch
 											sb.Append(strCloseRoot); 
 											// call label files check stored procedure
-											nStatus = VaultSqlSCC.CheckLabelFiles(sc, nRepID, nLabelID, sb.ToString(), ref vObjs);
-											ProcessCheckLabelResults(requests, ref dl, vObjs); 
+											int nBatchStatus = VaultSqlSCC.CheckLabelFiles(sc, nRepID, nLabelID, sb.ToString(), ref vObjs);
+											if (nBatchStatus == (int)VaultServiceBase.VaultError.E_SUCCESS)
+											{
+												ProcessCheckLabelResults(requests, ref dl, vObjs); 
+											}
+											else
+											{
+												nStatus = nBatchStatus; 
+											}
 
 											// reset buffers
 											sb = new StringBuilder(); 
@@ -226,8 +233,15 @@ public partial class VaultServiceAPI
 										if ((nCount % nBatch == 0) || (nCount == nRequestLength))
 										{
 											sb.Append(strCloseRoot); 
-											nStatus = VaultSqlSCC.CheckLabelFiles(sc, nRepID, nLabelID, sb.ToString(), ref vObjs); 
-											ProcessCheckLabelResults(requests, ref dl, vObjs); 
+											int nBatchStatus = VaultSqlSCC.CheckLabelFiles(sc, nRepID, nLabelID, sb.ToString(), ref vObjs);
+											if (nBatchStatus == (int)VaultServiceBase.VaultError.E_SUCCESS)
+											{
+												ProcessCheckLabelResults(requests, ref dl, vObjs); 
+											}
+											else
+											{
+												nStatus = nBatchStatus; 
+											}
 											// reset buffers
 											sb = new StringBuilder(); 
 											sb.Append(strRoot); 
@@ -292,6 +306,7 @@ public partial class VaultServiceAPI
                     vis = new VaultIntShelve(ss);
                     nRetVal = 0;
                 }
+                sqlConn.CloseConn();
             }
             if (vis != null)
             {
@@ -329,7 +344,15 @@ public partial class VaultServiceAPI
 			{
 				VaultRepository vr = null;  
 
-				VaultServiceAPISystem.GetCurrentTree(sc, nRepID, ref vr); 
+				try
+				{
+					VaultServiceAPISystem.GetCurrentTree(sc, nRepID, ref vr); 
+				}
+				catch
+				{
+					sc.CloseConn(); 
+					throw; 
+				}
 
 				for(int nIndex=0; nIndex < ss.Items.GetLength(0); nIndex++)
 				{
@@ -392,7 +415,7 @@ public partial class VaultServiceAPI
 							{
 								byte[] filestreamptr = null; 
 
-								for(int nIndex=0; nIndex < ss.Items.GetLength(0); nIndex++)
+								for(int nIndex=0; (nIndex < ss.Items.GetLength(0)) && (nRetVal == (int)VaultError.E_SUCCESS); nIndex++)
 								{
 									int nActualTextSize = ss.Items[nIndex].SerializedContents.Length; 
 									int nDBTextSize = VaultServiceAPISystem.GetDBBufferSize(); 
@@ -464,7 +487,12 @@ public partial class VaultServiceAPI
 					else
 					{
 						nRetVal = (int)VaultError.E_DB_TRAN_FAILURE; 
+						sc.CloseConn(); 
 					}
+				}
+				else
+				{
+					sc.CloseConn(); 
 				}
 			}
 
@@ -721,6 +749,14 @@ public partial class VaultServiceAPI
 							sc.CloseConn(); 
 						}
 					}
+					else
+					{
+						sc.CloseConn(); 
+					}
+				}
+				else
+				{
+					sc.CloseConn(); 
 				}
 			} // if you got a valid connection open
 			return nRetVal; 
@@ -810,7 +846,10 @@ public partial class VaultServiceAPI
 						nRetVal = se.StatusCode; 
 					}
 
-					nRetVal = vsr.LoadPermissions(sc, vr); 
+					if (nRetVal == (int)VaultError.E_SUCCESS)
+					{
+						nRetVal = vsr.LoadPermissions(sc, vr); 
+					}
 
 					if (nRetVal == (int)VaultError.E_SUCCESS)
 					{
@@ -868,12 +907,21 @@ public partial class VaultServiceAPI
 								sc.CloseConn();
 							}
 						}
+						else
+						{
+							nRetVal = (int)VaultLib.VaultError.E_DB_TRAN_FAILURE; 
+							sc.CloseConn();
+						}
 					}
 					else
 					{
-						nRetVal = (int)VaultLib.VaultError.E_DB_TRAN_FAILURE; 
+						sc.CloseConn();
 					}
 				} // if you have access to repo
+				else
+				{
+					sc.CloseConn();
+				}
 			} // if you got a valid connection open
 
 			return nRetVal;
