@@ -62,9 +62,8 @@ namespace telrara {
         status = 204; // no content
       }
 
-      // This checks the raw request path, not the normalized vault path used for the existence
-      // test above.
-      if (vaultFolderExists(rpath)) {
+      // This checks the normalized vault path, the same one used for the existence test above.
+      if (vaultFolderExists(srcpath)) {
         isFolder = true;
       }
 
