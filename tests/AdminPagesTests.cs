@@ -88,9 +88,11 @@ public partial class VaultServiceTxTests
 		WebPageClient web = AdminPages();
 		web.Get("EmailSettings.aspx");
 		web.Post("EmailSettings.aspx", "ButtonSave", "TextBoxSMTPServer", "127.0.0.1", "TextBoxSMTPPort", _server.SmtpPort,
-			"TextBoxFromAddress", "server@example.org", "TextBoxDigestSendTime", "20:30", "CheckBoxUseSSL", null);
+			"TextBoxFromAddress", "server@example.org", "TextBoxDigestSendTime", "20:30", "CheckBoxUseSSL", null, "TextBoxSMTPPassword", "smtp-secret");
 		Assert.Equal("The settings have been saved.", Assert.Single(web.Messages("success")));
+		Assert.DoesNotContain("smtp-secret", web.Html);
 		web.Get("EmailSettings.aspx");
+		Assert.DoesNotContain("smtp-secret", web.Html);
 		Assert.Equal("server@example.org|20:30", WebPageClient.Fields(web.Html)["TextBoxFromAddress"] + "|" + WebPageClient.Fields(web.Html)["TextBoxDigestSendTime"]);
 
 		web.Post("EmailSettings.aspx", "ButtonSendTestEmail", "TestEmailAddress", "");

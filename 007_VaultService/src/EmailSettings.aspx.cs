@@ -89,10 +89,9 @@ namespace VaultService
                 TextBoxSMTPPort.Text = SEO.SMTPPort.ToString();
                 TextBoxSMTPAuthUser.Text = SEO.SMTPAuthUserName;
                 CheckBoxUseSSL.Checked = SEO.SMTPUseSSL;
-                TextBoxSMTPPassword.Text = SEO.SMTPAuthPassWord;
-                // A password TextBox does not render its Text. Setting the value attribute
-                // prefills the field, so saving without retyping keeps the stored password.
-                TextBoxSMTPPassword.Attributes["value"] = SEO.SMTPAuthPassWord;
+                // The stored password is never sent to the browser. Leaving the field empty
+                // when saving keeps the stored password.
+                TextBoxSMTPPassword.Text = String.Empty;
                 TextBoxFromAddress.Text = SEO.SMTPFromAddress;
                 TextBoxServerURL.Text = SEO.ServerURL;
 
@@ -129,7 +128,10 @@ namespace VaultService
             // Unlike the test-mail path, a non-numeric port is not caught here.
             SEO.SMTPPort = int.Parse(TextBoxSMTPPort.Text);
             SEO.SMTPAuthUserName = TextBoxSMTPAuthUser.Text;
-            SEO.SMTPAuthPassWord = TextBoxSMTPPassword.Text;
+            if (!String.IsNullOrEmpty(TextBoxSMTPPassword.Text))
+            {
+                SEO.SMTPAuthPassWord = TextBoxSMTPPassword.Text;
+            }
             SEO.SMTPFromAddress = TextBoxFromAddress.Text;
             SEO.SMTPUseSSL = CheckBoxUseSSL.Checked;
             SEO.ServerURL = TextBoxServerURL.Text;
@@ -143,9 +145,6 @@ namespace VaultService
                 this.ShowErrorMessage("An error occurred: " + Helpers.ErrorMessage(nStatus));
                 return;
             }
-            // The value attribute is set again so the password field stays filled after the
-            // postback.
-            TextBoxSMTPPassword.Attributes["value"] = SEO.SMTPAuthPassWord;
             this.ShowFeedbackMessage(FeedbackMessageType.Success, "The settings have been saved.");
         }
 
@@ -173,7 +172,10 @@ namespace VaultService
             }
 
             SEO.SMTPAuthUserName = TextBoxSMTPAuthUser.Text;
-            SEO.SMTPAuthPassWord = TextBoxSMTPPassword.Text;
+            if (!String.IsNullOrEmpty(TextBoxSMTPPassword.Text))
+            {
+                SEO.SMTPAuthPassWord = TextBoxSMTPPassword.Text;
+            }
             SEO.SMTPFromAddress = TextBoxFromAddress.Text;
             SEO.SMTPUseSSL = CheckBoxUseSSL.Checked;
             SEO.ServerURL = TextBoxServerURL.Text;
