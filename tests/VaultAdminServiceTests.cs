@@ -361,6 +361,15 @@ public class VaultAdminServiceTests
 		Assert.Equal(0, c.AddIntegration(1, nRepID, "conn", true, false, ref nIntegID));
 		Assert.Equal(0, c.EditIntegration(nIntegID, "conn2", false, true, ref bSuccess));
 		Assert.True(bSuccess);
+		// A user who is not the admin, in a session of the version control service, is refused.
+		VaultServiceClient vs = new VaultServiceClient(_server.BaseUrl + "VaultService.asmx");
+		string strToken = null;
+		Assert.Equal(0, vs.Login("h", false, AddUser(c, "pw").Login, "pw", null, ref strToken));
+		VaultAdminServiceClient other = new VaultAdminServiceClient(_server.BaseUrl + "VaultAdminService.asmx") { CookieContainer = vs.CookieContainer };
+		other.VaultAuthValue.Token = strToken;
+		AssertFault("1012", () => other.AddIntegration(1, nRepID, "conn", true, false, ref nIntegID));
+		AssertFault("1012", () => other.EditIntegration(nIntegID, "conn3", true, false, ref bSuccess));
+		AssertFault("1012", () => other.DeleteIntegration(nIntegID, ref bSuccess));
 		Assert.Equal(0, c.DeleteIntegration(nIntegID, ref bSuccess));
 		AssertFault("1013", () => c.DeleteIntegration(nIntegID, ref bSuccess));
 		AssertFault("1014", () => c.AddIntegration(1, -1, "conn", true, false, ref nIntegID));

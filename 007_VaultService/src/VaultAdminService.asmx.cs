@@ -2769,6 +2769,8 @@ namespace VaultService
 			try
 			{
 				VaultServiceSystem.ValidateToken(_authHdr);
+				if (!(bool)Session["SessionAdmin"])
+					throw new VaultAuthException(VaultClientException.NoPermissionForOperation);
 			}
 			catch (VaultAuthException exc)
 			{
@@ -2820,6 +2822,8 @@ namespace VaultService
 			try
 			{
 				VaultServiceSystem.ValidateToken(_authHdr);
+				if (!(bool)Session["SessionAdmin"])
+					throw new VaultAuthException(VaultClientException.NoPermissionForOperation);
 			}
 			catch (VaultAuthException exc)
 			{
@@ -2872,6 +2876,8 @@ namespace VaultService
 			try
 			{
 				VaultServiceSystem.ValidateToken(_authHdr);
+				if (!(bool)Session["SessionAdmin"])
+					throw new VaultAuthException(VaultClientException.NoPermissionForOperation);
 			}
 			catch (VaultAuthException exc)
 			{
