@@ -606,6 +606,20 @@ namespace VaultService
 			string strErr = String.Empty;
 			string strLogEvent = VaultServiceAPISystem.GetLogEvent("BeginTxImport");
 
+			// Validate the token
+			try
+			{
+				VaultServiceSystem.ValidateToken(_authHdr);
+			}
+			catch (VaultAuthException authErr)
+			{
+				strErr = VaultServiceAPISystem.GetErrorString(authErr.StatusCode);
+				VaultServiceAPISystem.LogMessage(VaultLogEntryType.ErrorMessage, strErr);
+
+				// Just throw the soap exception
+				throw new VaultSoapException(authErr.StatusCode);
+			}
+
 			// This method only works for the Admin user.
 			bool bIsAdmin = false;
 			if (Session["SessionAdmin"] != null)
