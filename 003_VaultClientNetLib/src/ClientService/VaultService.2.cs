@@ -87,11 +87,11 @@ namespace VaultClientNetLib.ClientService {
         private void OnListDeletedObjectsOperationCompleted(object arg) {
             // With no handler attached, the result, including any error, is dropped without
             // notice.
-            if ((this.ff != null)) {
+            if ((this.ListDeletedObjectsCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
                 // The event args keep the raw results array. The typed properties index it with
                 // the same layout as the blocking method.
-                this.ff(this, new ListDeletedObjectsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.ListDeletedObjectsCompleted(this, new ListDeletedObjectsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -148,9 +148,9 @@ namespace VaultClientNetLib.ClientService {
         
         private void OnCopyLabelByNameOperationCompleted(object arg) {
             // Completion is silently ignored when no handler is attached.
-            if ((this.fg != null)) {
+            if ((this.CopyLabelByNameCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.fg(this, new CopyLabelByNameCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.CopyLabelByNameCompleted(this, new CopyLabelByNameCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -204,9 +204,9 @@ namespace VaultClientNetLib.ClientService {
         
         private void OnCopyLabelByIDOperationCompleted(object arg) {
             // Completion is silently ignored when no handler is attached.
-            if ((this.fh != null)) {
+            if ((this.CopyLabelByIDCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.fh(this, new CopyLabelByIDCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.CopyLabelByIDCompleted(this, new CopyLabelByIDCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -256,9 +256,9 @@ namespace VaultClientNetLib.ClientService {
         
         private void OnReplaceLabelOperationCompleted(object arg) {
             // Completion is silently ignored when no handler is attached.
-            if ((this.fi != null)) {
+            if ((this.ReplaceLabelCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.fi(this, new ReplaceLabelCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.ReplaceLabelCompleted(this, new ReplaceLabelCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -303,9 +303,9 @@ namespace VaultClientNetLib.ClientService {
         
         private void OnAddLabelOperationCompleted(object arg) {
             // Completion is silently ignored when no handler is attached.
-            if ((this.fj != null)) {
+            if ((this.AddLabelCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.fj(this, new AddLabelCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.AddLabelCompleted(this, new AddLabelCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -352,9 +352,9 @@ namespace VaultClientNetLib.ClientService {
         
         private void OnDeleteLabelOperationCompleted(object arg) {
             // Completion is silently ignored when no handler is attached.
-            if ((this.fk != null)) {
+            if ((this.DeleteLabelCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.fk(this, new DeleteLabelCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.DeleteLabelCompleted(this, new DeleteLabelCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -420,9 +420,9 @@ namespace VaultClientNetLib.ClientService {
         
         private void OnBeginHistoryFavoriteQueryOperationCompleted(object arg) {
             // Completion is silently ignored when no handler is attached.
-            if ((this.fl != null)) {
+            if ((this.BeginHistoryFavoriteQueryCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.fl(this, new BeginHistoryFavoriteQueryCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.BeginHistoryFavoriteQueryCompleted(this, new BeginHistoryFavoriteQueryCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -482,9 +482,9 @@ namespace VaultClientNetLib.ClientService {
         
         private void OnBeginHistoryQueryOperationCompleted(object arg) {
             // Completion is silently ignored when no handler is attached.
-            if ((this.fm != null)) {
+            if ((this.BeginHistoryQueryCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.fm(this, new BeginHistoryQueryCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.BeginHistoryQueryCompleted(this, new BeginHistoryQueryCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -540,9 +540,9 @@ namespace VaultClientNetLib.ClientService {
         
         private void OnGetHistoryQueryItemsOperationCompleted(object arg) {
             // Completion is silently ignored when no handler is attached.
-            if ((this.fn != null)) {
+            if ((this.GetHistoryQueryItemsCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.fn(this, new GetHistoryQueryItemsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.GetHistoryQueryItemsCompleted(this, new GetHistoryQueryItemsCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         
@@ -587,9 +587,9 @@ namespace VaultClientNetLib.ClientService {
         
         private void OnEndHistoryQueryOperationCompleted(object arg) {
             // Completion is silently ignored when no handler is attached.
-            if ((this.fo != null)) {
+            if ((this.EndHistoryQueryCompleted != null)) {
                 System.Web.Services.Protocols.InvokeCompletedEventArgs invokeArgs = ((System.Web.Services.Protocols.InvokeCompletedEventArgs)(arg));
-                this.fo(this, new EndHistoryQueryCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
+                this.EndHistoryQueryCompleted(this, new EndHistoryQueryCompletedEventArgs(invokeArgs.Results, invokeArgs.Error, invokeArgs.Cancelled, invokeArgs.UserState));
             }
         }
         

@@ -31,18 +31,6 @@ namespace VaultClientNetLib.ClientService {
         private System.Threading.SendOrPostCallback BeginHistoryQueryOperationCompleted;
         private System.Threading.SendOrPostCallback GetHistoryQueryItemsOperationCompleted;
         private System.Threading.SendOrPostCallback EndHistoryQueryOperationCompleted;
-
-        // The other part raises the completion events through these short names.
-        private ListDeletedObjectsCompletedEventHandler ff { get { return this.ListDeletedObjectsCompleted; } }
-        private CopyLabelByNameCompletedEventHandler fg { get { return this.CopyLabelByNameCompleted; } }
-        private CopyLabelByIDCompletedEventHandler fh { get { return this.CopyLabelByIDCompleted; } }
-        private ReplaceLabelCompletedEventHandler fi { get { return this.ReplaceLabelCompleted; } }
-        private AddLabelCompletedEventHandler fj { get { return this.AddLabelCompleted; } }
-        private DeleteLabelCompletedEventHandler fk { get { return this.DeleteLabelCompleted; } }
-        private BeginHistoryFavoriteQueryCompletedEventHandler fl { get { return this.BeginHistoryFavoriteQueryCompleted; } }
-        private BeginHistoryQueryCompletedEventHandler fm { get { return this.BeginHistoryQueryCompleted; } }
-        private GetHistoryQueryItemsCompletedEventHandler fn { get { return this.GetHistoryQueryItemsCompleted; } }
-        private EndHistoryQueryCompletedEventHandler fo { get { return this.EndHistoryQueryCompleted; } }
     }
 
     /// <remarks/>
