@@ -1,8 +1,8 @@
 <%@ Page Language="C#" AutoEventWireup="false" MasterPageFile="FortressServerHome.master" Inherits="Mantis.ListDatabaseOpts" %>
 <%@ Register TagPrefix="uc" TagName="AddEditStatusControl" Src="AddEditStatusControl.ascx" %>
 <%@ Register TagPrefix="uc" TagName="AddEditTypeControl" Src="ManageTypePriorityAndPlat.ascx" %>
-<%@ Register TagPrefix="uc" TagName="AddEditPlatformControl" Src="ManageTypePriorityAndPlat.2.ascx" %>
-<%@ Register TagPrefix="uc" TagName="AddEditPriorityControl" Src="ManageTypePriorityAndPlat.3.ascx" %>
+<%@ Register TagPrefix="uc" TagName="AddEditPlatformControl" Src="AddEditPlatformControl.ascx" %>
+<%@ Register TagPrefix="uc" TagName="AddEditPriorityControl" Src="AddEditPriorityControl.ascx" %>
 <asp:Content ContentPlaceHolderID="ContentPlaceHolderBodyInProject" runat="server">
   <h3>Database Options</h3>
   <uc:AddEditStatusControl ID="AddEditStatusControl1" runat="server" />
