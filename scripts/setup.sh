@@ -1,5 +1,5 @@
 #!/bin/bash
-# Runs the server configuration program (001_CustomActionExe) with its stand-ins: PostgreSQL
+# Runs the server configuration program (CustomActionExe) with its stand-ins: PostgreSQL
 # and the stand-in SQL Server (stubs/SqlServer) over it, the stand-in IIS's configuration
 # (run/iis/applicationHost.config, one site "Default Web Site" on port VAULT_HTTP_PORT) and
 # Mono's registry (run/registry) where IIS's setup records its version. The program's options
@@ -57,5 +57,5 @@ if [ -z "$DISPLAY" ]; then
 fi
 set +e
 cd "$RUN"
-mono "$ROOT/001_CustomActionExe/bin/Debug/net48/CustomActionExe.exe" "/sqlserver=127.0.0.1,$VAULT_SQL_PORT" /sqluser=sa "/sqlpw=$VAULT_SQL_SA_PASSWORD" \
-	"/vaultdir=$ROOT/007_VaultService/src" "/vaultprodir=$ROOT/002_Mantis/src" "/indexdir=$ROOT/stubs/VaultIndexService" "/webdavdir=$ROOT/006_telrara/src" "$@"
+mono "$ROOT/CustomActionExe/bin/Debug/net48/CustomActionExe.exe" "/sqlserver=127.0.0.1,$VAULT_SQL_PORT" /sqluser=sa "/sqlpw=$VAULT_SQL_SA_PASSWORD" \
+	"/vaultdir=$ROOT/VaultService/src" "/vaultprodir=$ROOT/Mantis/src" "/indexdir=$ROOT/stubs/VaultIndexService" "/webdavdir=$ROOT/telrara/src" "$@"

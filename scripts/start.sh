@@ -36,11 +36,11 @@ for db in master:sgmaster vault:sgvault dragnet:sgdragnet; do
 done
 
 # The sites' settings
-SITE="$ROOT/007_VaultService/src"
+SITE="$ROOT/VaultService/src"
 CONN="Host=$VAULT_DB_HOST;Port=$VAULT_DB_PORT;Username=$VAULT_DB_USER;Password=$VAULT_DB_PASSWORD"
 INDEX="$ROOT/stubs/VaultIndexService"
-TRACKER="$ROOT/002_Mantis/src"
-DAV="$ROOT/006_telrara/src"
+TRACKER="$ROOT/Mantis/src"
+DAV="$ROOT/telrara/src"
 for dir in "$SITE" "$INDEX" "$TRACKER"; do
 	cat > "$dir/connections.config" <<XML
 <connectionStrings>
