@@ -50,15 +50,20 @@ for dir in "$SITE" "$INDEX" "$TRACKER"; do
 </connectionStrings>
 XML
 done
+# The key that signs the session tokens, made once for this installation
+[ -s "$RUN/token.key" ] || head -c 32 /dev/urandom | base64 > "$RUN/token.key"
+TOKEN_KEY=$(cat "$RUN/token.key")
 cat > "$SITE/log.config" <<XML
 <appSettings>
   <add key="LogFile" value="$RUN/sgvault.log" />
   <add key="BackupFolder" value="$RUN/backups" />
+  <add key="TokenKey" value="$TOKEN_KEY" />
 </appSettings>
 XML
 cat > "$TRACKER/log.config" <<XML
 <appSettings>
   <add key="LogDirectory" value="$RUN" />
+  <add key="TokenKey" value="$TOKEN_KEY" />
 </appSettings>
 XML
 

@@ -76,9 +76,8 @@ namespace Mantis
 				string strGuid = this._strToken.Substring(0, TokenPos);
 				string strHash = this._strToken.Substring(TokenPos);
 
-				// Hash the Guid
-				VaultMD5CryptoServiceProvider cp = new VaultMD5CryptoServiceProvider();
-				byte[] bytes = cp.ComputeHash(System.Text.Encoding.Unicode.GetBytes(strGuid));
+				// Hash the Guid with the server's key
+				byte[] bytes = VaultToken.ComputeHash(strGuid);
 				string b64hash = Convert.ToBase64String(bytes);
 
 				if(b64hash == strHash) {

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Security.Cryptography;
 using System.Text;
 using System.Web.Services.Protocols;
@@ -23,7 +24,7 @@ namespace VaultLib
 	}
 
 	/// <summary>
-	/// MD5, as the tokens are signed with it.
+	/// MD5, as the files' checksums are made with it.
 	/// </summary>
 	public class VaultMD5CryptoServiceProvider
 	{
@@ -37,7 +38,8 @@ namespace VaultLib
 	}
 
 	/// <summary>
-	/// Session tokens: a GUID followed by the base64 MD5 of the GUID's text.
+	/// Session tokens: a GUID followed by the base64 keyed MD5 (HMAC) of the GUID's text. The key
+	/// is the TokenKey setting of the sites, so that only the server can sign a token.
 	/// </summary>
 	public sealed class VaultToken
 	{
@@ -46,7 +48,15 @@ namespace VaultLib
 		public static string Create(Guid guid)
 		{
 			string strGuid = guid.ToString();
-			return strGuid + Convert.ToBase64String(new VaultMD5CryptoServiceProvider().ComputeHash(Encoding.Unicode.GetBytes(strGuid)));
+			return strGuid + Convert.ToBase64String(ComputeHash(strGuid));
+		}
+
+		public static byte[] ComputeHash(string strGuid)
+		{
+			using (HMACMD5 hmac = new HMACMD5(Encoding.UTF8.GetBytes(ConfigurationManager.AppSettings["TokenKey"] ?? string.Empty)))
+			{
+				return hmac.ComputeHash(Encoding.Unicode.GetBytes(strGuid));
+			}
 		}
 
 	}
