@@ -35,6 +35,14 @@ public class QueryFilterTests
 		string s = qf.GetQueryDescriptionForAdd(7, "M<1>", null, null);
 		Assert.Equal(7, qf.ItemForAdd.MilestoneID);
 		Assert.Contains("Milestone: M<1>", s);
+
+		qf.MilestoneStrings = new string[0];
+		qf.GetQueryDescriptionForAdd(8, "M2", null, null);
+		Assert.Equal(8, qf.ItemForAdd.MilestoneID);
+
+		qf.MilestoneStrings = new string[] { "<i>Beta</i>" };
+		qf.Milestones = new int[] { 9 };
+		Assert.Contains("Milestone: &lt;i&gt;Beta&lt;/i&gt;", qf.GetQueryDescriptionForAdd(-1, null, null, null));
 	}
 
 	[Fact]

@@ -131,10 +131,10 @@ namespace MantisLib
 			if ( (_MilestoneStrings != null && _MilestoneStrings.Length == 1) || mileID >= 0)
 			{
 				string   milestone = string.Empty;
-				// mileID wins only when the criterion is absent or has several entries. With
-				// exactly one milestone string, that milestone is used even if mileID is also
-				// given.
-				if ((_MilestoneStrings == null || _MilestoneStrings.Length>1) && mileID >= 0){
+				// mileID wins only when the criterion is absent, empty or has several entries.
+				// With exactly one milestone string, that milestone is used even if mileID is
+				// also given.
+				if ((_MilestoneStrings == null || _MilestoneStrings.Length != 1) && mileID >= 0){
 					milestone = milename;
 					_itemForAdd.MilestoneID = mileID;
 					// The item is stored in ItemsForAddHash under the milestone ID, only on this
@@ -142,7 +142,7 @@ namespace MantisLib
 					this.ItemsForAddHash[mileID] = _itemForAdd;
 				}
 				else{
-					milestone = _MilestoneStrings[0];
+					milestone = System.Web.HttpUtility.HtmlEncode(_MilestoneStrings[0]);
 					_itemForAdd.MilestoneID = Milestones[0];
 				}
 				builder.Append(" Milestone: ");
