@@ -233,7 +233,7 @@ public partial class TrackerPagesTests
 		string strPage = "ShowItem.aspx?pid=" + nPID + "&itemid=" + mine.ID;
 		web.Get(strPage);
 		web.Post(strPage, Field(web, "ButtonSave"), Field(web, "TextBoxDescription"), "renamed on the page", Field(web, "StatusListBox1"), "3",
-			Field(web, "TextBoxChangeComment"), "resolved it");
+			Field(web, "TextBoxChangeComment"), "resolved it", Field(web, "LinkNotationViewerDetails"), "");
 		web.Get(strPage);
 		web.Post(strPage, Field(web, "AddEditCommentControl1$ButtonUpdate"), Field(web, "AddEditCommentControl1$TextBoxSubject"), "a page comment",
 			Field(web, "AddEditCommentControl1$TextBoxDetails"), "its body");
@@ -245,6 +245,7 @@ public partial class TrackerPagesTests
 		MantisItemFullDetail fd;
 		Assert.Equal(0, _server.TrackerClient().ListItemFullDetails(mine.ID, out fd));
 		Assert.Equal("renamed on the page", fd.Description);
+		Assert.Equal("", fd.Details);
 		Assert.Equal("Resolved", fd.Status);
 		Assert.Equal(new[] { "resolved it", "its body" }, fd.Comments.Cast<MantisItemComment>().Select(x => x.Content));
 		MantisItemAttachment att = fd.Attachments.Cast<MantisItemAttachment>().Single();

@@ -1458,11 +1458,11 @@ namespace Mantis
 			
 			mi.Description = TextBoxDescription.Text;
 
-			// determine which is edited (from this or the popup) to 
+			// the details as edited in the popup; the item's own when its box was not posted
 			string s = LinkNotationViewerDetails.TextBoxText;
-			if (string.IsNullOrEmpty(s))
+			if (s == null)
 			{
-				mi.Details = this.TextBoxDescription.Text ; 
+				mi.Details = this._mItem.Details ; 
 			}
 			else
 			{
