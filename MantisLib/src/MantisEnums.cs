@@ -101,10 +101,6 @@ namespace MantisLib
 		No							= 0,
 		Yes							= 1
 	}
-	/// <summary>
-	/// Members are compared by numeric value, so duplicated numbers below collapse into one
-	/// notification kind.
-	/// </summary>
 	public enum NotificationType
 	{		
 		None						= 0,
@@ -113,11 +109,7 @@ namespace MantisLib
 		AddItemComment				= 3,
 		ModifyItemComment			= 4,
 		DeleteItemComment			= 5,
-		/// <summary>
-		/// AddAttachment shares the value 5 with DeleteItemComment, so a stored or switched-on 5
-		/// cannot tell the two apart, and Enum.ToString on 5 may return either name.
-		/// </summary>
-		AddAttachment				= 5,
+		AddAttachment				= 7,
 		DeleteAttachment			= 6
 	}
 	public enum PermissionType
